@@ -1,0 +1,55 @@
+// Stand-in for the localization package: translation sheets of key -> text per language. The
+// game's sheets are not in the first commit, so the table is empty and a lookup gives back the
+// fallback text the caller passed, else the key itself.
+using System;
+using System.Collections.Generic;
+
+namespace LocalizationPackage
+{
+	public enum LanguageCode
+	{
+		EN,
+		ZH_CN,
+		ZH_TW,
+		JA,
+		KO,
+		ID,
+		DE,
+		FR,
+		IT,
+		ES,
+		TH,
+		RU,
+		PL,
+	}
+
+	public static class Language
+	{
+		static readonly Dictionary<string, Dictionary<string, string>> sheets = new Dictionary<string, Dictionary<string, string>>();
+		static LanguageCode current = LanguageCode.EN;
+
+		public static LanguageCode CurrentLanguage()
+		{
+			return current;
+		}
+
+		/// <summary>Selects a language by its code ("EN", "JA", ...); an unknown code is ignored.</summary>
+		public static void SwitchLanguage(string languageCode)
+		{
+			if (Enum.TryParse(languageCode, out LanguageCode code)) current = code;
+		}
+
+		public static string Get(string key, string sheetTitle)
+		{
+			return Get(key, sheetTitle, key);
+		}
+
+		public static string Get(string key, string sheetTitle, string fallback)
+		{
+			if (sheets.TryGetValue(sheetTitle ?? string.Empty, out Dictionary<string, string> sheet) && sheet.TryGetValue(key, out string text)) {
+				return text;
+			}
+			return fallback;
+		}
+	}
+}
