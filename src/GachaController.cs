@@ -183,7 +183,7 @@ public class GachaController : MonoBehaviour
 	{
 		bool found = false;
 
-        foreach(KeyValuePair<int, PlayerAchievement> entry in GameState.me.achievements)
+        foreach(KeyValuePair<long, PlayerAchievement> entry in GameState.me.achievements)
         {
             if(entry.Value.achievementId != achievementId) continue;
             
@@ -217,7 +217,7 @@ public class GachaController : MonoBehaviour
 	int GetAchievementProgress(int achievementId)
 	{
 		int p = 0;
-		foreach(KeyValuePair<int, PlayerAchievement> entry in GameState.me.achievements){
+		foreach(KeyValuePair<long, PlayerAchievement> entry in GameState.me.achievements){
 			if(entry.Value.achievementId != achievementId) continue;
 			p = entry.Value.progress; 
 			break;

@@ -2,7 +2,7 @@ using UnityEngine;
 
 public class MainMenuExitCancelClick : MonoBehaviour {
 
-	private void OnClick(){
+	public void OnClick(){
 		// Closes the open sub-menu, passing true to CloseSubMenu.
 		MainMenuController.current.CloseSubMenu(true);
 	}

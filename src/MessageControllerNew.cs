@@ -18,7 +18,8 @@ public class MessageControllerNew : MonoBehaviour
         Confirm = 3,
         AutoClose = 4,
         Error = 5,
-        Download = 6
+        Download = 6,
+        CloseConfirm = 7
     }
 
     /// <summary>
@@ -105,6 +106,21 @@ public class MessageControllerNew : MonoBehaviour
         Init();
         thisInstance.ShowMessage(msg,type,confirmCallBackFunction,cancelCallBackFunction);
     }
+    /// <summary>
+    /// A short notice in the message box that closes itself after the given seconds.
+    /// </summary>
+    public static void ShowSystemNotice(string msg, float seconds = 2f) {
+        ShowMessage(msg, Type.NoClose);
+        thisInstance.Invoke("FadeOutAndClose", seconds);
+    }
+
+    // closes the notice or any other message that is open
+    public static void HideSystemNotice() {
+        if (thisInstance != null && thisInstance.containerPanel.activeInHierarchy) {
+            thisInstance.Hide();
+        }
+    }
+
     public static void ResetOtherUIList() {
         hiddenCanvases = new List<Canvas>();
     }

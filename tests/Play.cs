@@ -19,6 +19,27 @@ public static class Play
 		for (int i = 0; i < n; i++) EngineRuntime.Frame();
 	}
 
+	/// <summary>Runs frames, letting requests to the server finish, until the condition holds.</summary>
+	public static bool Until(System.Func<bool> condition, int maxFrames = 600)
+	{
+		for (int i = 0; i < maxFrames; i++) {
+			if (condition()) return true;
+			EngineRuntime.Frame();
+			System.Threading.Thread.Sleep(2);
+		}
+		return condition();
+	}
+
+	/// <summary>Starts the game with its data already downloaded, against this server.</summary>
+	public static void StartAgainst(string serverUrl)
+	{
+		System.Environment.SetEnvironmentVariable("GAME_SERVER_URL", serverUrl);
+		System.Environment.SetEnvironmentVariable("DEVICE_ID", "test-device");
+		Start();
+		AssetBundleManager.InitAssetBundle();
+		PlayerPrefs.SetInt("AssetDownloadVer", AssetBundleManager.latestVersion);
+	}
+
 	public static T Live<T>() where T : Object
 	{
 		return Object.FindObjectOfType<T>();

@@ -59,6 +59,9 @@ namespace UnityEngine
 		/// <summary>Exceptions thrown by scripts: logged as Unity does, and kept here.</summary>
 		public static readonly List<Exception> Exceptions = new List<Exception>();
 
+		/// <summary>Raised once a frame after Update, for libraries whose callbacks run on the loop.</summary>
+		internal static event Action Tick;
+
 		public static bool QuitRequested { get; internal set; }
 
 		public static string SceneName { get { return currentScene?.name ?? string.Empty; } }
@@ -141,6 +144,11 @@ namespace UnityEngine
 			}
 			foreach (MonoBehaviour b in Live()) {
 				if (b.started && b.isActiveAndEnabled) Call(b, "Update");
+			}
+			try {
+				Tick?.Invoke();
+			} catch (Exception e) {
+				Report(e);
 			}
 			RunInvocations();
 			ResumeCoroutines(false);

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Resources, TextAsset and the asset types (Sprite, Texture, Texture2D,
-// Material, AudioClip). Data files ship under src/Resources/ and are read from the Resources
+// Material, AudioClip) and AudioSource. Data files ship under src/Resources/ and are read from the Resources
 // folder beside the program; a path that no file answers gives a blank placeholder asset.
 using System;
 using System.Collections.Generic;
@@ -115,5 +115,28 @@ namespace UnityEngine
 
 	public class AudioClip : Object
 	{
+	}
+
+	/// <summary>Plays nothing: it keeps the clip it was given and whether it is playing.</summary>
+	public class AudioSource : Behaviour
+	{
+		public AudioClip clip;
+		public bool loop;
+
+		public bool isPlaying { get; private set; }
+
+		public void Play()
+		{
+			isPlaying = clip != null;
+		}
+
+		public void Stop()
+		{
+			isPlaying = false;
+		}
+
+		public void PlayOneShot(AudioClip oneShot)
+		{
+		}
 	}
 }

@@ -1,0 +1,69 @@
+/// <summary>
+/// Level and experience tables. XP is a running total: a player or item is level L once its XP
+/// reaches the threshold of L, and level 1 starts at 0 XP. Each step needs a fixed amount more
+/// than the one before:
+/// player: threshold(L) = 50 × L × (L − 1), so 100 XP for level 2, 300 for 3, 600 for 4;
+/// items, crew and ships: threshold(L) = 25 × L × (L − 1), so 50 XP for level 2, 150 for 3.
+/// </summary>
+public static class Level
+{
+	public const int MAX_PLAYER_LEVEL = 60;
+	public const int MAX_SHIP_LEVEL = 60;
+
+	private const int PLAYER_XP_STEP = 100;
+	private const int ITEM_XP_STEP = 50;
+
+	/// <summary>Total player XP needed to be at level. Levels below 1 give 0.</summary>
+	public static int GetPlayerXpByLevel2(int level)
+	{
+		return Threshold(level, PLAYER_XP_STEP);
+	}
+
+	/// <summary>
+	/// The highest player level whose threshold xp reaches, at most MAX_PLAYER_LEVEL. Example: 299
+	/// XP is level 2, 300 XP is level 3.
+	/// </summary>
+	public static int GetPlayerLevelByXp2(int xp)
+	{
+		return LevelOf(xp, PLAYER_XP_STEP, MAX_PLAYER_LEVEL);
+	}
+
+	/// <summary>
+	/// Total item (or crew, or ship) XP needed to be at level. It takes a float so a level kept as
+	/// float fits too; the fraction is dropped.
+	/// </summary>
+	public static int GetXpByLevel2(float level)
+	{
+		return Threshold((int)level, ITEM_XP_STEP);
+	}
+
+	/// <summary>
+	/// The highest item level whose threshold xp reaches. There is no cap here: the cap depends on
+	/// rarity (Rarity.GetMaxLevel).
+	/// </summary>
+	public static int GetLevelByXp2(int xp)
+	{
+		return LevelOf(xp, ITEM_XP_STEP, int.MaxValue);
+	}
+
+	// step × L × (L − 1) / 2, clamped to int.
+	private static int Threshold(int level, int step)
+	{
+		if (level <= 1)
+		{
+			return 0;
+		}
+		long xp = (long)step * level * (level - 1) / 2;
+		return xp > int.MaxValue ? int.MaxValue : (int)xp;
+	}
+
+	private static int LevelOf(int xp, int step, int maxLevel)
+	{
+		int level = 1;
+		while (level < maxLevel && Threshold(level + 1, step) <= xp && Threshold(level + 1, step) < int.MaxValue)
+		{
+			level++;
+		}
+		return level;
+	}
+}

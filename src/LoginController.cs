@@ -1,0 +1,138 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using SimpleJSON;
+using UniRx;
+using UnityEngine;
+
+/// <summary>
+/// The login step (scene "login"): signs in as this device, stores the session, the player and
+/// the game's configs in GameState, then opens the main menu. When the server can't be reached
+/// the error is shown and the game goes no further.
+/// </summary>
+public class LoginController : MonoBehaviour
+{
+	const string LOGIN_PATH = "player/login";
+	const string CONFIG_PATH = "config/all";
+
+	JSONNode playerNode;
+
+	void Start()
+	{
+		Login();
+	}
+
+	public void Login()
+	{
+		GameState.deviceId = SystemInfo.deviceUniqueIdentifier;
+		WWWForm form = new WWWForm();
+		form.AddField("platform", Constants.PLATFORM_DEVICE);
+		form.AddField("deviceId", GameState.deviceId);
+		BgServer.CreatePost(LOGIN_PATH, form, null, true).Subscribe(LoginResult, ex => BgServer.ErrorResponse(ex, "Error Logging In", true));
+	}
+
+	void LoginResult(string reply)
+	{
+		JSONNode res = BgServer.HasError(reply);
+		if (res == null) {
+			return;
+		}
+		GameState.token = res["Token"].Value;
+		GameState.serverTime = DateTime.ParseExact(res["ServerTime"].Value, "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+		GameState.serverTimeStamp = res["ServerTimeStamp"].AsDouble;
+		GameState.portals.Clear();
+		for (int i = 0; i < res["Portals"].Count; i++) {
+			PlayerPortal portal = new PlayerPortal();
+			portal.init(res["Portals"][i]);
+			GameState.portals.Add(portal);
+		}
+		// The player links its items, ships and stages to the configs, so it is read after them.
+		playerNode = res["Player"];
+
+		WWWForm form = new WWWForm();
+		form.AddField("token", GameState.token);
+		BgServer.CreatePost(CONFIG_PATH, form, null, true).Subscribe(ConfigResult, ex => BgServer.ErrorResponse(ex, "Error Loading Game Data", true));
+	}
+
+	void ConfigResult(string reply)
+	{
+		JSONNode res = BgServer.HasError(reply);
+		if (res == null) {
+			return;
+		}
+		LoadConfigs(res["Configs"]);
+		GameState.me = new Player();
+		GameState.me.init(playerNode);
+		Debug.Log("Logged in as " + GameState.me.name + " (player " + GameState.me.id + "), " + GameState.configs.Count + " kinds of game data loaded");
+		GameState.state = "main_menu";
+		SceneLoaderController.CallSceneLoader("main_menu", "Login");
+	}
+
+	/// <summary>
+	/// Fills GameState.configs: per kind, a Hashtable of id to the object its class's init builds.
+	/// Skills load first, because items and ships carry skills by id.
+	/// </summary>
+	public static void LoadConfigs(JSONNode configs)
+	{
+		Hashtable skills = Load(configs, "ItemSkill", n => {
+			Skill x = new Skill();
+			x.init(n);
+			for (int i = 0; i < n["Effects"].Count; i++) {
+				SkillEffect effect = new SkillEffect();
+				effect.init(n["Effects"][i]);
+				if (!x.effects.ContainsKey(effect.level)) {
+					x.effects[effect.level] = new List<SkillEffect>();
+				}
+				x.effects[effect.level].Add(effect);
+			}
+			return new DictionaryEntry(x.id, x);
+		});
+		Load(configs, "Weapon", n => { Weapon x = new Weapon(); x.init(n); return WithSkills(x, skills); });
+		Load(configs, "Armor", n => { Armor x = new Armor(); x.init(n); return WithSkills(x, skills); });
+		Load(configs, "Shield", n => { Shield x = new Shield(); x.init(n); return WithSkills(x, skills); });
+		Load(configs, "Engine", n => { Engine x = new Engine(); x.init(n); return WithSkills(x, skills); });
+		Load(configs, "Crew", n => { Crew x = new Crew(); x.init(n); return WithSkills(x, skills); });
+		Load(configs, "Gacha", n => { Gacha x = new Gacha(); x.init(n); return WithSkills(x, skills); });
+		Load(configs, "Item", n => { Item x = new Item(); x.init(n); return WithSkills(x, skills); });
+		Load(configs, "Ship", n => {
+			Ship x = new Ship();
+			x.init(n);
+			if (x.skillUlti > 0) {
+				x.special = skills[x.skillUlti] as Skill;
+			}
+			return new DictionaryEntry(x.id, x);
+		});
+		Load(configs, "Area", n => { Area x = new Area(); x.init(n); return new DictionaryEntry(x.id, x); });
+		Load(configs, "StageNode", n => { StageNode x = new StageNode(); x.init(n); return new DictionaryEntry(x.id, x); });
+		Load(configs, "Stage", n => { Stage x = new Stage(); x.init(n); return new DictionaryEntry(x.id, x); });
+		Load(configs, "ResourceNode", n => { ResourceNode x = new ResourceNode(); x.init(n); return new DictionaryEntry(x.id, x); });
+		Load(configs, "DailyLoginReward", n => { DailyLoginReward x = new DailyLoginReward(); x.init(n); return new DictionaryEntry(x.id, x); });
+		Load(configs, "Achievement", n => { Achievement x = new Achievement(); x.init(n); return new DictionaryEntry(x.id, x); });
+		Load(configs, "AchievementRequirement", n => { AchievementRequirement x = new AchievementRequirement(); x.init(n); return new DictionaryEntry(x.id, x); });
+	}
+
+	/// <summary>Gives an item the skills its SkillIds name.</summary>
+	static DictionaryEntry WithSkills(Item item, Hashtable skills)
+	{
+		foreach (int skillId in item.skillIds) {
+			if (skills[skillId] is Skill skill) {
+				item.skills.Add(skill);
+			}
+		}
+		return new DictionaryEntry(item.id, item);
+	}
+
+	/// <summary>Builds one kind: each entry's id to the object its class's init made of it.</summary>
+	static Hashtable Load(JSONNode configs, string kind, Func<JSONNode, DictionaryEntry> build)
+	{
+		Hashtable table = new Hashtable();
+		for (int i = 0; i < configs[kind].Count; i++) {
+			DictionaryEntry entry = build(configs[kind][i]);
+			table[entry.Key] = entry.Value;
+		}
+		GameState.configs[kind] = table;
+		GameState.configloaded[kind] = true;
+		return table;
+	}
+}

@@ -1,0 +1,137 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// The main menu scene: the cover-flow menu with its sub-menus, the fuel bars, the gacha ticket
+/// badge, the loading blocker and the slowly turning view of the player's ships. Escape closes
+/// an open sub-menu, else asks whether to leave the game.
+/// </summary>
+public class MainMenuController : MonoBehaviour
+{
+	public static MainMenuController current;
+
+	public GameObject mainMenuPanel;
+	public GameObject[] subMenus;
+	public GameObject exitPromptPanel;
+	public GameObject loadingBlocker;
+	public GameObject gachaResultCanvas;
+
+	public Slider energyBar;
+	public Text energyText;
+	public Slider energyBarPvp;
+	public Text energyPvpText;
+	public GameObject gachaAmountBadge;
+	public Text gachaAmountText;
+
+	public GameObject camera_parent;
+	public bool rotate_camera = true;
+	public float rotateSpeed = 2f;
+
+	void Awake()
+	{
+		current = this;
+	}
+
+	void Start()
+	{
+		AudioManager.current.play_bgm("BGM/bgm_main_menu", true);
+		ShowLoadingBlocker(false);
+		gachaResultCanvas.SetActive(false);
+		exitPromptPanel.SetActive(false);
+		CloseSubMenu(true);
+		UpdateEnergyBar();
+		UpdateEnergyBarPvp();
+		UpdateGachaAmountDisplay();
+	}
+
+	void Update()
+	{
+		if (rotate_camera) {
+			camera_parent.transform.Rotate(0f, rotateSpeed * Time.deltaTime, 0f);
+		}
+		if (Input.GetKeyUp(KeyCode.Escape) && !MessageControllerNew.isActive) {
+			if (IsSubMenuOpen()) {
+				CloseSubMenu(true);
+			} else {
+				exitPromptPanel.SetActive(true);
+			}
+		}
+	}
+
+	bool IsSubMenuOpen()
+	{
+		if (exitPromptPanel.activeSelf) {
+			return true;
+		}
+		foreach (GameObject menu in subMenus) {
+			if (menu.activeSelf) {
+				return true;
+			}
+		}
+		return false;
+	}
+
+	/// <summary>Closes every sub-menu (and the exit prompt); with showMainMenu the menu shows again.</summary>
+	public void CloseSubMenu(bool showMainMenu)
+	{
+		foreach (GameObject menu in subMenus) {
+			menu.SetActive(false);
+		}
+		exitPromptPanel.SetActive(false);
+		if (showMainMenu) {
+			mainMenuPanel.SetActive(true);
+			ResourcesPanel.current.Show();
+		}
+	}
+
+	/// <summary>The exit prompt's confirm button.</summary>
+	public void ExitGame()
+	{
+		PlayerPrefs.Save();
+		Application.Quit();
+	}
+
+	public void ShowLoadingBlocker(bool show)
+	{
+		loadingBlocker.SetActive(show);
+	}
+
+	/// <summary>The gacha result is shown full screen, over the menu.</summary>
+	public void ShowGachaResult()
+	{
+		gachaResultCanvas.SetActive(true);
+		mainMenuPanel.SetActive(false);
+	}
+
+	public void HideGachaResult()
+	{
+		gachaResultCanvas.SetActive(false);
+		mainMenuPanel.SetActive(true);
+	}
+
+	public void UpdateEnergyBar()
+	{
+		energyBar.maxValue = GameState.me.maxEnergy;
+		energyBar.value = GameState.me.energy;
+		energyText.text = GameState.me.energy + "/" + GameState.me.maxEnergy;
+	}
+
+	public void UpdateEnergyBarPvp()
+	{
+		energyBarPvp.maxValue = GameState.me.maxEnergyPvp;
+		energyBarPvp.value = GameState.me.energyPvp;
+		energyPvpText.text = GameState.me.energyPvp + "/" + GameState.me.maxEnergyPvp;
+	}
+
+	/// <summary>The badge on the shop button counts the gacha tickets the player holds.</summary>
+	public void UpdateGachaAmountDisplay()
+	{
+		int tickets = 0;
+		// The ticket ids are GachaController.GachaID: standard and rare crates, regular and elite crew.
+		foreach (int gachaId in new int[] { 296, 553, 555, 556 }) {
+			tickets += GameState.me.GetItemAmount(gachaId);
+		}
+		gachaAmountText.text = tickets.ToString();
+		gachaAmountBadge.SetActive(tickets > 0);
+	}
+}

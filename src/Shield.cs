@@ -1,0 +1,28 @@
+using SimpleJSON;
+
+/// <summary>
+/// Shield item definition. A shield has the same stats as armor (the equipment panel lists the
+/// same stat set for both and hides Armor and Resist for shields, Shield and Recovery for armor),
+/// so it derives from Armor and reads the Armor keys. It also names the shield effect that combat
+/// puts around the ship (Resources "FX/Shield/" + shieldPrefab).
+/// </summary>
+public class Shield : Armor
+{
+	/// <summary>Null when the JSON has no ShieldPrefab; combat then keeps the ship's own shield.</summary>
+	public string shieldPrefab;
+
+	public Shield()
+	{
+	}
+
+	/// <summary>Hides Armor.init; the Item and Armor fields are read first.</summary>
+	public new void init(JSONNode json)
+	{
+		base.init(json);
+
+		if (json["ShieldPrefab"] != null)
+		{
+			this.shieldPrefab = json["ShieldPrefab"].Value;
+		}
+	}
+}
