@@ -1,0 +1,126 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+public class MainMenuTests : IClassFixture<ServerFixture>
+{
+	readonly ServerFixture fixture;
+
+	public MainMenuTests(ServerFixture fixture)
+	{
+		this.fixture = fixture;
+	}
+
+	void ReachMainMenu()
+	{
+		Play.StartAgainst(fixture.Server.Url);
+		Assert.True(Play.Until(() => Application.loadedLevelName == "main_menu"));
+		Play.Frames(2);
+	}
+
+	static string Output(Action action)
+	{
+		TextWriter console = Console.Out;
+		StringWriter captured = new StringWriter();
+		Console.SetOut(captured);
+		try {
+			action();
+		} finally {
+			Console.SetOut(console);
+		}
+		return captured.ToString();
+	}
+
+	[Fact]
+	public void TheResourcesPanelShowsThePlayersResources()
+	{
+		ReachMainMenu();
+		ResourcesPanel panel = Play.Live<ResourcesPanel>();
+		Assert.Equal(GameState.me.credits.ToString("N0", Constants.CULTURE), panel.creditsText.text);
+		Assert.Equal(GameState.me.mineral.ToString("N0", Constants.CULTURE), panel.mineralText.text);
+		Assert.Equal(GameState.me.gas.ToString("N0", Constants.CULTURE), panel.gasText.text);
+		Assert.Equal(GameState.me.unobtanium.ToString("N0", Constants.CULTURE), panel.premiumCurrencyText.text);
+	}
+
+	[Fact]
+	public void NavigationButtonsOpenPanelsAndScenes()
+	{
+		ReachMainMenu();
+		Assert.True(EngineRuntime.Click("MainMenuCanvas/MainMenuPanel/SettingsButton"));
+		Assert.True(GameObject.Find("MainMenuCanvas/SettingsPanel") != null);
+		EngineRuntime.Click("MainMenuCanvas/SettingsPanel/CloseButton");
+		Assert.True(GameObject.Find("MainMenuCanvas/SettingsPanel") == null);
+
+		EngineRuntime.PressKey(KeyCode.Escape);
+		Play.Frames(1);
+		Assert.True(GameObject.Find("MainMenuCanvas/ExitPromptPanel") != null);
+		EngineRuntime.Click("MainMenuCanvas/ExitPromptPanel/CancelButton");
+		Assert.True(GameObject.Find("MainMenuCanvas/ExitPromptPanel") == null);
+
+		EngineRuntime.Click("MainMenuCanvas/MainMenuPanel/HangarButton");
+		Play.Frames(1);
+		Assert.Equal("fleet_manage", Application.loadedLevelName);
+	}
+
+	[Fact]
+	public void AUrlButtonPrintsItsUrl()
+	{
+		ReachMainMenu();
+		EngineRuntime.Click("MainMenuCanvas/MainMenuPanel/SettingsButton");
+		string printed = Output(() => EngineRuntime.Click("MainMenuCanvas/SettingsPanel/WebsiteButton"));
+		Assert.Contains("Application.OpenURL: " + Constants.AppURL, printed);
+	}
+
+	[Fact]
+	public void BlockedChatUsersAreRememberedAfterARestart()
+	{
+		Play.Start();
+		string prefs = Path.GetTempFileName();
+		File.Delete(prefs);
+		PlayerPrefs.FilePath = prefs;
+		ChatBlockController.BlockUser("alice");
+		ChatBlockController.BlockUser("bob");
+		ChatBlockController.UnBlockUser("alice");
+		PlayerPrefs.Save();
+
+		// A new process: the list is read again from the saved preferences.
+		typeof(ChatBlockController).GetField("initialized", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+		ChatBlockController.BlockedList.Clear();
+		PlayerPrefs.FilePath = prefs;
+		Assert.False(ChatBlockController.IsBlocked("alice"));
+		Assert.True(ChatBlockController.IsBlocked("bob"));
+		File.Delete(prefs);
+	}
+
+	[Fact]
+	public void TheMessageBoxRunsItsCallbacksAndClosesAsItsTypeAllows()
+	{
+		ReachMainMenu();
+		bool confirmed = false, cancelled = false;
+		MessageControllerNew.ShowMessage("Buy?", MessageControllerNew.Type.Confirm, () => confirmed = true, () => cancelled = true);
+		Assert.True(GameObject.Find("MainMenuCanvas") == null);
+		MessageControllerNew.thisInstance.ConfirmButtonClick();
+		Assert.True(confirmed);
+		Assert.False(MessageControllerNew.isActive);
+		Assert.True(GameObject.Find("MainMenuCanvas") != null);
+
+		MessageControllerNew.ShowMessage("Leave?", MessageControllerNew.Type.Confirm, () => confirmed = false, () => cancelled = true);
+		EngineRuntime.PressKey(KeyCode.Escape);
+		Play.Frames(1);
+		Assert.True(cancelled && confirmed);
+		Assert.False(MessageControllerNew.isActive);
+
+		MessageControllerNew.ShowMessage("Please wait", MessageControllerNew.Type.NoClose);
+		EngineRuntime.PressKey(KeyCode.Escape);
+		Play.Frames(1);
+		Assert.True(MessageControllerNew.isActive);
+		MessageControllerNew.Hide();
+
+		MessageControllerNew.ShowSystemNotice("Achievement Completed!", 2f);
+		Play.Frames(55);
+		Assert.True(MessageControllerNew.isActive);
+		Play.Frames(10);
+		Assert.False(MessageControllerNew.isActive);
+	}
+}
