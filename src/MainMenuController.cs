@@ -37,7 +37,6 @@ public class MainMenuController : MonoBehaviour
 		AudioManager.current.play_bgm("BGM/bgm_main_menu", true);
 		ShowLoadingBlocker(false);
 		gachaResultCanvas.SetActive(false);
-		exitPromptPanel.SetActive(false);
 		CloseSubMenu(true);
 		UpdateEnergyBar();
 		UpdateEnergyBarPvp();

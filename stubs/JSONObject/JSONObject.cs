@@ -285,7 +285,7 @@ public class JSONObject
                 {
                     if (i > 0)
                         sb.Append(',');
-                    WriteString(sb, keys[i]);
+                    SimpleJSON.JSONNode.WriteString(sb, keys[i]);
                     sb.Append(':');
                     list[i].WriteTo(sb);
                 }
@@ -302,7 +302,7 @@ public class JSONObject
                 sb.Append(']');
                 break;
             case Type.STRING:
-                WriteString(sb, str ?? "");
+                SimpleJSON.JSONNode.WriteString(sb, str ?? "");
                 break;
             case Type.NUMBER:
             case Type.BOOL:
@@ -312,30 +312,5 @@ public class JSONObject
                 sb.Append("null");
                 break;
         }
-    }
-
-    private static void WriteString(StringBuilder sb, string s)
-    {
-        sb.Append('"');
-        foreach (char c in s)
-        {
-            switch (c)
-            {
-                case '"': sb.Append("\\\""); break;
-                case '\\': sb.Append("\\\\"); break;
-                case '\b': sb.Append("\\b"); break;
-                case '\f': sb.Append("\\f"); break;
-                case '\n': sb.Append("\\n"); break;
-                case '\r': sb.Append("\\r"); break;
-                case '\t': sb.Append("\\t"); break;
-                default:
-                    if (c < ' ')
-                        sb.Append("\\u").Append(((int)c).ToString("x4", CultureInfo.InvariantCulture));
-                    else
-                        sb.Append(c);
-                    break;
-            }
-        }
-        sb.Append('"');
     }
 }

@@ -1,8 +1,6 @@
-// Stand-in for the localization package: translation sheets of key -> text per language. The
-// game's sheets are not in the first commit, so the table is empty and a lookup gives back the
-// fallback text the caller passed, else the key itself.
+// Stand-in for the localization package. The game's translation sheets are not in the first
+// commit, so a lookup gives back the fallback text the caller passed, else the key itself.
 using System;
-using System.Collections.Generic;
 
 namespace LocalizationPackage
 {
@@ -25,7 +23,6 @@ namespace LocalizationPackage
 
 	public static class Language
 	{
-		static readonly Dictionary<string, Dictionary<string, string>> sheets = new Dictionary<string, Dictionary<string, string>>();
 		static LanguageCode current = LanguageCode.EN;
 
 		public static LanguageCode CurrentLanguage()
@@ -46,9 +43,6 @@ namespace LocalizationPackage
 
 		public static string Get(string key, string sheetTitle, string fallback)
 		{
-			if (sheets.TryGetValue(sheetTitle ?? string.Empty, out Dictionary<string, string> sheet) && sheet.TryGetValue(key, out string text)) {
-				return text;
-			}
 			return fallback;
 		}
 	}

@@ -35,14 +35,8 @@ namespace UnityEngine
 	}
 
 	/// <summary>A yield that holds the coroutine while keepWaiting is true.</summary>
-	public abstract class CustomYieldInstruction : IEnumerator
+	public abstract class CustomYieldInstruction
 	{
 		public abstract bool keepWaiting { get; }
-
-		public object Current { get { return null; } }
-
-		public bool MoveNext() { return keepWaiting; }
-
-		public void Reset() { }
 	}
 }
