@@ -1,9 +1,14 @@
+using System.Collections;
+using UnityEngine;
+using UnityEngine.UI;
+
 /// <summary>
-/// Game-wide helpers. This part holds only the texture kinds that select which asset bundle an
-/// icon name is loaded from; the other parts of the class add the helpers themselves.
+/// Game-wide helpers: logging, canvas groups, and loading textures, ships and space scenes from
+/// the game's asset bundles (see AssetBundleManager).
 /// </summary>
 public static partial class Utils
 {
+	/// <summary>The texture kinds; each is loaded from its own bundle, Textures_[kind].</summary>
 	public enum TextureType
 	{
 		Skill,
@@ -11,5 +16,116 @@ public static partial class Utils
 		Crew,
 		Ship,
 		Standard
+	}
+
+	/// <summary>The prefab kinds GetGameObject loads; each has its Resources folder, [kind]s/.</summary>
+	public enum GameObjectType
+	{
+		Ship
+	}
+
+	public static void DebugLog(string message)
+	{
+		Debug.Log(message);
+	}
+
+	public static void DebugLogWarning(string message)
+	{
+		Debug.LogWarning(message);
+	}
+
+	/// <summary>Shows a panel kept alive under a canvas group, and lets it take touches.</summary>
+	public static void ShowCanvasGroup(CanvasGroup group)
+	{
+		group.alpha = 1f;
+		group.interactable = true;
+		group.blocksRaycasts = true;
+	}
+
+	/// <summary>Hides a panel kept alive under a canvas group, and lets touches pass through it.</summary>
+	public static void HideCanvasGroup(CanvasGroup group)
+	{
+		group.alpha = 0f;
+		group.interactable = false;
+		group.blocksRaycasts = false;
+	}
+
+	/// <summary>
+	/// Loads the texture iconName from the bundle of its kind and shows it on image. An empty name
+	/// leaves the image as it was.
+	/// </summary>
+	public static IEnumerator SetTextureAssetBundle(string iconName, RawImage image, TextureType type)
+	{
+		if (string.IsNullOrEmpty(iconName)) yield break;
+		AssetBundle bundle = null;
+		yield return LoadBundle("Textures_" + type, b => bundle = b);
+		if (bundle == null || image == null) yield break;
+		image.texture = bundle.LoadAsset(iconName, typeof(Texture2D)) as Texture2D;
+	}
+
+	/// <summary>Swaps the ship texture oldTexture for texture on every renderer of the ship model.</summary>
+	public static IEnumerator SetSimpleShipTexture(string texture, string oldTexture, GameObject shipModel)
+	{
+		if (string.IsNullOrEmpty(texture) || texture == oldTexture || shipModel == null) yield break;
+		AssetBundle bundle = null;
+		yield return LoadBundle("Textures_" + TextureType.Ship, b => bundle = b);
+		if (bundle == null) yield break;
+		Texture2D newTexture = bundle.LoadAsset(texture, typeof(Texture2D)) as Texture2D;
+		foreach (Renderer r in shipModel.GetComponentsInChildren<Renderer>()) {
+			Texture current = r.material.mainTexture;
+			if (current == null || string.IsNullOrEmpty(oldTexture) || current.name == oldTexture) {
+				r.material.mainTexture = newTexture;
+			}
+		}
+	}
+
+	/// <summary>Puts the space scene sceneName under holder, at position.</summary>
+	public static IEnumerator GetSpaceSceneAssetBundle(string sceneName, GameObject holder, Vector3 position)
+	{
+		AssetBundle bundle = null;
+		yield return LoadBundle(sceneName, b => bundle = b);
+		if (bundle == null || holder == null) yield break;
+		GameObject scene = Object.Instantiate(bundle.LoadAsset(sceneName, typeof(GameObject))) as GameObject;
+		scene.transform.SetParent(holder.transform, false);
+		scene.transform.localPosition = position;
+	}
+
+	/// <summary>A new instance of the prefab name of the given kind.</summary>
+	public static GameObject GetGameObject(string name, GameObjectType type)
+	{
+		return Object.Instantiate(Resources.Load(type + "s/" + name, typeof(GameObject))) as GameObject;
+	}
+
+	/// <summary>An item stat's display name ("attack", "hp"...), from the Game Terms sheet.</summary>
+	public static string translatedItemStatName(string key)
+	{
+		return LocalizationPackage.Language.Get(key.ToUpper(), Constants.TRANSLATION_SHEET_GAME_TERMS, key);
+	}
+
+	/// <summary>Sets the label of button to the translation of key in sheet, fallback when there is none.</summary>
+	public static void UpdateButtonTranslationText(Button button, string key, string sheet, string fallback)
+	{
+		Text label = button.GetComponentInChildren<Text>();
+		if (label != null) {
+			label.text = LocalizationPackage.Language.Get(key, sheet, fallback);
+		}
+	}
+
+	/// <summary>The downloaded bundle name, at the version the bundle list gives it; null if it can't be had.</summary>
+	static IEnumerator LoadBundle(string name, System.Action<AssetBundle> done)
+	{
+		object version = AssetBundleManager.bundlesHashTable[name.ToLower()];
+		if (version == null) {
+			Debug.Log("Asset bundle not in the list: " + name);
+			yield break;
+		}
+		string url = "https://static.example/bg/bundles/u5/android/" + name.ToLower() + ".android.class";
+		WWW www = WWW.LoadFromCacheOrDownload(url, (int)version);
+		yield return www;
+		if (!string.IsNullOrEmpty(www.error)) {
+			Debug.Log(www.error + " url: " + url);
+			yield break;
+		}
+		done(www.assetBundle);
 	}
 }

@@ -102,6 +102,12 @@ namespace UnityEngine
 
 		public Vector2 mainTextureOffset { get; set; }
 
+		public Texture mainTexture
+		{
+			get { return GetTexture("_MainTex"); }
+			set { SetTexture("_MainTex", value); }
+		}
+
 		public Texture GetTexture(string name)
 		{
 			return textures.TryGetValue(name, out Texture t) ? t : null;

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.WWW and WWWForm. An http(s) request is made for real through
 // HttpClient; the coroutine that yields it waits on the frame loop until it is done. The
-// asset-bundle server can't be had: LoadFromCacheOrDownload completes at once, with no error.
+// asset-bundle server can't be had: LoadFromCacheOrDownload completes at once, with no error,
+// and its AssetBundle gives blank placeholder assets.
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
@@ -58,10 +59,23 @@ namespace UnityEngine
 
 		public static WWW LoadFromCacheOrDownload(string url, int version)
 		{
-			return new WWW { url = url, done = true };
+			return new WWW { url = url, done = true, assetBundle = new AssetBundle() };
 		}
 
+		/// <summary>The bundle a LoadFromCacheOrDownload gave; null for a plain request.</summary>
+		public AssetBundle assetBundle { get; private set; }
+
 		public void Dispose() { }
+	}
+
+	/// <summary>A downloaded bundle: its assets are blank placeholders named as asked.</summary>
+	public class AssetBundle : Object
+	{
+		public Object LoadAsset(string name, Type type)
+		{
+			return EngineRuntime.BlankAsset(type, name);
+		}
+
 	}
 
 	public class WWWForm
