@@ -119,7 +119,7 @@ public static partial class Utils
 			Debug.Log("Asset bundle not in the list: " + name);
 			yield break;
 		}
-		string url = "https://static.example/bg/bundles/u5/android/" + name.ToLower() + ".android.class";
+		string url = Constants.StaticServerURL + Constants.BundlesPath + name.ToLower() + Constants.BundlesExt;
 		WWW www = WWW.LoadFromCacheOrDownload(url, (int)version);
 		yield return www;
 		if (!string.IsNullOrEmpty(www.error)) {

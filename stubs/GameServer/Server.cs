@@ -40,6 +40,7 @@ namespace GameServer
 			listener.Prefixes.Add(Url);
 			routes["player/login"] = Login;
 			routes["config/all"] = Configs;
+			routes["player/tutorial"] = Tutorial;
 		}
 
 		public void Start()
@@ -162,6 +163,16 @@ namespace GameServer
 			JsonObject reply = Ok();
 			reply["Configs"] = all;
 			return reply;
+		}
+
+		// ------------------------------------------------------------ tutorial
+
+		/// <summary>Records the tutorial step the player has reached.</summary>
+		JsonObject Tutorial(Dictionary<string, string> form, JsonObject player)
+		{
+			if (!form.TryGetValue("tutorial", out string value) || !int.TryParse(value, out int step)) return Error("Invalid tutorial step.");
+			player["Tutorial"] = step;
+			return Ok();
 		}
 	}
 }

@@ -128,4 +128,9 @@ namespace UnityEngine
 		public readonly string header;
 		public HeaderAttribute(string header) { this.header = header; }
 	}
+
+	/// <summary>A data asset; its fields are all there is to it.</summary>
+	public class ScriptableObject : Object
+	{
+	}
 }
