@@ -41,6 +41,10 @@ namespace GameServer
 			routes["player/login"] = Login;
 			routes["config/all"] = Configs;
 			routes["player/tutorial"] = Tutorial;
+			routes["player/research/get_base_info"] = ResearchInfo;
+			routes["player/research/upgrade_base"] = UpgradeResearch;
+			routes["player/inventory/sell_list_str"] = SellItems;
+			routes["shop/buy_package"] = BuyPackage;
 		}
 
 		public void Start()

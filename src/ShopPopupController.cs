@@ -1,0 +1,133 @@
+using System.Collections.Generic;
+using LocalizationPackage;
+using SimpleJSON;
+using UniRx;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// The resource shop popup: packs of credits and explore fuel bought with unobtainium. Each page
+/// holds a ShopItemPanel per pack; a tap asks to confirm, then the server makes the purchase.
+/// </summary>
+public class ShopPopupController : MonoBehaviour
+{
+	const string BUY_PATH = "shop/buy_package";
+
+	/// <summary>The packs; a member's name is its key in PACKAGES and in the purchase.</summary>
+	public enum PACKAGE_IDS
+	{
+		CREDITS_SMALL,
+		CREDITS_LARGE,
+		EXPLORE_FUEL_SMALL,
+		EXPLORE_FUEL_LARGE
+	}
+
+	/// <summary>One pack: the amount it gives (bonusAmount percent more), for cost unobtainium.</summary>
+	public class Package
+	{
+		public int amount;
+		public int bonusAmount;
+		public int cost;
+		public string nameTranslationKey;
+		public string descriptionTranslationKey;
+
+		public Package(int amount, int bonusAmount, int cost, string nameTranslationKey, string descriptionTranslationKey)
+		{
+			this.amount = amount;
+			this.bonusAmount = bonusAmount;
+			this.cost = cost;
+			this.nameTranslationKey = nameTranslationKey;
+			this.descriptionTranslationKey = descriptionTranslationKey;
+		}
+	}
+
+	public static Dictionary<string, Package> PACKAGES = new Dictionary<string, Package> {
+		{ PACKAGE_IDS.CREDITS_SMALL.ToString(), new Package(10000, 0, 50, "CREDITS", "CREDITS_PACK_DESCRIPTION") },
+		{ PACKAGE_IDS.CREDITS_LARGE.ToString(), new Package(50000, 20, 200, "CREDITS", "CREDITS_PACK_DESCRIPTION") },
+		{ PACKAGE_IDS.EXPLORE_FUEL_SMALL.ToString(), new Package(30, 0, 20, "FUEL", "FUEL_PACK_DESCRIPTION") },
+		{ PACKAGE_IDS.EXPLORE_FUEL_LARGE.ToString(), new Package(120, 25, 60, "FUEL", "FUEL_PACK_DESCRIPTION") }
+	};
+
+	public static ShopPopupController current;
+
+	public GameObject shopPanel;
+	public GameObject creditsPage;
+	public GameObject exploreFuelPage;
+	public Text unobtainiumText;
+
+	string pendingPackage;
+
+	public static bool isActive
+	{
+		get { return current != null && current.shopPanel.activeInHierarchy; }
+	}
+
+	void Awake()
+	{
+		current = this;
+		shopPanel.SetActive(false);
+	}
+
+	public static void ShowBuyMoreCredits()
+	{
+		current.Show(current.creditsPage);
+	}
+
+	public static void ShowBuyMoreExploreFuel()
+	{
+		current.Show(current.exploreFuelPage);
+	}
+
+	void Show(GameObject page)
+	{
+		creditsPage.SetActive(page == creditsPage);
+		exploreFuelPage.SetActive(page == exploreFuelPage);
+		unobtainiumText.text = string.Format("{0:n0}", GameState.me.unobtanium);
+		shopPanel.SetActive(true);
+	}
+
+	public void CloseButtonClick()
+	{
+		AudioManager.current.play_sfx("UI/sfx_ui_cancel");
+		shopPanel.SetActive(false);
+	}
+
+	/// <summary>Asks to confirm buying the pack for its cost in unobtainium.</summary>
+	public static void PromptPurchasePackage(string packageId)
+	{
+		AudioManager.current.play_sfx("UI/sfx_ui_click");
+		Package package = PACKAGES[packageId];
+		string name = string.Format("{0:n0}", package.amount) + " " + Language.Get(package.nameTranslationKey, "General");
+		current.pendingPackage = packageId;
+		MessageControllerNew.ShowMessage(Language.Get("BUY", "General") + " " + name + " " + Language.Get("FOR", "General") + " " +
+			string.Format("{0:n0}", package.cost) + " " + Language.Get("UNOBTAINIUM", "General") + "?", MessageControllerNew.Type.Confirm, current.PurchasePackage);
+	}
+
+	void PurchasePackage()
+	{
+		WWWForm form = new WWWForm();
+		form.AddField("token", GameState.token);
+		form.AddField("package", pendingPackage);
+		BgServer.CreatePost(BUY_PATH, form, null, true).Subscribe(PurchaseResult, ex => BgServer.ErrorResponse(ex, "Error Buying Package", true));
+	}
+
+	/// <summary>The reply holds the player's resources after the purchase.</summary>
+	void PurchaseResult(string reply)
+	{
+		JSONNode res = BgServer.HasError(reply);
+		if (res == null) {
+			return;
+		}
+		GameState.me.unobtanium = res["Unobtanium"].AsInt;
+		GameState.me.credits = res["Credits"].AsInt;
+		GameState.me.energy = res["Energy"].AsInt;
+		unobtainiumText.text = string.Format("{0:n0}", GameState.me.unobtanium);
+		if (ResourcesPanel.current != null) {
+			ResourcesPanel.current.UpdateAllDisplay();
+		}
+		if (MainMenuController.current != null) {
+			MainMenuController.current.UpdateEnergyBar();
+		}
+		MessageControllerNew.ShowMessage(Language.Get("TRANSACTION_COMPLETED", "General"), MessageControllerNew.Type.AutoClose);
+	}
+}
