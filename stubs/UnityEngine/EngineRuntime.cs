@@ -644,6 +644,9 @@ namespace UnityEngine
 		{
 			GameObject go = GameObject.Find(path);
 			if (go == null) return false;
+			for (Transform t = go.transform; t != null; t = t.parent) {
+				if (t.gameObject.components.OfType<CanvasGroup>().Any(g => !g.blocksRaycasts)) return false;
+			}
 			PointerEventData data = new PointerEventData();
 			bool handled = false;
 			handled |= Send<IPointerDownHandler>(go, h => h.OnPointerDown(data));
@@ -679,7 +682,7 @@ namespace UnityEngine
 
 		static void Describe(GameObject go, string prefix, List<string> lines)
 		{
-			if (!go.activeInHierarchy) return;
+			if (!go.activeInHierarchy || go.components.OfType<CanvasGroup>().Any(g => g.alpha == 0f)) return;
 			string path = prefix + go.name;
 			UI.Text text = go.components.OfType<UI.Text>().FirstOrDefault();
 			lines.Add(text != null && !string.IsNullOrEmpty(text.text) ? path + ": " + text.text : path);
