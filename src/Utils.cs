@@ -52,15 +52,18 @@ public static partial class Utils
 
 	/// <summary>
 	/// Loads the texture iconName from the bundle of its kind and shows it on image. An empty name
-	/// leaves the image as it was.
+	/// leaves the image as it was. enableImage turns on an image kept hidden while it loads;
+	/// setNativeSize sizes the image to its texture.
 	/// </summary>
-	public static IEnumerator SetTextureAssetBundle(string iconName, RawImage image, TextureType type)
+	public static IEnumerator SetTextureAssetBundle(string iconName, RawImage image, TextureType type, bool enableImage = false, bool setNativeSize = false)
 	{
 		if (string.IsNullOrEmpty(iconName)) yield break;
 		AssetBundle bundle = null;
 		yield return LoadBundle("Textures_" + type, b => bundle = b);
 		if (bundle == null || image == null) yield break;
 		image.texture = bundle.LoadAsset(iconName, typeof(Texture2D)) as Texture2D;
+		if (enableImage) image.enabled = true;
+		if (setNativeSize) image.SetNativeSize();
 	}
 
 	/// <summary>Swaps the ship texture oldTexture for texture on every renderer of the ship model.</summary>

@@ -203,5 +203,6 @@ namespace UnityEngine
 	public class RectTransform : Transform
 	{
 		public Vector2 anchoredPosition;
+		public Vector2 sizeDelta;
 	}
 }

@@ -38,6 +38,12 @@ namespace UnityEngine.UI
 	public class RawImage : MaskableGraphic
 	{
 		public Texture texture;
+
+		/// <summary>Sizes the image to its texture.</summary>
+		public void SetNativeSize()
+		{
+			if (texture != null) ((RectTransform)transform).sizeDelta = new Vector2(texture.width, texture.height);
+		}
 	}
 
 	public struct ColorBlock
