@@ -183,10 +183,10 @@ public partial class EquipmentController : MonoBehaviour {
 	
 	//Ship Icon
 	public GameObject shipsIconContainerPanel;	
-	private Dictionary<long, ShipyardShip> shipyardShips;
-	private List<ShipyardShip> shipyardShipsOrdered;	
+	private Dictionary<long, HangarShip> shipyardShips;
+	private List<HangarShip> shipyardShipsOrdered;	
 	public GameObject shipIconPrefab;
-	private ShipyardShip currentSelectedShipyardShip;
+	private HangarShip currentSelectedShipyardShip;
 	
 	private Dictionary<long, EquipmentNewGUIIcon> inventoryIconsList;	
 	
@@ -232,8 +232,8 @@ public partial class EquipmentController : MonoBehaviour {
     /// </summary>
     void Awake(){
 		current = this;
-		shipyardShips = new Dictionary<long, ShipyardShip>();
-		shipyardShipsOrdered = new List<ShipyardShip>();
+		shipyardShips = new Dictionary<long, HangarShip>();
+		shipyardShipsOrdered = new List<HangarShip>();
 		inventoryIconsList = new Dictionary<long, EquipmentNewGUIIcon>();
 		SceneLoaderController.Init();
 		SceneLoaderController.ShowLoaderProgress(0.0f, false);
@@ -663,8 +663,8 @@ public partial class EquipmentController : MonoBehaviour {
 	public void SetShipDetails(){
 		shipSkinPanel.SetActive(false);
 		//update icon bg
-		foreach(KeyValuePair<long, ShipyardShip> entry in shipyardShips) {
-			ShipyardShip playerShipIcon = entry.Value;
+		foreach(KeyValuePair<long, HangarShip> entry in shipyardShips) {
+			HangarShip playerShipIcon = entry.Value;
 			if(!playerShipIcon.shipIcon)
 			{
 				continue;
@@ -678,7 +678,7 @@ public partial class EquipmentController : MonoBehaviour {
 			
 		}
 		
-		ShipyardShip shipyardShip = shipyardShips[selectedShipId];
+		HangarShip shipyardShip = shipyardShips[selectedShipId];
 		if(shipyardShip.owned == false)
 		{
 			upgradeShipButton.gameObject.SetActive(false);
@@ -1803,7 +1803,7 @@ public partial class EquipmentController : MonoBehaviour {
 				continue;
 			}
 			 
-            ShipyardShip shipyardShip = new ShipyardShip();
+            HangarShip shipyardShip = new HangarShip();
             shipyardShip.shipId = ship.id;
 			shipyardShip.ship = ship;
             shipyardShip.owned = false;
@@ -1845,7 +1845,7 @@ public partial class EquipmentController : MonoBehaviour {
             
             HangarShipIcon shipIcon = shipIconObject.GetComponent<HangarShipIcon>();
 			
-			ShipyardShip shipyardShip = shipyardShipsOrdered[i];
+			HangarShip shipyardShip = shipyardShipsOrdered[i];
 			shipyardShip.shipIconObject = shipIconObject;
 			shipyardShip.shipIcon = shipIcon;
             shipyardShip.shipListIndex = i;
@@ -1931,7 +1931,7 @@ public partial class EquipmentController : MonoBehaviour {
 				break;
 			}
 		}
-		ShipyardShip shipyardShip = shipyardShips[selectedShipId];
+		HangarShip shipyardShip = shipyardShips[selectedShipId];
 		
 		if(shipyardShip.owned)
 		{
