@@ -45,6 +45,7 @@ namespace GameServer
 			routes["player/research/upgrade_base"] = UpgradeResearch;
 			routes["player/inventory/sell_list_str"] = SellItems;
 			routes["shop/buy_package"] = BuyPackage;
+			routes["player/powerup"] = Powerup;
 		}
 
 		public void Start()

@@ -1,0 +1,85 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Text.Json.Nodes;
+using UnityEngine;
+using Xunit;
+
+public class PowerupTests : IClassFixture<ServerFixture>
+{
+	readonly ServerFixture fixture;
+
+	public PowerupTests(ServerFixture fixture)
+	{
+		this.fixture = fixture;
+	}
+
+	JsonNode Post(string path, Dictionary<string, string> form)
+	{
+		using HttpClient client = new HttpClient();
+		HttpResponseMessage response = client.PostAsync(fixture.Server.Url + path, new FormUrlEncodedContent(form)).Result;
+		return JsonNode.Parse(response.Content.ReadAsStringAsync().Result);
+	}
+
+	JsonNode Login(string deviceId)
+	{
+		return Post("player/login", new Dictionary<string, string> { ["platform"] = Constants.PLATFORM_DEVICE, ["deviceId"] = deviceId });
+	}
+
+	[Fact]
+	public void FeedingAStoredPartPowersUpAnItem()
+	{
+		Play.StartAgainst(fixture.Server.Url);
+		Assert.True(Play.Until(() => Application.loadedLevelName == "main_menu"));
+		// The hangar scene, carrying the power-up panel as its scene file does.
+		EngineRuntime.RegisterScene("fleet_manage", 5, () => new GameObject("PowerupController").AddComponent<PowerupController>());
+		EngineRuntime.LoadScene("fleet_manage");
+		Play.Frames(2);
+		PowerupController panel = PowerupController.current;
+
+		// The equipped armor (rarity 1) is fed the stored rarity 2 armor: 2 × 125 XP, level 3.
+		panel.OpenEnhancePanel(PowerupController.EnhanceType.Item, PowerupController.EnhanceMode.Upgrade, 3);
+		Assert.True(panel.powerupMainPanel.activeInHierarchy);
+		Assert.False(panel.equipmentPanel.activeSelf);
+		Assert.Equal(new[] { "PowerupIcon9" }, panel.inventoryScrollContainer.transform.Cast<Transform>().Select(t => t.name));
+		Assert.True(EngineRuntime.Click("PowerupController/inventoryScrollContainer/PowerupIcon9"));
+		Assert.True(GameObject.Find("PowerupController/inventoryScrollContainer/PowerupIcon9").GetComponent<PowerupIcon>().hightlightImage.activeSelf);
+		Assert.StartsWith("+ 2\n+ 250\n", panel.itemBuffedStatsLabel.text);
+		Assert.Equal("100", panel.itemCreditsFeeLabel.text);
+
+		panel.EnhanceButtonClick();
+		MessageControllerNew.thisInstance.ConfirmButtonClick();
+		Assert.True(Play.Until(() => panel.resultsPanel.activeSelf));
+		Assert.Equal("Level 3", panel.resultsLevelText.text);
+		Assert.Equal(250, GameState.me.inventory[3].xp);
+		Assert.Equal(3, GameState.me.inventory[3].level);
+		Assert.False(GameState.me.inventory.ContainsKey(9));
+		Assert.Equal(4900, GameState.me.credits);
+
+		bool closed = false;
+		panel.Closed += () => closed = true;
+		panel.ClosePowerupResultButtonClick();
+		Assert.True(panel.powerupMainPanel.activeInHierarchy);
+		panel.ClosePowerupPanelButtonClick();
+		Assert.True(closed && panel.equipmentPanel.activeSelf && !panel.powerupPanel.activeSelf);
+		Assert.Empty(EngineRuntime.Exceptions);
+
+		JsonNode player = Login("test-device")["Player"];
+		JsonNode armor = player["Inventory"].AsArray().First(i => (long)i["Id"] == 3);
+		Assert.Equal(250, (int)armor["Xp"]);
+		Assert.Equal(3, (int)armor["Level"]);
+		Assert.DoesNotContain(player["Inventory"].AsArray(), i => (long)i["Id"] == 9);
+		Assert.Equal(4900, (int)player["Credits"]);
+	}
+
+	[Fact]
+	public void OnlyStoredEntriesOtherThanTheTargetCanBeFed()
+	{
+		string token = (string)Login("powerup-rules")["Token"];
+		foreach (string fed in new[] { "5", "3" }) {
+			JsonNode reply = Post("player/powerup", new Dictionary<string, string> {
+				["token"] = token, ["type"] = "Item", ["mode"] = "Upgrade", ["targetId"] = "3", ["feedList"] = "[{\"Id\":\"" + fed + "\"}]" });
+			Assert.Equal("Item " + fed + " can't be fed.", (string)reply["msg"]);
+		}
+	}
+}
