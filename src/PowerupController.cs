@@ -40,20 +40,9 @@ public class PowerupController : MonoBehaviour
 		Evolve
 	}
 
-	/// <summary>
-	/// Raised with the inventory id of each entry fed away, once the server has taken it, so the
-	/// hangar can drop it from its own lists.
-	/// </summary>
-	public event Action<long> InventoryRemoved;
-	/// <summary>Raised when the panel closes back to the hangar, so it can show what changed.</summary>
-	public event Action Closed;
-
 	public GameObject powerupPanel;
 	public GameObject powerupMainPanel;
 	public GameObject resultsPanel;
-	/// <summary>The hangar's equipment panel and ship model, hidden while this panel is open.</summary>
-	public GameObject equipmentPanel;
-	public GameObject shipModelHolder;
 
 	public Text inventoryPanelTitleLabel;
 	public Text itemNameLabel;
@@ -116,8 +105,8 @@ public class PowerupController : MonoBehaviour
 			return;
 		}
 
-		equipmentPanel.SetActive(false);
-		shipModelHolder.SetActive(false);
+		EquipmentController.current.equipmentPanel.SetActive(false);
+		EquipmentController.current.shipModelHolder.SetActive(false);
 		powerupPanel.SetActive(true);
 		powerupMainPanel.SetActive(true);
 		resultsPanel.SetActive(false);
@@ -465,10 +454,8 @@ public class PowerupController : MonoBehaviour
 				Destroy(icon.gameObject);
 				inventoryIcons.Remove(inventoryId);
 			}
-			if (InventoryRemoved != null)
-			{
-				InventoryRemoved(inventoryId);
-			}
+			// The hangar drops the entry fed away from its own lists.
+			EquipmentController.current.RemoveItem(inventoryId);
 		}
 		selectedFeedItems = new Dictionary<long, PlayerInventory>();
 
@@ -537,12 +524,10 @@ public class PowerupController : MonoBehaviour
 	private void ClosePowerupPanel()
 	{
 		powerupPanel.SetActive(false);
-		equipmentPanel.SetActive(true);
-		shipModelHolder.SetActive(true);
-		if (Closed != null)
-		{
-			Closed();
-		}
+		EquipmentController.current.equipmentPanel.SetActive(true);
+		EquipmentController.current.shipModelHolder.SetActive(true);
+		// The hangar shows the target's new stats.
+		EquipmentController.current.SetCurrentShipDetails();
 	}
 
 	/// <summary>The target's texture on image and, given a label, its level.</summary>
