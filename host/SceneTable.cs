@@ -13,10 +13,11 @@ public static class SceneTable
 	{
 		Scene("preload_assets", 0, null, typeof(AudioManager), typeof(PreloadAssetBundlesController));
 		Scene("login", 1, null, typeof(LoginController));
-		Scene("main_menu", 2, MainMenu, typeof(MainMenuController), typeof(ResourcesPanel));
+		Scene("main_menu", 2, MainMenu, typeof(MainMenuController), typeof(ResourcesPanel), typeof(MainMenuTutorialController),
+			typeof(StorageController), typeof(ShopPopupController));
 		Scene("explore_area", 3, null);
 		Scene("explore_combined", 4, null);
-		Scene("fleet_manage", 5, null);
+		Scene("fleet_manage", 5, Hangar, typeof(EquipmentController), typeof(HangarTutorialController), typeof(PowerupController));
 		Scene("combat2", 6, null);
 	}
 
@@ -57,6 +58,161 @@ public static class SceneTable
 		Child(exitPrompt, "ExitButton").AddComponent<Button>().onClick.AddListener(menu.ExitGame);
 
 		Child(menu.mainMenuPanel, "ShipsView").AddComponent<MainMenuShipsCameraRotate>().camera_parent = menu.camera_parent;
+
+		// The cover-flow buttons; the tutorial's arrow follows the one of the player's next step.
+		MainMenuTutorialController tutorial = UnityEngine.Object.FindObjectOfType<MainMenuTutorialController>();
+		tutorial.SortieButton = CoverFlow(menu.mainMenuPanel, "SortieButton", MainMenuCoverFlowButton.ButtonType.ExploreSortie);
+		CoverFlow(menu.mainMenuPanel, "CampaignButton", MainMenuCoverFlowButton.ButtonType.ExploreCampaign);
+		tutorial.StorageButton = CoverFlow(menu.mainMenuPanel, "StorageButton", MainMenuCoverFlowButton.ButtonType.StorageParts);
+		CoverFlow(menu.mainMenuPanel, "CrewReservesButton", MainMenuCoverFlowButton.ButtonType.StorageCrew);
+		CoverFlow(menu.mainMenuPanel, "BaseButton", MainMenuCoverFlowButton.ButtonType.ResearchBase);
+		CoverFlow(menu.mainMenuPanel, "FuelShopButton", MainMenuCoverFlowButton.ButtonType.ShopMisc);
+		tutorial.HangarButton = hangar.GetComponent<Button>();
+		tutorial.SettingsButton = openSettings.GetComponent<Button>();
+
+		Storage(canvas);
+		Shop(canvas);
+	}
+
+	static Button CoverFlow(GameObject parent, string name, MainMenuCoverFlowButton.ButtonType type)
+	{
+		MainMenuCoverFlowButton button = Button<MainMenuCoverFlowButton>(parent, name, b => b.OnClick);
+		button.buttonType = type;
+		return button.GetComponent<Button>();
+	}
+
+	/// <summary>The storage and base research panel: its slots, sell bar and research buttons.</summary>
+	static void Storage(GameObject canvas)
+	{
+		StorageController storage = UnityEngine.Object.FindObjectOfType<StorageController>();
+		GameObject panel = storage.storageMainPanel = Child(canvas, "StoragePanel");
+		storage.headerText = Text(panel, "Header");
+		storage.partsInventoryPanel = Child(panel, "PartsPanel");
+		storage.partsInventoryScrollContainer = Slots(storage.partsInventoryPanel);
+		storage.crewInventoryPanel = Child(panel, "CrewPanel");
+		storage.crewInventoryScrollContainer = Slots(storage.crewInventoryPanel);
+		storage.inventoryIconPrefab = Child(panel, "InventoryIcon");
+		storage.inventoryIconPrefab.AddComponent<EquipmentNewGUIIcon>();
+		storage.storageSlotsTextPanel = Child(panel, "SlotsPanel");
+		storage.storageSlotsText = Text(storage.storageSlotsTextPanel, "Slots");
+		GameObject sell = Child(panel, "SellPanel");
+		storage.sellCanvasGroup = sell.AddComponent<CanvasGroup>();
+		storage.sellQuantityText = Text(sell, "Selected");
+		storage.sellButton = Listen(sell, "SellButton", storage.SellButtonClick);
+		Listen(panel, "CloseButton", storage.CloseStoragePanelButtonClick);
+
+		GameObject research = storage.researchPanel = Child(panel, "ResearchPanel");
+		storage.upgradeCreditsTitleLevelText = Text(research, "CreditsLevel");
+		storage.upgradeCreditsCostText = Text(research, "CreditsCostTitle");
+		storage.upgradeCreditsCostValueText = Text(research, "CreditsCost");
+		storage.upgradeCreditsCapacityText = Text(research, "CreditsCapacity");
+		storage.upgradeCreditsButton = Listen(research, "UpgradeCreditsButton", storage.UpgradeCreditsCapacityButtonClick);
+		storage.upgradeMineralTitleLevelText = Text(research, "MineralLevel");
+		storage.upgradeMineralCostText = Text(research, "MineralCostTitle");
+		storage.upgradeMineralCostValueText = Text(research, "MineralCost");
+		storage.upgradeMineralCapacityText = Text(research, "MineralCapacity");
+		storage.upgradeMineralButton = Listen(research, "UpgradeMineralButton", storage.UpgradeMineralCapacityButtonClick);
+	}
+
+	/// <summary>A storage panel's slot list, ending with its expand button.</summary>
+	static GameObject Slots(GameObject panel)
+	{
+		GameObject slots = Child(panel, "Slots");
+		Child(slots, "Expand Storage Button").AddComponent<ExpandSlotButton>();
+		return slots;
+	}
+
+	/// <summary>The resource shop popup: a page of packs per resource.</summary>
+	static void Shop(GameObject canvas)
+	{
+		ShopPopupController shop = UnityEngine.Object.FindObjectOfType<ShopPopupController>();
+		shop.shopPanel = Child(canvas, "ShopPanel");
+		shop.unobtainiumText = Text(shop.shopPanel, "Unobtainium");
+		shop.creditsPage = Packs(shop.shopPanel, "CreditsPage", ShopPopupController.PACKAGE_IDS.CREDITS_SMALL, ShopPopupController.PACKAGE_IDS.CREDITS_LARGE);
+		shop.exploreFuelPage = Packs(shop.shopPanel, "FuelPage", ShopPopupController.PACKAGE_IDS.EXPLORE_FUEL_SMALL, ShopPopupController.PACKAGE_IDS.EXPLORE_FUEL_LARGE);
+		Listen(shop.shopPanel, "CloseButton", shop.CloseButtonClick);
+	}
+
+	static GameObject Packs(GameObject parent, string name, params ShopPopupController.PACKAGE_IDS[] packages)
+	{
+		GameObject page = Child(parent, name);
+		foreach (ShopPopupController.PACKAGE_IDS package in packages) {
+			ShopItemPanel tile = Child(page, package.ToString()).AddComponent<ShopItemPanel>();
+			tile.packageId = package;
+			tile.titleText = Text(tile.gameObject, "Title");
+		}
+		return page;
+	}
+
+	/// <summary>The hangar: the ship list, the equipment slots and panels, and the power-up panel.</summary>
+	static void Hangar()
+	{
+		EquipmentController hangar = UnityEngine.Object.FindObjectOfType<EquipmentController>();
+		// Seven equipment slots: three weapons, then armor, shield, engine and the crew.
+		EngineRuntime.ArrayLengths["EquipmentController.equipContainers"] = 7;
+		EngineRuntime.ArrayLengths["EquipmentController.shipsClassIconsLibrary"] = 5;
+		EngineRuntime.ArrayLengths["EquipmentController.crewDetailsSkillIcons"] = 4;
+		EngineRuntime.ArrayLengths["HangarTutorialController.crewDetailsSkillIcons"] = 4;
+		GameObject canvas = new GameObject("HangarCanvas");
+		canvas.AddComponent<Canvas>();
+		hangar.mainCanvases = new[] { canvas };
+		hangar.equipmentPanel = Child(canvas, "EquipmentPanel");
+		hangar.shipsIconContainerPanel = Child(hangar.equipmentPanel, "Ships");
+		hangar.shipIconPrefab = Child(hangar.equipmentPanel, "ShipIcon");
+		hangar.shipIconPrefab.AddComponent<HangarShipIcon>();
+		hangar.equipContainers = new GameObject[7];
+		Item.Type[] slotTypes = { Item.Type.Weapon, Item.Type.Weapon, Item.Type.Weapon, Item.Type.Armor, Item.Type.Shield, Item.Type.Engine, Item.Type.Crew };
+		for (int i = 0; i < slotTypes.Length; i++) {
+			EquipmentIconEquippedHolder slot = Child(hangar.equipmentPanel, "Slot" + (i + 1)).AddComponent<EquipmentIconEquippedHolder>();
+			slot.itemType = slotTypes[i];
+			slot.itemOrder = slotTypes[i] == Item.Type.Weapon ? i + 1 : 1;
+			hangar.equipContainers[i] = slot.gameObject;
+		}
+		hangar.backButton = Listen(hangar.equipmentPanel, "BackButton", hangar.BackToMainMenuButtonClick);
+		hangar.unlockShipButton = Listen(hangar.equipmentPanel, "UnlockShipButton", hangar.UnlockShipButtonClick);
+		hangar.setFlagshipButton = Listen(hangar.equipmentPanel, "SetFlagshipButton", hangar.UpdateFlagship);
+		hangar.customizeShipButton = Listen(hangar.equipmentPanel, "CustomizeButton", hangar.ShowShipSkinPanelButtonClick);
+		hangar.shipSkinPanel = Child(canvas, "ShipSkinPanel");
+		Listen(hangar.shipSkinPanel, "PreviousButton", hangar.SelectPreviousShipSkinButtonClick);
+		Listen(hangar.shipSkinPanel, "NextButton", hangar.SelectNextShipSkinButtonClick);
+		hangar.useShipSkinButton = Listen(hangar.shipSkinPanel, "UseButton", hangar.UseShipSkinButtonClick);
+		hangar.unlockShipSkinButton = Listen(hangar.shipSkinPanel, "BuyButton", hangar.UnlockShipSkinButtonClick);
+		Listen(hangar.shipSkinPanel, "CloseButton", hangar.CloseShowShipSkinPanelButtonClick);
+
+		hangar.inventoryPanel = Child(canvas, "InventoryPanel").AddComponent<Image>();
+		hangar.inventoryPanelCanvasGroup = hangar.inventoryPanel.gameObject.AddComponent<CanvasGroup>();
+		hangar.iconsScrollPanel = Child(hangar.inventoryPanel.gameObject, "Items");
+		hangar.equipmentNewGUIIconPrefab = Child(hangar.inventoryPanel.gameObject, "ItemIcon");
+		hangar.equipmentNewGUIIconPrefab.AddComponent<EquipmentNewGUIIcon>();
+		Listen(hangar.inventoryPanel.gameObject, "CloseButton", hangar.CloseInventoryPanelButtonClick);
+		Button<SortButton>(hangar.inventoryPanel.gameObject, "SortLevelButton", b => b.OnClick).sortType = ItemSort.Type.Level;
+		Button<SortButton>(hangar.inventoryPanel.gameObject, "SortRarityButton", b => b.OnClick).sortType = ItemSort.Type.Rarity;
+		hangar.inventoryPanelSetAsLeaderButton = Button<SetAsLeaderButton>(hangar.inventoryPanel.gameObject, "SetLeaderButton", b => b.OnClick).GetComponent<Button>();
+		hangar.inventoryPanelPowerUpButton = Button<OpenPowerupPanelClick>(hangar.inventoryPanel.gameObject, "PowerUpButton", b => b.ButtonClick).GetComponent<Button>();
+
+		PowerupController powerup = UnityEngine.Object.FindObjectOfType<PowerupController>();
+		powerup.powerupPanel = Child(canvas, "PowerupPanel");
+		powerup.powerupMainPanel = Child(powerup.powerupPanel, "MainPanel");
+		powerup.resultsPanel = Child(powerup.powerupPanel, "ResultsPanel");
+		powerup.inventoryScrollContainer = Child(powerup.powerupMainPanel, "Items");
+		powerup.enhanceItemPrefab = Child(powerup.powerupMainPanel, "ItemIcon");
+		powerup.enhanceItemPrefab.AddComponent<PowerupIcon>();
+		powerup.enhanceButton = Listen(powerup.powerupMainPanel, "EnhanceButton", powerup.EnhanceButtonClick);
+		Listen(powerup.powerupMainPanel, "CloseButton", powerup.ClosePowerupPanelButtonClick);
+		Listen(powerup.resultsPanel, "CloseButton", powerup.ClosePowerupResultButtonClick);
+	}
+
+	static Text Text(GameObject parent, string name)
+	{
+		return Child(parent, name).AddComponent<Text>();
+	}
+
+	/// <summary>A plain button whose click calls the handler, as the scene's listener does.</summary>
+	static Button Listen(GameObject parent, string name, UnityEngine.Events.UnityAction handler)
+	{
+		Button button = Child(parent, name).AddComponent<Button>();
+		button.onClick.AddListener(handler);
+		return button;
 	}
 
 	static GameObject Child(GameObject parent, string name)

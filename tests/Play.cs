@@ -30,14 +30,22 @@ public static class Play
 		return condition();
 	}
 
-	/// <summary>Starts the game with its data already downloaded, against this server.</summary>
-	public static void StartAgainst(string serverUrl)
+	/// <summary>Starts the game with its data already downloaded, against this server, as this device's player.</summary>
+	public static void StartAgainst(string serverUrl, string deviceId = "test-device")
 	{
 		System.Environment.SetEnvironmentVariable("GAME_SERVER_URL", serverUrl);
-		System.Environment.SetEnvironmentVariable("DEVICE_ID", "test-device");
+		System.Environment.SetEnvironmentVariable("DEVICE_ID", deviceId);
 		Start();
 		AssetBundleManager.InitAssetBundle();
 		PlayerPrefs.SetInt("AssetDownloadVer", AssetBundleManager.latestVersion);
+	}
+
+	/// <summary>Starts against this server as a new player and runs until the main menu shows.</summary>
+	public static void ReachMainMenu(string serverUrl, string deviceId)
+	{
+		StartAgainst(serverUrl, deviceId);
+		Assert.True(Until(() => Application.loadedLevelName == "main_menu"));
+		Frames(2);
 	}
 
 	public static T Live<T>() where T : Object
