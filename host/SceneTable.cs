@@ -17,7 +17,8 @@ public static class SceneTable
 			typeof(StorageController), typeof(ShopPopupController));
 		Scene("explore_area", 3, null);
 		Scene("explore_combined", 4, null);
-		Scene("fleet_manage", 5, Hangar, typeof(EquipmentController), typeof(HangarTutorialController), typeof(PowerupController));
+		Scene("fleet_manage", 5, Hangar, typeof(EquipmentController), typeof(HangarTutorialController), typeof(PowerupController),
+			typeof(ResourcesPanel));
 		Scene("combat2", 6, null);
 	}
 
@@ -169,6 +170,9 @@ public static class SceneTable
 			hangar.equipContainers[i] = slot.gameObject;
 		}
 		hangar.backButton = Listen(hangar.equipmentPanel, "BackButton", hangar.BackToMainMenuButtonClick);
+		OpenPowerupPanelClick upgradeShip = Button<OpenPowerupPanelClick>(hangar.equipmentPanel, "UpgradeShipButton", b => b.ButtonClick);
+		upgradeShip.enhanceType = PowerupController.EnhanceType.Ship;
+		hangar.upgradeShipButton = upgradeShip.GetComponent<Button>();
 		hangar.unlockShipButton = Listen(hangar.equipmentPanel, "UnlockShipButton", hangar.UnlockShipButtonClick);
 		hangar.setFlagshipButton = Listen(hangar.equipmentPanel, "SetFlagshipButton", hangar.UpdateFlagship);
 		hangar.customizeShipButton = Listen(hangar.equipmentPanel, "CustomizeButton", hangar.ShowShipSkinPanelButtonClick);

@@ -11,23 +11,91 @@ public class HangarTests : IClassFixture<ServerFixture>
 		this.fixture = fixture;
 	}
 
-	EquipmentController EnterHangar()
+	const string PANEL = "HangarCanvas/EquipmentPanel/";
+
+	static void ClickInventoryIcon(long inventoryId)
 	{
-		Play.StartAgainst(fixture.Server.Url);
-		Assert.True(Play.Until(() => Application.loadedLevelName == "main_menu"));
-		Play.Frames(2);
-		EngineRuntime.Click("MainMenuCanvas/MainMenuPanel/HangarButton");
-		Assert.True(Play.Until(() => Application.loadedLevelName == "fleet_manage"));
-		Play.Frames(3);
-		return EquipmentController.current;
+		Object.FindObjectsOfType<EquipmentNewGUIIcon>().First(i => i.inventoryId == inventoryId && i.gameObject.activeInHierarchy).OnPointerClick(null);
 	}
 
 	[Fact]
-	public void TheHangarListsTheShipsAndSelectsAnother()
+	public void AnItemPutInASlotIsSavedWhenLeavingTheHangar()
 	{
-		EquipmentController hangar = EnterHangar();
+		EquipmentController hangar = Play.EnterHangar(fixture.Server.Url, "equipper");
+		Assert.Equal("Pathfinder", hangar.shipNameText.text);
+		EngineRuntime.Click(PANEL + "Slot4");
+		Assert.True(hangar.inventoryPanel.gameObject.activeInHierarchy);
+		// The stored rarity 2 armor takes the place of the equipped one.
+		ClickInventoryIcon(9);
+		Assert.True(hangar.equimentsChanged);
+		hangar.CloseInventoryPanelButtonClick();
+		EngineRuntime.Click(PANEL + "BackButton");
+		Assert.True(Play.Until(() => Application.loadedLevelName == "main_menu"));
+		Assert.Equal(2, GameState.me.inventory[9].status);
+		Assert.Equal(1, GameState.me.inventory[3].status);
+
+		Play.EnterHangar(fixture.Server.Url, "equipper");
+		Assert.Equal(2, GameState.me.inventory[9].status);
+		Assert.Equal(1, GameState.me.inventory[9].shipId);
+		Assert.Equal(1, GameState.me.inventory[3].status);
 		Assert.Empty(EngineRuntime.Exceptions);
-		Assert.True(hangar.equipmentPanel.activeInHierarchy);
-		foreach (string line in EngineRuntime.Describe()) System.Console.WriteLine(line);
+	}
+
+	[Fact]
+	public void AShipIsUnlockedForItsPriceAndJoinsTheFleet()
+	{
+		EquipmentController hangar = Play.EnterHangar(fixture.Server.Url, "builder");
+		// Owned ships come first, then the cheapest: Vanguard is fifth, for 5,000 credits, the
+		// new player's whole purse.
+		Assert.True(EngineRuntime.Click(PANEL + "Ships/icon4"));
+		Assert.Equal("Vanguard", hangar.shipNameText.text);
+		EngineRuntime.Click(PANEL + "UnlockShipButton");
+		MessageControllerNew.thisInstance.ConfirmButtonClick();
+		Assert.True(Play.Until(() => GameState.me.ships.Values.Any(s => s.ship.id == 1)));
+		Assert.Equal(0, GameState.me.credits);
+
+		Play.ReachMainMenu(fixture.Server.Url, "builder");
+		Assert.Contains(GameState.me.ships.Values, s => s.ship.id == 1);
+		Assert.Equal(0, GameState.me.credits);
+	}
+
+	[Fact]
+	public void TheLeaderFlagshipAndShipStyleAreSetAndKept()
+	{
+		EquipmentController hangar = Play.EnterHangar(fixture.Server.Url, "captain");
+		EngineRuntime.Click(PANEL + "Slot7");
+		EngineRuntime.Click("HangarCanvas/InventoryPanel/SetLeaderButton");
+		hangar.CloseInventoryPanelButtonClick();
+		EngineRuntime.Click(PANEL + "SetFlagshipButton");
+
+		// The Desert style of the Pathfinder costs 1,000 mineral.
+		EngineRuntime.Click(PANEL + "CustomizeButton");
+		EngineRuntime.Click("HangarCanvas/ShipSkinPanel/NextButton");
+		EngineRuntime.Click("HangarCanvas/ShipSkinPanel/BuyButton");
+		MessageControllerNew.thisInstance.ConfirmButtonClick();
+		Assert.True(Play.Until(() => GameState.me.shipSkins.Count == 1));
+		EngineRuntime.Click("HangarCanvas/ShipSkinPanel/UseButton");
+		Assert.True(Play.Until(() => GameState.me.ships[1].skinId == 4));
+
+		Play.ReachMainMenu(fixture.Server.Url, "captain");
+		Assert.Equal(16, GameState.me.profile);
+		Assert.Equal(6, GameState.me.flagship);
+		Assert.Equal(4, GameState.me.ships[1].skinId);
+		Assert.Equal(0, GameState.me.mineral);
+		Assert.Empty(EngineRuntime.Exceptions);
+	}
+
+	[Fact]
+	public void AtStepTwoTheHangarGuideRunsAndItsEndMovesTheTutorialOn()
+	{
+		Play.ReachMainMenu(fixture.Server.Url, "cadet");
+		TutorialController.UpdateTutorialProgress(2);
+		EquipmentController hangar = Play.EnterHangar(fixture.Server.Url, "cadet");
+		HangarTutorialController guide = Play.Live<HangarTutorialController>();
+		Assert.True(guide.tutorialPanel.activeSelf);
+		guide.EndHangarTutorial();
+		Assert.True(Play.Until(() => GameState.me.tutorial == 3));
+		Play.ReachMainMenu(fixture.Server.Url, "cadet");
+		Assert.Equal(3, GameState.me.tutorial);
 	}
 }

@@ -48,6 +48,15 @@ public static class Play
 		Frames(2);
 	}
 
+	/// <summary>Reaches the main menu as a new player, then opens the hangar from its button.</summary>
+	public static EquipmentController EnterHangar(string serverUrl, string deviceId)
+	{
+		ReachMainMenu(serverUrl, deviceId);
+		EngineRuntime.Click("MainMenuCanvas/MainMenuPanel/HangarButton");
+		Assert.True(Until(() => EquipmentController.current != null && EquipmentController.current.equipmentPanel.activeInHierarchy));
+		return EquipmentController.current;
+	}
+
 	public static T Live<T>() where T : Object
 	{
 		return Object.FindObjectOfType<T>();

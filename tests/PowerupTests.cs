@@ -29,25 +29,20 @@ public class PowerupTests : IClassFixture<ServerFixture>
 	[Fact]
 	public void FeedingAStoredPartPowersUpAnItem()
 	{
-		Play.StartAgainst(fixture.Server.Url);
-		Assert.True(Play.Until(() => Application.loadedLevelName == "main_menu"));
-		// The hangar scene, carrying the power-up panel as its scene file does.
-		EngineRuntime.RegisterScene("fleet_manage", 5, () => new GameObject("PowerupController").AddComponent<PowerupController>());
-		EngineRuntime.LoadScene("fleet_manage");
-		Play.Frames(2);
+		EquipmentController hangar = Play.EnterHangar(fixture.Server.Url, "test-device");
 		PowerupController panel = PowerupController.current;
-
-		// The equipped armor (rarity 1) is fed the stored rarity 2 armor: 2 × 125 XP, level 3.
-		panel.OpenEnhancePanel(PowerupController.EnhanceType.Item, PowerupController.EnhanceMode.Upgrade, 3);
+		// The armor slot's item (armor 3, rarity 1) goes to the power-up panel.
+		Assert.True(EngineRuntime.Click("HangarCanvas/EquipmentPanel/Slot4"));
+		Assert.True(EngineRuntime.Click("HangarCanvas/InventoryPanel/PowerUpButton"));
 		Assert.True(panel.powerupMainPanel.activeInHierarchy);
-		Assert.False(panel.equipmentPanel.activeSelf);
+		Assert.False(hangar.equipmentPanel.activeSelf);
+
+		// It is fed the stored rarity 2 armor: 2 × 125 XP, level 3.
 		Assert.Equal(new[] { "PowerupIcon9" }, panel.inventoryScrollContainer.transform.Cast<Transform>().Select(t => t.name));
-		Assert.True(EngineRuntime.Click("PowerupController/inventoryScrollContainer/PowerupIcon9"));
-		Assert.True(GameObject.Find("PowerupController/inventoryScrollContainer/PowerupIcon9").GetComponent<PowerupIcon>().hightlightImage.activeSelf);
+		Assert.True(EngineRuntime.Click("HangarCanvas/PowerupPanel/MainPanel/Items/PowerupIcon9"));
 		Assert.StartsWith("+ 2\n+ 250\n", panel.itemBuffedStatsLabel.text);
 		Assert.Equal("100", panel.itemCreditsFeeLabel.text);
-
-		panel.EnhanceButtonClick();
+		EngineRuntime.Click("HangarCanvas/PowerupPanel/MainPanel/EnhanceButton");
 		MessageControllerNew.thisInstance.ConfirmButtonClick();
 		Assert.True(Play.Until(() => panel.resultsPanel.activeSelf));
 		Assert.Equal("Level 3", panel.resultsLevelText.text);
@@ -56,12 +51,10 @@ public class PowerupTests : IClassFixture<ServerFixture>
 		Assert.False(GameState.me.inventory.ContainsKey(9));
 		Assert.Equal(4900, GameState.me.credits);
 
-		bool closed = false;
-		panel.Closed += () => closed = true;
 		panel.ClosePowerupResultButtonClick();
 		Assert.True(panel.powerupMainPanel.activeInHierarchy);
-		panel.ClosePowerupPanelButtonClick();
-		Assert.True(closed && panel.equipmentPanel.activeSelf && !panel.powerupPanel.activeSelf);
+		EngineRuntime.Click("HangarCanvas/PowerupPanel/MainPanel/CloseButton");
+		Assert.True(hangar.equipmentPanel.activeSelf && !panel.powerupPanel.activeSelf);
 		Assert.Empty(EngineRuntime.Exceptions);
 
 		JsonNode player = Login("test-device")["Player"];
