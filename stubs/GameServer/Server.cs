@@ -46,6 +46,12 @@ namespace GameServer
 			routes["player/inventory/sell_list_str"] = SellItems;
 			routes["shop/buy_package"] = BuyPackage;
 			routes["player/powerup"] = Powerup;
+			routes["player/ship/unlock3"] = UnlockShip;
+			routes["player/ship/equip_str"] = EquipShip;
+			routes["player/profile"] = SetProfile;
+			routes["player/ship/equipskin"] = EquipShipSkin;
+			routes["player/ship/unlockskin"] = UnlockShipSkin;
+			routes["player/profile_flagship"] = SetFlagship;
 		}
 
 		public void Start()

@@ -1,0 +1,177 @@
+// The game server stand-in's hangar endpoints: building a ship, saving a ship's equipment,
+// choosing the leader and the flagship, and buying and applying ship styles. Prices and styles
+// are the ships' in data/configs/Ship.json; the rules are the game's (EquipmentController in src/).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json.Nodes;
+
+namespace GameServer
+{
+	public partial class Server
+	{
+		const int STATUS_EQUIPPED = 2;
+		const int WEAPON_SLOTS = 3;
+		const int SKIN_UNOBTAINIUM_NOT_FOR_SALE = 100000;
+
+		/// <summary>
+		/// Builds the ship shipId (a Ship config id) for the player. A ship for sale is paid with
+		/// its Credits, Mineral, Gas and Unobtainium; a locked one costs nothing but opens only once
+		/// the player's purchased premium currency reaches its UnlockUnobtainium. isSamsung isn't
+		/// honoured: no device here can show it is one. Replies status, id (the new player ship) and
+		/// items (what the ship comes with: nothing).
+		/// </summary>
+		JsonObject UnlockShip(Dictionary<string, string> form, JsonObject player)
+		{
+			JsonNode ship = FindShip(FormInt(form, "shipId"));
+			if (ship == null || !(bool)ship["ForSale"]) return Error("Unknown ship.");
+			JsonArray ships = player["Ships"].AsArray();
+			if (ships.Any(s => (int)s["ShipId"] == (int)ship["Id"])) return Error("You already own this ship.");
+			int unlockUnobtainium = (int)ship["UnlockUnobtainium"];
+			if ((bool)ship["IsLocked"]) {
+				if (unlockUnobtainium <= 0 || (int)player["CurrencyPremiumPurchased"] < unlockUnobtainium) return Error("This ship is locked.");
+			} else {
+				if (unlockUnobtainium > 0) return Error("This ship can't be bought.");
+				foreach (var (price, resource) in ShipPrices) {
+					if ((int)player[resource] < (int)ship[price]) return Error("Not enough " + price.ToLower() + ".");
+				}
+				foreach (var (price, resource) in ShipPrices) player[resource] = (int)player[resource] - (int)ship[price];
+			}
+			long id = ships.Select(s => (long)s["Id"]).DefaultIfEmpty(0).Max() + 1;
+			ships.Add(new JsonObject { ["Id"] = id, ["UserId"] = player["Id"].DeepClone(), ["ShipId"] = (int)ship["Id"], ["Level"] = 1, ["Xp"] = 0, ["Status"] = 1, ["SkinId"] = 0 });
+			return new JsonObject { ["status"] = "1", ["id"] = id, ["items"] = new JsonArray() };
+		}
+
+		/// <summary>The ship config's price fields and the player's resource each is paid from.</summary>
+		static readonly (string, string)[] ShipPrices = { ("Credits", "Credits"), ("Mineral", "Mineral"), ("Gas", "Gas"), ("Unobtainium", "Unobtanium") };
+
+		/// <summary>
+		/// Saves what the player ship shipId carries: shipInfo lists every part and crew member on
+		/// it ([{InventoryId, ItemOrder, shipId}]). Each must be the player's, stored or already on
+		/// this ship, in a slot of its type (weapons 1-3, the others 1), one to a slot and no crew
+		/// member twice. What was on the ship and isn't listed goes back to storage.
+		/// </summary>
+		JsonObject EquipShip(Dictionary<string, string> form, JsonObject player)
+		{
+			long shipId = FormLong(form, "shipId");
+			if (!player["Ships"].AsArray().Any(s => (long)s["Id"] == shipId)) return Error("You don't own this ship.");
+			JsonArray list;
+			try {
+				list = JsonNode.Parse(form.TryGetValue("shipInfo", out string s) ? s : string.Empty).AsArray();
+			} catch (Exception) {
+				return Error("Invalid equipment list.");
+			}
+			JsonArray inventory = player["Inventory"].AsArray();
+			Dictionary<JsonNode, int> equip = new Dictionary<JsonNode, int>();
+			foreach (JsonNode wanted in list) {
+				long id = long.Parse(wanted["InventoryId"].ToString());
+				int order = int.Parse(wanted["ItemOrder"].ToString());
+				JsonNode item = inventory.FirstOrDefault(i => (long)i["Id"] == id);
+				if (item == null) return Error("You don't own item " + id + ".");
+				int type = (int)item["ItemType"];
+				int status = (int)item["Status"];
+				bool free = status == STATUS_STORED || (status == STATUS_EQUIPPED && (long)item["ShipId"] == shipId);
+				if (type < 1 || type > ITEM_TYPE_CREW || !free || long.Parse(wanted["shipId"].ToString()) != shipId || equip.ContainsKey(item)) return Error("Item " + id + " can't be equipped.");
+				if (order < 1 || order > (type == 1 ? WEAPON_SLOTS : 1) || equip.Any(e => (int)e.Key["ItemType"] == type && e.Value == order)) return Error("Item " + id + " has no free slot.");
+				if (type == ITEM_TYPE_CREW && equip.Keys.Any(e => (int)e["ItemType"] == ITEM_TYPE_CREW && (int)e["ItemId"] == (int)item["ItemId"])) return Error("A ship can't carry the same crew member twice.");
+				equip[item] = order;
+			}
+			foreach (JsonNode item in inventory.Where(i => (int)i["Status"] == STATUS_EQUIPPED && (long)i["ShipId"] == shipId)) {
+				item["Status"] = STATUS_STORED;
+				item["ShipId"] = 0;
+				item["ItemOrder"] = 0;
+			}
+			foreach (var (item, order) in equip) {
+				item["Status"] = STATUS_EQUIPPED;
+				item["ShipId"] = shipId;
+				item["ItemOrder"] = order;
+			}
+			return Ok();
+		}
+
+		/// <summary>Makes the crew member profile (a Crew config id), one the player owns, the leader.</summary>
+		JsonObject SetProfile(Dictionary<string, string> form, JsonObject player)
+		{
+			int crewId = FormInt(form, "profile");
+			if (!player["Inventory"].AsArray().Any(i => (int)i["ItemType"] == ITEM_TYPE_CREW && (int)i["ItemId"] == crewId)) return Error("You don't have this crew member.");
+			player["Profile"] = crewId;
+			return Ok();
+		}
+
+		/// <summary>Makes flagship (a Ship config id), a ship the player owns, the flagship.</summary>
+		JsonObject SetFlagship(Dictionary<string, string> form, JsonObject player)
+		{
+			int shipId = FormInt(form, "flagship");
+			if (!player["Ships"].AsArray().Any(s => (int)s["ShipId"] == shipId)) return Error("You don't own this ship.");
+			player["Flagship"] = shipId;
+			return Ok();
+		}
+
+		/// <summary>
+		/// Buys the style shipSkinId, one of the styles of the player ship userShipId, for its
+		/// Credits, Mineral and Unobtainium. A style with no price, or one of 100000 unobtainium or
+		/// more, isn't for sale. Replies status and id (the new PlayerShipSkin).
+		/// </summary>
+		JsonObject UnlockShipSkin(Dictionary<string, string> form, JsonObject player)
+		{
+			long userShipId = FormLong(form, "userShipId");
+			int skinId = FormInt(form, "shipSkinId");
+			JsonNode playerShip = player["Ships"].AsArray().FirstOrDefault(s => (long)s["Id"] == userShipId);
+			if (playerShip == null) return Error("You don't own this ship.");
+			JsonNode skin = ShipSkin(FindShip((int)playerShip["ShipId"]), skinId);
+			if (skin == null) return Error("Unknown style.");
+			JsonArray skins = player["ShipSkins"].AsArray();
+			if (skins.Any(s => (int)s["SkinId"] == skinId)) return Error("You already own this style.");
+			var prices = new[] { ("Credits", "Credits"), ("Mineral", "Mineral"), ("Unobtainium", "Unobtanium") };
+			if (prices.All(p => (int)skin[p.Item1] <= 0) || (int)skin["Unobtainium"] >= SKIN_UNOBTAINIUM_NOT_FOR_SALE) return Error("This style is not available.");
+			foreach (var (price, resource) in prices) {
+				if ((int)player[resource] < (int)skin[price]) return Error("Not enough " + price.ToLower() + ".");
+			}
+			foreach (var (price, resource) in prices) player[resource] = (int)player[resource] - (int)skin[price];
+			long id = skins.Select(s => (long)s["Id"]).DefaultIfEmpty(0).Max() + 1;
+			skins.Add(new JsonObject { ["Id"] = id, ["UserId"] = player["Id"].DeepClone(), ["ShipId"] = userShipId, ["SkinId"] = skinId });
+			return new JsonObject { ["status"] = "1", ["id"] = id };
+		}
+
+		/// <summary>
+		/// Puts the owned style userShipSkinId (a PlayerShipSkin id, 0 for the ship's own look) on
+		/// the player ship userShipId; the style must be one of that ship's.
+		/// </summary>
+		JsonObject EquipShipSkin(Dictionary<string, string> form, JsonObject player)
+		{
+			long userShipId = FormLong(form, "userShipId");
+			long userSkinId = FormLong(form, "userShipSkinId");
+			JsonNode playerShip = player["Ships"].AsArray().FirstOrDefault(s => (long)s["Id"] == userShipId);
+			if (playerShip == null) return Error("You don't own this ship.");
+			int skinId = 0;
+			if (userSkinId != 0) {
+				JsonNode owned = player["ShipSkins"].AsArray().FirstOrDefault(s => (long)s["Id"] == userSkinId);
+				if (owned == null) return Error("You don't own this style.");
+				skinId = (int)owned["SkinId"];
+				if (ShipSkin(FindShip((int)playerShip["ShipId"]), skinId) == null) return Error("This style is for another ship.");
+			}
+			playerShip["SkinId"] = skinId;
+			return Ok();
+		}
+
+		JsonNode FindShip(int shipId)
+		{
+			return ReadData("configs/Ship.json").AsArray().FirstOrDefault(s => (int)s["Id"] == shipId);
+		}
+
+		static JsonNode ShipSkin(JsonNode ship, int skinId)
+		{
+			return ship?["Skins"].AsArray().FirstOrDefault(k => (int)k["Id"] == skinId);
+		}
+
+		static int FormInt(Dictionary<string, string> form, string key)
+		{
+			return form.TryGetValue(key, out string v) && int.TryParse(v, out int n) ? n : 0;
+		}
+
+		static long FormLong(Dictionary<string, string> form, string key)
+		{
+			return form.TryGetValue(key, out string v) && long.TryParse(v, out long n) ? n : 0;
+		}
+	}
+}
