@@ -185,7 +185,9 @@ public static class SceneTable
 
 		hangar.inventoryPanel = Child(canvas, "InventoryPanel").AddComponent<Image>();
 		hangar.inventoryPanelCanvasGroup = hangar.inventoryPanel.gameObject.AddComponent<CanvasGroup>();
-		hangar.iconsScrollPanel = Child(hangar.inventoryPanel.gameObject, "Items");
+		GameObject scroll = Child(hangar.inventoryPanel.gameObject, "Scroll");
+		scroll.AddComponent<ScrollRect>();
+		hangar.iconsScrollPanel = Child(scroll, "Items");
 		hangar.equipmentNewGUIIconPrefab = Child(hangar.inventoryPanel.gameObject, "ItemIcon");
 		hangar.equipmentNewGUIIconPrefab.AddComponent<EquipmentNewGUIIcon>();
 		Listen(hangar.inventoryPanel.gameObject, "CloseButton", hangar.CloseInventoryPanelButtonClick);
@@ -211,11 +213,12 @@ public static class SceneTable
 		return Child(parent, name).AddComponent<Text>();
 	}
 
-	/// <summary>A plain button whose click calls the handler, as the scene's listener does.</summary>
+	/// <summary>A plain button, with its label, whose click calls the handler, as the scene's listener does.</summary>
 	static Button Listen(GameObject parent, string name, UnityEngine.Events.UnityAction handler)
 	{
 		Button button = Child(parent, name).AddComponent<Button>();
 		button.onClick.AddListener(handler);
+		Text(button.gameObject, "Text");
 		return button;
 	}
 
@@ -226,12 +229,13 @@ public static class SceneTable
 		return go;
 	}
 
-	/// <summary>A button whose click calls the script's handler, as the scene's listener does.</summary>
+	/// <summary>A button, with its label, whose click calls the script's handler, as the scene's listener does.</summary>
 	static T Button<T>(GameObject parent, string name, Func<T, UnityEngine.Events.UnityAction> handler) where T : Component
 	{
 		GameObject go = Child(parent, name);
 		T script = go.AddComponent<T>();
 		go.AddComponent<Button>().onClick.AddListener(handler(script));
+		Text(go, "Text");
 		return script;
 	}
 }

@@ -2885,6 +2885,7 @@ public partial class EquipmentController : MonoBehaviour {
             playerShipSkin.userId = GameState.me.id;
             playerShipSkin.skin = displayedShipSkin;
             GameState.me.shipSkins.Add(playerShipSkin.id, playerShipSkin);
+            displayedPlayerShipSkinId = playerShipSkin.id;
         }
 
         // Currency is deducted locally only after the server confirms the unlock.

@@ -74,6 +74,7 @@ public class HangarTests : IClassFixture<ServerFixture>
 		EngineRuntime.Click("HangarCanvas/ShipSkinPanel/BuyButton");
 		MessageControllerNew.thisInstance.ConfirmButtonClick();
 		Assert.True(Play.Until(() => GameState.me.shipSkins.Count == 1));
+		MessageControllerNew.Hide();
 		EngineRuntime.Click("HangarCanvas/ShipSkinPanel/UseButton");
 		Assert.True(Play.Until(() => GameState.me.ships[1].skinId == 4));
 

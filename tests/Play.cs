@@ -53,7 +53,7 @@ public static class Play
 	{
 		ReachMainMenu(serverUrl, deviceId);
 		EngineRuntime.Click("MainMenuCanvas/MainMenuPanel/HangarButton");
-		Assert.True(Until(() => EquipmentController.current != null && EquipmentController.current.equipmentPanel.activeInHierarchy));
+		Assert.True(Until(() => EquipmentController.current != null && EquipmentController.current.shipsIconContainerPanel.transform.childCount > 0));
 		return EquipmentController.current;
 	}
 

@@ -16,8 +16,8 @@ namespace GameServer
 
 		/// <summary>
 		/// Builds the ship shipId (a Ship config id) for the player. A ship for sale is paid with
-		/// its Credits, Mineral, Gas and Unobtainium; a locked one costs nothing but opens only once
-		/// the player's purchased premium currency reaches its UnlockUnobtainium. isSamsung isn't
+		/// its Credits, Mineral and Unobtainium (the hangar asks no gas); a locked one costs nothing
+		/// but opens only once the player's purchased premium currency reaches its UnlockUnobtainium. isSamsung isn't
 		/// honoured: no device here can show it is one. Replies status, id (the new player ship) and
 		/// items (what the ship comes with: nothing).
 		/// </summary>
@@ -43,7 +43,7 @@ namespace GameServer
 		}
 
 		/// <summary>The ship config's price fields and the player's resource each is paid from.</summary>
-		static readonly (string, string)[] ShipPrices = { ("Credits", "Credits"), ("Mineral", "Mineral"), ("Gas", "Gas"), ("Unobtainium", "Unobtanium") };
+		static readonly (string, string)[] ShipPrices = { ("Credits", "Credits"), ("Mineral", "Mineral"), ("Unobtainium", "Unobtanium") };
 
 		/// <summary>
 		/// Saves what the player ship shipId carries: shipInfo lists every part and crew member on
