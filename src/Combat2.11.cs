@@ -5,8 +5,8 @@ using System.Collections.Generic;
 using System.Linq;
 using LocalizationPackage;
 using Svelto.Tasks;
-using Mothership;
-using Utils = Mothership.Utils;
+// using Mothership;
+// using Utils = Mothership.Utils;
 using UnityEngine.UI;
 
 public partial class Combat2 : MonoBehaviour

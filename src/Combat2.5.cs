@@ -5,7 +5,7 @@ using UnityEngine;
 
 using Svelto.Tasks;
 
-using Utils;
+using static Utils;
 
 public partial class Combat2 : MonoBehaviour
 {

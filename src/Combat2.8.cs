@@ -5,10 +5,10 @@ using Svelto.Tasks;
 using UnityEngine;
 
 public partial class Combat2 : MonoBehaviour {
-    	public const float WEAPON_TRAVEL_DISTANCE = 10.0f;
+    	// public const float WEAPON_TRAVEL_DISTANCE = 10.0f;
     
-    	public static Combat2 current;
-    	private SmoothFollowCSharp cameraFollowScript;
+    	// public static Combat2 current;
+    	// private SmoothFollowCSharp cameraFollowScript;
    
     	/// <summary>
     	/// Coroutine that fires totalShot volleys from every valid spawn point for the given damage

@@ -7,6 +7,7 @@ using UnityEngine;
 
 public partial class Combat2 : MonoBehaviour
 {
+	private static Action bls;
 	/// <summary>
 	/// Builds the heavy single-target shot. Damage is applied to the target's state now, while the
 	/// scheduled coroutines only replay it visually, so later skills in the same turn see the
@@ -41,7 +42,7 @@ public partial class Combat2 : MonoBehaviour
 		// Enemy-side ships fire toward the diagonal-left turret direction and player-side ships
 		// toward diagonal-right, mirroring the two formations.
 		Vector3 attackAngle = (!flag) ? componentInChildren.TurretDirectionDiagonalLeft : componentInChildren.TurretDirectionDiagonalRight;
-		serialTaskCollection.Add(AnimateShipTurrets(activeShip, attackAngle));
+		serialTaskCollection.Add(AnimateShipTurrets(activeShip, attackAngle, true, true));
 		serialTaskCollection.Add(HardcodedThorsHammerFire(activeShip));
 		parallelTaskCollection.Add(CameraOnShipTurrets(activeShip, flag));
 		parallelTaskCollection.Add(serialTaskCollection);
@@ -397,7 +398,7 @@ public partial class Combat2 : MonoBehaviour
 		SerialTaskCollection item = new SerialTaskCollection();
 		SerialTaskCollection serialTaskCollection = new SerialTaskCollection();
 		Vector3 attackAngle = (!flag) ? componentInChildren.TurretDirectionDiagonalLeft : componentInChildren.TurretDirectionDiagonalRight;
-		serialTaskCollection.Add(AnimateShipTurrets(activeShip, attackAngle));
+		serialTaskCollection.Add(AnimateShipTurrets(activeShip, attackAngle, true, true));
 		serialTaskCollection.Add(HardcodedDarkMatterCannonFire(activeShip));
 		CameraSequence args = new CameraSequence
 		{
@@ -435,7 +436,7 @@ public partial class Combat2 : MonoBehaviour
 		Color32 damageEffectivenessColor = GetDamageEffectivenessColor(num, shipCombat);
 		serialTaskCollection2.Add(UpdateDisplayDamageCoroutine(0, num2, string.Empty, damageEffectivenessColor, damageEffectivenessColor));
 		serialTaskCollection2.Add(CameraOnReceiveDamage(shipCombat, !flag));
-		serialTaskCollection2.Add(GenerateWeaponFireDef(activeShip, shipCombat, weaponOnTime, attackAngle, flag));
+		serialTaskCollection2.Add(GenerateWeaponFireDef(activeShip, shipCombat, weaponOnTime, attackAngle, flag, num3 == 0));
 		serialTaskCollection2.Add(UpdateShieldBar(shipCombat, num3, string.Empty));
 		serialTaskCollection2.Add(UpdateHPBar(shipCombat, num4));
 		if (shipCombat.hp <= 0f)
@@ -569,7 +570,7 @@ public partial class Combat2 : MonoBehaviour
 		Color32 damageEffectivenessColor = GetDamageEffectivenessColor(num, shipCombat);
 		serialTaskCollection.Add(UpdateDisplayDamageCoroutine(0, num2, string.Empty, damageEffectivenessColor, damageEffectivenessColor));
 		serialTaskCollection.Add(CameraOnReceiveDamage(shipCombat, !flag));
-		serialTaskCollection.Add(GenerateWeaponFireDef(activeShip, shipCombat, weaponOnTime, attackAngle, flag));
+		serialTaskCollection.Add(GenerateWeaponFireDef(activeShip, shipCombat, weaponOnTime, attackAngle, flag, num3 == 0));
 		serialTaskCollection.Add(UpdateShieldBar(shipCombat, num3, string.Empty));
 		serialTaskCollection.Add(UpdateHPBar(shipCombat, num4));
 		if (shipCombat.hp <= 0f)

@@ -234,7 +234,7 @@ public class CombatSkill
             string effectValueStr = (!ce.effect.showDisplay) ? effectValue.ToString() : ce.effect.valueDisplay;
 
             // update sequences
-            if (ce.effect.showDisplay && effectValueStr != string.Empty && effectValueStr != "0" && ce.effect.triggerAt != (int)SkillEffect.TriggerAt.OnTurnEnd)
+            if (ce.effect.showDisplay && effectValueStr != string.Empty && effectValueStr != "0" && ce.effect.triggerAt != (int)SkillEffect.Trigger.EndAttack)
                 updateSequence(statsTask, ce, ship, effectValueStr, useAttackInfo);
         }
 
@@ -302,7 +302,7 @@ public class CombatSkill
             string effectValueStr = (!ce.effect.showDisplay) ? effectValue.ToString() : ce.effect.valueDisplay; 
 
             // update sequences
-            if (ce.effect.showDisplay && ce.effect.triggerAt != (int)SkillEffect.TriggerAt.OnTurnEnd)
+            if (ce.effect.showDisplay && ce.effect.triggerAt != (int)SkillEffect.Trigger.EndAttack)
                 updateSequence(statsTask, ce, ship, effectValueStr, useAttackInfo);
         }
         // combine with seq
@@ -373,9 +373,9 @@ public class CombatSkill
             newCombatEffect.effectIsPermanent = ce.effect.isPermanent;
 
             SkillEffect newSkillEffect = new SkillEffect();
-            newSkillEffect.triggerAt = (int)SkillEffect.TriggerAt.OnCombat;
+            newSkillEffect.triggerAt = (int)SkillEffect.Trigger.StartTurn;
             newSkillEffect.action = (int)SkillEffect.Action.Damage;
-            newSkillEffect.target = (int)SkillEffect.Target.ToSelf;
+            newSkillEffect.target = (int)SkillEffect.Target.Self;
             newSkillEffect.level = ce.effect.level;
             newSkillEffect.effectOrder = 0;
             newSkillEffect.actionTarget = ce.effect.actionTarget;
@@ -581,20 +581,20 @@ public class CombatSkill
         // check targets
         switch (ce.effect.target)
         {
-            case (int)SkillEffect.Target.ToTarget:
+            case (int)SkillEffect.Target.Default:
                 // With checkValidTarget false, a null target or self is still added.
                 if (checkValidTarget && !CombatUtil.IsValidTarget(target))
                     break;
                 targets.Add(target);
                 break;
-            case (int)SkillEffect.Target.ToSelf:
+            case (int)SkillEffect.Target.Self:
                 if (checkValidTarget && !CombatUtil.IsValidTarget(self))
                     break;
                 targets.Add(self);
                 break;
 
             // get all allies in same row
-            case (int)SkillEffect.Target.AllAlliesInRow:
+            case (int)SkillEffect.Target.AllyRow:
                 if (self != null && allies != null)
                 {
                     // When self is not valid, no ally in the row is picked, even the valid ones.
@@ -614,7 +614,7 @@ public class CombatSkill
                 }
                 break;
             // get all allies in same column
-            case (int)SkillEffect.Target.AllAlliesInCol:
+            case (int)SkillEffect.Target.AllyCol:
                 if (self != null && allies != null)
                 {
                     if (checkValidTarget && !CombatUtil.IsValidTarget(self))
@@ -631,7 +631,7 @@ public class CombatSkill
                     }
                 }
                 break;
-            case (int)SkillEffect.Target.AllAlliesInTeam:
+            case (int)SkillEffect.Target.AllyAll:
                 if (allies != null)
                 {
                     for (int j = 0; j < allies.Length; j++)
@@ -645,7 +645,7 @@ public class CombatSkill
                 }
                 break;
 
-            case (int)SkillEffect.Target.AllAlliesWithLowestHp:
+            case (int)SkillEffect.Target.AllyHpLowest:
                 // check if all allies is not null
                 if (allies != null)
                 {
@@ -676,7 +676,7 @@ public class CombatSkill
                     targets.Add(lowestHPship);
                 }
                 break;
-            case (int)SkillEffect.Target.AllAlliesWithHighestHp:
+            case (int)SkillEffect.Target.AllyHpMost:
                 // check if all allies is not null
                 if (allies != null)
                 {
@@ -709,7 +709,7 @@ public class CombatSkill
                 break;
 
             // get all enemies in same row
-            case (int)SkillEffect.Target.AllEnemiesInRow:
+            case (int)SkillEffect.Target.EnemyRow:
                 if (target != null && enemies != null)
                 {
                     // Row and column picks are measured from the main target, which must be valid
@@ -729,7 +729,7 @@ public class CombatSkill
                 }
                 break;
             // get all enemies in same column
-            case (int)SkillEffect.Target.AllEnemiesInCol:
+            case (int)SkillEffect.Target.EnemyCol:
                 if (target != null && enemies != null)
                 {
                     if (checkValidTarget && !CombatUtil.IsValidTarget(target))
@@ -747,7 +747,7 @@ public class CombatSkill
                 }
                 break;
 
-            case (int)SkillEffect.Target.AllEnemiesInTeam:
+            case (int)SkillEffect.Target.EnemyAll:
                 if (enemies != null)
                 {
                     for (int j = 0; j < enemies.Length; j++)
@@ -761,7 +761,7 @@ public class CombatSkill
                 }
                 break;
 
-            case (int)SkillEffect.Target.AllEnemiesWithLowestHp:
+            case (int)SkillEffect.Target.EnemyHpLowest:
                 // check if all enemies is not null
                 if (enemies != null)
                 {
@@ -792,7 +792,7 @@ public class CombatSkill
                     targets.Add(lowestHPship);
                 }
                 break;
-            case (int)SkillEffect.Target.AllEnemiesWithHighestHp:
+            case (int)SkillEffect.Target.EnemyHpMost:
                 // check if all enemies is not null
                 if (enemies != null)
                 {

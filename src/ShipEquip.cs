@@ -14,6 +14,8 @@ public class ShipEquip
 	public int damageFinal;
 	/// <summary>0 means the weapon can fire this turn.</summary>
 	public int turnsRequiredForCooldown;
+	/// <summary>Whether the weapon fires in the ship's basic attack; the player can toggle it.</summary>
+	public bool isSelectedForActivation;
 	public List<CombatEffect> effects = new List<CombatEffect>();
 
 	public ShipEquip()

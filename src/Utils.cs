@@ -131,4 +131,20 @@ public static partial class Utils
 		}
 		done(www.assetBundle);
 	}
+
+	/// <summary>
+	/// The level an item, crew member or ship with xp experience has reached (Level.GetLevelByXp2),
+	/// never below its level now. The caller keeps it within its rarity's level cap.
+	/// </summary>
+	public static int CheckLevelUp2(int level, int xp)
+	{
+		return Mathf.Max(level, Level.GetLevelByXp2(xp));
+	}
+
+	/// <summary>Swaps the ship texture oldTexture for texture on the fractured ship model.</summary>
+	public static IEnumerator GetShipTextureAssetBundle(string texture, string oldTexture, FracturedObject fractured)
+	{
+		if (fractured == null) yield break;
+		yield return SetSimpleShipTexture(texture, oldTexture, fractured.gameObject);
+	}
 }

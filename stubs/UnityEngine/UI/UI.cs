@@ -86,6 +86,18 @@ namespace UnityEngine.UI
 		public float minValue;
 		public float maxValue = 1f;
 		float current;
+		RectTransform fill;
+
+		/// <summary>The bar's fill; a slider standing for an unwritten scene object has a blank "Fill".</summary>
+		public RectTransform fillRect
+		{
+			get
+			{
+				if (fill == null && gameObject != null && gameObject.isPlaceholder) fill = (RectTransform)transform.Find("Fill");
+				return fill;
+			}
+			set { fill = value; }
+		}
 
 		/// <summary>Kept between minValue and maxValue, as Unity's slider does.</summary>
 		public float value
