@@ -44,6 +44,7 @@ public static class Constants
     public static int FUEL_CAP = 120;
     public static int PVP_FUEL_CAP = 10;
 
+    public const bool PROMOTION_ACTIVE = true;
     public const int PURCHASED_GACHA_ITEM_ACHIEVEMENT_ID = 2;
     public const int PURCHASED_GACHA_CREW_ACHIEVEMENT_ID = 3;
     public const int PURCHASED_GACHA_GUARANTEE_MAX_QTY = 10;
@@ -64,6 +65,7 @@ public static class Constants
         PVP_FUEL,
         MINERAL,
         UNOBTAINIUM,
+        GAS,
 
     }
 

@@ -130,4 +130,12 @@ public class ShopPopupController : MonoBehaviour
 		}
 		MessageControllerNew.ShowMessage(Language.Get("TRANSACTION_COMPLETED", "General"), MessageControllerNew.Type.AutoClose);
 	}
+
+	/// <summary>Shows the player's unobtainium again after it changed elsewhere, such as a store purchase.</summary>
+	public static void UpdateUnobtainiumDisplay()
+	{
+		if (current != null) {
+			current.unobtainiumText.text = string.Format("{0:n0}", GameState.me.unobtanium);
+		}
+	}
 }

@@ -17,7 +17,7 @@ namespace GameServer
 	{
 		public const string DefaultUrl = "http://127.0.0.1:5080/";
 
-		delegate JsonObject Handler(Dictionary<string, string> form, JsonObject player);
+		delegate JsonNode Handler(Dictionary<string, string> form, JsonObject player);
 
 		readonly HttpListener listener = new HttpListener();
 		readonly Dictionary<string, Handler> routes = new Dictionary<string, Handler>();
@@ -45,6 +45,11 @@ namespace GameServer
 			routes["player/research/upgrade_base"] = UpgradeResearch;
 			routes["player/inventory/sell_list_str"] = SellItems;
 			routes["shop/buy_package"] = BuyPackage;
+			routes["player/dailyloginreward/claim"] = ClaimDailyLoginReward;
+			routes["player/achievement/get"] = GetAchievements;
+			routes["player/achievement/get_reward"] = GetAchievementReward;
+			routes["player/gacha/open"] = OpenGacha;
+			routes["payment/transactionandroid"] = AndroidTransaction;
 		}
 
 		public void Start()
@@ -75,7 +80,7 @@ namespace GameServer
 		void Answer(HttpListenerContext context)
 		{
 			string path = context.Request.Url.AbsolutePath.Trim('/');
-			JsonObject reply;
+			JsonNode reply;
 			try {
 				Dictionary<string, string> form = ReadForm(context.Request);
 				lock (gate) {
@@ -91,7 +96,7 @@ namespace GameServer
 			context.Response.Close();
 		}
 
-		JsonObject Route(string path, Dictionary<string, string> form)
+		JsonNode Route(string path, Dictionary<string, string> form)
 		{
 			if (!routes.TryGetValue(path, out Handler handler)) return Error("Unknown request " + path);
 			JsonObject player = null;

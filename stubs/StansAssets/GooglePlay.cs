@@ -1,0 +1,50 @@
+// Stand-in for Stan's Assets' Google Play games services: a device that is not signed in to
+// Google Play. Connect prints the request and answers, on the spot, with a failed connection;
+// the achievements screen and unlocks print what was asked.
+using System;
+using UnityEngine;
+
+public enum GPConnectionState
+{
+	STATE_DISCONNECTED,
+	STATE_CONNECTED,
+}
+
+public class GooglePlayConnectionResult
+{
+	public bool IsSuccess { get; private set; }
+
+	public GooglePlayConnectionResult(bool isSuccess)
+	{
+		IsSuccess = isSuccess;
+	}
+}
+
+public class GooglePlayConnection : SA.Common.Pattern.Singleton<GooglePlayConnection>
+{
+	public static Action ActionPlayerConnected = delegate { };
+	public static Action ActionPlayerDisconnected = delegate { };
+	public static Action<GooglePlayConnectionResult> ActionConnectionResultReceived = delegate { };
+
+	public static GPConnectionState State { get; private set; }
+
+	public void Connect()
+	{
+		Debug.Log("Google Play: connect asked; not signed in");
+		State = GPConnectionState.STATE_DISCONNECTED;
+		ActionConnectionResultReceived(new GooglePlayConnectionResult(false));
+	}
+}
+
+public class GooglePlayManager : SA.Common.Pattern.Singleton<GooglePlayManager>
+{
+	public void ShowAchievementsUI()
+	{
+		Debug.Log("Google Play: achievements screen asked; not signed in");
+	}
+
+	public void UnlockAchievement(string achievementId)
+	{
+		Debug.Log("Google Play: unlock of achievement " + achievementId + " asked; not signed in");
+	}
+}

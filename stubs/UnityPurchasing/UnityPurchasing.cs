@@ -1,0 +1,214 @@
+// Stand-in for Unity IAP (UnityEngine.Purchasing) over Google Play billing: a store that
+// initialises, lists the products it was given (with the placeholder price a store without real
+// billing reports, "$0.01", so the game shows its own prices), and answers every purchase unpaid
+// (PaymentDeclined). Only a test's own call, UnityPurchasing.PayNextPurchase, makes the next
+// purchase paid: the store then delivers a receipt and keeps the purchase pending until the game
+// confirms it. The store's answers come on the frame loop, a frame after the call.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using SimpleJSON;
+using UniRx;
+using UnityEngine;
+
+namespace UnityEngine.Purchasing
+{
+	public enum ProductType
+	{
+		Consumable,
+	}
+
+	/// <summary>Why the store could not start; this store always starts.</summary>
+	public enum InitializationFailureReason
+	{
+	}
+
+	public enum PurchaseFailureReason
+	{
+		PaymentDeclined,
+		DuplicateTransaction,
+	}
+
+	public enum PurchaseProcessingResult
+	{
+		Complete,
+		Pending,
+	}
+
+	public interface IPurchasingModule
+	{
+	}
+
+	public interface IExtensionProvider
+	{
+	}
+
+	public interface IStoreListener
+	{
+		void OnInitialized(IStoreController controller, IExtensionProvider extensions);
+		void OnInitializeFailed(InitializationFailureReason error);
+		PurchaseProcessingResult ProcessPurchase(PurchaseEventArgs e);
+		void OnPurchaseFailed(Product product, PurchaseFailureReason failureReason);
+	}
+
+	public interface IStoreController
+	{
+		ProductCollection products { get; }
+		void InitiatePurchase(Product product);
+		void ConfirmPendingPurchase(Product product);
+	}
+
+	public class StandardPurchasingModule : IPurchasingModule
+	{
+		public static StandardPurchasingModule Instance()
+		{
+			return new StandardPurchasingModule();
+		}
+	}
+
+	public class ConfigurationBuilder
+	{
+		internal readonly List<ProductDefinition> products = new List<ProductDefinition>();
+
+		public static ConfigurationBuilder Instance(IPurchasingModule first, params IPurchasingModule[] rest)
+		{
+			return new ConfigurationBuilder();
+		}
+
+		public ConfigurationBuilder AddProduct(string id, ProductType type)
+		{
+			products.Add(new ProductDefinition(id));
+			return this;
+		}
+	}
+
+	public class ProductDefinition
+	{
+		public string id { get; private set; }
+		public string storeSpecificId { get; private set; }
+
+		internal ProductDefinition(string id)
+		{
+			this.id = id;
+			storeSpecificId = id;
+		}
+	}
+
+	public class ProductMetadata
+	{
+		public string localizedPriceString { get; internal set; }
+	}
+
+	public class Product
+	{
+		public ProductDefinition definition { get; internal set; }
+		public ProductMetadata metadata { get; internal set; }
+		public bool availableToPurchase { get; internal set; }
+		/// <summary>The receipt of its last paid purchase: {"Store", "TransactionID", "Payload"}; null before.</summary>
+		public string receipt { get; internal set; }
+		public string transactionID { get; internal set; }
+	}
+
+	public class ProductCollection
+	{
+		readonly List<Product> all;
+
+		internal ProductCollection(List<Product> all)
+		{
+			this.all = all;
+		}
+
+		public Product WithID(string id)
+		{
+			return all.FirstOrDefault(p => p.definition.id == id);
+		}
+	}
+
+	public class PurchaseEventArgs
+	{
+		public Product purchasedProduct { get; private set; }
+
+		internal PurchaseEventArgs(Product product)
+		{
+			purchasedProduct = product;
+		}
+	}
+
+	public static class UnityPurchasing
+	{
+		static int paidPurchases;
+		static int nextTransaction = 1;
+
+		public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
+		{
+			Debug.Log("Billing: initialise with " + builder.products.Count + " products");
+			List<Product> products = builder.products.Select(d => new Product {
+				definition = d,
+				metadata = new ProductMetadata { localizedPriceString = "$0.01" },
+				availableToPurchase = true,
+			}).ToList();
+			Store store = new Store(listener, new ProductCollection(products));
+			Later(() => listener.OnInitialized(store, store));
+		}
+
+		/// <summary>
+		/// For tests only: the next purchase asked of the store is paid instead of declined.
+		/// </summary>
+		public static void PayNextPurchase()
+		{
+			paidPurchases++;
+		}
+
+		static void Later(Action answer)
+		{
+			FrameLoopScheduler.Instance.EveryFrame(() => {
+				answer();
+				return false;
+			});
+		}
+
+		sealed class Store : IStoreController, IExtensionProvider
+		{
+			readonly IStoreListener listener;
+
+			public ProductCollection products { get; private set; }
+
+			public Store(IStoreListener listener, ProductCollection products)
+			{
+				this.listener = listener;
+				this.products = products;
+			}
+
+			public void InitiatePurchase(Product product)
+			{
+				if (paidPurchases == 0) {
+					Debug.Log("Billing: purchase of " + product.definition.id + " asked; not paid");
+					Later(() => listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined));
+					return;
+				}
+				paidPurchases--;
+				string transaction = "GPA.stand-in." + nextTransaction++;
+				JSONClass purchase = new JSONClass();
+				purchase["orderId"] = transaction;
+				purchase["productId"] = product.definition.id;
+				purchase["purchaseState"] = "0";
+				JSONClass payload = new JSONClass();
+				payload["json"] = purchase.ToString();
+				payload["signature"] = string.Empty;
+				JSONClass receipt = new JSONClass();
+				receipt["Store"] = "GooglePlay";
+				receipt["TransactionID"] = transaction;
+				receipt["Payload"] = payload.ToString();
+				product.transactionID = transaction;
+				product.receipt = receipt.ToString();
+				Debug.Log("Billing: purchase of " + product.definition.id + " paid, transaction " + transaction);
+				Later(() => listener.ProcessPurchase(new PurchaseEventArgs(product)));
+			}
+
+			public void ConfirmPendingPurchase(Product product)
+			{
+				Debug.Log("Billing: purchase " + product.transactionID + " of " + product.definition.id + " confirmed");
+			}
+		}
+	}
+}

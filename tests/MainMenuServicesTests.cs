@@ -1,0 +1,318 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.Purchasing;
+using Xunit;
+
+public class MainMenuServicesTests : IClassFixture<ServerFixture>
+{
+	readonly ServerFixture fixture;
+	readonly string device = "services-" + Guid.NewGuid().ToString("N");
+
+	public MainMenuServicesTests(ServerFixture fixture)
+	{
+		this.fixture = fixture;
+	}
+
+	/// <summary>
+	/// Reaches the main menu as this test's own player. Unless dailyPopup, today's daily login
+	/// popup counts as already shown, so it stays out of the test.
+	/// </summary>
+	void ReachMainMenu(bool dailyPopup = false)
+	{
+		Play.StartAgainst(fixture.Server.Url);
+		Environment.SetEnvironmentVariable("DEVICE_ID", device);
+		if (!dailyPopup) PlayerPrefs.SetInt("daily_login_reward_popup", DateTime.UtcNow.Day);
+		Assert.True(Play.Until(() => Application.loadedLevelName == "main_menu"));
+		Play.Frames(2);
+	}
+
+	/// <summary>What the game printed while the action ran.</summary>
+	static string Output(Action action)
+	{
+		return OutputUntil(_ => {
+			action();
+			return true;
+		}, 0);
+	}
+
+	/// <summary>What the game printed while frames ran until done held for the printed text.</summary>
+	static string OutputUntil(Func<string, bool> done, int maxFrames)
+	{
+		TextWriter console = Console.Out;
+		StringWriter captured = new StringWriter();
+		Console.SetOut(captured);
+		try {
+			Play.Until(() => done(captured.ToString()), maxFrames);
+		} finally {
+			Console.SetOut(console);
+		}
+		return captured.ToString();
+	}
+
+	static bool ServerAnswered()
+	{
+		return !MainMenuController.current.loadingBlocker.activeSelf;
+	}
+
+	[Fact]
+	public void TheDailyLoginRewardIsClaimedOnceADay()
+	{
+		ReachMainMenu(dailyPopup: true);
+		DailyLoginRewardController daily = Play.Live<DailyLoginRewardController>();
+		int credits = GameState.me.credits;
+
+		// The popup opens by itself and claims day 1: 1,000 credits.
+		Assert.True(Play.Until(() => GameState.me.dailyLoginCnt == 1));
+		Assert.True(daily.mainPanel.activeSelf);
+		Assert.Equal(credits + 1000, GameState.me.credits);
+		Assert.Equal(GameState.me.credits.ToString("N0", Constants.CULTURE), ResourcesPanel.current.creditsText.text);
+		Assert.Equal(1, daily.dailyLoginRewardContainer.content.GetComponentsInChildren<EquipmentNewGUIIcon>(true).Count(i => i.tickImage.activeSelf));
+
+		// Opened again the same day, it shows the calendar and gives nothing more.
+		daily.HideButtonClick();
+		daily.ShowButtonClick();
+		Assert.True(Play.Until(ServerAnswered));
+		Assert.Equal(credits + 1000, GameState.me.credits);
+		Assert.Equal(1, GameState.me.dailyLoginCnt);
+		Assert.Empty(EngineRuntime.Exceptions);
+	}
+
+	[Fact]
+	public void TheAchievementListsShowTheirProgress()
+	{
+		ReachMainMenu();
+		Assert.True(EngineRuntime.Click("MainMenuServicesCanvas/ServiceButtons/AchievementsButton"));
+		Assert.True(Play.Until(ServerAnswered));
+		AchievementSystemController screen = Play.Live<AchievementSystemController>();
+		Assert.True(screen.mainPanel.activeSelf);
+
+		AchievementItemPanel patrol = screen.dailyContainer.content.GetComponentsInChildren<AchievementItemPanel>(true).Single();
+		Assert.Equal("Daily Patrol", patrol.achievementTitleLabel.text);
+		Assert.Equal("Win 3 battles today (0 / 3)", patrol.achievementDescriptionLabel.text);
+		Assert.Equal("IN PROGRESS", patrol.txtClaimButton.text);
+		Assert.False(patrol.claimBtn.interactable);
+		Assert.Equal("500", patrol.rewardAmt.text);
+		Assert.Equal(new[] { "Crate Collector", "Elite Recruiter" },
+			screen.longtermContainer.content.GetComponentsInChildren<AchievementItemPanel>(true).Select(p => p.achievementTitleLabel.text));
+		Assert.Empty(EngineRuntime.Exceptions);
+	}
+
+	[Fact]
+	public void AFollowIsRewardedOnTheSecondTapOnce()
+	{
+		ReachMainMenu();
+		EngineRuntime.Click("MainMenuServicesCanvas/ServiceButtons/AchievementsButton");
+		Assert.True(Play.Until(ServerAnswered));
+		AchievementSystemController screen = Play.Live<AchievementSystemController>();
+		screen.ShowTab(AchievementSystemController.TAB_TYPE.Social);
+		int unobtanium = GameState.me.unobtanium;
+
+		// The first tap opens the page and arms the claim; the button is back after two seconds.
+		string printed = Output(() => EngineRuntime.Click("MainMenuServicesCanvas/AchievementsPanel/SocialTab/TwitterButton"));
+		Assert.Contains("Application.OpenURL: https://twitter.com/intent/follow", printed);
+		Assert.Equal("CLAIM", screen.TwitterClaimBtnText.text);
+		Assert.True(Play.Until(() => screen.TwitterClaimBtn.interactable, 90));
+
+		EngineRuntime.Click("MainMenuServicesCanvas/AchievementsPanel/SocialTab/TwitterButton");
+		Assert.True(Play.Until(() => screen.hasClaimedTwitterAchievement));
+		Assert.Equal(unobtanium + 20, GameState.me.unobtanium);
+		Assert.Equal("COMPLETED", screen.TwitterClaimBtnText.text);
+
+		// The server keeps the claim: a second claim gives nothing.
+		screen.ClaimAchievementReward(AchievementSystemController.twitterAchievementId);
+		Assert.True(Play.Until(ServerAnswered));
+		Assert.Equal(unobtanium + 20, GameState.me.unobtanium);
+		Assert.Empty(EngineRuntime.Exceptions);
+	}
+
+	[Fact]
+	public void TheObjectivePanelShowsTheFirstOpenObjective()
+	{
+		ReachMainMenu();
+		EngineRuntime.Click("MainMenuServicesCanvas/ServiceButtons/ObjectivesButton");
+		Assert.True(Play.Until(ServerAnswered));
+		ObjectivesSystemController screen = Play.Live<ObjectivesSystemController>();
+		Assert.True(screen.mainPanel.activeSelf);
+		Assert.False(screen.noObjectiveText.gameObject.activeSelf);
+		Assert.Equal("Win your first battle", screen.objectiveItemPanelPrefab.objectiveDescriptionLabel.text);
+		Assert.Equal(" (0 / 1)", screen.objectiveItemPanelPrefab.objectiveProgressLabel.text);
+		Assert.Equal("IN PROGRESS", screen.txtClaimButton.text);
+		Assert.False(screen.claimBtn.interactable);
+		Assert.Equal("1000", screen.rewardAmt.text);
+		Assert.Empty(EngineRuntime.Exceptions);
+	}
+
+	[Fact]
+	public void AStandardCrateIsOpenedForItsCreditCost()
+	{
+		ReachMainMenu();
+		GachaController gacha = Play.Live<GachaController>();
+		int credits = GameState.me.credits;
+		int parts = StorageController.GetStorageCount(StorageController.StorageType.Parts);
+
+		gacha.OpenGacha(GachaController.GachaType.Item, GachaController.GachaID.Item_Standard_Crate);
+		MessageControllerNew.thisInstance.ConfirmButtonClick();
+		Assert.True(Play.Until(() => GameState.me.GetItemAmount((int)GachaController.GachaID.Item_Standard_Crate) == 0));
+		Play.Frames(2);
+		Assert.Equal(credits - 1500, GameState.me.credits);
+		Assert.Equal(parts + 1, StorageController.GetStorageCount(StorageController.StorageType.Parts));
+		Assert.True(gacha.gachaResultPanel.activeSelf);
+		Assert.False(gacha.buyPanel.activeSelf);
+
+		gacha.HideGachaPanel();
+		Assert.True(gacha.buyPanel.activeSelf);
+		Assert.Empty(EngineRuntime.Exceptions);
+
+		// The server kept it: logged in again, the crate is gone and the part is stored.
+		ReachMainMenu();
+		Assert.Equal(credits - 1500, GameState.me.credits);
+		Assert.Equal(0, GameState.me.GetItemAmount((int)GachaController.GachaID.Item_Standard_Crate));
+		Assert.Equal(parts + 1, StorageController.GetStorageCount(StorageController.StorageType.Parts));
+	}
+
+	[Fact]
+	public void EliteCrewIsBoughtWithUnobtainiumUntilItRunsShortThenTheStoreIsOffered()
+	{
+		ReachMainMenu();
+		GachaController gacha = Play.Live<GachaController>();
+		int crew = StorageController.GetStorageCount(StorageController.StorageType.Crew);
+
+		for (int bought = 1; bought <= 2; bought++) {
+			gacha.OpenGacha(GachaController.GachaType.Crew, GachaController.GachaID.Crew_Elite_Buy);
+			Assert.True(Play.Until(() => StorageController.GetStorageCount(StorageController.StorageType.Crew) == crew + bought));
+			Play.Frames(2);
+			gacha.HideGachaPanel();
+		}
+		Assert.Equal(0, GameState.me.unobtanium);
+		Assert.All(GameState.me.inventory.Values.Where(i => i.itemType == 5).OrderBy(i => i.id).Skip(crew), c => Assert.True(c.rarity >= 3));
+
+		gacha.OpenGacha(GachaController.GachaType.Crew, GachaController.GachaID.Crew_Elite_Buy);
+		Assert.Contains("BUY_MORE_NOW", MessageControllerNew.thisInstance.label.text);
+		MessageControllerNew.thisInstance.ConfirmButtonClick();
+		Assert.True(Play.Until(() => PurchaseController.isActive));
+		Assert.Equal(crew + 2, StorageController.GetStorageCount(StorageController.StorageType.Crew));
+		Assert.Empty(EngineRuntime.Exceptions);
+	}
+
+	[Fact]
+	public void AnUnpaidPurchaseLeavesThePlayerUnchanged()
+	{
+		ReachMainMenu();
+		int unobtanium = GameState.me.unobtanium;
+		EngineRuntime.Click("MainMenuServicesCanvas/ServiceButtons/StoreButton");
+		IAPManagerInstance store = Play.Live<IAPManagerInstance>();
+		Assert.True(Play.Until(() => store.buttons[0].packageItem != null));
+		Play.Frames(2);
+		// The store gives no real price, so the game's own prices show.
+		Assert.Equal("US$ 2.99", store.buttons[0].costText.text);
+
+		store.buttons[0].PurchaseClick();
+		Assert.True(Play.Until(() => MessageControllerNew.isActive && MessageControllerNew.thisInstance.label.text == "Purchase failed or cancelled."));
+		Play.Frames(5);
+		Assert.Equal(unobtanium, GameState.me.unobtanium);
+		Assert.Equal(0, GameState.me.currencyPremiumPurchased);
+		Assert.Empty(EngineRuntime.Exceptions);
+	}
+
+	[Fact]
+	public void APaidPackIsCreditedWithItsBonus()
+	{
+		ReachMainMenu();
+		int unobtanium = GameState.me.unobtanium;
+		IAPManager.Show();
+		IAPManagerInstance store = Play.Live<IAPManagerInstance>();
+		Assert.True(Play.Until(() => store.buttons[1].packageItem != null));
+		Play.Frames(2);
+
+		UnityPurchasing.PayNextPurchase();
+		store.buttons[1].PurchaseClick();
+		Assert.True(Play.Until(() => GameState.me.unobtanium != unobtanium));
+		Assert.Equal(unobtanium + 250 + 50, GameState.me.unobtanium);
+		Assert.Equal(250, GameState.me.currencyPremiumPurchased);
+		Assert.Contains("Order #1", MessageControllerNew.thisInstance.label.text);
+		Assert.Equal(string.Format("{0:n0}", GameState.me.unobtanium), store.unobtainiumText.text);
+
+		ReachMainMenu();
+		Assert.Equal(unobtanium + 300, GameState.me.unobtanium);
+		Assert.Empty(EngineRuntime.Exceptions);
+	}
+
+	[Fact]
+	public void APromotionPackIsSoldOnce()
+	{
+		ReachMainMenu();
+		IAPManager.Show();
+		IAPManagerInstance store = Play.Live<IAPManagerInstance>();
+		Assert.True(Play.Until(() => store.starterPackPanel.packageId == IAPManagerInstance.PACK_STARTER && store.buttons[0].packageItem != null));
+		Play.Frames(2);
+		int credits = GameState.me.credits;
+		int crates = GameState.me.GetItemAmount((int)GachaController.GachaID.Item_Rare_Crate);
+
+		UnityPurchasing.PayNextPurchase();
+		store.starterPackPanel.PurchaseClick();
+		Assert.True(Play.Until(() => store.starterPackPanel.isLimited));
+		Assert.Equal(credits + 20000, GameState.me.credits);
+		Assert.Equal(crates + 1, GameState.me.GetItemAmount((int)GachaController.GachaID.Item_Rare_Crate));
+		Assert.Equal("Purchased", store.starterPackPanel.costText.text);
+
+		store.starterPackPanel.PurchaseClick();
+		Assert.Equal("You can only purchase this item once.", MessageControllerNew.thisInstance.label.text);
+
+		// Logged in again, the pack shows as bought.
+		ReachMainMenu();
+		IAPManager.Show();
+		store = Play.Live<IAPManagerInstance>();
+		Assert.True(Play.Until(() => store.starterPackPanel.isLimited));
+		Assert.Empty(EngineRuntime.Exceptions);
+	}
+
+	[Fact]
+	public void WithoutTheAnnouncementServiceNothingIsShown()
+	{
+		ReachMainMenu();
+		AnnouncementController announcements = Play.Live<AnnouncementController>();
+		EngineRuntime.Click("MainMenuServicesCanvas/ServiceButtons/AnnouncementsButton");
+
+		// Three retries five seconds apart, then the request gives up.
+		string printed = OutputUntil(p => p.Split("OnErrorRetry").Length == 5, 1200);
+		Assert.Equal(5, printed.Split("OnErrorRetry").Length);
+		Play.Frames(2);
+		Assert.False(announcements.mainPanel.activeSelf);
+		Assert.False(announcements.announcementButton.interactable);
+		Assert.Empty(EngineRuntime.Exceptions);
+	}
+
+	[Fact]
+	public void GooglePlayAchievementsNeedASignIn()
+	{
+		ReachMainMenu();
+		// The first visit tried to connect, and failed: it is not tried again by itself.
+		Assert.Equal(0, PlayerPrefs.GetInt("google_play_service", -1));
+
+		string printed = Output(() => EngineRuntime.Click("MainMenuServicesCanvas/ServiceButtons/GooglePlayButton"));
+		Assert.Contains("Google Play: connect asked; not signed in", printed);
+		Assert.DoesNotContain("unlock", printed);
+		Assert.Equal("Connecting to Play Service...", MessageControllerNew.thisInstance.label.text);
+		Assert.Empty(EngineRuntime.Exceptions);
+	}
+
+	[Fact]
+	public void FuelRemindersFollowTheNotificationSetting()
+	{
+		ReachMainMenu();
+		GameState.SetEnergyRegenRate();
+		GameState.me.energy = GameState.me.maxEnergy - 3;
+
+		string printed = Output(() => NotificationController.SetNotificationsState(true));
+		Assert.Contains("Notification scheduled in " + 3 * Constants.FUEL_REGEN + " s: Star Battleships: Your Fuel tanks are full.", printed);
+
+		printed = Output(() => {
+			NotificationController.SetNotificationsState(false);
+			NotificationController.SetEnergyNotifications();
+		});
+		Assert.Contains("Notifications: all cancelled", printed);
+		Assert.DoesNotContain("scheduled", printed);
+	}
+}
