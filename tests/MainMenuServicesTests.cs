@@ -51,6 +51,11 @@ public class MainMenuServicesTests : IClassFixture<ServerFixture>
 		return captured.ToString();
 	}
 
+	static int Parts()
+	{
+		return GameState.me.inventory.Values.Count(i => i.itemType >= (int)Item.Type.Weapon && i.itemType <= (int)Item.Type.Engine);
+	}
+
 	static bool ServerAnswered()
 	{
 		return !MainMenuController.current.loadingBlocker.activeSelf;
@@ -150,14 +155,14 @@ public class MainMenuServicesTests : IClassFixture<ServerFixture>
 		ReachMainMenu();
 		GachaController gacha = Play.Live<GachaController>();
 		int credits = GameState.me.credits;
-		int parts = StorageController.GetStorageCount(StorageController.StorageType.Parts);
+		int parts = Parts();
 
 		gacha.OpenGacha(GachaController.GachaType.Item, GachaController.GachaID.Item_Standard_Crate);
 		MessageControllerNew.thisInstance.ConfirmButtonClick();
 		Assert.True(Play.Until(() => GameState.me.GetItemAmount((int)GachaController.GachaID.Item_Standard_Crate) == 0));
 		Play.Frames(2);
 		Assert.Equal(credits - 1500, GameState.me.credits);
-		Assert.Equal(parts + 1, StorageController.GetStorageCount(StorageController.StorageType.Parts));
+		Assert.Equal(parts + 1, Parts());
 		Assert.True(gacha.gachaResultPanel.activeSelf);
 		Assert.False(gacha.buyPanel.activeSelf);
 
@@ -169,7 +174,7 @@ public class MainMenuServicesTests : IClassFixture<ServerFixture>
 		ReachMainMenu();
 		Assert.Equal(credits - 1500, GameState.me.credits);
 		Assert.Equal(0, GameState.me.GetItemAmount((int)GachaController.GachaID.Item_Standard_Crate));
-		Assert.Equal(parts + 1, StorageController.GetStorageCount(StorageController.StorageType.Parts));
+		Assert.Equal(parts + 1, Parts());
 	}
 
 	[Fact]
@@ -177,11 +182,11 @@ public class MainMenuServicesTests : IClassFixture<ServerFixture>
 	{
 		ReachMainMenu();
 		GachaController gacha = Play.Live<GachaController>();
-		int crew = StorageController.GetStorageCount(StorageController.StorageType.Crew);
+		int crew = GameState.me.GetInventoryCount(Item.Type.Crew);
 
 		for (int bought = 1; bought <= 2; bought++) {
 			gacha.OpenGacha(GachaController.GachaType.Crew, GachaController.GachaID.Crew_Elite_Buy);
-			Assert.True(Play.Until(() => StorageController.GetStorageCount(StorageController.StorageType.Crew) == crew + bought));
+			Assert.True(Play.Until(() => GameState.me.GetInventoryCount(Item.Type.Crew) == crew + bought));
 			Play.Frames(2);
 			gacha.HideGachaPanel();
 		}
@@ -192,7 +197,7 @@ public class MainMenuServicesTests : IClassFixture<ServerFixture>
 		Assert.Contains("BUY_MORE_NOW", MessageControllerNew.thisInstance.label.text);
 		MessageControllerNew.thisInstance.ConfirmButtonClick();
 		Assert.True(Play.Until(() => PurchaseController.isActive));
-		Assert.Equal(crew + 2, StorageController.GetStorageCount(StorageController.StorageType.Crew));
+		Assert.Equal(crew + 2, GameState.me.GetInventoryCount(Item.Type.Crew));
 		Assert.Empty(EngineRuntime.Exceptions);
 	}
 
