@@ -23,7 +23,7 @@ public class MainMenuServicesTests : IClassFixture<ServerFixture>
 	{
 		Play.StartAgainst(fixture.Server.Url);
 		Environment.SetEnvironmentVariable("DEVICE_ID", device);
-		if (!dailyPopup) PlayerPrefs.SetInt("daily_login_reward_popup", DateTime.UtcNow.Day);
+		PlayerPrefs.SetInt("daily_login_reward_popup", dailyPopup ? 0 : DateTime.UtcNow.Day);
 		Assert.True(Play.Until(() => Application.loadedLevelName == "main_menu"));
 		Play.Frames(2);
 	}
