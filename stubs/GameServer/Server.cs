@@ -17,7 +17,7 @@ namespace GameServer
 	{
 		public const string DefaultUrl = "http://127.0.0.1:5080/";
 
-		delegate JsonObject Handler(Dictionary<string, string> form, JsonObject player);
+		delegate JsonNode Handler(Dictionary<string, string> form, JsonObject player);
 
 		readonly HttpListener listener = new HttpListener();
 		readonly Dictionary<string, Handler> routes = new Dictionary<string, Handler>();
@@ -52,6 +52,11 @@ namespace GameServer
 			routes["player/ship/equipskin"] = EquipShipSkin;
 			routes["player/ship/unlockskin"] = UnlockShipSkin;
 			routes["player/profile_flagship"] = SetFlagship;
+			routes["player/dailyloginreward/claim"] = ClaimDailyLoginReward;
+			routes["player/achievement/get"] = GetAchievements;
+			routes["player/achievement/get_reward"] = GetAchievementReward;
+			routes["player/gacha/open"] = OpenGacha;
+			routes["payment/transactionandroid"] = AndroidTransaction;
 		}
 
 		public void Start()
@@ -82,7 +87,7 @@ namespace GameServer
 		void Answer(HttpListenerContext context)
 		{
 			string path = context.Request.Url.AbsolutePath.Trim('/');
-			JsonObject reply;
+			JsonNode reply;
 			try {
 				Dictionary<string, string> form = ReadForm(context.Request);
 				lock (gate) {
@@ -98,7 +103,7 @@ namespace GameServer
 			context.Response.Close();
 		}
 
-		JsonObject Route(string path, Dictionary<string, string> form)
+		JsonNode Route(string path, Dictionary<string, string> form)
 		{
 			if (!routes.TryGetValue(path, out Handler handler)) return Error("Unknown request " + path);
 			JsonObject player = null;
