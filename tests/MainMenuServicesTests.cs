@@ -222,58 +222,6 @@ public class MainMenuServicesTests : IClassFixture<ServerFixture>
 	}
 
 	[Fact]
-	public void APaidPackIsCreditedWithItsBonus()
-	{
-		ReachMainMenu();
-		int unobtanium = GameState.me.unobtanium;
-		IAPManager.Show();
-		IAPManagerInstance store = Play.Live<IAPManagerInstance>();
-		Assert.True(Play.Until(() => store.buttons[1].packageItem != null));
-		Play.Frames(2);
-
-		UnityPurchasing.PayNextPurchase();
-		store.buttons[1].PurchaseClick();
-		Assert.True(Play.Until(() => GameState.me.unobtanium != unobtanium));
-		Assert.Equal(unobtanium + 250 + 50, GameState.me.unobtanium);
-		Assert.Equal(250, GameState.me.currencyPremiumPurchased);
-		Assert.Contains("Order #1", MessageControllerNew.thisInstance.label.text);
-		Assert.Equal(string.Format("{0:n0}", GameState.me.unobtanium), store.unobtainiumText.text);
-
-		ReachMainMenu();
-		Assert.Equal(unobtanium + 300, GameState.me.unobtanium);
-		Assert.Empty(EngineRuntime.Exceptions);
-	}
-
-	[Fact]
-	public void APromotionPackIsSoldOnce()
-	{
-		ReachMainMenu();
-		IAPManager.Show();
-		IAPManagerInstance store = Play.Live<IAPManagerInstance>();
-		Assert.True(Play.Until(() => store.starterPackPanel.packageId == IAPManagerInstance.PACK_STARTER && store.buttons[0].packageItem != null));
-		Play.Frames(2);
-		int credits = GameState.me.credits;
-		int crates = GameState.me.GetItemAmount((int)GachaController.GachaID.Item_Rare_Crate);
-
-		UnityPurchasing.PayNextPurchase();
-		store.starterPackPanel.PurchaseClick();
-		Assert.True(Play.Until(() => store.starterPackPanel.isLimited));
-		Assert.Equal(credits + 20000, GameState.me.credits);
-		Assert.Equal(crates + 1, GameState.me.GetItemAmount((int)GachaController.GachaID.Item_Rare_Crate));
-		Assert.Equal("Purchased", store.starterPackPanel.costText.text);
-
-		store.starterPackPanel.PurchaseClick();
-		Assert.Equal("You can only purchase this item once.", MessageControllerNew.thisInstance.label.text);
-
-		// Logged in again, the pack shows as bought.
-		ReachMainMenu();
-		IAPManager.Show();
-		store = Play.Live<IAPManagerInstance>();
-		Assert.True(Play.Until(() => store.starterPackPanel.isLimited));
-		Assert.Empty(EngineRuntime.Exceptions);
-	}
-
-	[Fact]
 	public void WithoutTheAnnouncementServiceNothingIsShown()
 	{
 		ReachMainMenu();
@@ -307,7 +255,6 @@ public class MainMenuServicesTests : IClassFixture<ServerFixture>
 	public void FuelRemindersFollowTheNotificationSetting()
 	{
 		ReachMainMenu();
-		GameState.SetEnergyRegenRate();
 		GameState.me.energy = GameState.me.maxEnergy - 3;
 
 		string printed = Output(() => NotificationController.SetNotificationsState(true));

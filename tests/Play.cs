@@ -38,6 +38,8 @@ public static class Play
 		Start();
 		AssetBundleManager.InitAssetBundle();
 		PlayerPrefs.SetInt("AssetDownloadVer", AssetBundleManager.latestVersion);
+		// Today's daily reward was seen: its popup doesn't come up over the screen under test.
+		PlayerPrefs.SetInt("daily_login_reward_popup", System.DateTime.UtcNow.Day);
 	}
 
 	/// <summary>Starts against this server as a new player and runs until the main menu shows.</summary>

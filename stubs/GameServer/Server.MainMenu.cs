@@ -1,6 +1,6 @@
 // The game server stand-in's main-menu endpoints: the daily login reward, achievements and
 // objectives with their rewards, the gacha ("Black Market") crates and crew beacons, and the
-// store purchases (Google Play receipts; the products in data/iap_products.json).
+// store purchases (refused: no receipt can be verified here).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -152,59 +152,13 @@ namespace GameServer
 		// ------------------------------------------------------------ store purchases
 
 		/// <summary>
-		/// Credits a paid Google Play purchase once: the receipt's purchase (its "json") names a
-		/// product of data/iap_products.json and an order not credited before ("Transaction
-		/// Exists" otherwise). A pack sold once per player (it has an AchievementId) is refused
-		/// the second time.
+		/// A store purchase is credited only once the store has vouched for its receipt. No store
+		/// can be reached from here and no key is at hand to check a receipt's signature, so every
+		/// receipt is refused and the purchase stays pending on the device.
 		/// </summary>
 		JsonObject AndroidTransaction(Dictionary<string, string> form, JsonObject player)
 		{
-			JsonNode purchase;
-			try {
-				JsonNode receipt = JsonNode.Parse(form.TryGetValue("receipt", out string r) ? r : string.Empty);
-				if ((string)receipt["store"] != "GooglePlay") return Error("Unsupported store.");
-				purchase = JsonNode.Parse((string)receipt["json"]);
-			} catch (Exception) {
-				return Error("Invalid receipt.");
-			}
-			string orderId = (string)purchase["orderId"];
-			JsonNode product = ReadData("iap_products.json")[(string)purchase["productId"] ?? string.Empty];
-			if (product == null || string.IsNullOrEmpty(orderId)) return Error("Unknown product.");
-			if ((string)purchase["purchaseState"] != "0") return Error("The purchase is not paid.");
-			if (player["Transactions"] == null) player["Transactions"] = new JsonArray();
-			JsonArray transactions = player["Transactions"].AsArray();
-			if (transactions.Any(t => (string)t == orderId)) return Error("Transaction Exists");
-			int achievementId = product["AchievementId"] == null ? 0 : (int)product["AchievementId"];
-			if (achievementId != 0 && PlayerAchievements(player).Any(a => (int)a["AchievementId"] == achievementId)) return Error("You can only purchase this item once.");
-
-			transactions.Add(orderId);
-			int value = (int)product["Value"];
-			int bonus = (int)product["Bonus"];
-			player["Unobtanium"] = (int)player["Unobtanium"] + value + bonus;
-			player["CurrencyPremiumPurchased"] = (int)player["CurrencyPremiumPurchased"] + value;
-			JsonObject reply = new JsonObject {
-				["Id"] = transactions.Count,
-				["Value"] = value,
-				["Bonus"] = bonus,
-				["Unit"] = product["Unit"].DeepClone(),
-			};
-			if (product["PackageList"] != null) {
-				foreach (JsonNode package in product["PackageList"].AsArray()) {
-					string field = (string)package["Unit"] == "Credit" ? "Credits" : (string)package["Unit"];
-					player[field] = (int)player[field] + (int)package["Value"];
-				}
-				reply["PackageList"] = product["PackageList"].DeepClone();
-			}
-			if (product["Items"] != null) {
-				JsonArray items = new JsonArray();
-				foreach (JsonNode itemId in product["Items"].AsArray()) items.Add(AddInventoryEntry(player, (int)itemId, ItemTypeOf("Item", (int)itemId), 1));
-				reply["InventoryList"] = items;
-			}
-			if (achievementId != 0) {
-				AddAchievementEntry(player, achievementId, true);
-				reply["AchievementId"] = achievementId;
-			}
-			return reply;
+			return Error("The purchase can't be verified.");
 		}
 
 		// ------------------------------------------------------------ player state

@@ -1,9 +1,7 @@
 // Stand-in for Unity IAP (UnityEngine.Purchasing) over Google Play billing: a store that
 // initialises, lists the products it was given (with the placeholder price a store without real
 // billing reports, "$0.01", so the game shows its own prices), and answers every purchase unpaid
-// (PaymentDeclined). Only a test's own call, UnityPurchasing.PayNextPurchase, makes the next
-// purchase paid: the store then delivers a receipt and keeps the purchase pending until the game
-// confirms it. The store's answers come on the frame loop, a frame after the call.
+// (PaymentDeclined). The store's answers come on the frame loop, a frame after the call.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -104,7 +102,6 @@ namespace UnityEngine.Purchasing
 		public ProductDefinition definition { get; internal set; }
 		public ProductMetadata metadata { get; internal set; }
 		public bool availableToPurchase { get; internal set; }
-		/// <summary>The receipt of its last paid purchase: {"Store", "TransactionID", "Payload"}; null before.</summary>
 		public string receipt { get; internal set; }
 		public string transactionID { get; internal set; }
 	}
@@ -136,8 +133,6 @@ namespace UnityEngine.Purchasing
 
 	public static class UnityPurchasing
 	{
-		static int paidPurchases;
-		static int nextTransaction = 1;
 
 		public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
 		{
@@ -149,14 +144,6 @@ namespace UnityEngine.Purchasing
 			}).ToList();
 			Store store = new Store(listener, new ProductCollection(products));
 			Later(() => listener.OnInitialized(store, store));
-		}
-
-		/// <summary>
-		/// For tests only: the next purchase asked of the store is paid instead of declined.
-		/// </summary>
-		public static void PayNextPurchase()
-		{
-			paidPurchases++;
 		}
 
 		static void Later(Action answer)
@@ -181,28 +168,8 @@ namespace UnityEngine.Purchasing
 
 			public void InitiatePurchase(Product product)
 			{
-				if (paidPurchases == 0) {
-					Debug.Log("Billing: purchase of " + product.definition.id + " asked; not paid");
-					Later(() => listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined));
-					return;
-				}
-				paidPurchases--;
-				string transaction = "GPA.stand-in." + nextTransaction++;
-				JSONClass purchase = new JSONClass();
-				purchase["orderId"] = transaction;
-				purchase["productId"] = product.definition.id;
-				purchase["purchaseState"] = "0";
-				JSONClass payload = new JSONClass();
-				payload["json"] = purchase.ToString();
-				payload["signature"] = string.Empty;
-				JSONClass receipt = new JSONClass();
-				receipt["Store"] = "GooglePlay";
-				receipt["TransactionID"] = transaction;
-				receipt["Payload"] = payload.ToString();
-				product.transactionID = transaction;
-				product.receipt = receipt.ToString();
-				Debug.Log("Billing: purchase of " + product.definition.id + " paid, transaction " + transaction);
-				Later(() => listener.ProcessPurchase(new PurchaseEventArgs(product)));
+				Debug.Log("Billing: purchase of " + product.definition.id + " asked; not paid");
+				Later(() => listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined));
 			}
 
 			public void ConfirmPendingPurchase(Product product)
