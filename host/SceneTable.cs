@@ -14,8 +14,9 @@ public static class SceneTable
 		Scene("preload_assets", 0, null, typeof(AudioManager), typeof(PreloadAssetBundlesController));
 		Scene("login", 1, null, typeof(LoginController));
 		Scene("main_menu", 2, MainMenu, typeof(MainMenuController), typeof(ResourcesPanel));
-		Scene("explore_area", 3, null);
-		Scene("explore_combined", 4, null);
+		Scene("explore_area", 3, null, typeof(ExploreBackButton));
+		Scene("explore_combined", 4, ExploreCombined, typeof(CombinedExploreController), typeof(ResourcesPanel),
+			typeof(ResourceNodeController), typeof(GetMoreController), typeof(ShopPopupController));
 		Scene("fleet_manage", 5, null);
 		Scene("combat2", 6, null);
 	}
@@ -73,5 +74,87 @@ public static class SceneTable
 		T script = go.AddComponent<T>();
 		go.AddComponent<Button>().onClick.AddListener(handler(script));
 		return script;
+	}
+
+	/// <summary>
+	/// The sortie map: its canvas with the NPC and bounty markers, the target and campaign panels,
+	/// the fleet panel with its formation places, and the get-more, shop and resource-collecting
+	/// popups, wired as the scene file wires them.
+	/// </summary>
+	static void ExploreCombined()
+	{
+		EngineRuntime.ArrayLengths["CombinedExploreController.markerShipsIcons"] = 5;
+		EngineRuntime.ArrayLengths["CombinedExploreController.markerShipsClassIconsLibrary"] = 5;
+		EngineRuntime.ArrayLengths["CombinedExploreController.ratingsIconsLibrary"] = 4;
+		EngineRuntime.ArrayLengths["CombinedExploreMarker.difficultyImages"] = 5;
+		EngineRuntime.ArrayLengths["CombinedExploreFleetManagement.playerSlots"] = CombatState.MAX_ROW * CombatState.MAX_COL;
+		EngineRuntime.ArrayLengths["CombinedExploreFleetManagement.enemySlots"] = CombatState.MAX_ROW * CombatState.MAX_COL;
+
+		CombinedExploreController map = UnityEngine.Object.FindObjectOfType<CombinedExploreController>();
+		GameObject canvas = new GameObject("SortieMapCanvas");
+		canvas.AddComponent<Canvas>();
+		map.mainCanvases = new[] { canvas };
+		Child(canvas, "BackButton").AddComponent<Button>().onClick.AddListener(map.GoToMainMenu);
+
+		GameObject mapPanel = Child(canvas, "Map");
+		mapPanel.AddComponent<MapPanHideTargetPanel>();
+		map.npcMarkers = new CombinedExploreMarker[5];
+		for (int i = 0; i < map.npcMarkers.Length; i++) {
+			map.npcMarkers[i] = Button<CombinedExploreMarker>(mapPanel, "NPC" + (i + 1), m => m.OnClick);
+			map.npcMarkers[i].markerType = CombinedExploreMarker.MarkerType.NPC;
+		}
+		map.bountyMarkers = new CombinedExploreMarker[3];
+		for (int i = 0; i < map.bountyMarkers.Length; i++) {
+			map.bountyMarkers[i] = Button<CombinedExploreMarker>(mapPanel, "Bounty" + (i + 1), m => m.OnClick);
+			map.bountyMarkers[i].markerType = CombinedExploreMarker.MarkerType.Bounty;
+		}
+		map.clanMarkers = new CombinedExploreMarker[0];
+		map.stageNodesHolder = Child(mapPanel, "StageNodes");
+
+		GameObject target = Child(canvas, "TargetPanel");
+		map.targetPanelCanvasGroup = target.AddComponent<CanvasGroup>();
+		Child(target, "AttackButton").AddComponent<Button>().onClick.AddListener(map.ShowFleetManage);
+		map.resetBountyTargetsPanel = Child(target, "ResetBountyTargets");
+		Child(map.resetBountyTargetsPanel, "ResetButton").AddComponent<Button>().onClick.AddListener(map.ResetBountyTargetsSubmitButtonClick);
+
+		map.campaignPanel = Child(canvas, "CampaignPanel");
+		map.campaignYesButton = Child(map.campaignPanel, "YesButton");
+		map.campaignYesButton.AddComponent<Button>().onClick.AddListener(map.ShowFleetManage);
+		map.campaignLockedButton = Child(map.campaignPanel, "LockedButton");
+		Child(map.campaignPanel, "CloseButton").AddComponent<Button>().onClick.AddListener(map.HideCampaignPanelButtonClick);
+
+		map.fleetPanel = Child(canvas, "FleetPanel");
+		CombinedExploreFleetManagement fleet = map.fleetPanel.AddComponent<CombinedExploreFleetManagement>();
+		fleet.mainPanel = Child(map.fleetPanel, "Panel");
+		fleet.shipListHolder = Child(fleet.mainPanel, "Ships");
+		fleet.btnAttack = Child(fleet.mainPanel, "AttackButton").AddComponent<Button>();
+		fleet.btnAttack.onClick.AddListener(map.ConfirmAttack);
+		Child(fleet.mainPanel, "CancelButton").AddComponent<Button>().onClick.AddListener(fleet.Hide);
+
+		GameObject popups = new GameObject("PopupCanvas");
+		popups.AddComponent<Canvas>();
+		GetMoreController getMore = UnityEngine.Object.FindObjectOfType<GetMoreController>();
+		getMore.mainPanel = Child(popups, "GetMorePanel");
+		getMore.watchVideoButton = Child(getMore.mainPanel, "WatchVideoButton").AddComponent<Button>();
+		getMore.watchVideoButton.onClick.AddListener(getMore.WatchVideoButtonClick);
+		Child(getMore.mainPanel, "BuyMoreButton").AddComponent<Button>().onClick.AddListener(getMore.BuyMoreButtonClick);
+		Child(getMore.mainPanel, "CloseButton").AddComponent<Button>().onClick.AddListener(getMore.Hide);
+
+		ShopPopupController shop = UnityEngine.Object.FindObjectOfType<ShopPopupController>();
+		shop.shopPanel = Child(popups, "ShopPanel");
+		shop.creditsPage = Child(shop.shopPanel, "CreditsPage");
+		shop.exploreFuelPage = Child(shop.shopPanel, "ExploreFuelPage");
+		shop.bountyFuelPage = Child(shop.shopPanel, "BountyFuelPage");
+		foreach (ShopPopupController.PACKAGE_IDS id in Enum.GetValues(typeof(ShopPopupController.PACKAGE_IDS))) {
+			GameObject page = id.ToString().StartsWith("CREDITS") ? shop.creditsPage : id.ToString().StartsWith("EXPLORE") ? shop.exploreFuelPage : shop.bountyFuelPage;
+			Child(page, id.ToString()).AddComponent<ShopItemPanel>().packageId = id;
+		}
+		Child(shop.shopPanel, "CloseButton").AddComponent<Button>().onClick.AddListener(shop.CloseButtonClick);
+
+		ResourceNodeController nodes = UnityEngine.Object.FindObjectOfType<ResourceNodeController>();
+		nodes.resourceNodesHolder = Child(mapPanel, "ResourceNodes");
+		nodes.collectResourcePanel = Child(popups, "CollectResourcePanel");
+		nodes.closeButton = Child(nodes.collectResourcePanel, "CloseButton").AddComponent<Button>();
+		nodes.closeButton.onClick.AddListener(nodes.CloseButtonClick);
 	}
 }

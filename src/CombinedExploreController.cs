@@ -120,6 +120,8 @@ public class CombinedExploreController : MonoBehaviour {
 
   [Header("Tutorial")]
   public GameObject tutorialArrow;
+  /// <summary>The arrow the resource-node tutorial copies onto the nodes it points at.</summary>
+  public GameObject tutorialArrow2;
 
   [Header("UI Translations")]
   public Text txtReturnToBase;
@@ -220,8 +222,8 @@ public class CombinedExploreController : MonoBehaviour {
 			} else if (targetPanelCanvasGroup.alpha == 1f) {
         HideTargetPanel();
 
-			} else if (ObjectivesController.current && ObjectivesController.current.mainPanel.activeInHierarchy) {
-				ObjectivesController.current.HideButtonClick();
+			} else if (ObjectivesSystemController.current && ObjectivesSystemController.current.mainPanel.activeInHierarchy) {
+				ObjectivesSystemController.current.HideButtonClick();
 
 			} else if (!MessageControllerNew.isActive
 					&& !ShopPopupController.isActive
@@ -401,7 +403,7 @@ public class CombinedExploreController : MonoBehaviour {
 	/// completed. A completed record ends the search for that stage only, and the next stage of the
 	/// node is tried. Returns null if every stage is done or has no record.
 	/// </summary>
-	Stage GetActiveStage(int stageNodeId) {
+	public Stage GetActiveStage(int stageNodeId) {
 		Dictionary<long, PlayerStage> stages = GameState.me.stages;
 
 		foreach(DictionaryEntry entry in configStage) {
@@ -986,6 +988,19 @@ public class CombinedExploreController : MonoBehaviour {
     spaceCamera.transform.eulerAngles = new Vector3(originalMapRotation.x,
         originalMapRotation.y + (positionDelta.x * 30f),
         originalMapRotation.z);
+  }
+
+  /// <summary>Lets the player scroll the map, or holds it still while a tutorial points at it.</summary>
+  public void EnableMapScrolling(bool enable) {
+    mapScrollRect.enabled = enable;
+  }
+
+  /// <summary>
+  /// Scrolls the map so the world point (x, y) comes to the middle of the view, the view's middle
+  /// being the world origin; (0, 0) leaves the map where it is.
+  /// </summary>
+  public void CenterCameraOnPosition(float x, float y) {
+    SortieMapScrollContent.anchoredPosition -= new Vector2(x, y);
   }
 
   // Fleet Manage Panel

@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using UniRx;
 
 /// <summary>
 /// Popup offering more fuel or bounty contracts, bought or earned through a rewarded video within

@@ -64,6 +64,7 @@ public class LoginController : MonoBehaviour
 		LoadConfigs(res["Configs"]);
 		GameState.me = new Player();
 		GameState.me.init(playerNode);
+		CombatState.InitPvpList2(playerNode["Matchups"] as JSONArray);
 		Debug.Log("Logged in as " + GameState.me.name + " (player " + GameState.me.id + "), " + GameState.configs.Count + " kinds of game data loaded");
 		GameState.state = "main_menu";
 		SceneLoaderController.CallSceneLoader("main_menu", "Login");
@@ -110,6 +111,11 @@ public class LoginController : MonoBehaviour
 		Load(configs, "DailyLoginReward", n => { DailyLoginReward x = new DailyLoginReward(); x.init(n); return new DictionaryEntry(x.id, x); });
 		Load(configs, "Achievement", n => { Achievement x = new Achievement(); x.init(n); return new DictionaryEntry(x.id, x); });
 		Load(configs, "AchievementRequirement", n => { AchievementRequirement x = new AchievementRequirement(); x.init(n); return new DictionaryEntry(x.id, x); });
+		// The enemy fleets, each given to the stages fought against it.
+		Hashtable fleets = Load(configs, "Fleet", n => { PlayerFleet x = new PlayerFleet(); x.init(n); return new DictionaryEntry(x.id, x); });
+		foreach (Stage stage in ((Hashtable)GameState.configs["Stage"]).Values) {
+			stage.fleet = fleets[stage.fleetId] as PlayerFleet;
+		}
 	}
 
 	/// <summary>Gives an item the skills its SkillIds name.</summary>

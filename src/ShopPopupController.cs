@@ -19,7 +19,9 @@ public class ShopPopupController : MonoBehaviour
 		CREDITS_SMALL,
 		CREDITS_LARGE,
 		EXPLORE_FUEL_SMALL,
-		EXPLORE_FUEL_LARGE
+		EXPLORE_FUEL_LARGE,
+		BOUNTY_FUEL_SMALL,
+		BOUNTY_FUEL_LARGE
 	}
 
 	/// <summary>One pack: the amount it gives (bonusAmount percent more), for cost unobtainium.</summary>
@@ -45,7 +47,9 @@ public class ShopPopupController : MonoBehaviour
 		{ PACKAGE_IDS.CREDITS_SMALL.ToString(), new Package(10000, 0, 50, "CREDITS", "CREDITS_PACK_DESCRIPTION") },
 		{ PACKAGE_IDS.CREDITS_LARGE.ToString(), new Package(50000, 20, 200, "CREDITS", "CREDITS_PACK_DESCRIPTION") },
 		{ PACKAGE_IDS.EXPLORE_FUEL_SMALL.ToString(), new Package(30, 0, 20, "FUEL", "FUEL_PACK_DESCRIPTION") },
-		{ PACKAGE_IDS.EXPLORE_FUEL_LARGE.ToString(), new Package(120, 25, 60, "FUEL", "FUEL_PACK_DESCRIPTION") }
+		{ PACKAGE_IDS.EXPLORE_FUEL_LARGE.ToString(), new Package(120, 25, 60, "FUEL", "FUEL_PACK_DESCRIPTION") },
+		{ PACKAGE_IDS.BOUNTY_FUEL_SMALL.ToString(), new Package(5, 0, 20, "BOUNTY_CONTRACTS", "BOUNTY_PACK_DESCRIPTION") },
+		{ PACKAGE_IDS.BOUNTY_FUEL_LARGE.ToString(), new Package(20, 25, 60, "BOUNTY_CONTRACTS", "BOUNTY_PACK_DESCRIPTION") }
 	};
 
 	public static ShopPopupController current;
@@ -82,6 +86,7 @@ public class ShopPopupController : MonoBehaviour
 	{
 		creditsPage.SetActive(page == creditsPage);
 		exploreFuelPage.SetActive(page == exploreFuelPage);
+		bountyFuelPage.SetActive(page == bountyFuelPage);
 		unobtainiumText.text = string.Format("{0:n0}", GameState.me.unobtanium);
 		shopPanel.SetActive(true);
 	}
@@ -121,6 +126,7 @@ public class ShopPopupController : MonoBehaviour
 		GameState.me.unobtanium = res["Unobtanium"].AsInt;
 		GameState.me.credits = res["Credits"].AsInt;
 		GameState.me.energy = res["Energy"].AsInt;
+		GameState.me.energyPvp = res["EnergyPvp"].AsInt;
 		unobtainiumText.text = string.Format("{0:n0}", GameState.me.unobtanium);
 		if (ResourcesPanel.current != null) {
 			ResourcesPanel.current.UpdateAllDisplay();
@@ -128,6 +134,17 @@ public class ShopPopupController : MonoBehaviour
 		if (MainMenuController.current != null) {
 			MainMenuController.current.UpdateEnergyBar();
 		}
+		if (CombinedExploreController.current != null) {
+			CombinedExploreController.current.UpdateFuelPanels();
+		}
 		MessageControllerNew.ShowMessage(Language.Get("TRANSACTION_COMPLETED", "General"), MessageControllerNew.Type.AutoClose);
+	}
+
+	/// <summary>The page of bounty contract packs.</summary>
+	public GameObject bountyFuelPage;
+
+	public static void ShowBuyMoreBountyFuel()
+	{
+		current.Show(current.bountyFuelPage);
 	}
 }

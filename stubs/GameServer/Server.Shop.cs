@@ -19,7 +19,7 @@ namespace GameServer
 			player["Unobtanium"] = (int)player["Unobtanium"] - cost;
 			player[resource] = (int)player[resource] + amount + amount * (int)package["Bonus"] / 100;
 			JsonObject reply = Ok();
-			foreach (string field in new[] { "Unobtanium", "Credits", "Energy" }) reply[field] = player[field].DeepClone();
+			foreach (string field in new[] { "Unobtanium", "Credits", "Energy", "EnergyPvp" }) reply[field] = player[field].DeepClone();
 			return reply;
 		}
 	}

@@ -45,6 +45,14 @@ namespace GameServer
 			routes["player/research/upgrade_base"] = UpgradeResearch;
 			routes["player/inventory/sell_list_str"] = SellItems;
 			routes["shop/buy_package"] = BuyPackage;
+			routes["explore/start_str"] = StartExplore;
+			routes["pvp/start_str"] = StartPvp;
+			routes["pvp/reset"] = ResetBountyTargets;
+			routes["explore/resourcenode"] = CollectResourceNode;
+			routes["ads/video/watched_today"] = VideosWatchedToday;
+			routes["ads/video/before_watch"] = BeforeWatchVideo;
+			routes["ads/video/after_watch"] = AfterWatchVideo;
+			routes["player/tutorial/unobtainium"] = GachaTutorialUnobtainium;
 		}
 
 		public void Start()

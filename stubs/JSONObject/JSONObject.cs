@@ -195,6 +195,12 @@ public class JSONObject
         SetFieldChecked(name, NumberValue(val.ToString(CultureInfo.InvariantCulture)));
     }
 
+    /// <summary>Sets a field to a nested value; a null reference is stored as JSON null.</summary>
+    public void AddField(string name, JSONObject obj)
+    {
+        SetFieldChecked(name, obj ?? new JSONObject(Type.NULL));
+    }
+
     /// <summary>Non-finite floats (NaN, infinities) have no JSON form and are stored as JSON null.</summary>
     public void AddField(string name, float val)
     {

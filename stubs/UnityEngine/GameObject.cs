@@ -18,6 +18,9 @@ namespace UnityEngine
 
 		public string tag = "Untagged";
 
+		/// <summary>The rendering layer; cameras draw nothing here, so it is only kept.</summary>
+		public int layer;
+
 		public GameObject() : this("New Game Object") { }
 
 		public GameObject(string name) : this(name, false) { }
