@@ -64,6 +64,7 @@ public class LoginController : MonoBehaviour
 		LoadConfigs(res["Configs"]);
 		GameState.me = new Player();
 		GameState.me.init(playerNode);
+		CombatState.Init();
 		CombatState.InitPvpList2(playerNode["Matchups"] as JSONArray);
 		Debug.Log("Logged in as " + GameState.me.name + " (player " + GameState.me.id + "), " + GameState.configs.Count + " kinds of game data loaded");
 		GameState.state = "main_menu";

@@ -228,7 +228,7 @@ public class ResourceNodeController : MonoBehaviour
                 string _invadeTimerText = DateUtils.ConvertDateTimeToCountdownTime(pNode.invadeTime);
                 // Both "00:00:00" and an empty string are treated as elapsed, so an empty or past
                 // time makes the node ready immediately.
-                if(_invadeTimerText == "00:00:00" || _invadeTimerText == string.Empty )
+                if(_invadeTimerText == "00:00" || _invadeTimerText == string.Empty )
                 {
                     Utils.DebugLog(" invadeTime is " + _invadeTimerText);
                     resourceNodeMarker.timerText.text = LocalizationPackage.Language.Get("UNDER_ATTACK", "Stages", "UNDER ATTACK!");
@@ -246,7 +246,7 @@ public class ResourceNodeController : MonoBehaviour
 
             // The displayed text doubles as the expiry test: once the countdown reads zero or
             // blank, the label becomes READY and the button is enabled.
-            if (resourceNodeMarker.timerText.text == "00:00:00" || resourceNodeMarker.timerText.text == string.Empty)
+            if (resourceNodeMarker.timerText.text == "00:00" || resourceNodeMarker.timerText.text == string.Empty)
             {
                 resourceNodeMarker.timerText.text = LocalizationPackage.Language.Get("READY", "Stages", "READY");
                 resourceNodeMarker.isReadyForCollection = true;

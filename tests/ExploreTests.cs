@@ -30,17 +30,26 @@ public class ExploreTests : IClassFixture<ServerFixture>
 	/// <summary>The player as the server keeps it, read through a new login (which ends the game's session).</summary>
 	JsonNode ServerPlayer(string device)
 	{
-		using HttpClient client = new HttpClient();
-		FormUrlEncodedContent form = new FormUrlEncodedContent(new Dictionary<string, string> { ["platform"] = Constants.PLATFORM_DEVICE, ["deviceId"] = device });
-		return JsonNode.Parse(client.PostAsync(fixture.Server.Url + "player/login", form).Result.Content.ReadAsStringAsync().Result)["Player"];
+		return Login(device)["Player"];
 	}
 
-	/// <summary>Taps a marker and waits for the flagship to reach it.</summary>
+	JsonNode Login(string device)
+	{
+		return Post("player/login", new Dictionary<string, string> { ["platform"] = Constants.PLATFORM_DEVICE, ["deviceId"] = device });
+	}
+
+	JsonNode Post(string path, Dictionary<string, string> form)
+	{
+		using HttpClient client = new HttpClient();
+		return JsonNode.Parse(client.PostAsync(fixture.Server.Url + path, new FormUrlEncodedContent(form)).Result.Content.ReadAsStringAsync().Result);
+	}
+
+	/// <summary>Taps a marker and waits for the flagship to reach it, when the map takes touches again.</summary>
 	static void Select(CombinedExploreMarker marker)
 	{
 		marker.OnClick();
-		Assert.True(Play.Until(() => !CombinedExploreController.current.SortieMapGR.enabled == false && (
-			CombinedExploreController.current.targetPanelCanvasGroup.alpha == 1f || CombinedExploreController.current.campaignPanel.activeSelf)));
+		Assert.False(CombinedExploreController.current.SortieMapGR.enabled);
+		Assert.True(Play.Until(() => CombinedExploreController.current.SortieMapGR.enabled));
 	}
 
 	[Fact]
@@ -68,5 +77,228 @@ public class ExploreTests : IClassFixture<ServerFixture>
 		Assert.Equal("10 / 10", map.bountyFuelLabel.text);
 		Assert.Equal("Captain", map.nameLabel.text);
 		Assert.Empty(EngineRuntime.Exceptions);
+	}
+
+	[Fact]
+	public void AStageIsFoughtWithTheFleetFormedForIt()
+	{
+		CombinedExploreController map = OpenMap("explore-stage");
+		Select(map.npcMarkers[0]);
+		Assert.Equal(1f, map.targetPanelCanvasGroup.alpha);
+		Assert.Equal("5", map.markerActionCostLabel.text);
+
+		Assert.True(EngineRuntime.Click("SortieMapCanvas/TargetPanel/AttackButton"));
+		CombinedExploreFleetManagement fleet = CombinedExploreFleetManagement.current;
+		Assert.True(fleet.IsActive());
+		// Both ships start in the formation; the stage's one enemy stands at row 1, column 1.
+		Assert.Equal(2, fleet.playerSlots.Count(s => s.ship != null));
+		Assert.Equal(9, fleet.enemySlots[4].ship.ship.id);
+		// The second ship is taken out of the formation before the attack.
+		Assert.True(EngineRuntime.Click("SortieMapCanvas/FleetPanel/Panel/Ships/Ship2"));
+		Assert.Equal(1, fleet.playerSlots.Count(s => s.ship != null));
+
+		Assert.True(EngineRuntime.Click("SortieMapCanvas/FleetPanel/Panel/AttackButton"));
+		Assert.True(Play.Until(() => Application.loadedLevelName == "combat2"));
+		Assert.Equal("explore", CombatState.state);
+		Assert.StartsWith("exp_", CombatState.key);
+		Assert.Equal(new long[] { 1 }, CombatState.leftChars.Select(c => c.id));
+		Assert.Equal(2, CombatState.leftChars[0].shipWeapons.Count);
+		Assert.Equal(9, CombatState.rightChars.Single().ship.id);
+		Assert.Equal(115, GameState.me.energy);
+		Assert.Equal("[{\"PlayerShipId\":1,\"Row\":0,\"Col\":0}]", PlayerPrefs.GetString("explore_fleet", ""));
+
+		JsonNode player = ServerPlayer("explore-stage");
+		Assert.Equal(115, (int)player["Energy"]);
+		Assert.Equal(1, (int)player["Stages"][0]["Attempt"]);
+		JsonNode battle = player["Battles"][CombatState.key];
+		Assert.Equal("explore", (string)battle["Kind"]);
+		Assert.Equal(1, (int)battle["StageId"]);
+		Assert.Single(battle["Team"].AsArray());
+		Assert.Empty(EngineRuntime.Exceptions);
+	}
+
+	[Fact]
+	public void ABountyTargetIsFoughtForABountyContract()
+	{
+		CombinedExploreController map = OpenMap("explore-bounty");
+		Select(map.bountyMarkers[1]);
+		Assert.Equal("Iris Kade", map.markerNameLabel.text);
+		Assert.Equal("310", map.markerRightTextValueLabel.text);
+
+		map.ShowFleetManage();
+		Assert.Equal(2, CombinedExploreFleetManagement.current.enemySlots[4].ship.ship.id);
+		map.ConfirmAttack();
+		Assert.True(Play.Until(() => Application.loadedLevelName == "combat2"));
+		Assert.Equal("pvp", CombatState.state);
+		Assert.Equal("pvp_b2", CombatState.key);
+		Assert.Equal(2, CombatState.leftChars.Length);
+		Assert.Equal(9021, CombatState.rightChars.Single().id);
+		Assert.Equal(9, GameState.me.energyPvp);
+
+		JsonNode player = ServerPlayer("explore-bounty");
+		Assert.Equal(9, (int)player["EnergyPvp"]);
+		Assert.Equal("pvp", (string)player["Battles"]["pvp_b2"]["Kind"]);
+		Assert.Empty(EngineRuntime.Exceptions);
+	}
+
+	[Fact]
+	public void ResettingTheBountyTargetsDealsNewOnesForAFee()
+	{
+		CombinedExploreController map = OpenMap("explore-reset");
+		Select(map.bountyMarkers[0]);
+		Assert.True(map.resetBountyTargetsPanel.activeSelf);
+		Assert.Equal("100", map.resetBountyTargetsCostText.text);
+
+		Assert.True(EngineRuntime.Click("SortieMapCanvas/TargetPanel/ResetBountyTargets/ResetButton"));
+		Assert.Equal("Reset all Bounty Targets with 100 credits?", MessageControllerNew.thisInstance.label.text);
+		MessageControllerNew.thisInstance.ConfirmButtonClick();
+		Assert.True(Play.Until(() => MessageControllerNew.thisInstance.label.text == "Reset of Bounty Targets completed."));
+		Assert.Equal(4900, GameState.me.credits);
+		Assert.Equal(new[] { "Nadia Sol", "Vex Marrow", "Iris Kade" }, map.bountyMarkers.Select(m => m.nameText.text));
+		Assert.Equal(new[] { "Nadia Sol", "Vex Marrow", "Iris Kade" }, CombatState.matchups.Select(m => m.name));
+
+		JsonNode player = ServerPlayer("explore-reset");
+		Assert.Equal(4900, (int)player["Credits"]);
+		Assert.Equal(CombatState.matchups.Select(m => m.key), player["Matchups"].AsArray().Select(m => (string)m["Key"]));
+		Assert.DoesNotContain("b1", CombatState.matchups.Select(m => m.key));
+		Assert.Empty(EngineRuntime.Exceptions);
+	}
+
+	[Fact]
+	public void AReadyResourceNodeIsCollectedOnceUntilItRefills()
+	{
+		CombinedExploreController map = OpenMap("explore-node");
+		ResourceNodeController nodes = ResourceNodeController.current;
+		ResourceNodeMarker outpost = nodes.resourceNodesHolder.GetComponentsInChildren<ResourceNodeMarker>().Single(m => m.resourceNode.id == 16);
+		Assert.True(outpost.isUnlockedByPlayer);
+		Assert.True(outpost.isReadyForCollection);
+		Assert.Equal("READY", outpost.timerText.text);
+
+		nodes.StartCollect(outpost);
+		Assert.True(Play.Until(() => nodes.resultsPanel.activeSelf));
+		Assert.Equal("x 1500", nodes.resultsQuantity.text);
+		Assert.Equal(6500, GameState.me.credits);
+		Assert.False(outpost.isReadyForCollection);
+		EngineRuntime.Click("PopupCanvas/CollectResourcePanel/CloseButton");
+		Play.Frames(31);
+		Assert.StartsWith("60:", outpost.timerText.text);
+
+		// Collecting again before the node refills is refused.
+		nodes.StartCollect(outpost);
+		Assert.True(Play.Until(() => !nodes.collectResourcePanel.activeSelf));
+		Assert.Equal(6500, GameState.me.credits);
+		Assert.Equal(6500, (int)ServerPlayer("explore-node")["Credits"]);
+	}
+
+	[Fact]
+	public void WithNoAdOnTheDeviceTheGetMorePopupOffersTheShop()
+	{
+		OpenMap("explore-getmore");
+		GetMoreController getMore = GetMoreController.current;
+		getMore.Show(Constants.RESOURCE_TYPE.PVP_FUEL);
+		Assert.Equal("Get More Bounty Contracts", getMore.titleText.text);
+		Assert.True(Play.Until(() => getMore.watchVideoText.text == "Free"));
+
+		Assert.True(EngineRuntime.Click("PopupCanvas/GetMorePanel/WatchVideoButton"));
+		Assert.Equal("No videos available", MessageControllerNew.thisInstance.label.text);
+		MessageControllerNew.Hide();
+
+		// Buying more opens the shop's bounty contract packs; a small pack is bought.
+		Assert.True(EngineRuntime.Click("PopupCanvas/GetMorePanel/BuyMoreButton"));
+		Assert.True(ShopPopupController.current.bountyFuelPage.activeInHierarchy);
+		Assert.False(ShopPopupController.current.exploreFuelPage.activeSelf);
+		Play.Frames(1);
+		Assert.True(EngineRuntime.Click("PopupCanvas/ShopPanel/BountyFuelPage/BOUNTY_FUEL_SMALL"));
+		MessageControllerNew.thisInstance.ConfirmButtonClick();
+		Assert.True(Play.Until(() => GameState.me.energyPvp == 15));
+		Assert.Equal("15 / 10", CombinedExploreController.current.bountyFuelLabel.text);
+		Assert.Equal(80, GameState.me.unobtanium);
+
+		JsonNode player = ServerPlayer("explore-getmore");
+		Assert.Equal(15, (int)player["EnergyPvp"]);
+		Assert.Equal(0, (int)player["Videos"]["Watched"]);
+		Assert.Empty(EngineRuntime.Exceptions);
+	}
+
+	[Fact]
+	public void AVideoRewardNeedsAVideoStartedOnTheServer()
+	{
+		OpenMap("explore-video");
+		GetMoreController.current.Show(Constants.RESOURCE_TYPE.EXPLORE_FUEL);
+		// The reward is claimed without a video having been started: the server refuses it.
+		GetMoreController.current.AfterWatchVideo();
+		Assert.True(Play.Until(() => MessageControllerNew.thisInstance.label.text.Contains("This video was not started.")));
+		Assert.Equal(120, GameState.me.energy);
+		Assert.Equal(120, (int)ServerPlayer("explore-video")["Energy"]);
+	}
+
+	[Fact]
+	public void TheSortieTutorialFightsItsBattleWithTheFormedFleetOffline()
+	{
+		Play.StartAgainst(fixture.Server.Url);
+		Environment.SetEnvironmentVariable("DEVICE_ID", "explore-tutorial");
+		Assert.True(Play.Until(() => Application.loadedLevelName == "main_menu"));
+		TutorialController.UpdateTutorialProgress(6);
+		SceneLoaderController.CallSceneLoader("explore_combined", "OpenSceneButton", true);
+		Assert.True(Play.Until(() => Application.loadedLevelName == "explore_combined"));
+		Play.Frames(3);
+		CombinedExploreController map = CombinedExploreController.current;
+		Select(map.npcMarkers[0]);
+		map.ShowFleetManage();
+		map.ConfirmAttack();
+		Assert.False(CombinedExploreFleetManagement.current.btnAttack.interactable);
+
+		Assert.True(Play.Until(() => Application.loadedLevelName == "combat2"));
+		Assert.True(CombatState.isCombatTutorial2);
+		Assert.Equal("combatTutorial2", CombatState.state);
+		Assert.Equal(new long[] { 1, 2 }, CombatState.leftChars.Select(c => c.id));
+		Assert.Equal(new[] { 6, 9 }, CombatState.leftChars.Select(c => c.ship.id));
+		Assert.Equal(2, CombatState.leftChars[0].shipWeapons.Count);
+		Assert.Equal(16, CombatState.leftChars[0].mainCrew.id);
+		Assert.Equal(new[] { 1, 9 }, CombatState.rightChars.Select(c => c.ship.id));
+		Assert.Equal(120, GameState.me.energy);
+		Assert.Null(ServerPlayer("explore-tutorial")["Battles"]);
+		Assert.Empty(EngineRuntime.Exceptions);
+	}
+
+	[Fact]
+	public void TheBlackMarketTutorialGivesUnobtainiumForTwoDrawsOnce()
+	{
+		Play.StartAgainst(fixture.Server.Url);
+		Environment.SetEnvironmentVariable("DEVICE_ID", "explore-gift");
+		Assert.True(Play.Until(() => Application.loadedLevelName == "main_menu"));
+		TutorialController.UpdateTutorialProgress(7);
+		SceneLoaderController.CallSceneLoader("explore_combined", "OpenSceneButton", true);
+		Assert.True(Play.Until(() => Application.loadedLevelName == "explore_combined"));
+		Play.Frames(3);
+
+		CombinedExploreController.current.GetUnobtainiumForGatchaTutorial();
+		Assert.Equal(8, GameState.me.tutorial);
+		Assert.True(Play.Until(() => GameState.me.unobtanium == 180));
+		Assert.True(Play.Until(() => CombinedExploreController.current.tutorialArrow.activeSelf));
+
+		CombinedExploreController.current.GetUnobtainiumForGatchaTutorial();
+		Assert.True(Play.Until(() => MessageControllerNew.isActive && MessageControllerNew.thisInstance.label.text.Contains("This gift is not available.")));
+		Assert.Equal(180, GameState.me.unobtanium);
+		JsonNode player = ServerPlayer("explore-gift");
+		Assert.Equal(180, (int)player["Unobtanium"]);
+		Assert.Equal(8, (int)player["Tutorial"]);
+	}
+
+	[Fact]
+	public void ABattleIsRefusedForAFleetThePlayerCantFieldOrWithoutFuel()
+	{
+		string token = (string)Login("explore-rules")["Token"];
+		Dictionary<string, string> Form(string fleet) => new Dictionary<string, string> { ["token"] = token, ["key"] = "b1", ["fleet"] = fleet };
+		foreach (string fleet in new[] { "[]", "[{\"PlayerShipId\":99,\"Row\":0,\"Col\":0}]",
+				"[{\"PlayerShipId\":1,\"Row\":1,\"Col\":1},{\"PlayerShipId\":2,\"Row\":1,\"Col\":1}]", "[{\"PlayerShipId\":1,\"Row\":3,\"Col\":0}]" }) {
+			Assert.Equal("1", (string)Post("pvp/start_str", Form(fleet))["error"]);
+		}
+		string ok = "[{\"PlayerShipId\":1,\"Row\":0,\"Col\":0}]";
+		for (int i = 0; i < 10; i++) {
+			Assert.Equal("pvp_b1", (string)Post("pvp/start_str", Form(ok))["Key"]);
+		}
+		Assert.Equal("Not enough bounty contracts.", (string)Post("pvp/start_str", Form(ok))["msg"]);
+		Assert.Equal(0, (int)ServerPlayer("explore-rules")["EnergyPvp"]);
 	}
 }
