@@ -87,8 +87,6 @@ public static class SceneTable
 		EngineRuntime.ArrayLengths["CombinedExploreController.markerShipsClassIconsLibrary"] = 5;
 		EngineRuntime.ArrayLengths["CombinedExploreController.ratingsIconsLibrary"] = 4;
 		EngineRuntime.ArrayLengths["CombinedExploreMarker.difficultyImages"] = 5;
-		EngineRuntime.ArrayLengths["CombinedExploreFleetManagement.playerSlots"] = CombatState.MAX_ROW * CombatState.MAX_COL;
-		EngineRuntime.ArrayLengths["CombinedExploreFleetManagement.enemySlots"] = CombatState.MAX_ROW * CombatState.MAX_COL;
 
 		CombinedExploreController map = UnityEngine.Object.FindObjectOfType<CombinedExploreController>();
 		GameObject canvas = new GameObject("SortieMapCanvas");
@@ -130,6 +128,16 @@ public static class SceneTable
 		fleet.btnAttack = Child(fleet.mainPanel, "AttackButton").AddComponent<Button>();
 		fleet.btnAttack.onClick.AddListener(map.ConfirmAttack);
 		Child(fleet.mainPanel, "CancelButton").AddComponent<Button>().onClick.AddListener(fleet.Hide);
+		GameObject formation = Child(fleet.mainPanel, "Formation");
+		GameObject enemyFormation = Child(fleet.mainPanel, "EnemyFormation");
+		fleet.playerSlots = new FleetManageShipIcon[CombatState.MAX_ROW * CombatState.MAX_COL];
+		fleet.enemySlots = new FleetManageShipIcon[fleet.playerSlots.Length];
+		for (int i = 0; i < fleet.playerSlots.Length; i++) {
+			fleet.playerSlots[i] = FormationSlot(formation, "Slot" + i);
+			FleetManageShipIcon slot = fleet.playerSlots[i];
+			slot.gameObject.AddComponent<Button>().onClick.AddListener(() => fleet.FormationSlotClick(slot));
+			fleet.enemySlots[i] = FormationSlot(enemyFormation, "Slot" + i);
+		}
 
 		GameObject popups = new GameObject("PopupCanvas");
 		popups.AddComponent<Canvas>();
@@ -156,5 +164,14 @@ public static class SceneTable
 		nodes.collectResourcePanel = Child(popups, "CollectResourcePanel");
 		nodes.closeButton = Child(nodes.collectResourcePanel, "CloseButton").AddComponent<Button>();
 		nodes.closeButton.onClick.AddListener(nodes.CloseButtonClick);
+	}
+
+	/// <summary>A place in a fleet formation, with the panel image and canvas group it shows through.</summary>
+	static FleetManageShipIcon FormationSlot(GameObject parent, string name)
+	{
+		GameObject go = Child(parent, name);
+		go.AddComponent<Image>();
+		go.AddComponent<CanvasGroup>();
+		return go.AddComponent<FleetManageShipIcon>();
 	}
 }

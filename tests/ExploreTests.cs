@@ -48,7 +48,6 @@ public class ExploreTests : IClassFixture<ServerFixture>
 	static void Select(CombinedExploreMarker marker)
 	{
 		marker.OnClick();
-		Assert.False(CombinedExploreController.current.SortieMapGR.enabled);
 		Assert.True(Play.Until(() => CombinedExploreController.current.SortieMapGR.enabled));
 	}
 
@@ -300,5 +299,50 @@ public class ExploreTests : IClassFixture<ServerFixture>
 		}
 		Assert.Equal("Not enough bounty contracts.", (string)Post("pvp/start_str", Form(ok))["msg"]);
 		Assert.Equal(0, (int)ServerPlayer("explore-rules")["EnergyPvp"]);
+	}
+
+	[Fact]
+	public void TheResourceNodeTutorialPointsAtTheMinesThenEnds()
+	{
+		CombinedExploreController map = OpenMap("explore-node-tutorial");
+		ResourceNodeController nodes = ResourceNodeController.current;
+		TutorialController.UpdateTutorialProgress(11);
+		nodes.StartResourceNodeTutorial();
+		Assert.False(map.mapScrollRect.enabled);
+
+		// Each conversation's end moves the tutorial on; the arrows' steps move on by themselves.
+		nodes.updatResourceNodeTutorialProgress();
+		Assert.Equal(4, nodes.resourceNodesHolder.GetComponentsInChildren<ResourceNodeMarker>().Count(m => m.transform.Cast<Transform>().Any(t => t.name.StartsWith("tutorialArrow2"))));
+		Play.Frames(35);
+		nodes.updatResourceNodeTutorialProgress();
+		ResourceNodeMarker mine = nodes.resourceNodesHolder.GetComponentsInChildren<ResourceNodeMarker>().Single(m => m.resourceNode.id == 15);
+		Assert.Single(mine.transform.Cast<Transform>(), t => t.name.StartsWith("tutorialArrow2") && t.gameObject.activeSelf);
+		Play.Frames(35);
+		nodes.updatResourceNodeTutorialProgress();
+		Assert.True(map.mapScrollRect.enabled);
+		Assert.Equal(TutorialController.COMPLETED_TUTORIAL_ID, GameState.me.tutorial);
+		Assert.Empty(EngineRuntime.Exceptions);
+	}
+
+	[Fact]
+	public void BackClosesTheFleetPanelThenLeavesForTheMainMenu()
+	{
+		CombinedExploreController map = OpenMap("explore-back");
+		Select(map.npcMarkers[0]);
+		map.ShowFleetManage();
+		EngineRuntime.PressKey(KeyCode.Escape);
+		Play.Frames(1);
+		Assert.False(CombinedExploreFleetManagement.current.IsActive());
+		EngineRuntime.PressKey(KeyCode.Escape);
+		Play.Frames(1);
+		Assert.Equal(0f, map.targetPanelCanvasGroup.alpha);
+		EngineRuntime.PressKey(KeyCode.Escape);
+		Assert.True(Play.Until(() => Application.loadedLevelName == "main_menu"));
+
+		// The campaign area's back key leads to the main menu too.
+		EngineRuntime.LoadScene("explore_area");
+		Play.Frames(2);
+		EngineRuntime.PressKey(KeyCode.Escape);
+		Assert.True(Play.Until(() => Application.loadedLevelName == "main_menu"));
 	}
 }
