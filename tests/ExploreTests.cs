@@ -15,12 +15,16 @@ public class ExploreTests : IClassFixture<ServerFixture>
 		this.fixture = fixture;
 	}
 
-	/// <summary>Logs in as a new player on this device and opens the sortie map from the main menu.</summary>
-	CombinedExploreController OpenMap(string device)
+	/// <summary>
+	/// Logs in as a new player on this device and opens the sortie map from the main menu, at the
+	/// given tutorial step if one is given.
+	/// </summary>
+	CombinedExploreController OpenMap(string device, int tutorialStep = 0)
 	{
 		Play.StartAgainst(fixture.Server.Url);
 		Environment.SetEnvironmentVariable("DEVICE_ID", device);
 		Assert.True(Play.Until(() => Application.loadedLevelName == "main_menu"));
+		if (tutorialStep > 0) TutorialController.UpdateTutorialProgress(tutorialStep);
 		SceneLoaderController.CallSceneLoader("explore_combined", "OpenSceneButton", true);
 		Assert.True(Play.Until(() => Application.loadedLevelName == "explore_combined"));
 		Play.Frames(3);
@@ -234,14 +238,7 @@ public class ExploreTests : IClassFixture<ServerFixture>
 	[Fact]
 	public void TheSortieTutorialFightsItsBattleWithTheFormedFleetOffline()
 	{
-		Play.StartAgainst(fixture.Server.Url);
-		Environment.SetEnvironmentVariable("DEVICE_ID", "explore-tutorial");
-		Assert.True(Play.Until(() => Application.loadedLevelName == "main_menu"));
-		TutorialController.UpdateTutorialProgress(6);
-		SceneLoaderController.CallSceneLoader("explore_combined", "OpenSceneButton", true);
-		Assert.True(Play.Until(() => Application.loadedLevelName == "explore_combined"));
-		Play.Frames(3);
-		CombinedExploreController map = CombinedExploreController.current;
+		CombinedExploreController map = OpenMap("explore-tutorial", 6);
 		Select(map.npcMarkers[0]);
 		map.ShowFleetManage();
 		map.ConfirmAttack();
@@ -263,20 +260,13 @@ public class ExploreTests : IClassFixture<ServerFixture>
 	[Fact]
 	public void TheBlackMarketTutorialGivesUnobtainiumForTwoDrawsOnce()
 	{
-		Play.StartAgainst(fixture.Server.Url);
-		Environment.SetEnvironmentVariable("DEVICE_ID", "explore-gift");
-		Assert.True(Play.Until(() => Application.loadedLevelName == "main_menu"));
-		TutorialController.UpdateTutorialProgress(7);
-		SceneLoaderController.CallSceneLoader("explore_combined", "OpenSceneButton", true);
-		Assert.True(Play.Until(() => Application.loadedLevelName == "explore_combined"));
-		Play.Frames(3);
-
-		CombinedExploreController.current.GetUnobtainiumForGatchaTutorial();
+		CombinedExploreController map = OpenMap("explore-gift", 7);
+		map.GetUnobtainiumForGatchaTutorial();
 		Assert.Equal(8, GameState.me.tutorial);
 		Assert.True(Play.Until(() => GameState.me.unobtanium == 180));
-		Assert.True(Play.Until(() => CombinedExploreController.current.tutorialArrow.activeSelf));
+		Assert.True(Play.Until(() => map.tutorialArrow.activeSelf));
 
-		CombinedExploreController.current.GetUnobtainiumForGatchaTutorial();
+		map.GetUnobtainiumForGatchaTutorial();
 		Assert.True(Play.Until(() => MessageControllerNew.isActive && MessageControllerNew.thisInstance.label.text.Contains("This gift is not available.")));
 		Assert.Equal(180, GameState.me.unobtanium);
 		JsonNode player = ServerPlayer("explore-gift");
@@ -304,9 +294,8 @@ public class ExploreTests : IClassFixture<ServerFixture>
 	[Fact]
 	public void TheResourceNodeTutorialPointsAtTheMinesThenEnds()
 	{
-		CombinedExploreController map = OpenMap("explore-node-tutorial");
+		CombinedExploreController map = OpenMap("explore-node-tutorial", 11);
 		ResourceNodeController nodes = ResourceNodeController.current;
-		TutorialController.UpdateTutorialProgress(11);
 		nodes.StartResourceNodeTutorial();
 		Assert.False(map.mapScrollRect.enabled);
 
