@@ -17,8 +17,9 @@ public static class SceneTable
 			typeof(StorageController), typeof(ShopPopupController), typeof(DailyLoginRewardController), typeof(AchievementSystemController),
 			typeof(SocialAchievementController), typeof(ObjectivesSystemController), typeof(AnnouncementController), typeof(GachaController),
 			typeof(GoogleAchievementController));
-		Scene("explore_area", 3, null);
-		Scene("explore_combined", 4, null);
+		Scene("explore_area", 3, null, typeof(ExploreBackButton));
+		Scene("explore_combined", 4, ExploreCombined, typeof(CombinedExploreController), typeof(ResourcesPanel),
+			typeof(ResourceNodeController), typeof(GetMoreController), typeof(ShopPopupController));
 		Scene("fleet_manage", 5, Hangar, typeof(EquipmentController), typeof(HangarTutorialController), typeof(PowerupController),
 			typeof(ResourcesPanel));
 		Scene("combat2", 6, null);
@@ -126,7 +127,7 @@ public static class SceneTable
 		return slots;
 	}
 
-	/// <summary>The resource shop popup: a page of packs per resource.</summary>
+	/// <summary>The resource shop popup, on the given canvas: a page of packs per resource.</summary>
 	static void Shop(GameObject canvas)
 	{
 		ShopPopupController shop = UnityEngine.Object.FindObjectOfType<ShopPopupController>();
@@ -134,6 +135,7 @@ public static class SceneTable
 		shop.unobtainiumText = Text(shop.shopPanel, "Unobtainium");
 		shop.creditsPage = Packs(shop.shopPanel, "CreditsPage", ShopPopupController.PACKAGE_IDS.CREDITS_SMALL, ShopPopupController.PACKAGE_IDS.CREDITS_LARGE);
 		shop.exploreFuelPage = Packs(shop.shopPanel, "FuelPage", ShopPopupController.PACKAGE_IDS.EXPLORE_FUEL_SMALL, ShopPopupController.PACKAGE_IDS.EXPLORE_FUEL_LARGE);
+		shop.bountyFuelPage = Packs(shop.shopPanel, "BountyFuelPage", ShopPopupController.PACKAGE_IDS.BOUNTY_FUEL_SMALL, ShopPopupController.PACKAGE_IDS.BOUNTY_FUEL_LARGE);
 		Listen(shop.shopPanel, "CloseButton", shop.CloseButtonClick);
 	}
 
@@ -332,5 +334,95 @@ public static class SceneTable
 		Button button = Child(parent, name).AddComponent<Button>();
 		button.onClick.AddListener(handler);
 		return button;
+	}
+
+	/// <summary>
+	/// The sortie map: its canvas with the NPC and bounty markers, the target and campaign panels,
+	/// the fleet panel with its formation places, and the get-more, shop and resource-collecting
+	/// popups, wired as the scene file wires them.
+	/// </summary>
+	static void ExploreCombined()
+	{
+		EngineRuntime.ArrayLengths["CombinedExploreController.markerShipsIcons"] = 5;
+		EngineRuntime.ArrayLengths["CombinedExploreController.markerShipsClassIconsLibrary"] = 5;
+		EngineRuntime.ArrayLengths["CombinedExploreController.ratingsIconsLibrary"] = 4;
+		EngineRuntime.ArrayLengths["CombinedExploreMarker.difficultyImages"] = 5;
+
+		CombinedExploreController map = UnityEngine.Object.FindObjectOfType<CombinedExploreController>();
+		GameObject canvas = new GameObject("SortieMapCanvas");
+		canvas.AddComponent<Canvas>();
+		map.mainCanvases = new[] { canvas };
+		Child(canvas, "BackButton").AddComponent<Button>().onClick.AddListener(map.GoToMainMenu);
+
+		GameObject mapPanel = Child(canvas, "Map");
+		mapPanel.AddComponent<MapPanHideTargetPanel>();
+		map.npcMarkers = new CombinedExploreMarker[5];
+		for (int i = 0; i < map.npcMarkers.Length; i++) {
+			map.npcMarkers[i] = Button<CombinedExploreMarker>(mapPanel, "NPC" + (i + 1), m => m.OnClick);
+			map.npcMarkers[i].markerType = CombinedExploreMarker.MarkerType.NPC;
+		}
+		map.bountyMarkers = new CombinedExploreMarker[3];
+		for (int i = 0; i < map.bountyMarkers.Length; i++) {
+			map.bountyMarkers[i] = Button<CombinedExploreMarker>(mapPanel, "Bounty" + (i + 1), m => m.OnClick);
+			map.bountyMarkers[i].markerType = CombinedExploreMarker.MarkerType.Bounty;
+		}
+		map.clanMarkers = new CombinedExploreMarker[0];
+		map.stageNodesHolder = Child(mapPanel, "StageNodes");
+
+		GameObject target = Child(canvas, "TargetPanel");
+		map.targetPanelCanvasGroup = target.AddComponent<CanvasGroup>();
+		Child(target, "AttackButton").AddComponent<Button>().onClick.AddListener(map.ShowFleetManage);
+		map.resetBountyTargetsPanel = Child(target, "ResetBountyTargets");
+		Child(map.resetBountyTargetsPanel, "ResetButton").AddComponent<Button>().onClick.AddListener(map.ResetBountyTargetsSubmitButtonClick);
+
+		map.campaignPanel = Child(canvas, "CampaignPanel");
+		map.campaignYesButton = Child(map.campaignPanel, "YesButton");
+		map.campaignYesButton.AddComponent<Button>().onClick.AddListener(map.ShowFleetManage);
+		map.campaignLockedButton = Child(map.campaignPanel, "LockedButton");
+		Child(map.campaignPanel, "CloseButton").AddComponent<Button>().onClick.AddListener(map.HideCampaignPanelButtonClick);
+
+		map.fleetPanel = Child(canvas, "FleetPanel");
+		CombinedExploreFleetManagement fleet = map.fleetPanel.AddComponent<CombinedExploreFleetManagement>();
+		fleet.mainPanel = Child(map.fleetPanel, "Panel");
+		fleet.shipListHolder = Child(fleet.mainPanel, "Ships");
+		fleet.btnAttack = Child(fleet.mainPanel, "AttackButton").AddComponent<Button>();
+		fleet.btnAttack.onClick.AddListener(map.ConfirmAttack);
+		Child(fleet.mainPanel, "CancelButton").AddComponent<Button>().onClick.AddListener(fleet.Hide);
+		GameObject formation = Child(fleet.mainPanel, "Formation");
+		GameObject enemyFormation = Child(fleet.mainPanel, "EnemyFormation");
+		fleet.playerSlots = new FleetManageShipIcon[CombatState.MAX_ROW * CombatState.MAX_COL];
+		fleet.enemySlots = new FleetManageShipIcon[fleet.playerSlots.Length];
+		for (int i = 0; i < fleet.playerSlots.Length; i++) {
+			fleet.playerSlots[i] = FormationSlot(formation, "Slot" + i);
+			FleetManageShipIcon slot = fleet.playerSlots[i];
+			slot.gameObject.AddComponent<Button>().onClick.AddListener(() => fleet.FormationSlotClick(slot));
+			fleet.enemySlots[i] = FormationSlot(enemyFormation, "Slot" + i);
+		}
+
+		GameObject popups = new GameObject("PopupCanvas");
+		popups.AddComponent<Canvas>();
+		GetMoreController getMore = UnityEngine.Object.FindObjectOfType<GetMoreController>();
+		getMore.mainPanel = Child(popups, "GetMorePanel");
+		getMore.watchVideoButton = Child(getMore.mainPanel, "WatchVideoButton").AddComponent<Button>();
+		getMore.watchVideoButton.onClick.AddListener(getMore.WatchVideoButtonClick);
+		Child(getMore.mainPanel, "BuyMoreButton").AddComponent<Button>().onClick.AddListener(getMore.BuyMoreButtonClick);
+		Child(getMore.mainPanel, "CloseButton").AddComponent<Button>().onClick.AddListener(getMore.Hide);
+
+		Shop(popups);
+
+		ResourceNodeController nodes = UnityEngine.Object.FindObjectOfType<ResourceNodeController>();
+		nodes.resourceNodesHolder = Child(mapPanel, "ResourceNodes");
+		nodes.collectResourcePanel = Child(popups, "CollectResourcePanel");
+		nodes.closeButton = Child(nodes.collectResourcePanel, "CloseButton").AddComponent<Button>();
+		nodes.closeButton.onClick.AddListener(nodes.CloseButtonClick);
+	}
+
+	/// <summary>A place in a fleet formation, with the panel image and canvas group it shows through.</summary>
+	static FleetManageShipIcon FormationSlot(GameObject parent, string name)
+	{
+		GameObject go = Child(parent, name);
+		go.AddComponent<Image>();
+		go.AddComponent<CanvasGroup>();
+		return go.AddComponent<FleetManageShipIcon>();
 	}
 }

@@ -1,7 +1,7 @@
-// Stand-in for the Calbevia publisher SDK's object: on this device its overlay is never open
-// and a texture download it is asked for is printed, not made. Its game id, set in the SDK's
-// settings asset, is not in the game's scripts: it is left empty. The first use of Instance
-// makes the SDK's object, kept across scenes.
+// Stand-in for the Calbevia publisher SDK's object: on this device its overlay (the community and
+// support screens) is never open, and a texture download it is asked for is printed, not made. Its
+// game id, set in the SDK's settings asset, is not in the game's scripts: it is left empty. The
+// first use of Instance makes the SDK's object, kept across scenes.
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -10,6 +10,7 @@ public class Calbevia : MonoBehaviour
 	static Calbevia instance;
 
 	public string gameId = string.Empty;
+	/// <summary>Whether the overlay is showing.</summary>
 	public bool isOpen;
 
 	public static Calbevia Instance
@@ -27,6 +28,7 @@ public class Calbevia : MonoBehaviour
 
 	public void Close()
 	{
+		Debug.Log("Calbevia.Close");
 		isOpen = false;
 	}
 

@@ -57,6 +57,14 @@ namespace GameServer
 			routes["player/achievement/get_reward"] = GetAchievementReward;
 			routes["player/gacha/open"] = OpenGacha;
 			routes["payment/transactionandroid"] = AndroidTransaction;
+			routes["explore/start_str"] = StartExplore;
+			routes["pvp/start_str"] = StartPvp;
+			routes["pvp/reset"] = ResetBountyTargets;
+			routes["explore/resourcenode"] = CollectResourceNode;
+			routes["ads/video/watched_today"] = VideosWatchedToday;
+			routes["ads/video/before_watch"] = BeforeWatchVideo;
+			routes["ads/video/after_watch"] = AfterWatchVideo;
+			routes["player/tutorial/unobtainium"] = GachaTutorialUnobtainium;
 		}
 
 		public void Start()
