@@ -277,11 +277,11 @@ public static class SceneTable
 		achievements.longtermContainer = ScrollList(achievements.longtermTab, "List");
 		achievements.socialContainer = ScrollList(achievements.socialTab, "List");
 		achievements.TwitterClaimBtn = Listen(achievements.socialTab, "TwitterButton", social.OpenCalbeviaTwitterFollow);
-		achievements.TwitterClaimBtnText = Child(achievements.TwitterClaimBtn.gameObject, "Text").AddComponent<Text>();
+		achievements.TwitterClaimBtnText = achievements.TwitterClaimBtn.GetComponentInChildren<Text>();
 		achievements.CalbeviaFBClaimBtn = Listen(achievements.socialTab, "StudioPageButton", social.OpenCalbeviaFBPage);
-		achievements.CalbeviaFBClaimBtnText = Child(achievements.CalbeviaFBClaimBtn.gameObject, "Text").AddComponent<Text>();
+		achievements.CalbeviaFBClaimBtnText = achievements.CalbeviaFBClaimBtn.GetComponentInChildren<Text>();
 		achievements.GameFBClaimBtn = Listen(achievements.socialTab, "GamePageButton", social.OpenGameFBPage);
-		achievements.GameFBClaimBtnText = Child(achievements.GameFBClaimBtn.gameObject, "Text").AddComponent<Text>();
+		achievements.GameFBClaimBtnText = achievements.GameFBClaimBtn.GetComponentInChildren<Text>();
 		Listen(buttons, "AchievementsButton", achievements.ShowButtonClick);
 		Listen(achievements.mainPanel, "CloseButton", achievements.HideButtonClick);
 
@@ -326,14 +326,6 @@ public static class SceneTable
 		ScrollRect list = Child(parent, name).AddComponent<ScrollRect>();
 		list.content = (RectTransform)Child(list.gameObject, "Content").transform;
 		return list;
-	}
-
-	/// <summary>A plain button whose click calls handler.</summary>
-	static Button Listen(GameObject parent, string name, UnityEngine.Events.UnityAction handler)
-	{
-		Button button = Child(parent, name).AddComponent<Button>();
-		button.onClick.AddListener(handler);
-		return button;
 	}
 
 	/// <summary>

@@ -10,7 +10,6 @@ namespace GameServer
 {
 	public partial class Server
 	{
-		const int STATUS_EQUIPPED = 2;
 		const int WEAPON_SLOTS = 3;
 		const int SKIN_UNOBTAINIUM_NOT_FOR_SALE = 100000;
 

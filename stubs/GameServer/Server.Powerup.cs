@@ -15,7 +15,6 @@ namespace GameServer
 		const int MAX_FEED_ITEMS = 10;
 		const int MAX_SHIP_LEVEL = 60;
 		const int ITEM_XP_STEP = 50;
-		const int ITEM_TYPE_CREW = 5;
 		const int MIN_CREW_EVOLVE_RARITY = 1;
 		const int MAX_CREW_EVOLVE_RARITY = 9;
 
