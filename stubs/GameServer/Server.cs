@@ -45,6 +45,8 @@ namespace GameServer
 			routes["player/research/upgrade_base"] = UpgradeResearch;
 			routes["player/inventory/sell_list_str"] = SellItems;
 			routes["shop/buy_package"] = BuyPackage;
+			routes["explore/end2"] = ExploreEnd;
+			routes["pvp/end3"] = PvpEnd;
 		}
 
 		public void Start()
@@ -95,6 +97,7 @@ namespace GameServer
 		{
 			if (!routes.TryGetValue(path, out Handler handler)) return Error("Unknown request " + path);
 			JsonObject player = null;
+			if (BattleRoutes.Contains(path)) return handler(form, PlayerOfBattle(form));
 			if (path != "player/login") {
 				string token = form.TryGetValue("token", out string t) ? t : string.Empty;
 				if (!playersByToken.TryGetValue(token, out player)) return Error("Your session has expired. Please log in again.");
