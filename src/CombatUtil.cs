@@ -206,15 +206,15 @@ public class CombatUtil
         float rangePenalty = CalculateRangePenalty(c, t);
         float multiplier = CombatSkill.multiplier["RangePenaltyAll"];
 
-        if (weapon.type == (int)Weapon.DamageType.Physical)
+        if (weapon.damageType == (int)Weapon.DamageType.Physical)
         {
             multiplier *= CombatSkill.multiplier["RangePenaltyPhysical"];
         }
-        else if (weapon.type == (int)Weapon.DamageType.Energy)
+        else if (weapon.damageType == (int)Weapon.DamageType.Energy)
         {
             multiplier *= CombatSkill.multiplier["RangePenaltyEnergy"];
         }
-        else if (weapon.type == (int)Weapon.DamageType.Explosive)
+        else if (weapon.damageType == (int)Weapon.DamageType.Explosive)
         {
             multiplier *= CombatSkill.multiplier["RangePenaltyExplosive"];
         }

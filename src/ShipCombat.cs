@@ -418,7 +418,9 @@ public class ShipCombat
 
 	/// <summary>
 	/// A turn has passed for the ship's skill effects: each cooldown drops by one, and an effect
-	/// put on the ship for a number of turns (not permanent) loses one, leaving at none.
+	/// another ship put on it for a number of turns (these go to its start of turn effects; see
+	/// CombatSkill's Apply) loses one, leaving at none unless permanent. The ship's own effects
+	/// stay: their duration is that of what they apply.
 	/// </summary>
 	public void UpdateCooldown()
 	{
@@ -432,7 +434,7 @@ public class ShipCombat
 				{
 					ce.effectCooldownInSeconds = Mathf.Max(ce.effectCooldownInSeconds - 1f, 0f);
 				}
-				if (!ce.effectIsPermanent && ce.effectDuration > 0)
+				if (list == effectStartTurn && !ce.effectIsPermanent && ce.effectDuration > 0)
 				{
 					ce.effectDurationInSeconds -= 1f;
 					if (ce.effectDurationInSeconds <= 0f)

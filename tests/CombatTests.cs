@@ -92,9 +92,14 @@ public class CombatTests : IClassFixture<ServerFixture>
 	/// <summary>A fleet entry of the start reply: the ship and the parts it carries in the player's inventory.</summary>
 	static JsonObject FleetEntry(JsonObject player, long playerShipId, int row, int col)
 	{
-		JsonObject ship = (JsonObject)player["Ships"].AsArray().First(s => (long)s["Id"] == playerShipId).DeepClone();
-		JsonArray parts = new JsonArray(player["Inventory"].AsArray().Where(i => (long)i["ShipId"] == playerShipId && (int)i["Status"] == 2).Select(i => i.DeepClone()).ToArray());
-		return new JsonObject { ["PlayerShipId"] = playerShipId, ["ShipId"] = (int)ship["ShipId"], ["Level"] = (int)ship["Level"], ["Xp"] = 0, ["SkinId"] = 0, ["Row"] = row, ["Col"] = col, ["Parts"] = parts };
+		JsonObject ship = (JsonObject)player["Ships"].AsArray().First(s => Number(s["Id"]) == playerShipId).DeepClone();
+		JsonArray parts = new JsonArray(player["Inventory"].AsArray().Where(i => Number(i["ShipId"]) == playerShipId && Number(i["Status"]) == 2).Select(i => i.DeepClone()).ToArray());
+		return new JsonObject { ["PlayerShipId"] = playerShipId, ["ShipId"] = ship["ShipId"].DeepClone(), ["Level"] = ship["Level"].DeepClone(), ["Xp"] = 0, ["SkinId"] = 0, ["Row"] = row, ["Col"] = col, ["Parts"] = parts };
+	}
+
+	static long Number(JsonNode n)
+	{
+		return long.Parse(n.ToJsonString());
 	}
 
 	[Fact]
@@ -111,6 +116,8 @@ public class CombatTests : IClassFixture<ServerFixture>
 			["Team"] = team.DeepClone(), ["Enemy"] = enemy.DeepClone(), ["Loot"] = new JsonObject { ["ItemId"] = 9, ["ItemType"] = 2, ["ItemRarity"] = 2 } });
 		JsonObject reply = new JsonObject { ["Key"] = key, ["RegenStarted"] = 0, ["Team"] = team, ["Enemy"] = enemy };
 		int credits = GameState.me.credits;
+		int xp = GameState.me.xp;
+		int crewXp = (int)Number(player["Inventory"].AsArray().First(i => Number(i["Id"]) == 6)["Xp"]);
 
 		// What CombinedExploreController.ResExplore does with the reply; the player has autoplay on.
 		PlayerPrefs.SetInt("autoplay", 1);
@@ -124,14 +131,14 @@ public class CombatTests : IClassFixture<ServerFixture>
 		Assert.True(Play.Until(() => GameObject.Find("CombatCanvas/EndPanel") != null));
 		Assert.True(CombatState.rightChars.All(c => c.hp <= 0));
 		JsonObject saved = fixture.Server.PlayerState(DEVICE);
-		Assert.Equal(50, GameState.me.xp);
-		Assert.Equal(50, saved["Xp"].GetValue<int>());
+		Assert.Equal(xp + 50, GameState.me.xp);
+		Assert.Equal(xp + 50, saved["Xp"].GetValue<int>());
 		Assert.True(GameState.me.credits > credits);
 		Assert.Equal(GameState.me.credits, saved["Credits"].GetValue<int>());
 		Assert.Equal(1, saved["Stages"][0]["Status"].GetValue<int>());
 		Assert.Equal(2, saved["Stages"][1]["StageId"].GetValue<int>());
 		Assert.True(GameState.me.stages.ContainsKey(saved["Stages"][1]["Id"].GetValue<long>()));
-		Assert.Equal(50, saved["Inventory"].AsArray().First(i => (long)i["Id"] == 6)["Xp"].GetValue<int>());
+		Assert.Equal(crewXp + 50, Number(saved["Inventory"].AsArray().First(i => Number(i["Id"]) == 6)["Xp"]));
 		Assert.Equal(9, saved["Inventory"].AsArray().Last()["ItemId"].GetValue<int>());
 		Assert.Empty(saved["Battles"].AsObject());
 
@@ -143,5 +150,144 @@ public class CombatTests : IClassFixture<ServerFixture>
 		EngineRuntime.Click("CombatCanvas/EndPanel/NextButton");
 		Assert.True(Play.Until(() => Application.loadedLevelName == "explore_combined"));
 		Assert.Empty(EngineRuntime.Exceptions);
+	}
+
+	[Fact]
+	public void ThePrologueEndsInTheCombatTutorial()
+	{
+		ReachMainMenu();
+		Logged(log => {
+		SceneLoaderController.CallSceneLoader("prologue", "Login", true);
+		Assert.True(Frames(() => Application.loadedLevelName == "prologue", 5));
+		Assert.True(Frames(() => Play.Live<PrologueController>().noticeLabel.text.StartsWith("The discovery"), 100));
+		Assert.True(Frames(() => Application.loadedLevelName == "combat2", 3000));
+		Assert.True(Frames(() => log.ToString().Contains("Conversation: CombatTutorial1"), 1000));
+		Assert.Empty(EngineRuntime.Exceptions);
+		});
+	}
+
+	[Fact]
+	public void ABountyBattleEndsOnTheServerWithItsPvpRewards()
+	{
+		ReachMainMenu();
+		JsonObject player = fixture.Server.PlayerState(DEVICE);
+		string key = "pvp_" + Guid.NewGuid().ToString("N");
+		JsonArray team = new JsonArray(FleetEntry(player, 1, 0, 0), FleetEntry(player, 2, 0, 2));
+		JsonArray enemy = new JsonArray(new JsonObject { ["PlayerShipId"] = 77, ["ShipId"] = 9, ["Level"] = 1, ["Xp"] = 0, ["Row"] = 1, ["Col"] = 1,
+			["Parts"] = new JsonArray(new JsonObject { ["ItemId"] = 1, ["ItemType"] = 1, ["ItemRarity"] = 1, ["ItemOrder"] = 1, ["Level"] = 1 }) });
+		fixture.Server.AddBattle(DEVICE, key, new JsonObject { ["Type"] = "pvp", ["Team"] = team.DeepClone(), ["Enemy"] = enemy.DeepClone() });
+		JsonObject reply = new JsonObject { ["Key"] = key, ["RegenStarted"] = 0, ["Team"] = team, ["Enemy"] = enemy };
+		int mineral = GameState.me.mineral;
+		int points = GameState.me.pvpPoint;
+		int combatPoint = GameState.me.combatPoint;
+
+		// What CombinedExploreController.ResPvpStart does with the reply; the player has autoplay on.
+		PlayerPrefs.SetInt("autoplay", 1);
+		CombatState.Init();
+		CombatState.state = "pvp";
+		CombatState.InitCombat(SimpleJSON.JSON.Parse(reply.ToJsonString()));
+		SceneLoaderController.CallSceneLoader("combat2", "CombinedExploreController", true);
+
+		Assert.True(Frames(() => Combat2.current != null && Combat2.current.GetState() == "end", 20000));
+		Assert.True(Play.Until(() => GameObject.Find("CombatCanvas/EndPanel") != null));
+		JsonObject saved = fixture.Server.PlayerState(DEVICE);
+		Assert.Equal(mineral + 200, GameState.me.mineral);
+		Assert.Equal(GameState.me.mineral, saved["Mineral"].GetValue<int>());
+		Assert.Equal(points + 10, GameState.me.pvpPoint);
+		Assert.Equal(points + 10, saved["PvpPoint"].GetValue<int>());
+		Assert.Equal(combatPoint + 1, GameState.me.combatPoint);
+		Assert.Null(CombatState.selectedMatchup);
+		Assert.Empty(EngineRuntime.Exceptions);
+	}
+
+	[Fact]
+	public void AccuracyLosesTheRangePenaltyOfTheWeaponsTypeAndTheDefendersEvasion()
+	{
+		CombatSkill.resetMultiplier();
+		CombatSkill.resetMultiplierWeapon();
+		Weapon laser = new Weapon();
+		laser.init(SimpleJSON.JSON.Parse("{\"Type\":1,\"DamageType\":2,\"Accuracy\":0.9}"));
+		ShipCombat attacker = new ShipCombat { row = 1, accuracy = 0.05f, charType = "player" };
+		ShipCombat defender = new ShipCombat { row = 1, evasion = 0.1f, charType = "ai" };
+		Assert.Equal(0.9f + 0.05f - 0.1f - 0.1f, CombatUtil.CalculateAccuracy(laser.accuracy, attacker, defender, laser), 4);
+
+		// A skill taking away the range penalty of energy weapons.
+		CombatSkill.multiplier["RangePenaltyEnergy"] = 0f;
+		Assert.Equal(0.9f + 0.05f - 0.1f, CombatUtil.CalculateAccuracy(laser.accuracy, attacker, defender, laser), 4);
+
+		// Defending adds 20% evasion until the defender's next turn, which it then plays again.
+		defender.currentQueuedActionType = (int)CombatUtil.QueuedActionType.Defend;
+		defender.PerformDefendAction();
+		Assert.Equal(0.9f + 0.05f - 0.1f - 0.2f, CombatUtil.CalculateAccuracy(laser.accuracy, attacker, defender, laser), 4);
+		defender.ResetAction(true);
+		Assert.Equal(0.9f + 0.05f - 0.1f, CombatUtil.CalculateAccuracy(laser.accuracy, attacker, defender, laser), 4);
+		Assert.Equal((int)CombatUtil.QueuedActionType.ActionCooldown, defender.currentQueuedActionType);
+	}
+
+	[Fact]
+	public void AnAppliedEffectHitsAtOnceThenEachTurnForItsDurationAndWaitsOutItsCooldown()
+	{
+		CombatSkill.resetSession();
+		SkillEffect burn = new SkillEffect { action = (int)SkillEffect.Action.Apply, target = (int)SkillEffect.Target.Default, actionTarget = "hp",
+			effectValue = 100f, duration = 2, cooldown = 3, chance = 1f };
+		CombatEffect effect = new CombatEffect();
+		effect.init(burn);
+		ShipCombat attacker = new ShipCombat { hpMax = 1000f, hp = 1000f, charType = "player" };
+		ShipCombat defender = new ShipCombat { hpMax = 1000f, hp = 1000f, charType = "ai" };
+		attacker.effectOnAttackHit.Add(effect);
+		List<CombatEffect> effects = attacker.effectOnAttackHit;
+		ShipCombat[] team = { attacker }, enemies = { defender };
+
+		CombatSkill.PerformSkill(new Svelto.Tasks.SerialTaskCollection(), effects, attacker, defender, team, enemies);
+		Assert.Equal(900f, defender.hp);
+		Assert.Single(defender.effectStartTurn);
+
+		// The defender's turns: the burn hits at its start, and is gone after its two turns.
+		CombatSkill.PerformSkill(new Svelto.Tasks.SerialTaskCollection(), defender.effectStartTurn, defender, null, enemies, team);
+		Assert.Equal(800f, defender.hp);
+		defender.UpdateCooldown();
+		defender.UpdateCooldown();
+		Assert.Empty(defender.effectStartTurn);
+
+		// The attacker's skill waits three turns before it can fire again.
+		CombatSkill.PerformSkill(new Svelto.Tasks.SerialTaskCollection(), effects, attacker, defender, team, enemies);
+		Assert.Equal(800f, defender.hp);
+		attacker.UpdateCooldown();
+		attacker.UpdateCooldown();
+		CombatSkill.PerformSkill(new Svelto.Tasks.SerialTaskCollection(), effects, attacker, defender, team, enemies);
+		Assert.Equal(800f, defender.hp);
+		attacker.UpdateCooldown();
+		CombatSkill.PerformSkill(new Svelto.Tasks.SerialTaskCollection(), effects, attacker, defender, team, enemies);
+		Assert.Equal(700f, defender.hp);
+	}
+
+	[Fact]
+	public void ALostBattleGivesNoRewardAndItsKeyEndsOneBattleOnly()
+	{
+		ReachMainMenu();
+		JsonObject player = fixture.Server.PlayerState(DEVICE);
+		string key = "explore_" + Guid.NewGuid().ToString("N");
+		fixture.Server.AddBattle(DEVICE, key, new JsonObject { ["Type"] = "explore", ["StageId"] = 1, ["PlayerStageId"] = 1,
+			["Team"] = new JsonArray(FleetEntry(player, 1, 0, 1)), ["Enemy"] = new JsonArray() });
+		WWWForm form = new WWWForm();
+		form.AddField("combatDetails", "{\"1\":0}");
+		form.AddField("key", key);
+		form.AddField("isSpecial", "0");
+		List<string> replies = new List<string>();
+		for (int i = 0; i < 2; i++) {
+			UniRx.ObservableExtensions.Subscribe(BgServer.CreatePost("explore/end2", form), replies.Add);
+			Assert.True(Play.Until(() => replies.Count == i + 1));
+		}
+
+		SimpleJSON.JSONNode result = BgServer.HasError(replies[0]);
+		Assert.False(result["IsWin"].AsBool);
+		Assert.Equal(0, result["Rating"].AsInt);
+		Assert.Equal(0, result["CreditsGain"].AsInt);
+		Assert.Equal(0, result["NewStage"].Count);
+		JsonObject saved = fixture.Server.PlayerState(DEVICE);
+		Assert.Equal(Number(player["Credits"]), Number(saved["Credits"]));
+		Assert.Equal(Number(player["Stages"][0]["Attempt"]) + 1, Number(saved["Stages"][0]["Attempt"]));
+		Assert.Equal(Number(player["Stages"][0]["Status"]), Number(saved["Stages"][0]["Status"]));
+		Assert.NotNull(BgServer.HasError(replies[1], false)["error"]);
 	}
 }
