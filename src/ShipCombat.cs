@@ -345,12 +345,13 @@ public class ShipCombat
 
 	public float GetShipHpPercent()
 	{
-		return hpMax > 0f ? hp / hpMax : 0f;
+		return hp / hpMax;
 	}
 
+	/// <summary>How full the meter is; a ship needing no action for its next turn (a special cast at once) is infinitely ready.</summary>
 	public float GetShipActionPercent()
 	{
-		return currentMaxAction > 0f ? action / currentMaxAction : 0f;
+		return action / currentMaxAction;
 	}
 
 	/// <summary>Fills the action meter (a negative amount drains it, not below 0); with updateBar the bar shows it at once.</summary>

@@ -81,11 +81,27 @@ namespace UnityEngine
 			return c;
 		}
 
+		/// <summary>
+		/// The first such component on the object or below it. When none has it, the first
+		/// placeholder among them (the object itself first) stands for the prefab that had it.
+		/// </summary>
 		public T GetComponentInChildren<T>()
 		{
 			T found = GetComponentsInChildren<T>(false).FirstOrDefault();
-			if (found == null && isPlaceholder) return GetComponent<T>();
-			return found;
+			if (found != null) return found;
+			GameObject placeholder = FirstPlaceholder(this);
+			return placeholder != null ? placeholder.GetComponent<T>() : found;
+		}
+
+		static GameObject FirstPlaceholder(GameObject go)
+		{
+			if (!go.activeInHierarchy && !go.isAsset) return null;
+			if (go.isPlaceholder) return go;
+			foreach (Transform child in go.transform) {
+				GameObject p = FirstPlaceholder(child.gameObject);
+				if (p != null) return p;
+			}
+			return null;
 		}
 
 		public T[] GetComponentsInChildren<T>()

@@ -2,7 +2,7 @@
 // moves, stepped each frame in Update from its arguments (a Hashtable, see Hash): "time" (or
 // "speed" for moves), "delay", "easeType", "islocal", "ignoretimescale", the target ("position"
 // or "path" for MoveTo, "amount" for MoveBy, RotateBy and ShakeRotation, "rotation" for RotateTo,
-// "from"/"to" for ValueTo), "looktarget"/"orientToPath" to turn the object while it moves, and the
+// "from"/"to" for ValueTo; or "x", "y", "z" for single axes), "looktarget"/"orientToPath" to turn the object while it moves, and the
 // callbacks "onstart", "onupdate" and "oncomplete" (a method name, called like SendMessage on
 // their "...target" object, default the tweened one, with "...params" or, for onupdate of
 // ValueTo, the current value). Stop removes an object's tweens; a finished tween removes itself.
@@ -142,7 +142,7 @@ public class iTween : MonoBehaviour
 				Vector3 start = local ? tr.localPosition : tr.position;
 				List<Vector3> list = new List<Vector3> { start };
 				if (kind == Kind.MoveBy) {
-					Vector3 amount = (Vector3)args["amount"];
+					Vector3 amount = Axes("amount", Vector3.zero);
 					bool world = args.ContainsKey("space") && args["space"].ToString().Equals("world", StringComparison.OrdinalIgnoreCase);
 					list.Add(start + (world || local ? amount : tr.rotation * amount));
 				} else if (args["path"] is Vector3[] path) {
@@ -150,7 +150,7 @@ public class iTween : MonoBehaviour
 				} else if (args["path"] is Transform[] pathTransforms) {
 					foreach (Transform p in pathTransforms) list.Add(local ? p.localPosition : p.position);
 				} else {
-					list.Add(PointOf(args["position"], start));
+					list.Add(args.ContainsKey("position") ? PointOf(args["position"], start) : Axes("position", start));
 				}
 				points = list.ToArray();
 				if (args.ContainsKey("speed")) {
@@ -161,16 +161,16 @@ public class iTween : MonoBehaviour
 			}
 			case Kind.RotateTo:
 				fromVector = local ? tr.localEulerAngles : tr.eulerAngles;
-				toVector = args["rotation"] is Transform rt ? (local ? rt.localEulerAngles : rt.eulerAngles) : (Vector3)args["rotation"];
+				toVector = args["rotation"] is Transform rt ? (local ? rt.localEulerAngles : rt.eulerAngles) : Axes("rotation", fromVector);
 				toVector = new Vector3(Closest(fromVector.x, toVector.x), Closest(fromVector.y, toVector.y), Closest(fromVector.z, toVector.z));
 				break;
 			case Kind.RotateBy:
 				fromVector = local ? tr.localEulerAngles : tr.eulerAngles;
-				toVector = fromVector + (Vector3)args["amount"] * 360f;
+				toVector = fromVector + Axes("amount", Vector3.zero) * 360f;
 				break;
 			case Kind.ShakeRotation:
 				fromVector = local ? tr.localEulerAngles : tr.eulerAngles;
-				toVector = (Vector3)args["amount"];
+				toVector = Axes("amount", Vector3.zero);
 				ease = EaseType.linear;
 				break;
 			case Kind.ValueTo:
@@ -185,6 +185,16 @@ public class iTween : MonoBehaviour
 				break;
 		}
 		Callback("onstart", null);
+	}
+
+	/// <summary>The vector argument of that name, else one made of the "x", "y", "z" arguments given, the rest from fallback.</summary>
+	Vector3 Axes(string name, Vector3 fallback)
+	{
+		if (args[name] is Vector3 v) return v;
+		return new Vector3(
+			args.ContainsKey("x") ? Convert.ToSingle(args["x"]) : fallback.x,
+			args.ContainsKey("y") ? Convert.ToSingle(args["y"]) : fallback.y,
+			args.ContainsKey("z") ? Convert.ToSingle(args["z"]) : fallback.z);
 	}
 
 	Vector3 PointOf(object target, Vector3 fallback)
