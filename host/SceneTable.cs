@@ -145,6 +145,10 @@ public static class SceneTable
 		combat.LoadingAnimationPanel = Child(canvas, "LoadingAnimationPanel");
 		combat.LoadingAnimationText = Label(combat.LoadingAnimationPanel, "Text");
 		combat.tutorialArrowPanel = Child(canvas, "TutorialArrowPanel");
+		// Shown only when asked for: the skill effect list, the wait after the battle, the tutorial arrow.
+		combat.SkillEffectPanel.SetActive(false);
+		combat.LoadingAnimationPanel.SetActive(false);
+		combat.tutorialArrowPanel.SetActive(false);
 
 		CombatInputHandler input = UnityEngine.Object.FindObjectOfType<CombatInputHandler>();
 		input.transform.SetParent(canvas.transform, false);

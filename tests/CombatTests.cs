@@ -89,6 +89,30 @@ public class CombatTests : IClassFixture<ServerFixture>
 		});
 	}
 
+	[Fact]
+	public void TheSecondCombatTutorialIsFoughtWithThePlayersFleetAndMovesTheTutorialOn()
+	{
+		ReachMainMenu();
+		GameState.me.tutorial = 6;
+		Logged(log => {
+		TutorialController.StartCombatTutorial2("[{\"PlayerShipId\":1,\"Row\":0,\"Col\":1},{\"PlayerShipId\":2,\"Row\":1,\"Col\":0}]");
+		Assert.True(Frames(() => Combat2.current != null && Application.loadedLevelName == "combat2", 100));
+		Assert.Equal(2, CombatState.leftChars.Length);
+		Assert.Equal(2, CombatState.leftChars[0].shipEquips.Count);
+		Assert.NotNull(CombatState.leftChars[0].shipShield);
+		Assert.True(Frames(() => log.ToString().Contains("Conversation: CombatTutorial8"), 3000));
+		Assert.True(Frames(() => {
+			if (Clickable(BUTTONS + "BasicAtkButton")) EngineRuntime.Click(BUTTONS + "BasicAtkButton");
+			return Combat2.current.GetState() == "end_display";
+		}, 20000));
+		Assert.True(Play.Until(() => fixture.Server.PlayerState(DEVICE)["Tutorial"].GetValue<int>() == 7));
+		EngineRuntime.Click("CombatCanvas/EndPanel/NextButton");
+		EngineRuntime.Click("CombatCanvas/EndPanel/NextButton");
+		Assert.True(Play.Until(() => Application.loadedLevelName == "explore_combined"));
+		Assert.Empty(EngineRuntime.Exceptions);
+		});
+	}
+
 	/// <summary>A fleet entry of the start reply: the ship and the parts it carries in the player's inventory.</summary>
 	static JsonObject FleetEntry(JsonObject player, long playerShipId, int row, int col)
 	{
