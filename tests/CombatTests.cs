@@ -58,34 +58,34 @@ public class CombatTests : IClassFixture<ServerFixture>
 		GameState.me.tutorial = 1;
 		TutorialController.StartCombatTutorial();
 		Logged(log => {
-		Assert.True(Play.Until(() => Combat2.current != null && Application.loadedLevelName == "combat2", 100));
+			Assert.True(Play.Until(() => Combat2.current != null && Application.loadedLevelName == "combat2", 100));
 
-		// The guided steps: each conversation ends with the next step (its last line, tapped
-		// away), each highlighted button is tapped on the player's turn.
-		foreach (string step in new[] { "CombatTutorial1", "CombatTutorial2", BUTTONS + "BasicAtkButton", "CombatTutorial3",
-				BUTTONS + "DefendButton", BUTTONS + "DefendButton", "CombatTutorial5", BUTTONS + "SpecialButton", BUTTONS + "SpecialButton", "CombatTutorial6" }) {
-			if (step.StartsWith("CombatTutorial")) {
-				Assert.True(Frames(() => log.ToString().Contains("Conversation: " + step), 3000), "no " + step + "\n" + log);
-				Combat2.current.updateTutorialProgress();
-			} else {
-				Assert.True(Frames(() => Clickable(step), 3000), "no " + step + "\n" + log);
-				Assert.True(EngineRuntime.Click(step));
+			// The guided steps: each conversation ends with the next step (its last line, tapped
+			// away), each highlighted button is tapped on the player's turn.
+			foreach (string step in new[] { "CombatTutorial1", "CombatTutorial2", BUTTONS + "BasicAtkButton", "CombatTutorial3",
+					BUTTONS + "DefendButton", BUTTONS + "DefendButton", "CombatTutorial5", BUTTONS + "SpecialButton", BUTTONS + "SpecialButton", "CombatTutorial6" }) {
+				if (step.StartsWith("CombatTutorial")) {
+					Assert.True(Frames(() => log.ToString().Contains("Conversation: " + step), 3000), "no " + step + "\n" + log);
+					Combat2.current.updateTutorialProgress();
+				} else {
+					Assert.True(Frames(() => Clickable(step), 3000), "no " + step + "\n" + log);
+					Assert.True(EngineRuntime.Click(step));
+				}
 			}
-		}
-		Assert.True(Play.Until(() => fixture.Server.PlayerState(DEVICE)["Tutorial"].GetValue<int>() == 2));
+			Assert.True(Play.Until(() => fixture.Server.PlayerState(DEVICE)["Tutorial"].GetValue<int>() == 2));
 
-		// The options are hidden in the tutorial: the player attacks on each of the team's turns.
-		Assert.True(Frames(() => {
-			if (Clickable(BUTTONS + "BasicAtkButton")) EngineRuntime.Click(BUTTONS + "BasicAtkButton");
-			return GameObject.Find("CombatCanvas/EndPanel") != null;
-		}, 20000), log.ToString());
-		Assert.True(CombatState.rightChars.All(c => c.hp <= 0) || CombatState.leftChars.All(c => c.hp <= 0));
-		Assert.Contains("Conversation: CombatTutorial7", log.ToString());
-		EngineRuntime.Click("CombatCanvas/EndPanel/NextButton");
-		EngineRuntime.Click("CombatCanvas/EndPanel/NextButton");
-		Assert.True(Play.Until(() => Application.loadedLevelName == "main_menu"));
-		Assert.Equal(2, GameState.me.tutorial);
-		Assert.Empty(EngineRuntime.Exceptions);
+			// The options are hidden in the tutorial: the player attacks on each of the team's turns.
+			Assert.True(Frames(() => {
+				if (Clickable(BUTTONS + "BasicAtkButton")) EngineRuntime.Click(BUTTONS + "BasicAtkButton");
+				return GameObject.Find("CombatCanvas/EndPanel") != null;
+			}, 20000), log.ToString());
+			Assert.True(CombatState.rightChars.All(c => c.hp <= 0) || CombatState.leftChars.All(c => c.hp <= 0));
+			Assert.Contains("Conversation: CombatTutorial7", log.ToString());
+			EngineRuntime.Click("CombatCanvas/EndPanel/NextButton");
+			EngineRuntime.Click("CombatCanvas/EndPanel/NextButton");
+			Assert.True(Play.Until(() => Application.loadedLevelName == "main_menu"));
+			Assert.Equal(2, GameState.me.tutorial);
+			Assert.Empty(EngineRuntime.Exceptions);
 		});
 	}
 
@@ -95,21 +95,21 @@ public class CombatTests : IClassFixture<ServerFixture>
 		ReachMainMenu();
 		GameState.me.tutorial = 6;
 		Logged(log => {
-		TutorialController.StartCombatTutorial2("[{\"PlayerShipId\":1,\"Row\":0,\"Col\":1},{\"PlayerShipId\":2,\"Row\":1,\"Col\":0}]");
-		Assert.True(Frames(() => Combat2.current != null && Application.loadedLevelName == "combat2", 100));
-		Assert.Equal(2, CombatState.leftChars.Length);
-		Assert.Equal(2, CombatState.leftChars[0].shipEquips.Count);
-		Assert.NotNull(CombatState.leftChars[0].shipShield);
-		Assert.True(Frames(() => log.ToString().Contains("Conversation: CombatTutorial8"), 3000));
-		Assert.True(Frames(() => {
-			if (Clickable(BUTTONS + "BasicAtkButton")) EngineRuntime.Click(BUTTONS + "BasicAtkButton");
-			return Combat2.current.GetState() == "end_display";
-		}, 20000));
-		Assert.True(Play.Until(() => fixture.Server.PlayerState(DEVICE)["Tutorial"].GetValue<int>() == 7));
-		EngineRuntime.Click("CombatCanvas/EndPanel/NextButton");
-		EngineRuntime.Click("CombatCanvas/EndPanel/NextButton");
-		Assert.True(Play.Until(() => Application.loadedLevelName == "explore_combined"));
-		Assert.Empty(EngineRuntime.Exceptions);
+			TutorialController.StartCombatTutorial2("[{\"PlayerShipId\":1,\"Row\":0,\"Col\":1},{\"PlayerShipId\":2,\"Row\":1,\"Col\":0}]");
+			Assert.True(Frames(() => Combat2.current != null && Application.loadedLevelName == "combat2", 100));
+			Assert.Equal(2, CombatState.leftChars.Length);
+			Assert.Equal(2, CombatState.leftChars[0].shipEquips.Count);
+			Assert.NotNull(CombatState.leftChars[0].shipShield);
+			Assert.True(Frames(() => log.ToString().Contains("Conversation: CombatTutorial8"), 3000));
+			Assert.True(Frames(() => {
+				if (Clickable(BUTTONS + "BasicAtkButton")) EngineRuntime.Click(BUTTONS + "BasicAtkButton");
+				return Combat2.current.GetState() == "end_display";
+			}, 20000));
+			Assert.True(Play.Until(() => fixture.Server.PlayerState(DEVICE)["Tutorial"].GetValue<int>() == 7));
+			EngineRuntime.Click("CombatCanvas/EndPanel/NextButton");
+			EngineRuntime.Click("CombatCanvas/EndPanel/NextButton");
+			Assert.True(Play.Until(() => Application.loadedLevelName == "explore_combined"));
+			Assert.Empty(EngineRuntime.Exceptions);
 		});
 	}
 
@@ -181,12 +181,12 @@ public class CombatTests : IClassFixture<ServerFixture>
 	{
 		ReachMainMenu();
 		Logged(log => {
-		SceneLoaderController.CallSceneLoader("prologue", "Login", true);
-		Assert.True(Frames(() => Application.loadedLevelName == "prologue", 5));
-		Assert.True(Frames(() => Play.Live<PrologueController>().noticeLabel.text.StartsWith("The discovery"), 100));
-		Assert.True(Frames(() => Application.loadedLevelName == "combat2", 3000));
-		Assert.True(Frames(() => log.ToString().Contains("Conversation: CombatTutorial1"), 1000));
-		Assert.Empty(EngineRuntime.Exceptions);
+			SceneLoaderController.CallSceneLoader("prologue", "Login", true);
+			Assert.True(Frames(() => Application.loadedLevelName == "prologue", 5));
+			Assert.True(Frames(() => Play.Live<PrologueController>().noticeLabel.text.StartsWith("The discovery"), 100));
+			Assert.True(Frames(() => Application.loadedLevelName == "combat2", 3000));
+			Assert.True(Frames(() => log.ToString().Contains("Conversation: CombatTutorial1"), 1000));
+			Assert.Empty(EngineRuntime.Exceptions);
 		});
 	}
 
