@@ -345,12 +345,13 @@ public class ShipCombat
 
 	public float GetShipHpPercent()
 	{
-		return hpMax > 0f ? hp / hpMax : 0f;
+		return hp / hpMax;
 	}
 
+	/// <summary>How full the meter is; a ship needing no action for its next turn (a special cast at once) is infinitely ready.</summary>
 	public float GetShipActionPercent()
 	{
-		return currentMaxAction > 0f ? action / currentMaxAction : 0f;
+		return action / currentMaxAction;
 	}
 
 	/// <summary>Fills the action meter (a negative amount drains it, not below 0); with updateBar the bar shows it at once.</summary>
@@ -418,7 +419,9 @@ public class ShipCombat
 
 	/// <summary>
 	/// A turn has passed for the ship's skill effects: each cooldown drops by one, and an effect
-	/// put on the ship for a number of turns (not permanent) loses one, leaving at none.
+	/// another ship put on it for a number of turns (these go to its start of turn effects; see
+	/// CombatSkill's Apply) loses one, leaving at none unless permanent. The ship's own effects
+	/// stay: their duration is that of what they apply.
 	/// </summary>
 	public void UpdateCooldown()
 	{
@@ -432,7 +435,7 @@ public class ShipCombat
 				{
 					ce.effectCooldownInSeconds = Mathf.Max(ce.effectCooldownInSeconds - 1f, 0f);
 				}
-				if (!ce.effectIsPermanent && ce.effectDuration > 0)
+				if (list == effectStartTurn && !ce.effectIsPermanent && ce.effectDuration > 0)
 				{
 					ce.effectDurationInSeconds -= 1f;
 					if (ce.effectDurationInSeconds <= 0f)

@@ -114,7 +114,7 @@ public class ExploreTests : IClassFixture<ServerFixture>
 		Assert.Equal(115, (int)player["Energy"]);
 		Assert.Equal(1, (int)player["Stages"][0]["Attempt"]);
 		JsonNode battle = player["Battles"][CombatState.key];
-		Assert.Equal("explore", (string)battle["Kind"]);
+		Assert.Equal("explore", (string)battle["Type"]);
 		Assert.Equal(1, (int)battle["StageId"]);
 		Assert.Single(battle["Team"].AsArray());
 		Assert.Empty(EngineRuntime.Exceptions);
@@ -140,7 +140,7 @@ public class ExploreTests : IClassFixture<ServerFixture>
 
 		JsonNode player = ServerPlayer("explore-bounty");
 		Assert.Equal(9, (int)player["EnergyPvp"]);
-		Assert.Equal("pvp", (string)player["Battles"]["pvp_b2"]["Kind"]);
+		Assert.Equal("pvp", (string)player["Battles"]["pvp_b2"]["Type"]);
 		Assert.Empty(EngineRuntime.Exceptions);
 	}
 

@@ -1,5 +1,5 @@
 // The game server stand-in's sortie map: starting explore and PvP battles, each remembered under
-// its key in player["Battles"] for the battle's end ({"Kind", "StageId", "Team", "Enemy"}),
+// its key in player["Battles"] for the battle's end (see Server.Combat.cs),
 // resetting the bounty targets (drawn from data/bounty_targets.json), collecting from resource
 // nodes, the rewarded videos' daily count and rewards, and the black market tutorial's gift. The
 // rules and amounts are in data/explore.json; the enemy fleets in data/configs/Fleet.json.
@@ -47,7 +47,7 @@ namespace GameServer
 			}
 			SpendFuel(player, "Energy", "MaxEnergy", "RegenStarted", fuelCost);
 			playerStage["Attempt"] = (int)playerStage["Attempt"] + 1;
-			return Battle(player, "exp_" + Guid.NewGuid().ToString("N").Substring(0, 12), "explore", stageId, team, enemy, "RegenStarted");
+			return Battle(player, "exp_" + Guid.NewGuid().ToString("N").Substring(0, 12), "explore", stageId, playerStageId, team, enemy, "RegenStarted");
 		}
 
 		/// <summary>Starts the battle against a bounty target, for a bounty contract.</summary>
@@ -63,7 +63,7 @@ namespace GameServer
 			if (team == null) return Error(error);
 
 			SpendFuel(player, "EnergyPvp", "MaxEnergyPvp", "RegenStartedPvp", cost);
-			return Battle(player, "pvp_" + key, "pvp", 0, team, matchup["Fleet"].DeepClone().AsArray(), "RegenStartedPvp");
+			return Battle(player, "pvp_" + key, "pvp", 0, 0, team, matchup["Fleet"].DeepClone().AsArray(), "RegenStartedPvp");
 		}
 
 		/// <summary>
@@ -118,10 +118,12 @@ namespace GameServer
 		}
 
 		/// <summary>Remembers the battle under its key and replies as the combat scene reads it.</summary>
-		static JsonObject Battle(JsonObject player, string key, string kind, int stageId, JsonArray team, JsonArray enemy, string regenStarted)
+		static JsonObject Battle(JsonObject player, string key, string type, int stageId, long playerStageId, JsonArray team, JsonArray enemy, string regenStarted)
 		{
 			if (player["Battles"] == null) player["Battles"] = new JsonObject();
-			player["Battles"][key] = new JsonObject { ["Kind"] = kind, ["StageId"] = stageId, ["Team"] = team.DeepClone(), ["Enemy"] = enemy.DeepClone() };
+			player["Battles"][key] = new JsonObject {
+				["Type"] = type, ["StageId"] = stageId, ["PlayerStageId"] = playerStageId, ["Team"] = team.DeepClone(), ["Enemy"] = enemy.DeepClone()
+			};
 			JsonObject reply = Ok();
 			reply["Key"] = key;
 			reply["Team"] = team;

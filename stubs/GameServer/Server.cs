@@ -65,6 +65,8 @@ namespace GameServer
 			routes["ads/video/before_watch"] = BeforeWatchVideo;
 			routes["ads/video/after_watch"] = AfterWatchVideo;
 			routes["player/tutorial/unobtainium"] = GachaTutorialUnobtainium;
+			routes["explore/end2"] = ExploreEnd;
+			routes["pvp/end3"] = PvpEnd;
 		}
 
 		public void Start()
@@ -115,6 +117,7 @@ namespace GameServer
 		{
 			if (!routes.TryGetValue(path, out Handler handler)) return Error("Unknown request " + path);
 			JsonObject player = null;
+			if (BattleRoutes.Contains(path)) return handler(form, PlayerOfBattle(form));
 			if (path != "player/login") {
 				string token = form.TryGetValue("token", out string t) ? t : string.Empty;
 				if (!playersByToken.TryGetValue(token, out player)) return Error("Your session has expired. Please log in again.");
