@@ -177,12 +177,14 @@ public class CombatTests : IClassFixture<ServerFixture>
 	}
 
 	[Fact]
-	public void ThePrologueEndsInTheCombatTutorial()
+	public void ANewPlayerWatchesThePrologueWhichEndsInTheCombatTutorial()
 	{
-		ReachMainMenu();
+		// A server with the new player as shipped: at the first tutorial step.
+		using GameServer.Server shipped = new GameServer.Server("http://127.0.0.1:" + ServerFixture.FreePort() + "/");
+		shipped.Start();
 		Logged(log => {
-			SceneLoaderController.CallSceneLoader("prologue", "Login", true);
-			Assert.True(Frames(() => Application.loadedLevelName == "prologue", 5));
+			Play.StartAgainst(shipped.Url, "newcomer");
+			Assert.True(Play.Until(() => Application.loadedLevelName == "prologue"));
 			Assert.True(Frames(() => Play.Live<PrologueController>().noticeLabel.text.StartsWith("The discovery"), 100));
 			Assert.True(Frames(() => Application.loadedLevelName == "combat2", 3000));
 			Assert.True(Frames(() => log.ToString().Contains("Conversation: CombatTutorial1"), 1000));

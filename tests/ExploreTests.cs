@@ -254,6 +254,8 @@ public class ExploreTests : IClassFixture<ServerFixture>
 		Assert.Equal(new[] { 1, 9 }, CombatState.rightChars.Select(c => c.ship.id));
 		Assert.Equal(120, GameState.me.energy);
 		Assert.Null(ServerPlayer("explore-tutorial")["Battles"]);
+		// The battle takes the tutorial up.
+		Assert.True(Play.Until(() => !CombatState.isCombatTutorial2));
 		Assert.Empty(EngineRuntime.Exceptions);
 	}
 

@@ -90,7 +90,7 @@ public class HangarTests : IClassFixture<ServerFixture>
 	public void AtStepTwoTheHangarGuideRunsAndItsEndMovesTheTutorialOn()
 	{
 		Play.ReachMainMenu(fixture.Server.Url, "cadet");
-		TutorialController.UpdateTutorialProgress(2);
+		Play.SaveTutorialStep(fixture.Server, "cadet", 2);
 		EquipmentController hangar = Play.EnterHangar(fixture.Server.Url, "cadet");
 		HangarTutorialController guide = Play.Live<HangarTutorialController>();
 		Assert.True(guide.tutorialPanel.activeSelf);

@@ -59,6 +59,13 @@ public static class Play
 		return EquipmentController.current;
 	}
 
+	/// <summary>Moves the player to a tutorial step, as the game does, and waits until the server has it.</summary>
+	public static void SaveTutorialStep(GameServer.Server server, string deviceId, int step)
+	{
+		TutorialController.UpdateTutorialProgress(step);
+		Assert.True(Until(() => (int)server.PlayerState(deviceId)["Tutorial"] == step));
+	}
+
 	public static T Live<T>() where T : Object
 	{
 		return Object.FindObjectOfType<T>();

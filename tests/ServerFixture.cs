@@ -1,15 +1,29 @@
 using System;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text.Json.Nodes;
 
 /// <summary>The game server stand-in, started in-process on a free port.</summary>
 public sealed class ServerFixture : IDisposable
 {
 	public readonly GameServer.Server Server;
 
+	/// <summary>The tests play as players past the tutorial, unless a test takes one through it.</summary>
 	public ServerFixture()
 	{
-		Server = new GameServer.Server("http://127.0.0.1:" + FreePort() + "/");
+		string data = Path.Combine(Path.GetTempPath(), "game-server-data-" + Guid.NewGuid().ToString("N"));
+		string shipped = Path.Combine(AppContext.BaseDirectory, "data");
+		foreach (string file in Directory.GetFiles(shipped, "*", SearchOption.AllDirectories)) {
+			string copy = Path.Combine(data, Path.GetRelativePath(shipped, file));
+			Directory.CreateDirectory(Path.GetDirectoryName(copy));
+			File.Copy(file, copy);
+		}
+		string newPlayer = Path.Combine(data, "new_player.json");
+		JsonNode player = JsonNode.Parse(File.ReadAllText(newPlayer));
+		player["Tutorial"] = TutorialController.COMPLETED_TUTORIAL_ID;
+		File.WriteAllText(newPlayer, player.ToJsonString());
+		Server = new GameServer.Server("http://127.0.0.1:" + FreePort() + "/", data);
 		Server.Start();
 	}
 

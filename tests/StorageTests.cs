@@ -51,9 +51,12 @@ public class StorageTests : IClassFixture<ServerFixture>
 	public void AtTheFirstTutorialStepTheSortieButtonStartsTheCombatTutorial()
 	{
 		Play.ReachMainMenu(fixture.Server.Url, "tutorial");
-		TutorialController.UpdateTutorialProgress(1);
-		Play.ReachMainMenu(fixture.Server.Url, "tutorial");
-		Assert.Equal(1, GameState.me.tutorial);
+		Play.SaveTutorialStep(fixture.Server, "tutorial", 1);
+		// Back at the first step, the next start shows the prologue; leaving it, the menu waits.
+		Play.StartAgainst(fixture.Server.Url, "tutorial");
+		Assert.True(Play.Until(() => Application.loadedLevelName == "prologue"));
+		SceneLoaderController.CallSceneLoader("main_menu");
+		Play.Frames(2);
 		MainMenuTutorialController tutorial = Play.Live<MainMenuTutorialController>();
 		Play.Frames(1);
 		Assert.True(tutorial.tutorialArrowPanel.activeSelf);
@@ -64,6 +67,8 @@ public class StorageTests : IClassFixture<ServerFixture>
 		Assert.Equal("combat2", Application.loadedLevelName);
 		Assert.Equal(2, CombatState.playerCount);
 		Assert.Equal(1, CombatState.enemyCount);
+		// The battle takes the tutorial up.
+		Assert.True(Play.Until(() => !CombatState.isCombatTutorial));
 	}
 
 	[Fact]
