@@ -69,6 +69,11 @@ public class LoginController : MonoBehaviour
 		CombatState.InitPvpList2(playerNode["Matchups"] as JSONArray);
 		Debug.Log("Logged in as " + GameState.me.name + " (player " + GameState.me.id + "), " + GameState.configs.Count + " kinds of game data loaded");
 		GameState.state = "main_menu";
+		// A battle left unfinished when the game closed is fought on.
+		if (CombatBackup.HasBackup()) {
+			CombatBackup.LoadBackup();
+			return;
+		}
 		// A new player, at the first tutorial step, watches the prologue, which leads on to the
 		// first battle; everyone else goes to the main menu.
 		SceneLoaderController.CallSceneLoader(GameState.me.tutorial == 1 ? "prologue" : "main_menu", "Login");

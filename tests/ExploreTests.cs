@@ -121,6 +121,32 @@ public class ExploreTests : IClassFixture<ServerFixture>
 	}
 
 	[Fact]
+	public void ABattleLeftWhenTheGameClosedIsFoughtOnAtTheNextStart()
+	{
+		string prefs = System.IO.Path.GetTempFileName();
+		System.IO.File.Delete(prefs);
+		Play.StartAgainst(fixture.Server.Url, "explore-restart", prefs);
+		Assert.True(Play.Until(() => Application.loadedLevelName == "main_menu"));
+		SceneLoaderController.CallSceneLoader("explore_combined", "OpenSceneButton", true);
+		Assert.True(Play.Until(() => Application.loadedLevelName == "explore_combined"));
+		Play.Frames(3);
+		CombinedExploreController map = CombinedExploreController.current;
+		Select(map.npcMarkers[0]);
+		map.ShowFleetManage();
+		map.ConfirmAttack();
+		Assert.True(Play.Until(() => Application.loadedLevelName == "combat2"));
+		string key = CombatState.key;
+		// The game closes mid-battle, keeping its preferences, and starts again.
+		PlayerPrefs.Save();
+		Play.StartAgainst(fixture.Server.Url, "explore-restart", prefs);
+		Assert.True(Play.Until(() => Application.loadedLevelName == "combat2"));
+		Assert.Equal(key, CombatState.key);
+		Assert.Equal("explore", CombatState.state);
+		Assert.Equal("explore_combined", CombatState.returnSceneOverride);
+		System.IO.File.Delete(prefs);
+	}
+
+	[Fact]
 	public void ABountyTargetIsFoughtForABountyContract()
 	{
 		CombinedExploreController map = OpenMap("explore-bounty");

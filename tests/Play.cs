@@ -30,12 +30,16 @@ public static class Play
 		return condition();
 	}
 
-	/// <summary>Starts the game with its data already downloaded, against this server, as this device's player.</summary>
-	public static void StartAgainst(string serverUrl, string deviceId = "test-device")
+	/// <summary>
+	/// Starts the game with its data already downloaded, against this server, as this device's
+	/// player; with a preferences file, the device's preferences are kept in it across starts.
+	/// </summary>
+	public static void StartAgainst(string serverUrl, string deviceId = "test-device", string prefsFile = null)
 	{
 		System.Environment.SetEnvironmentVariable("GAME_SERVER_URL", serverUrl);
 		System.Environment.SetEnvironmentVariable("DEVICE_ID", deviceId);
 		Start();
+		PlayerPrefs.FilePath = prefsFile;
 		AssetBundleManager.InitAssetBundle();
 		PlayerPrefs.SetInt("AssetDownloadVer", AssetBundleManager.latestVersion);
 		// Today's daily reward was seen: its popup doesn't come up over the screen under test.
