@@ -197,8 +197,8 @@ public static class SceneTable
 		hangar.equipmentNewGUIIconPrefab = Child(hangar.inventoryPanel.gameObject, "ItemIcon");
 		hangar.equipmentNewGUIIconPrefab.AddComponent<EquipmentNewGUIIcon>();
 		Listen(hangar.inventoryPanel.gameObject, "CloseButton", hangar.CloseInventoryPanelButtonClick);
-		Button<SortButton>(hangar.inventoryPanel.gameObject, "SortLevelButton", b => b.OnClick).sortType = ItemSort.Type.Level;
-		Button<SortButton>(hangar.inventoryPanel.gameObject, "SortRarityButton", b => b.OnClick).sortType = ItemSort.Type.Rarity;
+		hangar.sortLevelButton = SortBy(hangar.inventoryPanel.gameObject, "SortLevelButton", ItemSort.Type.Level);
+		hangar.sortRarityButton = SortBy(hangar.inventoryPanel.gameObject, "SortRarityButton", ItemSort.Type.Rarity);
 		hangar.inventoryPanelSetAsLeaderButton = Button<SetAsLeaderButton>(hangar.inventoryPanel.gameObject, "SetLeaderButton", b => b.OnClick).GetComponent<Button>();
 		hangar.inventoryPanelPowerUpButton = Button<OpenPowerupPanelClick>(hangar.inventoryPanel.gameObject, "PowerUpButton", b => b.ButtonClick).GetComponent<Button>();
 
@@ -212,6 +212,14 @@ public static class SceneTable
 		powerup.enhanceButton = Listen(powerup.powerupMainPanel, "EnhanceButton", powerup.EnhanceButtonClick);
 		Listen(powerup.powerupMainPanel, "CloseButton", powerup.ClosePowerupPanelButtonClick);
 		Listen(powerup.resultsPanel, "CloseButton", powerup.ClosePowerupResultButtonClick);
+	}
+
+	static Button SortBy(GameObject parent, string name, ItemSort.Type type)
+	{
+		SortButton sort = Button<SortButton>(parent, name, b => b.OnClick);
+		sort.sortType = type;
+		sort.sortController = ItemSort.Controller.ShipyardInventory;
+		return sort.GetComponent<Button>();
 	}
 
 	static Text Text(GameObject parent, string name)
@@ -308,8 +316,20 @@ public static class SceneTable
 		GameObject shop = HiddenPanel(canvas, "BlackMarketPanel");
 		menu.subMenus = new System.Collections.Generic.List<GameObject>(menu.subMenus) { shop }.ToArray();
 		gacha.buyPanel = Child(shop, "BuyPanel");
-		Button<OpenPanelButton>(buttons, "BlackMarketButton", b => b.OnClick).panel = shop;
-		Listen(shop, "BackButton", gacha.HideMainPanel);
+		OpenPanelButton blackMarket = Button<OpenPanelButton>(buttons, "BlackMarketButton", b => b.OnClick);
+		blackMarket.panel = shop;
+		Button back = Listen(shop, "BackButton", gacha.HideMainPanel);
+		// The crates and beacons, used with what the player holds or bought with unobtainium; the
+		// tutorial's walkthrough of the black market points at them.
+		MainMenuTutorialController tutorial = UnityEngine.Object.FindObjectOfType<MainMenuTutorialController>();
+		tutorial.ShopButton = blackMarket.GetComponent<Button>();
+		tutorial.ShopBackButton = back;
+		tutorial.StandardItemUseButton = Listen(gacha.buyPanel, "StandardCrateButton", () => gacha.OpenGacha(GachaController.GachaType.Item, GachaController.GachaID.Item_Standard_Crate));
+		tutorial.PremiumItemUseButton = Listen(gacha.buyPanel, "RareCrateButton", () => gacha.OpenGacha(GachaController.GachaType.Item, GachaController.GachaID.Item_Rare_Crate));
+		tutorial.PremiumItemBuyButton = Listen(gacha.buyPanel, "BuyRareCrateButton", () => gacha.OpenGacha(GachaController.GachaType.Item, GachaController.GachaID.Item_Rare_Crate_Buy));
+		tutorial.StandardCrewUseButton = Listen(gacha.buyPanel, "RecruitBeaconButton", () => gacha.OpenGacha(GachaController.GachaType.Crew, GachaController.GachaID.Crew_Regular));
+		tutorial.PremiumCrewUseButton = Listen(gacha.buyPanel, "EliteBeaconButton", () => gacha.OpenGacha(GachaController.GachaType.Crew, GachaController.GachaID.Crew_Elite));
+		tutorial.PremiumCrewBuyButton = Listen(gacha.buyPanel, "BuyEliteBeaconButton", () => gacha.OpenGacha(GachaController.GachaType.Crew, GachaController.GachaID.Crew_Elite_Buy));
 		gacha.gachaResultPanel = Child(shop, "ResultPanel");
 		Listen(gacha.gachaResultPanel, "ContinueButton", gacha.GachaResultsContinue);
 	}

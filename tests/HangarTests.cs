@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class HangarTests : IClassFixture<ServerFixture>
@@ -39,6 +40,20 @@ public class HangarTests : IClassFixture<ServerFixture>
 		Assert.Equal(1, GameState.me.inventory[9].shipId);
 		Assert.Equal(1, GameState.me.inventory[3].status);
 		Assert.Empty(EngineRuntime.Exceptions);
+	}
+
+	[Fact]
+	public void TheInventoryIsSortedByRarityOrLevel()
+	{
+		EquipmentController hangar = Play.EnterHangar(fixture.Server.Url, "sorter");
+		EngineRuntime.Click(PANEL + "Slot4");
+		EngineRuntime.Click("HangarCanvas/InventoryPanel/SortRarityButton");
+		// The stored rarity 2 armor comes before the equipped rarity 1 one.
+		long[] shown = hangar.iconsScrollPanel.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf)
+			.Select(t => t.GetComponent<EquipmentNewGUIIcon>().equipmentItem.inventory.id).ToArray();
+		Assert.Equal(new long[] { 9, 3 }, shown);
+		Assert.NotEqual(Color.white, hangar.sortRarityButton.GetComponentInChildren<Text>().color);
+		Assert.Equal(Color.white, hangar.sortLevelButton.GetComponentInChildren<Text>().color);
 	}
 
 	[Fact]

@@ -178,6 +178,41 @@ public class MainMenuServicesTests : IClassFixture<ServerFixture>
 	}
 
 	[Fact]
+	public void TheBlackMarketTutorialWalksThroughABeaconThenACrateAndEnds()
+	{
+		ReachMainMenu();
+		Play.SaveTutorialStep(fixture.Server, device, 8);
+		ReachMainMenu();
+		const string BUY = "MainMenuServicesCanvas/BlackMarketPanel/BuyPanel/";
+		MainMenuTutorialController tutorial = Play.Live<MainMenuTutorialController>();
+		GachaController gacha = Play.Live<GachaController>();
+		Assert.Contains("Conversation: BlackMarketTutorial", Output(() => EngineRuntime.Click("MainMenuServicesCanvas/ServiceButtons/BlackMarketButton")));
+
+		// Where the conversation ends: the elite beacon (50 of the player's 100 unobtainium) alone can be bought.
+		tutorial.updateGatchaTutorialProgress();
+		Assert.True(tutorial.PremiumCrewBuyButton.interactable && !tutorial.PremiumItemBuyButton.interactable);
+		// Bought, the beacon moves the tutorial on, and the next conversation starts as the shop shows again.
+		string printed = Output(() => {
+			Assert.True(EngineRuntime.Click(BUY + "BuyEliteBeaconButton"));
+			MessageControllerNew.thisInstance.ConfirmButtonClick();
+			Assert.True(Play.Until(() => GameState.me.unobtanium == 50 && ServerAnswered()));
+			gacha.HideGachaPanel();
+			Play.Frames(2);
+		});
+		Assert.Contains("Conversation: BlackMarketTutorial2", printed);
+		Assert.Equal(9, (int)fixture.Server.PlayerState(device)["Tutorial"]);
+
+		// Then the rare crate (30), and the walkthrough ends.
+		tutorial.updateGatchaTutorialProgress();
+		Assert.True(tutorial.PremiumItemBuyButton.interactable);
+		Assert.True(EngineRuntime.Click(BUY + "BuyRareCrateButton"));
+		MessageControllerNew.thisInstance.ConfirmButtonClick();
+		Assert.True(Play.Until(() => GameState.me.unobtanium == 20 && ServerAnswered()));
+		Assert.True(Play.Until(() => (int)fixture.Server.PlayerState(device)["Tutorial"] == 10));
+		Assert.Empty(EngineRuntime.Exceptions);
+	}
+
+	[Fact]
 	public void EliteCrewIsBoughtWithUnobtainiumUntilItRunsShortThenTheStoreIsOffered()
 	{
 		ReachMainMenu();
