@@ -511,7 +511,7 @@ public partial class Combat2 : MonoBehaviour
         
         // Cycles 1 to 2 to 3 and back to 1; this saved value is the source of truth, not
         // CombatState.combatSpeed.
-        float cs = Mathf.Floor(PlayerPrefs.GetFloat("combat_speed"));
+        float cs = Mathf.Max(1f, Mathf.Floor(PlayerPrefs.GetFloat("combat_speed")));
         cs++;
         if (cs > 3 || cs < 1) {
             cs = 1;

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class CombatTests : IClassFixture<ServerFixture>
@@ -164,7 +165,7 @@ public class CombatTests : IClassFixture<ServerFixture>
 		Assert.True(GameState.me.stages.ContainsKey(saved["Stages"][1]["Id"].GetValue<long>()));
 		Assert.Equal(crewXp + 50, Number(saved["Inventory"].AsArray().First(i => Number(i["Id"]) == 6)["Xp"]));
 		Assert.Equal(9, saved["Inventory"].AsArray().Last()["ItemId"].GetValue<int>());
-		Assert.Empty(saved["Battles"].AsObject());
+		Assert.False(saved["Battles"].AsObject().ContainsKey(key));
 
 		// Loot, summary, then back to the sortie map.
 		EngineRuntime.Click("CombatCanvas/EndPanel/NextButton");
@@ -315,5 +316,205 @@ public class CombatTests : IClassFixture<ServerFixture>
 		Assert.Equal(Number(player["Stages"][0]["Attempt"]) + 1, Number(saved["Stages"][0]["Attempt"]));
 		Assert.Equal(Number(player["Stages"][0]["Status"]), Number(saved["Stages"][0]["Status"]));
 		Assert.NotNull(BgServer.HasError(replies[1], false)["error"]);
+	}
+
+	/// <summary>
+	/// Starts an explore battle as CombinedExploreController.ResExplore does with the start reply
+	/// (the server keeps the battle, the backup is set), with the player's autoplay setting, and
+	/// runs until combat2 is up. Returns the battle's key.
+	/// </summary>
+	string StartExploreBattle(JsonArray team, JsonArray enemy, bool autoplay)
+	{
+		string key = "explore_" + Guid.NewGuid().ToString("N");
+		fixture.Server.AddBattle(DEVICE, key, new JsonObject { ["Type"] = "explore", ["StageId"] = 1, ["PlayerStageId"] = 1,
+			["Team"] = team.DeepClone(), ["Enemy"] = enemy.DeepClone(), ["Loot"] = new JsonObject { ["ItemId"] = 9, ["ItemType"] = 2, ["ItemRarity"] = 2 } });
+		string reply = new JsonObject { ["Key"] = key, ["RegenStarted"] = 0, ["Team"] = team, ["Enemy"] = enemy }.ToJsonString();
+		PlayerPrefs.SetInt("autoplay", autoplay ? 1 : 0);
+		CombatState.Init();
+		CombatState.state = "explore";
+		CombatState.selectedStage = GameState.me.stages[1];
+		CombatBackup.SetBackup(reply, "explore", "combat2");
+		CombatState.InitCombat(SimpleJSON.JSON.Parse(reply));
+		SceneLoaderController.CallSceneLoader("combat2", "CombinedExploreController", true);
+		Assert.True(Frames(() => Combat2.current != null && Application.loadedLevelName == "combat2", 100));
+		return key;
+	}
+
+	static JsonObject Enemy(int row, int col)
+	{
+		return new JsonObject { ["PlayerShipId"] = 0, ["ShipId"] = 9, ["Level"] = 1, ["Xp"] = 0, ["Row"] = row, ["Col"] = col,
+			["Parts"] = new JsonArray(new JsonObject { ["ItemId"] = 1, ["ItemType"] = 1, ["ItemRarity"] = 1, ["ItemOrder"] = 1, ["Level"] = 1 }) };
+	}
+
+	[Fact]
+	public void ThePlayerFightsARoundByHandChoosingWeaponsTargetAndDefence()
+	{
+		ReachMainMenu();
+		JsonObject player = fixture.Server.PlayerState(DEVICE);
+		StartExploreBattle(new JsonArray(FleetEntry(player, 1, 0, 1)), new JsonArray(Enemy(0, 0), Enemy(0, 2)), false);
+		ShipCombat ship = CombatState.leftChars[0];
+		Logged(log => {
+			// The ship's turn opens with a basic attack of all its weapons queued at the default target.
+			Assert.True(Frames(() => Clickable(BUTTONS + "BasicAtkButton"), 3000), log.ToString());
+			Assert.Equal((int)CombatUtil.QueuedActionType.BasicAtk, ship.currentQueuedActionType);
+			ShipCombat other = CombatState.rightChars.Single(e => e != ship.target);
+			ShipCombat first = ship.target;
+
+			// Tap the other enemy, leave the second weapon out, then tap the basic attack again to fire.
+			Combat2.current.OnGridSelect(GameObject.Find("RightFormation/Slot" + other.row + other.col));
+			Assert.Same(other, ship.target);
+			Assert.True(EngineRuntime.Click(BUTTONS + "WeaponButton2"));
+			Assert.False(ship.shipEquips[1].isSelectedForActivation);
+			Assert.True(EngineRuntime.Click(BUTTONS + "BasicAtkButton"));
+			float hp = other.hp;
+			Assert.True(Frames(() => other.hp < hp, 3000), log.ToString());
+			Assert.Equal(first.hpMax, first.hp);
+
+			// One weapon fired: the shorter cooldown of a single weapon. The turn passes on: the
+			// enemies act, then it's the ship's turn again, and now it defends (tap, tap to commit).
+			Assert.Equal((int)CombatUtil.QueuedActionType.ActionCooldown, ship.currentQueuedActionType);
+			Assert.Equal(CombatUtil.CalculateBasicAtkCooldown(1), ship.currentMaxAction);
+			Assert.False(Combat2.current.actionPanel.gameObject.activeSelf);
+			Assert.True(Frames(() => Clickable(BUTTONS + "DefendButton"), 3000), log.ToString());
+			Assert.True(ship.shieldHp < ship.shieldHpMax);
+			float shield = ship.shieldHp;
+			Assert.True(EngineRuntime.Click(BUTTONS + "DefendButton"));
+			Assert.True(EngineRuntime.Click(BUTTONS + "DefendButton"));
+			Assert.Equal((int)CombatUtil.QueuedActionType.Defend, ship.currentQueuedActionType);
+			Assert.Equal(0.2f, ship.defendEvasionBonus);
+			Assert.True(ship.shieldHp > shield);
+			Assert.False(Combat2.current.actionPanel.gameObject.activeSelf);
+			Assert.Empty(EngineRuntime.Exceptions);
+		});
+	}
+
+	const string OPTIONS = "CombatCanvas/OptionsPanel/";
+
+	[Fact]
+	public void TheCombatOptionsSetSpeedAutoplayCutscenesAndActionTimerAndPauseTheBattleWhileAsking()
+	{
+		ReachMainMenu();
+		JsonObject player = fixture.Server.PlayerState(DEVICE);
+		StartExploreBattle(new JsonArray(FleetEntry(player, 1, 0, 1)), new JsonArray(Enemy(0, 1)), false);
+		ShipCombat ship = CombatState.leftChars[0];
+		Assert.True(Frames(() => Clickable(BUTTONS + "BasicAtkButton"), 3000));
+		Text speed = GameObject.Find(OPTIONS + "SpeedButton/Label").GetComponent<Text>();
+
+		// Speed x2; asking to quit pauses the battle, saying no resumes it at that speed.
+		Assert.True(EngineRuntime.Click(OPTIONS + "SpeedButton"));
+		Assert.Equal(("x2", 2f, 2f), (speed.text, Time.timeScale, PlayerPrefs.GetFloat("combat_speed")));
+		Assert.True(EngineRuntime.Click(OPTIONS + "QuitButton"));
+		Assert.True(MessageControllerNew.isActive);
+		Assert.Equal(0f, Time.timeScale);
+		MessageControllerNew.thisInstance.CancelButtonClick();
+		Assert.Equal(2f, Time.timeScale);
+		// x3, then back round to x1.
+		Assert.True(EngineRuntime.Click(OPTIONS + "SpeedButton"));
+		Assert.Equal(("x3", 3f), (speed.text, Time.timeScale));
+		Assert.True(EngineRuntime.Click(OPTIONS + "SpeedButton"));
+		Assert.Equal(("x1", 1f, 1f), (speed.text, Time.timeScale, PlayerPrefs.GetFloat("combat_speed")));
+
+		// Reduced cutscenes; the action timers hidden over the ships.
+		Assert.True(EngineRuntime.Click(OPTIONS + "CutsceneButton"));
+		Assert.Equal(1, PlayerPrefs.GetInt("cutscene_settings", -1));
+		Assert.Equal("OPTION_CUTSCENE_REDUCED", GameObject.Find(OPTIONS + "CutsceneButton/Label").GetComponent<Text>().text);
+		Assert.True(EngineRuntime.Click(OPTIONS + "ActionTimerButton"));
+		Assert.Equal(0, PlayerPrefs.GetInt("action_timer_settings", -1));
+		Assert.False(ship.shipStatusScript.CountdownLabel.gameObject.activeSelf);
+
+		// Autoplay on: the AI takes the waiting ship's turn, which fires without a tap; then off again.
+		Assert.True(EngineRuntime.Click(OPTIONS + "AutoPlayButton"));
+		Assert.Equal(1, PlayerPrefs.GetInt("autoplay", -1));
+		Assert.False(Combat2.current.actionPanel.gameObject.activeSelf);
+		Assert.True(Frames(() => ship.currentQueuedActionType == (int)CombatUtil.QueuedActionType.ActionCooldown, 3000));
+		Assert.True(EngineRuntime.Click(OPTIONS + "AutoPlayButton"));
+		Assert.Equal(0, PlayerPrefs.GetInt("autoplay", -1));
+		Assert.Empty(EngineRuntime.Exceptions);
+	}
+
+	[Fact]
+	public void EscapingABattleAsksFirstThenGoesBackToTheMapWithoutTellingTheServer()
+	{
+		ReachMainMenu();
+		JsonObject player = fixture.Server.PlayerState(DEVICE);
+		string key = StartExploreBattle(new JsonArray(FleetEntry(player, 1, 0, 1)), new JsonArray(Enemy(0, 1)), false);
+		Assert.True(Frames(() => Clickable(BUTTONS + "BasicAtkButton"), 3000));
+
+		Assert.True(EngineRuntime.Click(OPTIONS + "QuitButton"));
+		Assert.True(MessageControllerNew.isActive);
+		Assert.Equal("ESCAPE_COMBAT", MessageControllerNew.thisInstance.label.text);
+		MessageControllerNew.thisInstance.ConfirmButtonClick();
+		Assert.True(Play.Until(() => Application.loadedLevelName == "explore_combined"));
+		Assert.Equal(1f, Time.timeScale);
+		// The battle left unfinished is forgotten on the device, and the server still holds it unended.
+		Assert.Equal(string.Empty, PlayerPrefs.GetString("CombatBackupFleetData", null));
+		JsonObject saved = fixture.Server.PlayerState(DEVICE);
+		Assert.True(saved["Battles"].AsObject().ContainsKey(key));
+		Assert.Equal(Number(player["Stages"][0]["Attempt"]), Number(saved["Stages"][0]["Attempt"]));
+		Assert.Empty(EngineRuntime.Exceptions);
+	}
+
+	[Fact]
+	public void TappingAShipShowsTheSkillEffectsOnItUntilClosed()
+	{
+		ReachMainMenu();
+		JsonObject player = fixture.Server.PlayerState(DEVICE);
+		StartExploreBattle(new JsonArray(FleetEntry(player, 1, 0, 1)), new JsonArray(Enemy(0, 1)), false);
+		Assert.True(Frames(() => Clickable(BUTTONS + "BasicAtkButton"), 3000));
+		GameObject panel = Combat2.current.SkillEffectPanel;
+		Text text = Combat2.current.SkillEffectText;
+
+		// The player's ship carries its crew's skill; tapping it lists it instead of targeting it.
+		Combat2.current.OnGridSelect(GameObject.Find("LeftFormation/Slot01"));
+		Assert.True(panel.activeSelf);
+		Assert.StartsWith("Critical hits deal +", text.text);
+		Assert.True(EngineRuntime.Click("CombatCanvas/SkillEffectPanel/CloseButton"));
+		Assert.False(panel.activeSelf);
+
+		// The enemy, already the target, has none.
+		Combat2.current.OnGridSelect(GameObject.Find("RightFormation/Slot01"));
+		Assert.True(panel.activeSelf);
+		Assert.Equal("No Skill Effects.", text.text);
+		Assert.True(EngineRuntime.Click("CombatCanvas/SkillEffectPanel/CloseButton"));
+		Assert.False(panel.activeSelf);
+		Assert.Empty(EngineRuntime.Exceptions);
+	}
+
+	[Fact]
+	public void TheResultIsSharedFromTheBattleSummary()
+	{
+		ReachMainMenu();
+		JsonObject player = fixture.Server.PlayerState(DEVICE);
+		StartExploreBattle(new JsonArray(FleetEntry(player, 1, 0, 1), FleetEntry(player, 2, 1, 1)), new JsonArray(Enemy(0, 1)), true);
+		Assert.True(Frames(() => Combat2.current.GetState() == "end", 20000));
+		Assert.True(Play.Until(() => GameObject.Find("CombatCanvas/EndPanel") != null));
+		// The share button comes with the summary, after the loot.
+		GameObject share = Combat2.current.cep.shareResultsButton.gameObject;
+		Assert.False(share.activeSelf);
+		EngineRuntime.Click("CombatCanvas/EndPanel/NextButton");
+		EngineRuntime.Click("CombatCanvas/EndPanel/NextButton");
+		Assert.True(share.activeSelf);
+		Logged(log => {
+			Assert.True(EngineRuntime.Click("CombatCanvas/EndPanel/ShareButton"));
+			Assert.Contains("Share: \"Combat Result\" (Combat Result) asked", log.ToString());
+		});
+		Assert.Empty(EngineRuntime.Exceptions);
+	}
+
+	[Fact]
+	public void AutoCombatIsSwitchedFromTheSortieMap()
+	{
+		ReachMainMenu();
+		SceneLoaderController.CallSceneLoader("explore_combined", "OpenSceneButton", true);
+		Assert.True(Play.Until(() => Application.loadedLevelName == "explore_combined"));
+		CombinedExploreController map = CombinedExploreController.current;
+		// What the auto-combat toggle's change calls, on and off.
+		map.autoCombatToggle.isOn = true;
+		map.UpdateAutoCombatSettings();
+		Assert.Equal(1, PlayerPrefs.GetInt("autoplay", -1));
+		map.autoCombatToggle.isOn = false;
+		map.UpdateAutoCombatSettings();
+		Assert.Equal(0, PlayerPrefs.GetInt("autoplay", -1));
+		Assert.Empty(EngineRuntime.Exceptions);
 	}
 }
