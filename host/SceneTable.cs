@@ -366,6 +366,8 @@ public static class SceneTable
 		canvas.AddComponent<Canvas>();
 		map.mainCanvases = new[] { canvas };
 		Child(canvas, "BackButton").AddComponent<Button>().onClick.AddListener(map.GoToMainMenu);
+		map.autoCombatToggle = Child(canvas, "AutoCombatToggle").AddComponent<Toggle>();
+		map.autoCombatToggle.onValueChanged.AddListener(on => map.UpdateAutoCombatSettings());
 
 		GameObject mapPanel = Child(canvas, "Map");
 		mapPanel.AddComponent<MapPanHideTargetPanel>();

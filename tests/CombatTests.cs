@@ -508,12 +508,10 @@ public class CombatTests : IClassFixture<ServerFixture>
 		SceneLoaderController.CallSceneLoader("explore_combined", "OpenSceneButton", true);
 		Assert.True(Play.Until(() => Application.loadedLevelName == "explore_combined"));
 		CombinedExploreController map = CombinedExploreController.current;
-		// What the auto-combat toggle's change calls, on and off.
-		map.autoCombatToggle.isOn = true;
-		map.UpdateAutoCombatSettings();
+		Assert.False(map.autoCombatToggle.isOn);
+		EngineRuntime.Click("SortieMapCanvas/AutoCombatToggle");
 		Assert.Equal(1, PlayerPrefs.GetInt("autoplay", -1));
-		map.autoCombatToggle.isOn = false;
-		map.UpdateAutoCombatSettings();
+		EngineRuntime.Click("SortieMapCanvas/AutoCombatToggle");
 		Assert.Equal(0, PlayerPrefs.GetInt("autoplay", -1));
 		Assert.Empty(EngineRuntime.Exceptions);
 	}

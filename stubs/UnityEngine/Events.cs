@@ -6,6 +6,8 @@ namespace UnityEngine.Events
 {
 	public delegate void UnityAction();
 
+	public delegate void UnityAction<T0>(T0 arg0);
+
 	public abstract class UnityEventBase
 	{
 		protected readonly List<UnityAction> listeners = new List<UnityAction>();
@@ -31,6 +33,21 @@ namespace UnityEngine.Events
 		public void Invoke()
 		{
 			foreach (UnityAction a in listeners.ToArray()) a();
+		}
+	}
+
+	public class UnityEvent<T0>
+	{
+		readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
+
+		public void AddListener(UnityAction<T0> call)
+		{
+			listeners.Add(call);
+		}
+
+		public void Invoke(T0 arg0)
+		{
+			foreach (UnityAction<T0> a in listeners.ToArray()) a(arg0);
 		}
 	}
 }

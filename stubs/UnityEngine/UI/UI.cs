@@ -73,11 +73,16 @@ namespace UnityEngine.UI
 
 	public class Toggle : Selectable, IPointerClickHandler
 	{
+		public class ToggleEvent : Events.UnityEvent<bool> { }
+
 		public bool isOn;
+		public ToggleEvent onValueChanged = new ToggleEvent();
 
 		public void OnPointerClick(PointerEventData eventData)
 		{
-			if (interactable && isActiveAndEnabled) isOn = !isOn;
+			if (!interactable || !isActiveAndEnabled) return;
+			isOn = !isOn;
+			onValueChanged.Invoke(isOn);
 		}
 	}
 
