@@ -8,11 +8,11 @@ using System.Text.Json.Nodes;
 public sealed class ServerFixture : IDisposable
 {
 	public readonly GameServer.Server Server;
+	readonly string data = Path.Combine(Path.GetTempPath(), "game-server-data-" + Guid.NewGuid().ToString("N"));
 
 	/// <summary>The tests play as players past the tutorial, unless a test takes one through it.</summary>
 	public ServerFixture()
 	{
-		string data = Path.Combine(Path.GetTempPath(), "game-server-data-" + Guid.NewGuid().ToString("N"));
 		string shipped = Path.Combine(AppContext.BaseDirectory, "data");
 		foreach (string file in Directory.GetFiles(shipped, "*", SearchOption.AllDirectories)) {
 			string copy = Path.Combine(data, Path.GetRelativePath(shipped, file));
@@ -39,5 +39,6 @@ public sealed class ServerFixture : IDisposable
 	public void Dispose()
 	{
 		Server.Dispose();
+		Directory.Delete(data, true);
 	}
 }
