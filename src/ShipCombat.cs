@@ -523,60 +523,45 @@ public class ShipCombat
 	/// </summary>
 	public void AddEffects(PlayerInventory pio)
 	{
-		if (pio == null || pio.skills == null)
+		foreach (CombatEffect ce in ShipEquip.PartEffects(pio))
 		{
-			return;
-		}
-		foreach (PlayerInventorySkill pis in pio.skills)
-		{
-			if (pis == null || pis.effects == null)
+			SkillEffect e = ce.effect;
+			switch (e.triggerAt)
 			{
-				continue;
-			}
-			foreach (SkillEffect e in pis.effects)
-			{
-				CombatEffect ce = new CombatEffect();
-				ce.init(e);
-				ce.skill = pis.skill;
-				ce.item = pio.item;
-
-				switch (e.triggerAt)
-				{
-					case (int)SkillEffect.Trigger.Stats:
-						if (e.target == (int)SkillEffect.Target.Default || e.target == (int)SkillEffect.Target.Self)
-						{
-							effectStats.Add(ce);
-						}
-						else
-						{
-							CombatEffectSource ces = new CombatEffectSource();
-							ces.shipSource = this;
-							ces.combatEffect = ce;
-							CombatState.additionalStatEffectList.Add(ces);
-						}
-						break;
-					case (int)SkillEffect.Trigger.StartTurn:
-						effectStartTurn.Add(ce);
-						break;
-					case (int)SkillEffect.Trigger.StartAttack:
-						effectStartAttack.Add(ce);
-						break;
-					case (int)SkillEffect.Trigger.AttackOnHit:
-						effectOnAttackHit.Add(ce);
-						break;
-					case (int)SkillEffect.Trigger.StartDefend:
-						effectStartDefend.Add(ce);
-						break;
-					case (int)SkillEffect.Trigger.DefendOnHit:
-						effectOnDefendHit.Add(ce);
-						break;
-					case (int)SkillEffect.Trigger.EndDefend:
-						effectEndDefend.Add(ce);
-						break;
-					case (int)SkillEffect.Trigger.EndAttack:
-						effectEndAttack.Add(ce);
-						break;
-				}
+				case (int)SkillEffect.Trigger.Stats:
+					if (e.target == (int)SkillEffect.Target.Default || e.target == (int)SkillEffect.Target.Self)
+					{
+						effectStats.Add(ce);
+					}
+					else
+					{
+						CombatEffectSource ces = new CombatEffectSource();
+						ces.shipSource = this;
+						ces.combatEffect = ce;
+						CombatState.additionalStatEffectList.Add(ces);
+					}
+					break;
+				case (int)SkillEffect.Trigger.StartTurn:
+					effectStartTurn.Add(ce);
+					break;
+				case (int)SkillEffect.Trigger.StartAttack:
+					effectStartAttack.Add(ce);
+					break;
+				case (int)SkillEffect.Trigger.AttackOnHit:
+					effectOnAttackHit.Add(ce);
+					break;
+				case (int)SkillEffect.Trigger.StartDefend:
+					effectStartDefend.Add(ce);
+					break;
+				case (int)SkillEffect.Trigger.DefendOnHit:
+					effectOnDefendHit.Add(ce);
+					break;
+				case (int)SkillEffect.Trigger.EndDefend:
+					effectEndDefend.Add(ce);
+					break;
+				case (int)SkillEffect.Trigger.EndAttack:
+					effectEndAttack.Add(ce);
+					break;
 			}
 		}
 	}

@@ -28,9 +28,15 @@ public class ShipEquip
 	/// </summary>
 	public void AddEffects(PlayerInventory pio)
 	{
+		effects.AddRange(PartEffects(pio));
+	}
+
+	/// <summary>Every effect of a part's skills, each as a CombatEffect carrying its skill and the part's item.</summary>
+	public static IEnumerable<CombatEffect> PartEffects(PlayerInventory pio)
+	{
 		if (pio == null || pio.skills == null)
 		{
-			return;
+			yield break;
 		}
 		foreach (PlayerInventorySkill pis in pio.skills)
 		{
@@ -44,7 +50,7 @@ public class ShipEquip
 				ce.init(e);
 				ce.skill = pis.skill;
 				ce.item = pio.item;
-				effects.Add(ce);
+				yield return ce;
 			}
 		}
 	}
