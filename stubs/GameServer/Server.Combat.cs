@@ -28,8 +28,6 @@ namespace GameServer
 {
 	public partial class Server
 	{
-		const int CREW_ITEM_TYPE = 5;
-		const int STATUS_STORED_ITEM = 1;
 		const int PVP_WIN_XP = 40;
 		const int PVP_WIN_CREDITS = 500;
 		const int PVP_WIN_MINERAL = 200;
@@ -236,11 +234,11 @@ namespace GameServer
 			JsonArray inventory = player["Inventory"].AsArray();
 			foreach (JsonNode ship in battle["Team"].AsArray()) {
 				foreach (JsonNode part in ship["Parts"]?.AsArray() ?? new JsonArray()) {
-					if (Int(part["ItemType"]) != CREW_ITEM_TYPE || part["Id"] == null) continue;
+					if (Int(part["ItemType"]) != ITEM_TYPE_CREW || part["Id"] == null) continue;
 					JsonNode crew = inventory.FirstOrDefault(i => Long(i["Id"]) == Long(part["Id"]));
 					if (crew == null || Int(crew["Level"]) >= Math.Max(1, Int(crew["ItemRarity"])) * 10) continue;
 					crew["Xp"] = Int(crew["Xp"]) + xp;
-					crew["Level"] = Math.Max(Int(crew["Level"]), LevelOf(Int(crew["Xp"]), 50, int.MaxValue));
+					crew["Level"] = Math.Max(Int(crew["Level"]), LevelOf(Int(crew["Xp"]), ITEM_XP_STEP, int.MaxValue));
 				}
 			}
 		}
@@ -268,21 +266,7 @@ namespace GameServer
 		JsonObject GiveLoot(JsonObject player, JsonObject loot)
 		{
 			if (loot == null) return new JsonObject();
-			JsonArray inventory = player["Inventory"].AsArray();
-			JsonObject item = new JsonObject {
-				["Id"] = inventory.Select(i => Long(i["Id"])).DefaultIfEmpty(0).Max() + 1,
-				["UserId"] = player["Id"].GetValue<long>(),
-				["ShipId"] = 0,
-				["ItemId"] = Int(loot["ItemId"]),
-				["ItemType"] = Int(loot["ItemType"]),
-				["ItemRarity"] = Int(loot["ItemRarity"]),
-				["ItemOrder"] = 0,
-				["Xp"] = 0,
-				["Level"] = loot["Level"] == null ? 1 : Int(loot["Level"]),
-				["Status"] = STATUS_STORED_ITEM,
-			};
-			inventory.Add(item);
-			return (JsonObject)item.DeepClone();
+			return AddInventoryEntry(player, Int(loot["ItemId"]), Int(loot["ItemType"]), Int(loot["ItemRarity"]), loot["Level"] == null ? 1 : Int(loot["Level"]));
 		}
 	}
 }

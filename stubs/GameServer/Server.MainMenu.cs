@@ -193,7 +193,7 @@ namespace GameServer
 		}
 
 		/// <summary>Stores a new item (or crew member, with its skills) and gives a copy of its entry.</summary>
-		JsonObject AddInventoryEntry(JsonObject player, int itemId, int itemType, int rarity)
+		JsonObject AddInventoryEntry(JsonObject player, int itemId, int itemType, int rarity, int level = 1)
 		{
 			JsonArray inventory = player["Inventory"].AsArray();
 			JsonObject entry = new JsonObject {
@@ -205,7 +205,7 @@ namespace GameServer
 				["ItemRarity"] = rarity,
 				["ItemOrder"] = 0,
 				["Xp"] = 0,
-				["Level"] = 1,
+				["Level"] = level,
 				["Status"] = STATUS_STORED,
 			};
 			if (itemType == ITEM_TYPE_CREW) {

@@ -86,9 +86,7 @@ namespace GameServer
 			} else {
 				int gain = fed.Sum(i => FEED_XP_PER_RARITY * Math.Max(1, (int)i["ItemRarity"]) + (int)i["Xp"]);
 				xp = Math.Max(xp, Math.Min(xp + gain, ItemXpThreshold(maxLevel)));
-				int reached = 1;
-				while (reached < maxLevel && ItemXpThreshold(reached + 1) <= xp) reached++;
-				level = Math.Max(level, reached);
+				level = Math.Max(level, LevelOf(xp, ITEM_XP_STEP, maxLevel));
 				target["Xp"] = xp;
 				target["Level"] = level;
 			}
