@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net.Http;
 using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
@@ -34,18 +33,7 @@ public class ExploreTests : IClassFixture<ServerFixture>
 	/// <summary>The player as the server keeps it, read through a new login (which ends the game's session).</summary>
 	JsonNode ServerPlayer(string device)
 	{
-		return Login(device)["Player"];
-	}
-
-	JsonNode Login(string device)
-	{
-		return Post("player/login", new Dictionary<string, string> { ["platform"] = Constants.PLATFORM_DEVICE, ["deviceId"] = device });
-	}
-
-	JsonNode Post(string path, Dictionary<string, string> form)
-	{
-		using HttpClient client = new HttpClient();
-		return JsonNode.Parse(client.PostAsync(fixture.Server.Url + path, new FormUrlEncodedContent(form)).Result.Content.ReadAsStringAsync().Result);
+		return fixture.Login(device)["Player"];
 	}
 
 	/// <summary>Taps a marker and waits for the flagship to reach it, when the map takes touches again.</summary>
@@ -305,17 +293,17 @@ public class ExploreTests : IClassFixture<ServerFixture>
 	[Fact]
 	public void ABattleIsRefusedForAFleetThePlayerCantFieldOrWithoutFuel()
 	{
-		string token = (string)Login("explore-rules")["Token"];
+		string token = (string)fixture.Login("explore-rules")["Token"];
 		Dictionary<string, string> Form(string fleet) => new Dictionary<string, string> { ["token"] = token, ["key"] = "b1", ["fleet"] = fleet };
 		foreach (string fleet in new[] { "[]", "[{\"PlayerShipId\":99,\"Row\":0,\"Col\":0}]",
 				"[{\"PlayerShipId\":1,\"Row\":1,\"Col\":1},{\"PlayerShipId\":2,\"Row\":1,\"Col\":1}]", "[{\"PlayerShipId\":1,\"Row\":3,\"Col\":0}]" }) {
-			Assert.Equal("1", (string)Post("pvp/start_str", Form(fleet))["error"]);
+			Assert.Equal("1", (string)fixture.Post("pvp/start_str", Form(fleet))["error"]);
 		}
 		string ok = "[{\"PlayerShipId\":1,\"Row\":0,\"Col\":0}]";
 		for (int i = 0; i < 10; i++) {
-			Assert.Equal("pvp_b1", (string)Post("pvp/start_str", Form(ok))["Key"]);
+			Assert.Equal("pvp_b1", (string)fixture.Post("pvp/start_str", Form(ok))["Key"]);
 		}
-		Assert.Equal("Not enough bounty contracts.", (string)Post("pvp/start_str", Form(ok))["msg"]);
+		Assert.Equal("Not enough bounty contracts.", (string)fixture.Post("pvp/start_str", Form(ok))["msg"]);
 		Assert.Equal(0, (int)ServerPlayer("explore-rules")["EnergyPvp"]);
 	}
 

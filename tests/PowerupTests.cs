@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Net.Http;
 using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
@@ -12,18 +11,6 @@ public class PowerupTests : IClassFixture<ServerFixture>
 	public PowerupTests(ServerFixture fixture)
 	{
 		this.fixture = fixture;
-	}
-
-	JsonNode Post(string path, Dictionary<string, string> form)
-	{
-		using HttpClient client = new HttpClient();
-		HttpResponseMessage response = client.PostAsync(fixture.Server.Url + path, new FormUrlEncodedContent(form)).Result;
-		return JsonNode.Parse(response.Content.ReadAsStringAsync().Result);
-	}
-
-	JsonNode Login(string deviceId)
-	{
-		return Post("player/login", new Dictionary<string, string> { ["platform"] = Constants.PLATFORM_DEVICE, ["deviceId"] = deviceId });
 	}
 
 	[Fact]
@@ -57,7 +44,7 @@ public class PowerupTests : IClassFixture<ServerFixture>
 		Assert.True(hangar.equipmentPanel.activeSelf && !panel.powerupPanel.activeSelf);
 		Assert.Empty(EngineRuntime.Exceptions);
 
-		JsonNode player = Login("test-device")["Player"];
+		JsonNode player = fixture.Login("test-device")["Player"];
 		JsonNode armor = player["Inventory"].AsArray().First(i => (long)i["Id"] == 3);
 		Assert.Equal(250, (int)armor["Xp"]);
 		Assert.Equal(3, (int)armor["Level"]);
@@ -68,9 +55,9 @@ public class PowerupTests : IClassFixture<ServerFixture>
 	[Fact]
 	public void OnlyStoredEntriesOtherThanTheTargetCanBeFed()
 	{
-		string token = (string)Login("powerup-rules")["Token"];
+		string token = (string)fixture.Login("powerup-rules")["Token"];
 		foreach (string fed in new[] { "5", "3" }) {
-			JsonNode reply = Post("player/powerup", new Dictionary<string, string> {
+			JsonNode reply = fixture.Post("player/powerup", new Dictionary<string, string> {
 				["token"] = token, ["type"] = "Item", ["mode"] = "Upgrade", ["targetId"] = "3", ["feedList"] = "[{\"Id\":\"" + fed + "\"}]" });
 			Assert.Equal("Item " + fed + " can't be fed.", (string)reply["msg"]);
 		}

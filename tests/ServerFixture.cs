@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
+using System.Net.Http;
 using System.Net.Sockets;
 using System.Text.Json.Nodes;
 
@@ -25,6 +27,20 @@ public sealed class ServerFixture : IDisposable
 		File.WriteAllText(newPlayer, player.ToJsonString());
 		Server = new GameServer.Server("http://127.0.0.1:" + FreePort() + "/", data);
 		Server.Start();
+	}
+
+	/// <summary>Posts a form to the server, as the game does, and gives its reply.</summary>
+	public JsonNode Post(string path, Dictionary<string, string> form)
+	{
+		using HttpClient client = new HttpClient();
+		HttpResponseMessage response = client.PostAsync(Server.Url + path, new FormUrlEncodedContent(form)).Result;
+		return JsonNode.Parse(response.Content.ReadAsStringAsync().Result);
+	}
+
+	/// <summary>Logs in as the device's player (which ends the game's session), as the login step does.</summary>
+	public JsonNode Login(string deviceId)
+	{
+		return Post("player/login", new Dictionary<string, string> { ["platform"] = Constants.PLATFORM_DEVICE, ["deviceId"] = deviceId });
 	}
 
 	public static int FreePort()
