@@ -34,18 +34,21 @@ public class PlayerShip
 	/// </summary>
 	public string Icon
 	{
-		get
+		get { return IconOf(ship, skin); }
+	}
+
+	/// <summary>The icon of a ship in a style (or none): as Icon, for any ship of a fleet.</summary>
+	public static string IconOf(Ship ship, ShipSkin skin)
+	{
+		if (skin != null && !string.IsNullOrEmpty(skin.icon))
 		{
-			if (skin != null && !string.IsNullOrEmpty(skin.icon))
-			{
-				return skin.icon;
-			}
-			if (ship != null && ship.shipPrefab != null)
-			{
-				return ship.shipPrefab;
-			}
-			return string.Empty;
+			return skin.icon;
 		}
+		if (ship != null && ship.shipPrefab != null)
+		{
+			return ship.shipPrefab;
+		}
+		return string.Empty;
 	}
 
 	public void init(JSONNode json)

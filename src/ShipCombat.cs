@@ -144,18 +144,7 @@ public class ShipCombat
 	/// <summary>The icon texture: the skin's icon when a skin with one is used, else the ship's prefab name.</summary>
 	public string Icon
 	{
-		get
-		{
-			if (skin != null && !string.IsNullOrEmpty(skin.icon))
-			{
-				return skin.icon;
-			}
-			if (ship != null && ship.shipPrefab != null)
-			{
-				return ship.shipPrefab;
-			}
-			return string.Empty;
-		}
+		get { return PlayerShip.IconOf(ship, skin); }
 	}
 
 	/// <summary>Seconds (in action time) until the ship's meter is full.</summary>
