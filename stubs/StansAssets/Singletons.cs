@@ -23,21 +23,8 @@ public abstract class SA_Singleton<T> : MonoBehaviour where T : MonoBehaviour
 
 namespace SA.Common.Pattern
 {
-	public abstract class Singleton<T> : MonoBehaviour where T : MonoBehaviour
+	/// <summary>The newer name of the same singleton.</summary>
+	public abstract class Singleton<T> : SA_Singleton<T> where T : MonoBehaviour
 	{
-		static T instance;
-
-		public static T Instance
-		{
-			get
-			{
-				if (instance == null) {
-					GameObject go = new GameObject(typeof(T).Name);
-					DontDestroyOnLoad(go);
-					instance = go.AddComponent<T>();
-				}
-				return instance;
-			}
-		}
 	}
 }
