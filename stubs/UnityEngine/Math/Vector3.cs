@@ -54,12 +54,7 @@ namespace UnityEngine
 			return new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
 		}
 
-		// Engine-side helpers (not used by the scripts) for the rotation code in Quaternion.
-		internal static float Dot(Vector3 a, Vector3 b)
-		{
-			return a.x * b.x + a.y * b.y + a.z * b.z;
-		}
-
+		// Engine-side helper (not used by the scripts) for the rotation code in Quaternion.
 		internal static Vector3 Cross(Vector3 a, Vector3 b)
 		{
 			return new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
