@@ -60,7 +60,7 @@ public static class SceneTable
 		closeSettings.closePanel = settings;
 		Button<OpenURLClick>(settings, "WebsiteButton", b => b.OnClick).url = Constants.AppURL;
 		Button<MainMenuExitCancelClick>(exitPrompt, "CancelButton", b => b.OnClick);
-		Child(exitPrompt, "ExitButton").AddComponent<Button>().onClick.AddListener(menu.ExitGame);
+		Listen(exitPrompt, "ExitButton", menu.ExitGame);
 
 		Child(menu.mainMenuPanel, "ShipsView").AddComponent<MainMenuShipsCameraRotate>().camera_parent = menu.camera_parent;
 
@@ -365,7 +365,7 @@ public static class SceneTable
 		GameObject canvas = new GameObject("SortieMapCanvas");
 		canvas.AddComponent<Canvas>();
 		map.mainCanvases = new[] { canvas };
-		Child(canvas, "BackButton").AddComponent<Button>().onClick.AddListener(map.GoToMainMenu);
+		Listen(canvas, "BackButton", map.GoToMainMenu);
 		map.autoCombatToggle = Child(canvas, "AutoCombatToggle").AddComponent<Toggle>();
 		map.autoCombatToggle.onValueChanged.AddListener(on => map.UpdateAutoCombatSettings());
 
@@ -386,23 +386,21 @@ public static class SceneTable
 
 		GameObject target = Child(canvas, "TargetPanel");
 		map.targetPanelCanvasGroup = target.AddComponent<CanvasGroup>();
-		Child(target, "AttackButton").AddComponent<Button>().onClick.AddListener(map.ShowFleetManage);
+		Listen(target, "AttackButton", map.ShowFleetManage);
 		map.resetBountyTargetsPanel = Child(target, "ResetBountyTargets");
-		Child(map.resetBountyTargetsPanel, "ResetButton").AddComponent<Button>().onClick.AddListener(map.ResetBountyTargetsSubmitButtonClick);
+		Listen(map.resetBountyTargetsPanel, "ResetButton", map.ResetBountyTargetsSubmitButtonClick);
 
 		map.campaignPanel = Child(canvas, "CampaignPanel");
-		map.campaignYesButton = Child(map.campaignPanel, "YesButton");
-		map.campaignYesButton.AddComponent<Button>().onClick.AddListener(map.ShowFleetManage);
+		map.campaignYesButton = Listen(map.campaignPanel, "YesButton", map.ShowFleetManage).gameObject;
 		map.campaignLockedButton = Child(map.campaignPanel, "LockedButton");
-		Child(map.campaignPanel, "CloseButton").AddComponent<Button>().onClick.AddListener(map.HideCampaignPanelButtonClick);
+		Listen(map.campaignPanel, "CloseButton", map.HideCampaignPanelButtonClick);
 
 		map.fleetPanel = Child(canvas, "FleetPanel");
 		CombinedExploreFleetManagement fleet = map.fleetPanel.AddComponent<CombinedExploreFleetManagement>();
 		fleet.mainPanel = Child(map.fleetPanel, "Panel");
 		fleet.shipListHolder = Child(fleet.mainPanel, "Ships");
-		fleet.btnAttack = Child(fleet.mainPanel, "AttackButton").AddComponent<Button>();
-		fleet.btnAttack.onClick.AddListener(map.ConfirmAttack);
-		Child(fleet.mainPanel, "CancelButton").AddComponent<Button>().onClick.AddListener(fleet.Hide);
+		fleet.btnAttack = Listen(fleet.mainPanel, "AttackButton", map.ConfirmAttack);
+		Listen(fleet.mainPanel, "CancelButton", fleet.Hide);
 		GameObject formation = Child(fleet.mainPanel, "Formation");
 		GameObject enemyFormation = Child(fleet.mainPanel, "EnemyFormation");
 		fleet.playerSlots = new FleetManageShipIcon[CombatState.MAX_ROW * CombatState.MAX_COL];
@@ -418,18 +416,16 @@ public static class SceneTable
 		popups.AddComponent<Canvas>();
 		GetMoreController getMore = UnityEngine.Object.FindObjectOfType<GetMoreController>();
 		getMore.mainPanel = Child(popups, "GetMorePanel");
-		getMore.watchVideoButton = Child(getMore.mainPanel, "WatchVideoButton").AddComponent<Button>();
-		getMore.watchVideoButton.onClick.AddListener(getMore.WatchVideoButtonClick);
-		Child(getMore.mainPanel, "BuyMoreButton").AddComponent<Button>().onClick.AddListener(getMore.BuyMoreButtonClick);
-		Child(getMore.mainPanel, "CloseButton").AddComponent<Button>().onClick.AddListener(getMore.Hide);
+		getMore.watchVideoButton = Listen(getMore.mainPanel, "WatchVideoButton", getMore.WatchVideoButtonClick);
+		Listen(getMore.mainPanel, "BuyMoreButton", getMore.BuyMoreButtonClick);
+		Listen(getMore.mainPanel, "CloseButton", getMore.Hide);
 
 		Shop(popups);
 
 		ResourceNodeController nodes = UnityEngine.Object.FindObjectOfType<ResourceNodeController>();
 		nodes.resourceNodesHolder = Child(mapPanel, "ResourceNodes");
 		nodes.collectResourcePanel = Child(popups, "CollectResourcePanel");
-		nodes.closeButton = Child(nodes.collectResourcePanel, "CloseButton").AddComponent<Button>();
-		nodes.closeButton.onClick.AddListener(nodes.CloseButtonClick);
+		nodes.closeButton = Listen(nodes.collectResourcePanel, "CloseButton", nodes.CloseButtonClick);
 	}
 
 	/// <summary>A place in a fleet formation, with the panel image and canvas group it shows through.</summary>
@@ -491,14 +487,14 @@ public static class SceneTable
 
 		combat.optionsPanel = Child(canvas, "OptionsPanel").AddComponent<CanvasGroup>();
 		GameObject options = combat.optionsPanel.gameObject;
-		combat.combatSpeedLabel = Text(Listen(options, "SpeedButton", combat.ToggleCombatSpeed).gameObject, "Label");
+		combat.combatSpeedLabel = Listen(options, "SpeedButton", combat.ToggleCombatSpeed).GetComponentInChildren<Text>();
 		GameObject autoPlay = Listen(options, "AutoPlayButton", combat.ToggleAutoPlay).gameObject;
 		combat.toggleAutoPlayIcoOn = Child(autoPlay, "On").AddComponent<Image>();
 		combat.toggleAutoPlayIcoOff = Child(autoPlay, "Off").AddComponent<Image>();
 		Listen(options, "MoreOptionsButton", combat.ToggleMoreOptions);
-		combat.toggleCutsceneBtnLabel = Text(Listen(options, "CutsceneButton", combat.ToggleCutsceneSettings).gameObject, "Label");
-		combat.toggleActionTimerDisplayBtnLabel = Text(Listen(options, "ActionTimerButton", combat.ToggleActionTimerSettings).gameObject, "Label");
-		combat.quitCombatBtnLabel = Text(Listen(options, "QuitButton", combat.ConfirmExitCombat).gameObject, "Label");
+		combat.toggleCutsceneBtnLabel = Listen(options, "CutsceneButton", combat.ToggleCutsceneSettings).GetComponentInChildren<Text>();
+		combat.toggleActionTimerDisplayBtnLabel = Listen(options, "ActionTimerButton", combat.ToggleActionTimerSettings).GetComponentInChildren<Text>();
+		combat.quitCombatBtnLabel = Listen(options, "QuitButton", combat.ConfirmExitCombat).GetComponentInChildren<Text>();
 
 		combat.shipStatusPanel = Child(canvas, "ShipStatusPanel");
 		combat.popupTextPanel = Child(canvas, "PopupTextPanel");
@@ -531,12 +527,10 @@ public static class SceneTable
 		end.lootPanel = end.panelLoot.gameObject.AddComponent<LootPanelUnityUI>();
 		CombatEndClick endClick = UnityEngine.Object.FindObjectOfType<CombatEndClick>();
 		endClick.transform.SetParent(end.transform, false);
-		end.nextButton = Child(end.gameObject, "NextButton").AddComponent<Button>();
-		end.nextButton.onClick.AddListener(endClick.ProcessEndFlow);
-		end.nextButtonText = Text(end.nextButton.gameObject, "Label");
-		end.shareResultsButton = Child(end.gameObject, "ShareButton").AddComponent<Button>();
-		end.shareResultsButton.onClick.AddListener(end.ShareResultButtonClick);
-		end.shareResultsButtonText = Text(end.shareResultsButton.gameObject, "Label");
+		end.nextButton = Listen(end.gameObject, "NextButton", endClick.ProcessEndFlow);
+		end.nextButtonText = end.nextButton.GetComponentInChildren<Text>();
+		end.shareResultsButton = Listen(end.gameObject, "ShareButton", end.ShareResultButtonClick);
+		end.shareResultsButtonText = end.shareResultsButton.GetComponentInChildren<Text>();
 	}
 
 	/// <summary>Nine slots, row by row; each knows its side, row and column, and faces the other side.</summary>

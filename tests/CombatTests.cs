@@ -398,7 +398,7 @@ public class CombatTests : IClassFixture<ServerFixture>
 		StartExploreBattle(new JsonArray(FleetEntry(player, 1, 0, 1)), new JsonArray(Enemy(0, 1)), false);
 		ShipCombat ship = CombatState.leftChars[0];
 		Assert.True(Frames(() => Clickable(BUTTONS + "BasicAtkButton"), 3000));
-		Text speed = GameObject.Find(OPTIONS + "SpeedButton/Label").GetComponent<Text>();
+		Text speed = GameObject.Find(OPTIONS + "SpeedButton/Text").GetComponent<Text>();
 
 		// Speed x2; asking to quit pauses the battle, saying no resumes it at that speed.
 		Assert.True(EngineRuntime.Click(OPTIONS + "SpeedButton"));
@@ -417,7 +417,7 @@ public class CombatTests : IClassFixture<ServerFixture>
 		// Reduced cutscenes; the action timers hidden over the ships.
 		Assert.True(EngineRuntime.Click(OPTIONS + "CutsceneButton"));
 		Assert.Equal(1, PlayerPrefs.GetInt("cutscene_settings", -1));
-		Assert.Equal("OPTION_CUTSCENE_REDUCED", GameObject.Find(OPTIONS + "CutsceneButton/Label").GetComponent<Text>().text);
+		Assert.Equal("OPTION_CUTSCENE_REDUCED", GameObject.Find(OPTIONS + "CutsceneButton/Text").GetComponent<Text>().text);
 		Assert.True(EngineRuntime.Click(OPTIONS + "ActionTimerButton"));
 		Assert.Equal(0, PlayerPrefs.GetInt("action_timer_settings", -1));
 		Assert.False(ship.shipStatusScript.CountdownLabel.gameObject.activeSelf);
