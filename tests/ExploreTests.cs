@@ -208,17 +208,31 @@ public class ExploreTests : IClassFixture<ServerFixture>
 	}
 
 	[Fact]
-	public void WithNoAdOnTheDeviceTheGetMorePopupOffersTheShop()
+	public void ARewardedVideoAddsFuel()
+	{
+		OpenMap("explore-video-reward");
+		GetMoreController getMore = GetMoreController.current;
+		getMore.Show(Constants.RESOURCE_TYPE.EXPLORE_FUEL);
+		Assert.True(Play.Until(() => getMore.watchVideoText.text == "Free"));
+
+		Assert.True(EngineRuntime.Click("PopupCanvas/GetMorePanel/WatchVideoButton"));
+		Assert.True(Play.Until(() => GameState.me.energy == 130));
+		Assert.Equal("10 Fuel added successfully!", MessageControllerNew.thisInstance.label.text);
+		Assert.Equal("130 / 120", CombinedExploreController.current.fuelLabel.text);
+		Assert.False(getMore.mainPanel.activeSelf);
+		JsonNode player = ServerPlayer("explore-video-reward");
+		Assert.Equal(130, (int)player["Energy"]);
+		Assert.Equal(1, (int)player["Videos"]["Watched"]);
+		Assert.Empty(EngineRuntime.Exceptions);
+	}
+
+	[Fact]
+	public void TheGetMorePopupOffersTheShop()
 	{
 		OpenMap("explore-getmore");
 		GetMoreController getMore = GetMoreController.current;
 		getMore.Show(Constants.RESOURCE_TYPE.PVP_FUEL);
 		Assert.Equal("Get More Bounty Contracts", getMore.titleText.text);
-		Assert.True(Play.Until(() => getMore.watchVideoText.text == "Free"));
-
-		Assert.True(EngineRuntime.Click("PopupCanvas/GetMorePanel/WatchVideoButton"));
-		Assert.Equal("No videos available", MessageControllerNew.thisInstance.label.text);
-		MessageControllerNew.Hide();
 
 		// Buying more opens the shop's bounty contract packs; a small pack is bought.
 		Assert.True(EngineRuntime.Click("PopupCanvas/GetMorePanel/BuyMoreButton"));
@@ -233,7 +247,6 @@ public class ExploreTests : IClassFixture<ServerFixture>
 
 		JsonNode player = ServerPlayer("explore-getmore");
 		Assert.Equal(15, (int)player["EnergyPvp"]);
-		Assert.Equal(0, (int)player["Videos"]["Watched"]);
 		Assert.Empty(EngineRuntime.Exceptions);
 	}
 

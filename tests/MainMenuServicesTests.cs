@@ -31,20 +31,11 @@ public class MainMenuServicesTests : IClassFixture<ServerFixture>
 	/// <summary>What the game printed while the action ran.</summary>
 	static string Output(Action action)
 	{
-		return OutputUntil(_ => {
-			action();
-			return true;
-		}, 0);
-	}
-
-	/// <summary>What the game printed while frames ran until done held for the printed text.</summary>
-	static string OutputUntil(Func<string, bool> done, int maxFrames)
-	{
 		TextWriter console = Console.Out;
 		StringWriter captured = new StringWriter();
 		Console.SetOut(captured);
 		try {
-			Play.Until(() => done(captured.ToString()), maxFrames);
+			action();
 		} finally {
 			Console.SetOut(console);
 		}
@@ -257,32 +248,39 @@ public class MainMenuServicesTests : IClassFixture<ServerFixture>
 	}
 
 	[Fact]
-	public void WithoutTheAnnouncementServiceNothingIsShown()
+	public void AnnouncementsShowOneAfterTheOtherAndATapOpensTheLink()
 	{
 		ReachMainMenu();
 		AnnouncementController announcements = Play.Live<AnnouncementController>();
 		EngineRuntime.Click("MainMenuServicesCanvas/ServiceButtons/AnnouncementsButton");
+		Assert.True(Play.Until(() => announcements.mainPanel.activeSelf));
+		Assert.True(announcements.announcementButton.interactable);
 
-		// Three retries five seconds apart, then the request gives up.
-		string printed = OutputUntil(p => p.Split("OnErrorRetry").Length == 5, 1200);
-		Assert.Equal(5, printed.Split("OnErrorRetry").Length);
-		Play.Frames(2);
+		string printed = Output(() => EngineRuntime.Click("MainMenuServicesCanvas/AnnouncementPanel/Image"));
+		Assert.Contains("Application.OpenURL: https://web.studio.example/news/double-credits", printed);
+		// Closing one shows the next; closing the last closes the panel.
+		EngineRuntime.Click("MainMenuServicesCanvas/AnnouncementPanel/CloseButton");
+		Assert.True(announcements.mainPanel.activeSelf);
+		printed = Output(() => EngineRuntime.Click("MainMenuServicesCanvas/AnnouncementPanel/Image"));
+		Assert.Contains("Application.OpenURL: https://web.studio.example/news/new-ships", printed);
+		EngineRuntime.Click("MainMenuServicesCanvas/AnnouncementPanel/CloseButton");
 		Assert.False(announcements.mainPanel.activeSelf);
-		Assert.False(announcements.announcementButton.interactable);
 		Assert.Empty(EngineRuntime.Exceptions);
 	}
 
 	[Fact]
-	public void GooglePlayAchievementsNeedASignIn()
+	public void GooglePlayAchievementsUnlockWhatThePlayerEarned()
 	{
 		ReachMainMenu();
-		// The first visit tried to connect, and failed: it is not tried again by itself.
-		Assert.Equal(0, PlayerPrefs.GetInt("google_play_service", -1));
+		// The first visit connected: it is not tried again by itself.
+		Assert.Equal(1, PlayerPrefs.GetInt("google_play_service", -1));
+		GameState.me.level = 5;
 
 		string printed = Output(() => EngineRuntime.Click("MainMenuServicesCanvas/ServiceButtons/GooglePlayButton"));
-		Assert.Contains("Google Play: connect asked; not signed in", printed);
-		Assert.DoesNotContain("unlock", printed);
-		Assert.Equal("Connecting to Play Service...", MessageControllerNew.thisInstance.label.text);
+		Assert.Contains("Google Play: achievement level_5 unlocked", printed);
+		Assert.DoesNotContain("level_10", printed);
+		Assert.DoesNotContain("ships_3", printed);
+		Assert.Contains("Google Play: achievements screen shown", printed);
 		Assert.Empty(EngineRuntime.Exceptions);
 	}
 

@@ -1,7 +1,8 @@
 // The game server stand-in: an HttpListener on this machine that keeps players in memory and
 // reads its game data (configs, a new player's state) from the JSON files in data/. Each
 // endpoint the game calls answers from the posted form and the stored state; a request it
-// can't honour gets the error shape the client checks: {"error":"1","msg":"..."}.
+// can't honour gets the error shape the client checks: {"error":"1","msg":"..."}. It also
+// answers the announcement service's requests, from data/announcements.json.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -115,6 +116,8 @@ namespace GameServer
 
 		JsonNode Route(string path, Dictionary<string, string> form)
 		{
+			// The announcement service's getannouncements/<game>/<platform>/<lang>, the same for all.
+			if (path.StartsWith("getannouncements/") && path.Split('/').Length == 4) return ReadData("announcements.json");
 			if (!routes.TryGetValue(path, out Handler handler)) return Error("Unknown request " + path);
 			JsonObject player = null;
 			if (BattleRoutes.Contains(path)) return handler(form, PlayerOfBattle(form));

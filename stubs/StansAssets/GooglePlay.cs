@@ -1,6 +1,6 @@
-// Stand-in for Stan's Assets' Google Play games services: a device that is not signed in to
-// Google Play. Connect prints the request and answers, on the spot, with a failed connection;
-// the achievements screen and unlocks print what was asked.
+// Stand-in for Stan's Assets' Google Play games services: a device signed in to Google Play.
+// Connect prints the request and answers, on the spot, with a successful connection; the
+// achievements screen and unlocks print what was asked.
 using System;
 using UnityEngine;
 
@@ -30,9 +30,10 @@ public class GooglePlayConnection : SA.Common.Pattern.Singleton<GooglePlayConnec
 
 	public void Connect()
 	{
-		Debug.Log("Google Play: connect asked; not signed in");
-		State = GPConnectionState.STATE_DISCONNECTED;
-		ActionConnectionResultReceived(new GooglePlayConnectionResult(false));
+		Debug.Log("Google Play: connect asked; signed in");
+		State = GPConnectionState.STATE_CONNECTED;
+		ActionPlayerConnected();
+		ActionConnectionResultReceived(new GooglePlayConnectionResult(true));
 	}
 }
 
@@ -40,11 +41,11 @@ public class GooglePlayManager : SA.Common.Pattern.Singleton<GooglePlayManager>
 {
 	public void ShowAchievementsUI()
 	{
-		Debug.Log("Google Play: achievements screen asked; not signed in");
+		Debug.Log("Google Play: achievements screen shown");
 	}
 
 	public void UnlockAchievement(string achievementId)
 	{
-		Debug.Log("Google Play: unlock of achievement " + achievementId + " asked; not signed in");
+		Debug.Log("Google Play: achievement " + achievementId + " unlocked");
 	}
 }

@@ -1,5 +1,5 @@
-// Stand-in for the Unity Ads SDK (UnityEngine.Advertisements). A device without the ad network
-// never has a video ready; asking to show one prints the request and reports it failed.
+// Stand-in for the Unity Ads SDK (UnityEngine.Advertisements). A video is always ready; asking
+// to show one prints the request and reports, at once, that it was watched to the end.
 using System;
 
 namespace UnityEngine.Advertisements
@@ -30,13 +30,13 @@ namespace UnityEngine.Advertisements
 
 		public static bool IsReady(string placementId)
 		{
-			return false;
+			return true;
 		}
 
 		public static void Show(string placementId, ShowOptions options)
 		{
-			Debug.Log("Advertisement.Show: " + placementId + " (no video available)");
-			options?.resultCallback?.Invoke(ShowResult.Failed);
+			Debug.Log("Advertisement.Show: " + placementId + " (watched to the end)");
+			options?.resultCallback?.Invoke(ShowResult.Finished);
 		}
 	}
 }

@@ -1,7 +1,9 @@
 // Stand-in for UnityEngine.WWW and WWWForm. An http(s) request is made for real through
 // HttpClient; the coroutine that yields it waits on the frame loop until it is done. The
 // asset-bundle server can't be had: LoadFromCacheOrDownload completes at once, with no error,
-// and its AssetBundle gives blank placeholder assets.
+// and its AssetBundle gives blank placeholder assets. The announcement service can't be had
+// either: requests for its address go to the ANNOUNCEMENTS_URL setting, by default the game
+// server stand-in (GAME_SERVER_URL, else http://127.0.0.1:5080/), which answers them.
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
@@ -12,6 +14,7 @@ namespace UnityEngine
 {
 	public class WWW : CustomYieldInstruction, IDisposable
 	{
+		const string ANNOUNCEMENTS = "https://graph.announcements.example/";
 		static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
 		volatile bool done;
 
@@ -33,9 +36,18 @@ namespace UnityEngine
 		public WWW(string url, WWWForm form)
 		{
 			this.url = url;
-			HttpRequestMessage request = new HttpRequestMessage(form == null ? HttpMethod.Get : HttpMethod.Post, url);
+			HttpRequestMessage request = new HttpRequestMessage(form == null ? HttpMethod.Get : HttpMethod.Post, Redirected(url));
 			if (form != null) request.Content = form.ToContent();
 			Task.Run(() => Send(request));
+		}
+
+		static string Redirected(string url)
+		{
+			if (!url.StartsWith(ANNOUNCEMENTS)) return url;
+			string to = Environment.GetEnvironmentVariable("ANNOUNCEMENTS_URL");
+			if (string.IsNullOrEmpty(to)) to = Environment.GetEnvironmentVariable("GAME_SERVER_URL");
+			if (string.IsNullOrEmpty(to)) to = "http://127.0.0.1:5080/";
+			return to.TrimEnd('/') + "/" + url.Substring(ANNOUNCEMENTS.Length);
 		}
 
 		async Task Send(HttpRequestMessage request)

@@ -1,5 +1,5 @@
-// Stand-in for the Vungle ad SDK. A device without the ad network never has an advert
-// available; asking to play one prints the request and reports it as not watched.
+// Stand-in for the Vungle ad SDK. An advert is always available; asking to play one prints the
+// request and reports, at once, that it was watched to the end.
 using System;
 using UnityEngine;
 
@@ -25,7 +25,7 @@ public static class Vungle
 
 	public static void playAd(string user)
 	{
-		Debug.Log("Vungle.playAd: " + user + " (no advert available)");
-		onAdFinishedEvent?.Invoke(new AdFinishedEventArgs { IsCompletedView = false });
+		Debug.Log("Vungle.playAd: " + user + " (watched to the end)");
+		onAdFinishedEvent?.Invoke(new AdFinishedEventArgs { IsCompletedView = true });
 	}
 }
