@@ -20,7 +20,7 @@ public static class Vungle
 
 	public static bool isAdvertAvailable()
 	{
-		return false;
+		return true;
 	}
 
 	public static void playAd(string user)
