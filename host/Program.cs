@@ -1,7 +1,8 @@
 // The start: does what Unity does for the game. It registers the scene table, loads build
 // index 0, runs the frame loop in real time (30 frames a second) and reads commands from
 // standard input, which stand in for the touch screen:
-//   call Type.Method [args]   invoke a public method of the live script of that type
+//   call Type.Method [args]   invoke a public method of the live script of that type (an object
+//                             argument is the object at that path)
 //   click PATH                tap the object at that path
 //   key NAME                  press a key for one frame (Escape is the phone's back button)
 //   wait N                    run N frames
@@ -116,8 +117,13 @@ public static class Program
 		}
 		ParameterInfo[] ps = method.GetParameters();
 		object[] values = new object[ps.Length];
-		for (int i = 0; i < ps.Length; i++) {
-			values[i] = i < args.Length ? Parse(args[i], ps[i].ParameterType) : ps[i].DefaultValue;
+		try {
+			for (int i = 0; i < ps.Length; i++) {
+				values[i] = i < args.Length ? Parse(args[i], ps[i].ParameterType) : ps[i].DefaultValue;
+			}
+		} catch (Exception e) when (e is FormatException || e is InvalidCastException || e is ArgumentException || e is OverflowException) {
+			Console.WriteLine("bad argument for " + typeName + "." + methodName + ": " + e.Message);
+			return;
 		}
 		try {
 			object result = method.Invoke(target, values);
@@ -127,8 +133,14 @@ public static class Program
 		}
 	}
 
+	/// <summary>An object parameter is the object at that path, or its component of that type.</summary>
 	static object Parse(string text, Type type)
 	{
+		if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)) {
+			GameObject go = GameObject.Find(text);
+			if (go == null) throw new ArgumentException("no active object at " + text);
+			return type == typeof(GameObject) ? go : go.GetComponent(type) ?? throw new ArgumentException("no " + type.Name + " on " + text);
+		}
 		if (type.IsEnum) return Enum.Parse(type, text, true);
 		return Convert.ChangeType(text, type, System.Globalization.CultureInfo.InvariantCulture);
 	}

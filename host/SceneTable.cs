@@ -11,7 +11,7 @@ public static class SceneTable
 {
 	public static void Register()
 	{
-		Scene("preload_assets", 0, null, typeof(AudioManager), typeof(PreloadAssetBundlesController));
+		Scene("preload_assets", 0, Preload, typeof(AudioManager), typeof(PreloadAssetBundlesController));
 		Scene("login", 1, null, typeof(LoginController));
 		Scene("main_menu", 2, MainMenu, typeof(MainMenuController), typeof(ResourcesPanel), typeof(MainMenuTutorialController),
 			typeof(StorageController), typeof(ShopPopupController), typeof(DailyLoginRewardController), typeof(AchievementSystemController),
@@ -24,6 +24,59 @@ public static class SceneTable
 			typeof(ResourcesPanel));
 		Scene("combat2", 6, Combat, typeof(Combat2), typeof(CombatUIUtil), typeof(CombatInputHandler), typeof(CombatEndPanelUnityUI), typeof(CombatEndClick));
 		Scene("prologue", 7, null, typeof(PrologueController));
+		Prefabs();
+	}
+
+	/// <summary>The prefabs loaded from Resources whose buttons call their own scripts, as their files wire them.</summary>
+	static void Prefabs()
+	{
+		EngineRuntime.Prefabs["GUI/Panels/MessageCanvas"] = prefab => {
+			MessageControllerInstance box = prefab.GetComponent<MessageControllerInstance>();
+			box.yesButton.onClick.AddListener(box.ConfirmButtonClick);
+			box.noButton.onClick.AddListener(box.CancelButtonClick);
+			box.closeButton.onClick.AddListener(box.HideButtonClick);
+			box.overlayCloseButton.onClick.AddListener(box.HideButtonClick);
+		};
+		EngineRuntime.Prefabs["GUI/ExploreCombined/Stage Node Marker Button"] = prefab => {
+			prefab.GetComponent<Button>().onClick.AddListener(prefab.GetComponent<StageNodeMarker>().OnClick);
+		};
+		EngineRuntime.Prefabs["GUI/ExploreCombined/Resource Node Marker Button"] = prefab => {
+			ResourceNodeMarker marker = prefab.GetComponent<ResourceNodeMarker>();
+			marker.nodeButton.onClick.AddListener(() => ResourceNodeController.current.StartCollect(marker));
+		};
+		EngineRuntime.Prefabs["GUI/Panels/IAPManagerInstance"] = prefab => {
+			foreach (PurchasePackPanel pack in prefab.GetComponent<IAPManagerInstance>().buttons) {
+				pack.GetComponent<Button>().onClick.AddListener(pack.PurchaseClick);
+			}
+		};
+		EngineRuntime.Prefabs["GUI/Panels/AchievementItemPanel"] = prefab => {
+			AchievementItemPanel row = prefab.GetComponent<AchievementItemPanel>();
+			row.claimBtn.onClick.AddListener(row.ClaimButtonClick);
+		};
+		EngineRuntime.Prefabs["GUI/Panels/ItemDetailsCanvas"] = prefab => {
+			DetailsControllerInstance details = prefab.GetComponent<DetailsControllerInstance>();
+			details.sellButton.onClick.AddListener(details.SellButtonClick);
+			details.closeButton.onClick.AddListener(details.CloseButtonClick);
+		};
+	}
+
+	/// <summary>The download prompt, its texts inside it, with the Proceed and Exit buttons; the sound notice and the progress bar.</summary>
+	static void Preload()
+	{
+		PreloadAssetBundlesController preload = UnityEngine.Object.FindObjectOfType<PreloadAssetBundlesController>();
+		GameObject canvas = new GameObject("PreloadCanvas");
+		canvas.AddComponent<Canvas>();
+		GameObject prompt = preload.proceedPromptPanel = Child(canvas, "ProceedPromptPanel");
+		preload.txtGameDataTitle = Text(prompt, "Title");
+		preload.txtGameDataDescription = Text(prompt, "Description");
+		preload.txtProceedButton = Listen(prompt, "ProceedButton", preload.ProceedDownloadButtonClick).GetComponentInChildren<Text>();
+		preload.txtExitButton = Listen(prompt, "ExitButton", preload.CancelDownloadButtonClick).GetComponentInChildren<Text>();
+		preload.soundPanel = Child(canvas, "SoundPanel");
+		preload.txtSound = Text(preload.soundPanel, "Title");
+		preload.txtSoundInfo = Text(preload.soundPanel, "Info");
+		preload.filesProgressPanel = Child(canvas, "FilesProgressPanel");
+		preload.filesProgressBar = Child(preload.filesProgressPanel, "ProgressBar").AddComponent<Slider>();
+		preload.filesProgressLabel = Text(preload.filesProgressPanel, "Label");
 	}
 
 	/// <summary>Registers a scene carrying these scripts, then what its own builder adds.</summary>
@@ -52,14 +105,14 @@ public static class SceneTable
 		menu.subMenus = new[] { settings };
 		menu.exitPromptPanel = exitPrompt;
 
-		OpenSceneButton hangar = Button<OpenSceneButton>(menu.mainMenuPanel, "HangarButton", b => b.OnClick);
+		OpenSceneButton hangar = Message<OpenSceneButton>(menu.mainMenuPanel, "HangarButton");
 		hangar.scene = "fleet_manage";
-		OpenPanelButton openSettings = Button<OpenPanelButton>(menu.mainMenuPanel, "SettingsButton", b => b.OnClick);
+		OpenPanelButton openSettings = Message<OpenPanelButton>(menu.mainMenuPanel, "SettingsButton");
 		openSettings.panel = settings;
 		ClosePanelButton closeSettings = Button<ClosePanelButton>(settings, "CloseButton", b => b.OnClick);
 		closeSettings.closePanel = settings;
 		Button<OpenURLClick>(settings, "WebsiteButton", b => b.OnClick).url = Constants.AppURL;
-		Button<MainMenuExitCancelClick>(exitPrompt, "CancelButton", b => b.OnClick);
+		Message<MainMenuExitCancelClick>(exitPrompt, "CancelButton");
 		Listen(exitPrompt, "ExitButton", menu.ExitGame);
 
 		Child(menu.mainMenuPanel, "ShipsView").AddComponent<MainMenuShipsCameraRotate>().camera_parent = menu.camera_parent;
@@ -173,13 +226,15 @@ public static class SceneTable
 			EquipmentIconEquippedHolder slot = Child(hangar.equipmentPanel, "Slot" + (i + 1)).AddComponent<EquipmentIconEquippedHolder>();
 			slot.itemType = slotTypes[i];
 			slot.itemOrder = slotTypes[i] == Item.Type.Weapon ? i + 1 : 1;
+			slot.itemHolderIcon = Child(slot.gameObject, "ItemIcon").AddComponent<EquipmentNewGUIIcon>();
 			hangar.equipContainers[i] = slot.gameObject;
 		}
 		hangar.backButton = Listen(hangar.equipmentPanel, "BackButton", hangar.BackToMainMenuButtonClick);
 		OpenPowerupPanelClick upgradeShip = Button<OpenPowerupPanelClick>(hangar.equipmentPanel, "UpgradeShipButton", b => b.ButtonClick);
 		upgradeShip.enhanceType = PowerupController.EnhanceType.Ship;
 		hangar.upgradeShipButton = upgradeShip.GetComponent<Button>();
-		hangar.unlockShipButton = Listen(hangar.equipmentPanel, "UnlockShipButton", hangar.UnlockShipButtonClick);
+		hangar.unlockShipPanel = Child(hangar.equipmentPanel, "UnlockShipPanel");
+		hangar.unlockShipButton = Listen(hangar.unlockShipPanel, "UnlockShipButton", hangar.UnlockShipButtonClick);
 		hangar.setFlagshipButton = Listen(hangar.equipmentPanel, "SetFlagshipButton", hangar.UpdateFlagship);
 		hangar.customizeShipButton = Listen(hangar.equipmentPanel, "CustomizeButton", hangar.ShowShipSkinPanelButtonClick);
 		hangar.shipSkinPanel = Child(canvas, "ShipSkinPanel");
@@ -212,6 +267,70 @@ public static class SceneTable
 		powerup.enhanceButton = Listen(powerup.powerupMainPanel, "EnhanceButton", powerup.EnhanceButtonClick);
 		Listen(powerup.powerupMainPanel, "CloseButton", powerup.ClosePowerupPanelButtonClick);
 		Listen(powerup.resultsPanel, "CloseButton", powerup.ClosePowerupResultButtonClick);
+		HangarTutorial(canvas);
+	}
+
+	/// <summary>
+	/// The hangar tutorial's own screens, hidden until it runs (the hangar's canvas hides
+	/// meanwhile): the slots' tap areas, the demo inventory with its items named as the steps know
+	/// them, and the power-up panel with its three fodder items and the result.
+	/// </summary>
+	static void HangarTutorial(GameObject hangarCanvas)
+	{
+		HangarTutorialController tutorial = UnityEngine.Object.FindObjectOfType<HangarTutorialController>();
+		tutorial.basePanel = hangarCanvas;
+		GameObject canvas = new GameObject("HangarTutorialCanvas");
+		canvas.AddComponent<Canvas>();
+		tutorial.tutorialPanel = HiddenPanel(canvas, "TutorialPanel");
+		GameObject slots = tutorial.equipmentPanel = Child(tutorial.tutorialPanel, "EquipmentPanel");
+		tutorial.clickAreaWeap1 = Child(slots, "Weapon1").AddComponent<Button>();
+		tutorial.clickAreaWeap2 = Child(slots, "Weapon2").AddComponent<Button>();
+		tutorial.clickAreaWeap3 = Child(slots, "Weapon3").AddComponent<Button>();
+		tutorial.clickAreaArmor = Child(slots, "Armor").AddComponent<Button>();
+		tutorial.clickAreaShield = Child(slots, "Shield").AddComponent<Button>();
+		tutorial.clickAreaEngine = Child(slots, "Engine").AddComponent<Button>();
+		tutorial.clickAreaCrew = Child(slots, "Crew").AddComponent<Button>();
+
+		GameObject items = tutorial.inventoryPanel = HiddenPanel(tutorial.tutorialPanel, "InventoryPanel");
+		DemoItem(items, "Weap1", out tutorial.spaceCannonIcon);
+		DemoItem(items, "Weap2", out tutorial.gaussAutoannonIcon);
+		tutorial.spaceTorpedoIconClickArea = DemoItem(items, "Weap3", out tutorial.spaceTorpedoIcon);
+		tutorial.terasteelPlatingIconClickArea = DemoItem(items, "Armor", out tutorial.terasteelPlatingIcon);
+		tutorial.kineticShellIconClickArea = DemoItem(items, "Shield", out tutorial.kineticShellIcon);
+		DemoItem(items, "ShieldOld", out tutorial.kineticShell2Icon);
+		tutorial.fluxEngineIconClickArea = DemoItem(items, "Engine", out tutorial.fluxEngineIcon);
+		tutorial.scannerProbeIconClickArea = DemoItem(items, "Crew", out tutorial.scannerProbeIcon);
+		tutorial.inventoryPanelCloseBtn = Child(items, "CloseButton").AddComponent<Button>();
+		tutorial.powerupPanelOpenBtn = Child(items, "PowerUpButton").AddComponent<Button>();
+		tutorial.powerupButton = tutorial.powerupPanelOpenBtn.gameObject;
+		tutorial.powerupButton.SetActive(false);
+		tutorial.itemDetailsPanel = HiddenPanel(items, "ItemDetailsPanel");
+		tutorial.crewDetailsPanel = HiddenPanel(items, "CrewDetailsPanel");
+
+		tutorial.powerupPanel = HiddenPanel(tutorial.tutorialPanel, "PowerupPanel");
+		GameObject main = tutorial.powerupMainPanel = Child(tutorial.powerupPanel, "MainPanel");
+		tutorial.clickAreaPowerupFodder = Fodder(main, "Fodder1", out tutorial.powerupFodderIcon);
+		tutorial.clickAreaPowerupFodder2 = Fodder(main, "Fodder2", out tutorial.powerupFodderIcon2);
+		tutorial.clickAreaPowerupFodder3 = Fodder(main, "Fodder3", out tutorial.powerupFodderIcon3);
+		tutorial.clickAreaPowerupButton = Child(main, "EnhanceButton").AddComponent<Button>();
+		tutorial.powerupPanelCloseBtn = Child(main, "CloseButton").AddComponent<Button>();
+		tutorial.resultsPanel = HiddenPanel(tutorial.powerupPanel, "ResultsPanel");
+		tutorial.powerupResultPanelCloseBtn = Child(tutorial.resultsPanel, "CloseButton").AddComponent<Button>();
+	}
+
+	/// <summary>A demo item of the hangar tutorial: its icon, and the tap area over it.</summary>
+	static Button DemoItem(GameObject parent, string name, out GameObject icon)
+	{
+		icon = Child(parent, name);
+		icon.AddComponent<EquipmentNewGUIIcon>();
+		return Child(icon, "ClickArea").AddComponent<Button>();
+	}
+
+	static Button Fodder(GameObject parent, string name, out GameObject icon)
+	{
+		icon = Child(parent, name);
+		icon.AddComponent<PowerupIcon>();
+		return Child(icon, "ClickArea").AddComponent<Button>();
 	}
 
 	static Button SortBy(GameObject parent, string name, ItemSort.Type type)
@@ -253,6 +372,15 @@ public static class SceneTable
 		return script;
 	}
 
+	/// <summary>A button whose click the UI toolkit delivers to its object as the message OnClick.</summary>
+	static T Message<T>(GameObject parent, string name) where T : Component
+	{
+		GameObject go = Child(parent, name);
+		go.AddComponent<Button>().onClick.AddListener(() => go.SendMessage("OnClick"));
+		Text(go, "Text");
+		return go.AddComponent<T>();
+	}
+
 	/// <summary>
 	/// The main menu's services, wired as its scene file wires them: the buttons that open the
 	/// daily login reward, achievements (with the social follow and like buttons), objectives,
@@ -276,12 +404,13 @@ public static class SceneTable
 
 		AchievementSystemController achievements = UnityEngine.Object.FindObjectOfType<AchievementSystemController>();
 		SocialAchievementController social = UnityEngine.Object.FindObjectOfType<SocialAchievementController>();
-		achievements.mainPanel = HiddenPanel(canvas, "AchievementsPanel");
+		achievements.mainPanel = Child(canvas, "AchievementsPanel");
 		achievements.dailyTab = Child(achievements.mainPanel, "DailyTab");
 		achievements.longtermTab = Child(achievements.mainPanel, "LongTermTab");
 		achievements.socialTab = Child(achievements.mainPanel, "SocialTab");
-		achievements.longtermTab.SetActive(false);
-		achievements.socialTab.SetActive(false);
+		Listen(achievements.mainPanel, "DailyTabButton", () => achievements.ShowTab(AchievementSystemController.TAB_TYPE.Daily));
+		Listen(achievements.mainPanel, "LongTermTabButton", () => achievements.ShowTab(AchievementSystemController.TAB_TYPE.LongTerm));
+		Listen(achievements.mainPanel, "SocialTabButton", () => achievements.ShowTab(AchievementSystemController.TAB_TYPE.Social));
 		achievements.dailyContainer = ScrollList(achievements.dailyTab, "List");
 		achievements.longtermContainer = ScrollList(achievements.longtermTab, "List");
 		achievements.socialContainer = ScrollList(achievements.socialTab, "List");
@@ -291,12 +420,23 @@ public static class SceneTable
 		achievements.CalbeviaFBClaimBtnText = achievements.CalbeviaFBClaimBtn.GetComponentInChildren<Text>();
 		achievements.GameFBClaimBtn = Listen(achievements.socialTab, "GamePageButton", social.OpenGameFBPage);
 		achievements.GameFBClaimBtnText = achievements.GameFBClaimBtn.GetComponentInChildren<Text>();
+		achievements.longtermTab.SetActive(false);
+		achievements.socialTab.SetActive(false);
+		achievements.mainPanel.SetActive(false);
 		Listen(buttons, "AchievementsButton", achievements.ShowButtonClick);
 		Listen(achievements.mainPanel, "CloseButton", achievements.HideButtonClick);
 
 		ObjectivesSystemController objectives = UnityEngine.Object.FindObjectOfType<ObjectivesSystemController>();
-		objectives.mainPanel = HiddenPanel(canvas, "ObjectivesPanel");
+		objectives.mainPanel = Child(canvas, "ObjectivesPanel");
+		objectives.txtTitle = Text(objectives.mainPanel, "Title");
+		objectives.achievementTitleLabel = Text(objectives.mainPanel, "ObjectiveTitle");
+		objectives.achievementDescriptionLabel = Text(objectives.mainPanel, "ObjectiveDescription");
+		objectives.noObjectiveText = Text(objectives.mainPanel, "NoObjective");
+		objectives.rewardPanel = Child(objectives.mainPanel, "RewardPanel");
+		objectives.rewardAmt = Text(objectives.rewardPanel, "Amount");
 		objectives.claimBtn = Listen(objectives.mainPanel, "ClaimButton", objectives.ClaimAchievementRewardButtonClick);
+		objectives.txtClaimButton = objectives.claimBtn.GetComponentInChildren<Text>();
+		objectives.mainPanel.SetActive(false);
 		Listen(buttons, "ObjectivesButton", objectives.ShowButtonClick);
 		Listen(objectives.mainPanel, "CloseButton", objectives.HideButtonClick);
 
@@ -316,7 +456,7 @@ public static class SceneTable
 		GameObject shop = HiddenPanel(canvas, "BlackMarketPanel");
 		menu.subMenus = new System.Collections.Generic.List<GameObject>(menu.subMenus) { shop }.ToArray();
 		gacha.buyPanel = Child(shop, "BuyPanel");
-		OpenPanelButton blackMarket = Button<OpenPanelButton>(buttons, "BlackMarketButton", b => b.OnClick);
+		OpenPanelButton blackMarket = Message<OpenPanelButton>(buttons, "BlackMarketButton");
 		blackMarket.panel = shop;
 		Button back = Listen(shop, "BackButton", gacha.HideMainPanel);
 		// The crates and beacons, used with what the player holds or bought with unobtainium; the
@@ -358,7 +498,8 @@ public static class SceneTable
 	{
 		EngineRuntime.ArrayLengths["CombinedExploreController.markerShipsIcons"] = 5;
 		EngineRuntime.ArrayLengths["CombinedExploreController.markerShipsClassIconsLibrary"] = 5;
-		EngineRuntime.ArrayLengths["CombinedExploreController.ratingsIconsLibrary"] = 4;
+		// One rating icon for each score the server gives, 0 to 4.
+		EngineRuntime.ArrayLengths["CombinedExploreController.ratingsIconsLibrary"] = 5;
 		EngineRuntime.ArrayLengths["CombinedExploreMarker.difficultyImages"] = 5;
 
 		CombinedExploreController map = UnityEngine.Object.FindObjectOfType<CombinedExploreController>();
@@ -383,6 +524,8 @@ public static class SceneTable
 		}
 		map.clanMarkers = new CombinedExploreMarker[0];
 		map.stageNodesHolder = Child(mapPanel, "StageNodes");
+		map.tutorialArrow = HiddenPanel(mapPanel, "tutorialArrow");
+		map.tutorialArrow2 = HiddenPanel(mapPanel, "tutorialArrow2");
 
 		GameObject target = Child(canvas, "TargetPanel");
 		map.targetPanelCanvasGroup = target.AddComponent<CanvasGroup>();
@@ -416,8 +559,11 @@ public static class SceneTable
 		popups.AddComponent<Canvas>();
 		GetMoreController getMore = UnityEngine.Object.FindObjectOfType<GetMoreController>();
 		getMore.mainPanel = Child(popups, "GetMorePanel");
+		getMore.titleText = Text(getMore.mainPanel, "Title");
+		getMore.watchVideoRow = Child(getMore.mainPanel, "WatchVideoRow");
 		getMore.watchVideoButton = Listen(getMore.mainPanel, "WatchVideoButton", getMore.WatchVideoButtonClick);
-		Listen(getMore.mainPanel, "BuyMoreButton", getMore.BuyMoreButtonClick);
+		getMore.watchVideoText = getMore.watchVideoButton.GetComponentInChildren<Text>();
+		getMore.buyText = Listen(getMore.mainPanel, "BuyMoreButton", getMore.BuyMoreButtonClick).GetComponentInChildren<Text>();
 		Listen(getMore.mainPanel, "CloseButton", getMore.Hide);
 
 		Shop(popups);
@@ -448,8 +594,8 @@ public static class SceneTable
 		EngineRuntime.ArrayLengths["Combat2.allDamageInfoArray"] = 5;
 		EngineRuntime.ArrayLengths["Combat2.damageInfoTweenPosArray"] = 5;
 		EngineRuntime.ArrayLengths["CombatEndPanelUnityUI.ratings"] = 5;
-		EngineRuntime.ArrayLengths["CombatEndPanelUnityUI.pnlPlayerShipList"] = 9;
-		EngineRuntime.ArrayLengths["CombatEndPanelUnityUI.pnlEnemyShipList"] = 9;
+		EngineRuntime.ArrayLengths["CombatEndPanelUnityUI.pnlPlayerShipList"] = 5;
+		EngineRuntime.ArrayLengths["CombatEndPanelUnityUI.pnlEnemyShipList"] = 5;
 		EngineRuntime.ArrayLengths["CombatEndPlayerShipUnityUI.sprtCrew"] = 3;
 		EngineRuntime.ArrayLengths["LootPanelUnityUI.statsPanels"] = 8;
 		EngineRuntime.ArrayLengths["LootPanelUnityUI.statsName"] = 8;

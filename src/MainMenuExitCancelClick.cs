@@ -2,7 +2,7 @@ using UnityEngine;
 
 public class MainMenuExitCancelClick : MonoBehaviour {
 
-	public void OnClick(){
+	private void OnClick(){
 		// Closes the open sub-menu, passing true to CloseSubMenu.
 		MainMenuController.current.CloseSubMenu(true);
 	}

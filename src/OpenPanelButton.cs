@@ -15,7 +15,7 @@ public class OpenPanelButton : MonoBehaviour {
         opanel.SetActive(true);
     }
 
-    public void OnClick() {
+    void OnClick() {
         // An empty sfx name turns off the click sound for this button.
         if (sfx!=string.Empty)
         {

@@ -4,7 +4,7 @@ public class OpenSceneButton : MonoBehaviour {
 
     public string scene;
 
-    public void OnClick() {
+    void OnClick() {
         // The second argument names this button type as the caller of the scene loader.
         SceneLoaderController.CallSceneLoader(scene, "OpenSceneButton");
     }

@@ -64,7 +64,7 @@ public class HangarTests : IClassFixture<ServerFixture>
 		// new player's whole purse.
 		Assert.True(EngineRuntime.Click(PANEL + "Ships/icon4"));
 		Assert.Equal("Vanguard", hangar.shipNameText.text);
-		EngineRuntime.Click(PANEL + "UnlockShipButton");
+		EngineRuntime.Click(PANEL + "UnlockShipPanel/UnlockShipButton");
 		MessageControllerNew.thisInstance.ConfirmButtonClick();
 		Assert.True(Play.Until(() => GameState.me.ships.Values.Any(s => s.ship.id == 1)));
 		Assert.Equal(0, GameState.me.credits);

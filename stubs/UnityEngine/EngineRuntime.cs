@@ -53,6 +53,9 @@ namespace UnityEngine
 
 		internal static readonly HashSet<KeyCode> keysUp = new HashSet<KeyCode>();
 
+		/// <summary>What a prefab file holds, keyed by its Resources path: each wires the blank prefab that Resources.Load gives.</summary>
+		public static readonly Dictionary<string, Action<GameObject>> Prefabs = new Dictionary<string, Action<GameObject>>();
+
 		/// <summary>Lengths of placeholder arrays and lists, keyed "Type.field".</summary>
 		public static readonly Dictionary<string, int> ArrayLengths = new Dictionary<string, int>();
 
@@ -440,7 +443,7 @@ namespace UnityEngine
 		{
 			if (value == null) return null;
 			if (value is Object o) return map.TryGetValue(o, out Object mapped) ? mapped : o;
-			if (value is Events.UnityEventBase) return Activator.CreateInstance(value.GetType(), true);
+			if (value is Events.UnityEventBase e) return e.CopyFor(v => v is Object x && map.TryGetValue(x, out Object m) ? m : v);
 			if (value is Array arr) {
 				Array copy = Array.CreateInstance(arr.GetType().GetElementType(), arr.Length);
 				for (int i = 0; i < arr.Length; i++) copy.SetValue(CopyValue(arr.GetValue(i), null, map), i);
@@ -642,7 +645,7 @@ namespace UnityEngine
 		/// <summary>A tap on the object at this path: pointer down, up and click, as the EventSystem sends them.</summary>
 		public static bool Click(string path)
 		{
-			GameObject go = GameObject.Find(path);
+			GameObject go = FindForClick(path);
 			if (go == null) return false;
 			for (Transform t = go.transform; t != null; t = t.parent) {
 				if (t.gameObject.components.OfType<CanvasGroup>().Any(g => !g.blocksRaycasts)) return false;
@@ -653,6 +656,28 @@ namespace UnityEngine
 			handled |= Send<IPointerUpHandler>(go, h => h.OnPointerUp(data));
 			handled |= Send<IPointerClickHandler>(go, h => h.OnPointerClick(data));
 			return handled;
+		}
+
+		/// <summary>
+		/// The active object at a path. Of same-named siblings the first active one is taken, and
+		/// "Name[n]" is the n-th active one (from 0), in the order `show` lists them.
+		/// </summary>
+		static GameObject FindForClick(string path)
+		{
+			GameObject found = null;
+			IEnumerable<GameObject> level = Roots();
+			foreach (string part in path.Trim('/').Split('/')) {
+				List<GameObject> named = level.Where(g => g.name == part && g.activeInHierarchy).ToList();
+				int index = 0;
+				int open = part.LastIndexOf('[');
+				if (named.Count == 0 && open > 0 && part.EndsWith("]") && int.TryParse(part.Substring(open + 1, part.Length - open - 2), out index)) {
+					named = level.Where(g => g.name == part.Substring(0, open) && g.activeInHierarchy).ToList();
+				}
+				if (index < 0 || index >= named.Count) return null;
+				found = named[index];
+				level = found.transform.children.Select(t => t.gameObject);
+			}
+			return found;
 		}
 
 		static bool Send<T>(GameObject go, Action<T> action)

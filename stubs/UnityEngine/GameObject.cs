@@ -70,6 +70,12 @@ namespace UnityEngine
 			return EngineRuntime.AddComponent(this, type);
 		}
 
+		/// <summary>Calls the method of that name on each script of the object, as Unity's SendMessage does.</summary>
+		public void SendMessage(string methodName)
+		{
+			foreach (Behaviour b in components.OfType<Behaviour>().ToList()) EngineRuntime.Call(b, methodName);
+		}
+
 		public T GetComponent<T>()
 		{
 			return (T)(object)GetComponent(typeof(T));

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.Resources, TextAsset and the asset types (Sprite, Texture, Texture2D,
 // Material, AudioClip) and AudioSource. Data files ship under src/Resources/ and are read from the Resources
-// folder beside the program; a path that no file answers gives a blank placeholder asset.
+// folder beside the program; a path that no file answers gives a blank placeholder asset, a
+// prefab wired as the host's table says.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -26,6 +27,7 @@ namespace UnityEngine
 				asset = new TextAsset(File.ReadAllText(file)) { name = Path.GetFileNameWithoutExtension(file) };
 			} else if (systemTypeInstance != typeof(TextAsset)) {
 				asset = EngineRuntime.BlankAsset(systemTypeInstance, Path.GetFileName(path));
+				if (asset is GameObject prefab && EngineRuntime.Prefabs.TryGetValue(path, out Action<GameObject> build)) build(prefab);
 			}
 			if (asset != null) cache[key] = asset;
 			return asset;
