@@ -191,7 +191,8 @@ public class ExploreTests : IClassFixture<ServerFixture>
 		Assert.True(outpost.isReadyForCollection);
 		Assert.Equal("READY", outpost.timerText.text);
 
-		nodes.StartCollect(outpost);
+		// The outpost is the third node; its button, copied with the marker, collects from that copy.
+		Assert.True(EngineRuntime.Click("SortieMapCanvas/Map/ResourceNodes/Resource Node Marker Button(Clone)[2]/nodeButton"));
 		Assert.True(Play.Until(() => nodes.resultsPanel.activeSelf));
 		Assert.Equal("x 1500", nodes.resultsQuantity.text);
 		Assert.Equal(6500, GameState.me.credits);

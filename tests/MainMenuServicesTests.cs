@@ -158,7 +158,7 @@ public class MainMenuServicesTests : IClassFixture<ServerFixture>
 		int parts = Parts();
 
 		gacha.OpenGacha(GachaController.GachaType.Item, GachaController.GachaID.Item_Standard_Crate);
-		MessageControllerNew.thisInstance.ConfirmButtonClick();
+		Assert.True(EngineRuntime.Click("MessageCanvas/yesButton"));
 		Assert.True(Play.Until(() => GameState.me.GetItemAmount((int)GachaController.GachaID.Item_Standard_Crate) == 0));
 		Play.Frames(2);
 		Assert.Equal(credits - 1500, GameState.me.credits);
