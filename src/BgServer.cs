@@ -23,13 +23,12 @@ public static class BgServer
 	}
 
 	/// <summary>
-	/// Posts the form. While the request runs, waitMessage (if any) shows in the message box and
-	/// blockInput sets GameState.waitingServerResponse. When the connection fails and a retry action
+	/// Posts the form. While the request runs, blockInput sets GameState.waitingServerResponse. When the connection fails and a retry action
 	/// is given, the player may retry; otherwise the error goes to the subscriber.
 	/// </summary>
 	public static IObservable<string> CreatePost(string path, WWWForm form, string waitMessage = null, bool blockInput = false, Action retry = null)
 	{
-		return new Request(serverURL + path, form, waitMessage, blockInput, retry);
+		return new Request(serverURL + path, form, blockInput, retry);
 	}
 
 	/// <summary>
@@ -67,22 +66,19 @@ public static class BgServer
 	{
 		readonly string url;
 		readonly WWWForm form;
-		readonly string waitMessage;
 		readonly bool blockInput;
 		readonly Action retry;
 
-		public Request(string url, WWWForm form, string waitMessage, bool blockInput, Action retry)
+		public Request(string url, WWWForm form, bool blockInput, Action retry)
 		{
 			this.url = url;
 			this.form = form;
-			this.waitMessage = waitMessage;
 			this.blockInput = blockInput;
 			this.retry = retry;
 		}
 
 		public IDisposable Subscribe(IObserver<string> observer)
 		{
-			if (waitMessage != null) MessageControllerNew.ShowMessage(waitMessage, MessageControllerNew.Type.NoClose);
 			if (blockInput) GameState.waitingServerResponse = true;
 			return ObservableWWW.Post(url, form).Subscribe(reply => {
 				Done();
@@ -102,7 +98,6 @@ public static class BgServer
 		void Done()
 		{
 			if (blockInput) GameState.waitingServerResponse = false;
-			if (waitMessage != null) MessageControllerNew.Hide();
 		}
 	}
 }

@@ -41,12 +41,6 @@ public class LoginController : MonoBehaviour
 		GameState.token = res["Token"].Value;
 		GameState.serverTime = DateTime.ParseExact(res["ServerTime"].Value, "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
 		GameState.serverTimeStamp = res["ServerTimeStamp"].AsDouble;
-		GameState.portals.Clear();
-		for (int i = 0; i < res["Portals"].Count; i++) {
-			PlayerPortal portal = new PlayerPortal();
-			portal.init(res["Portals"][i]);
-			GameState.portals.Add(portal);
-		}
 		// The player links its items, ships and stages to the configs, so it is read after them.
 		playerNode = res["Player"];
 

@@ -110,13 +110,6 @@ public class MessageControllerInstance : MonoBehaviour
                 label.text = msg;
                 downloadButton.gameObject.SetActive(true);
                 break;
-            case MessageControllerNew.Type.CloseConfirm:
-                // Close dismisses; yes runs the confirm callback.
-                closeButton.gameObject.SetActive(true);
-                yesButton.gameObject.SetActive(true);
-                this.confirmCallBackFunction = confirmCallBackFunction;
-                this.cancelCallBackFunction = null;
-                break;
         }
     }
 
@@ -205,7 +198,6 @@ public class MessageControllerInstance : MonoBehaviour
                 switch (msgType)
                 {
                     case MessageControllerNew.Type.Close:
-                    case MessageControllerNew.Type.CloseConfirm:
                     case MessageControllerNew.Type.AutoClose:
                     case MessageControllerNew.Type.Error:
                         HideButtonClick();

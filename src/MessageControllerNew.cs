@@ -18,8 +18,7 @@ public class MessageControllerNew : MonoBehaviour
         Confirm = 3,
         AutoClose = 4,
         Error = 5,
-        Download = 6,
-        CloseConfirm = 7
+        Download = 6
     }
 
     /// <summary>
@@ -112,13 +111,6 @@ public class MessageControllerNew : MonoBehaviour
     public static void ShowSystemNotice(string msg, float seconds = 2f) {
         ShowMessage(msg, Type.NoClose);
         thisInstance.Invoke("FadeOutAndClose", seconds);
-    }
-
-    // closes the notice or any other message that is open
-    public static void HideSystemNotice() {
-        if (thisInstance != null && thisInstance.containerPanel.activeInHierarchy) {
-            thisInstance.Hide();
-        }
     }
 
     public static void ResetOtherUIList() {

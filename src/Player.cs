@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using SimpleJSON;
 
@@ -274,16 +273,12 @@ public class Player
 
 	/// <summary>
 	/// Rewards (achievements, daily login, videos) may take fuel past maxEnergy, as the server
-	/// keeps it; only a negative gain is ignored. Once fuel is at or above maxEnergy the
+	/// keeps it. Once fuel is at or above maxEnergy the
 	/// regeneration stops (regenStarted 0). Example: 100 of 120 plus 30 gives 130, not
 	/// regenerating.
 	/// </summary>
 	public void AddExploreEnergy(int fuelGain)
 	{
-		if (fuelGain <= 0)
-		{
-			return;
-		}
 		energy += fuelGain;
 		if (energy >= maxEnergy)
 		{
@@ -294,10 +289,6 @@ public class Player
 	/// <summary>Same rule as AddExploreEnergy, against maxEnergyPvp and regenStartedPvp.</summary>
 	public void AddPVPEnergy(int fuelPvpGain)
 	{
-		if (fuelPvpGain <= 0)
-		{
-			return;
-		}
 		energyPvp += fuelPvpGain;
 		if (energyPvp >= maxEnergyPvp)
 		{
@@ -306,34 +297,26 @@ public class Player
 	}
 
 	/// <summary>
-	/// Spends fuel, never going below 0. regenStarted is left alone: the caller stores the
+	/// Spends fuel. regenStarted is left alone: the caller stores the
 	/// server's RegenStarted from the same reply.
 	/// </summary>
 	public void RemoveExploreEnergy(int fuelCost)
 	{
-		if (fuelCost <= 0)
-		{
-			return;
-		}
-		energy = Math.Max(0, energy - fuelCost);
+		energy -= fuelCost;
 	}
 
 	public void RemovePVPEnergy(int pVPFuelCost)
 	{
-		if (pVPFuelCost <= 0)
-		{
-			return;
-		}
-		energyPvp = Math.Max(0, energyPvp - pVPFuelCost);
+		energyPvp -= pVPFuelCost;
 	}
 
 	/// <summary>
-	/// Sets fuel to an exact amount (a negative amount gives 0), for example a refill to
+	/// Sets fuel to an exact amount, for example a refill to
 	/// maxEnergy on level-up; reaching maxEnergy stops the regeneration.
 	/// </summary>
 	public void SetExploreEnergy(int amount)
 	{
-		energy = Math.Max(0, amount);
+		energy = amount;
 		if (energy >= maxEnergy)
 		{
 			regenStarted = 0;
@@ -342,7 +325,7 @@ public class Player
 
 	public void SetPVPEnergy(int amount)
 	{
-		energyPvp = Math.Max(0, amount);
+		energyPvp = amount;
 		if (energyPvp >= maxEnergyPvp)
 		{
 			regenStartedPvp = 0;
@@ -389,10 +372,6 @@ public class Player
 	/// </summary>
 	public void RemoveItemByItemId(int itemId, int quantity)
 	{
-		if (quantity <= 0)
-		{
-			return;
-		}
 		List<long> keys = new List<long>();
 		foreach (KeyValuePair<long, PlayerInventory> entry in inventory)
 		{

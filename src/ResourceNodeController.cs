@@ -226,7 +226,7 @@ public class ResourceNodeController : MonoBehaviour
             if(resourceNodeMarker.stage != null && !resourceNodeMarker.isReadyForInvasion)
             {
                 string _invadeTimerText = DateUtils.ConvertDateTimeToCountdownTime(pNode.invadeTime);
-                // Both "00:00:00" and an empty string are treated as elapsed, so an empty or past
+                // Both "00:00" and an empty string are treated as elapsed, so an empty or past
                 // time makes the node ready immediately.
                 if(_invadeTimerText == "00:00" || _invadeTimerText == string.Empty )
                 {

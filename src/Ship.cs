@@ -33,7 +33,6 @@ public class Ship
 	/// <summary>Build prices; a price of 0 is not shown.</summary>
 	public int credits;
 	public int mineral;
-	public int gas;
 	public int unobtainium;
 	/// <summary>
 	/// A locked ship cannot be bought with the prices above. It opens once the player has
@@ -122,10 +121,6 @@ public class Ship
 		if (json["Mineral"] != null)
 		{
 			this.mineral = json["Mineral"].AsInt;
-		}
-		if (json["Gas"] != null)
-		{
-			this.gas = json["Gas"].AsInt;
 		}
 		if (json["Unobtainium"] != null)
 		{

@@ -18,7 +18,6 @@ public class LoginTests : IClassFixture<ServerFixture>
 		Assert.True(Play.Until(() => Application.loadedLevelName == "main_menu"));
 		Assert.False(string.IsNullOrEmpty(GameState.token));
 		Assert.NotNull(GameState.me);
-		Assert.Single(GameState.portals);
 		foreach (string kind in new[] { "Gacha", "Ship", "DailyLoginReward", "Item", "Area", "Stage", "StageNode", "Crew",
 				"ResourceNode", "Achievement", "AchievementRequirement", "Weapon", "Armor", "Shield", "Engine", "ItemSkill" }) {
 			Assert.True(((Hashtable)GameState.configs[kind]).Count > 1, kind);

@@ -43,15 +43,12 @@ public class PlayerRulesTests
 	}
 
 	[Fact]
-	public void FuelGainsAndCostsKeepTheirBounds()
+	public void FuelGainedBackToTheCapStopsItsRegeneration()
 	{
 		Player p = NewPlayer();
-		p.RemoveExploreEnergy(p.energy + 50);
-		Assert.Equal(0, p.energy);
-		p.AddExploreEnergy(-5);
-		Assert.Equal(0, p.energy);
+		p.RemoveExploreEnergy(5);
 		p.regenStarted = 99;
-		p.AddExploreEnergy(p.maxEnergy);
+		p.AddExploreEnergy(5);
 		Assert.Equal(p.maxEnergy, p.energy);
 		Assert.Equal(0, p.regenStarted);
 		p.RemovePVPEnergy(3);
