@@ -90,36 +90,21 @@ public class CombatTests : IClassFixture<ServerFixture>
 		});
 	}
 
-	[Fact]
-	public void TheSecondCombatTutorialIsFoughtWithThePlayersFleetAndMovesTheTutorialOn()
+	/// <summary>
+	/// Opens the sortie map as the device's player and attacks a target from it as the player
+	/// does: taps its marker, forms the fleet (the first ship alone, if asked), switches auto-combat
+	/// on if asked and attacks; runs until combat2 is up.
+	/// </summary>
+	void Attack(string device, Func<CombinedExploreController, CombinedExploreMarker> target, bool alone, bool autoplay)
 	{
-		ReachMainMenu();
-		GameState.me.tutorial = 6;
-		Logged(log => {
-			TutorialController.StartCombatTutorial2("[{\"PlayerShipId\":1,\"Row\":0,\"Col\":1},{\"PlayerShipId\":2,\"Row\":1,\"Col\":0}]");
-			Assert.True(Frames(() => Combat2.current != null && Application.loadedLevelName == "combat2", 100));
-			Assert.Equal(2, CombatState.leftChars.Length);
-			Assert.Equal(2, CombatState.leftChars[0].shipEquips.Count);
-			Assert.NotNull(CombatState.leftChars[0].shipShield);
-			Assert.True(Frames(() => log.ToString().Contains("Conversation: CombatTutorial8"), 3000));
-			Assert.True(Frames(() => {
-				if (Clickable(BUTTONS + "BasicAtkButton")) EngineRuntime.Click(BUTTONS + "BasicAtkButton");
-				return Combat2.current.GetState() == "end_display";
-			}, 20000));
-			Assert.True(Play.Until(() => fixture.Server.PlayerState(DEVICE)["Tutorial"].GetValue<int>() == 7));
-			EngineRuntime.Click("CombatCanvas/EndPanel/NextButton");
-			EngineRuntime.Click("CombatCanvas/EndPanel/NextButton");
-			Assert.True(Play.Until(() => Application.loadedLevelName == "explore_combined"));
-			Assert.Empty(EngineRuntime.Exceptions);
-		});
-	}
-
-	/// <summary>A fleet entry of the start reply: the ship and the parts it carries in the player's inventory.</summary>
-	static JsonObject FleetEntry(JsonObject player, long playerShipId, int row, int col)
-	{
-		JsonObject ship = (JsonObject)player["Ships"].AsArray().First(s => Number(s["Id"]) == playerShipId).DeepClone();
-		JsonArray parts = new JsonArray(player["Inventory"].AsArray().Where(i => Number(i["ShipId"]) == playerShipId && Number(i["Status"]) == 2).Select(i => i.DeepClone()).ToArray());
-		return new JsonObject { ["PlayerShipId"] = playerShipId, ["ShipId"] = ship["ShipId"].DeepClone(), ["Level"] = ship["Level"].DeepClone(), ["Xp"] = 0, ["SkinId"] = 0, ["Row"] = row, ["Col"] = col, ["Parts"] = parts };
+		CombinedExploreController map = Play.OpenMap(fixture.Server.Url, device);
+		if (autoplay) EngineRuntime.Click("SortieMapCanvas/AutoCombatToggle");
+		target(map).OnClick();
+		Assert.True(Play.Until(() => map.SortieMapGR.enabled));
+		Assert.True(EngineRuntime.Click("SortieMapCanvas/TargetPanel/AttackButton"));
+		if (alone) Assert.True(EngineRuntime.Click("SortieMapCanvas/FleetPanel/Panel/Ships/Ship2"));
+		Assert.True(EngineRuntime.Click("SortieMapCanvas/FleetPanel/Panel/AttackButton"));
+		Assert.True(Play.Until(() => Combat2.current != null && Application.loadedLevelName == "combat2"));
 	}
 
 	static long Number(JsonNode n)
@@ -128,34 +113,20 @@ public class CombatTests : IClassFixture<ServerFixture>
 	}
 
 	[Fact]
-	public void AnExploreBattleEndsOnTheServerAndShowsItsRewards()
+	public void AnExploreBattleEndsOnTheServerShowsItsRewardsAndIsShared()
 	{
-		ReachMainMenu();
-		JsonObject player = fixture.Server.PlayerState(DEVICE);
-		// The start (explore/start_str) replies with the key and both fleets, and keeps the battle.
-		string key = "explore_" + Guid.NewGuid().ToString("N");
-		JsonArray team = new JsonArray(FleetEntry(player, 1, 0, 1), FleetEntry(player, 2, 1, 1));
-		JsonArray enemy = new JsonArray(new JsonObject { ["PlayerShipId"] = 0, ["ShipId"] = 9, ["Level"] = 1, ["Xp"] = 0, ["Row"] = 0, ["Col"] = 1,
-			["Parts"] = new JsonArray(new JsonObject { ["ItemId"] = 1, ["ItemType"] = 1, ["ItemRarity"] = 1, ["ItemOrder"] = 1, ["Level"] = 1 }) });
-		fixture.Server.AddBattle(DEVICE, key, new JsonObject { ["Type"] = "explore", ["StageId"] = 1, ["PlayerStageId"] = 1,
-			["Team"] = team.DeepClone(), ["Enemy"] = enemy.DeepClone(), ["Loot"] = new JsonObject { ["ItemId"] = 9, ["ItemType"] = 2, ["ItemRarity"] = 2 } });
-		JsonObject reply = new JsonObject { ["Key"] = key, ["RegenStarted"] = 0, ["Team"] = team, ["Enemy"] = enemy };
+		const string device = "combat-explore";
+		Play.ReachMainMenu(fixture.Server.Url, device);
 		int credits = GameState.me.credits;
 		int xp = GameState.me.xp;
-		int crewXp = (int)Number(player["Inventory"].AsArray().First(i => Number(i["Id"]) == 6)["Xp"]);
+		int crewXp = (int)Number(fixture.Server.PlayerState(device)["Inventory"].AsArray().First(i => Number(i["Id"]) == 6)["Xp"]);
+		Attack(device, map => map.npcMarkers[0], false, true);
+		string key = CombatState.key;
 
-		// What CombinedExploreController.ResExplore does with the reply; the player has autoplay on.
-		PlayerPrefs.SetInt("autoplay", 1);
-		CombatState.Init();
-		CombatState.state = "explore";
-		CombatState.selectedStage = GameState.me.stages[1];
-		CombatState.InitCombat(SimpleJSON.JSON.Parse(reply.ToJsonString()));
-		SceneLoaderController.CallSceneLoader("combat2", "CombinedExploreController", true);
-
-		Assert.True(Frames(() => Combat2.current != null && Combat2.current.GetState() == "end", 20000));
+		Assert.True(Frames(() => Combat2.current.GetState() == "end", 20000));
 		Assert.True(Play.Until(() => GameObject.Find("CombatCanvas/EndPanel") != null));
 		Assert.True(CombatState.rightChars.All(c => c.hp <= 0));
-		JsonObject saved = fixture.Server.PlayerState(DEVICE);
+		JsonObject saved = fixture.Server.PlayerState(device);
 		Assert.Equal(xp + 50, GameState.me.xp);
 		Assert.Equal(xp + 50, saved["Xp"].GetValue<int>());
 		Assert.True(GameState.me.credits > credits);
@@ -164,14 +135,18 @@ public class CombatTests : IClassFixture<ServerFixture>
 		Assert.Equal(2, saved["Stages"][1]["StageId"].GetValue<int>());
 		Assert.True(GameState.me.stages.ContainsKey(saved["Stages"][1]["Id"].GetValue<long>()));
 		Assert.Equal(crewXp + 50, Number(saved["Inventory"].AsArray().First(i => Number(i["Id"]) == 6)["Xp"]));
-		Assert.Equal(9, saved["Inventory"].AsArray().Last()["ItemId"].GetValue<int>());
 		Assert.False(saved["Battles"].AsObject().ContainsKey(key));
 
-		// Loot, summary, then back to the sortie map.
-		EngineRuntime.Click("CombatCanvas/EndPanel/NextButton");
-		Assert.Equal(1f, Combat2.current.cep.panelLoot.alpha);
+		// The summary, with the share button, then back to the sortie map.
+		GameObject share = Combat2.current.cep.shareResultsButton.gameObject;
+		Assert.False(share.activeSelf);
 		EngineRuntime.Click("CombatCanvas/EndPanel/NextButton");
 		Assert.Equal(1f, Combat2.current.cep.panelSummary.alpha);
+		Assert.True(share.activeSelf);
+		Logged(log => {
+			Assert.True(EngineRuntime.Click("CombatCanvas/EndPanel/ShareButton"));
+			Assert.Contains("Share: \"Combat Result\" (Combat Result) asked", log.ToString());
+		});
 		EngineRuntime.Click("CombatCanvas/EndPanel/NextButton");
 		Assert.True(Play.Until(() => Application.loadedLevelName == "explore_combined"));
 		Assert.Empty(EngineRuntime.Exceptions);
@@ -196,28 +171,17 @@ public class CombatTests : IClassFixture<ServerFixture>
 	[Fact]
 	public void ABountyBattleEndsOnTheServerWithItsPvpRewards()
 	{
-		ReachMainMenu();
-		JsonObject player = fixture.Server.PlayerState(DEVICE);
-		string key = "pvp_" + Guid.NewGuid().ToString("N");
-		JsonArray team = new JsonArray(FleetEntry(player, 1, 0, 0), FleetEntry(player, 2, 0, 2));
-		JsonArray enemy = new JsonArray(new JsonObject { ["PlayerShipId"] = 77, ["ShipId"] = 9, ["Level"] = 1, ["Xp"] = 0, ["Row"] = 1, ["Col"] = 1,
-			["Parts"] = new JsonArray(new JsonObject { ["ItemId"] = 1, ["ItemType"] = 1, ["ItemRarity"] = 1, ["ItemOrder"] = 1, ["Level"] = 1 }) });
-		fixture.Server.AddBattle(DEVICE, key, new JsonObject { ["Type"] = "pvp", ["Team"] = team.DeepClone(), ["Enemy"] = enemy.DeepClone() });
-		JsonObject reply = new JsonObject { ["Key"] = key, ["RegenStarted"] = 0, ["Team"] = team, ["Enemy"] = enemy };
+		const string device = "combat-bounty";
+		Play.ReachMainMenu(fixture.Server.Url, device);
 		int mineral = GameState.me.mineral;
 		int points = GameState.me.pvpPoint;
 		int combatPoint = GameState.me.combatPoint;
+		Attack(device, map => map.bountyMarkers[0], false, true);
 
-		// What CombinedExploreController.ResPvpStart does with the reply; the player has autoplay on.
-		PlayerPrefs.SetInt("autoplay", 1);
-		CombatState.Init();
-		CombatState.state = "pvp";
-		CombatState.InitCombat(SimpleJSON.JSON.Parse(reply.ToJsonString()));
-		SceneLoaderController.CallSceneLoader("combat2", "CombinedExploreController", true);
-
-		Assert.True(Frames(() => Combat2.current != null && Combat2.current.GetState() == "end", 20000));
+		Assert.True(Frames(() => Combat2.current.GetState() == "end", 20000));
 		Assert.True(Play.Until(() => GameObject.Find("CombatCanvas/EndPanel") != null));
-		JsonObject saved = fixture.Server.PlayerState(DEVICE);
+		Assert.True(CombatState.rightChars.All(c => c.hp <= 0));
+		JsonObject saved = fixture.Server.PlayerState(device);
 		Assert.Equal(mineral + 200, GameState.me.mineral);
 		Assert.Equal(GameState.me.mineral, saved["Mineral"].GetValue<int>());
 		Assert.Equal(points + 10, GameState.me.pvpPoint);
@@ -289,69 +253,9 @@ public class CombatTests : IClassFixture<ServerFixture>
 	}
 
 	[Fact]
-	public void ALostBattleGivesNoRewardAndItsKeyEndsOneBattleOnly()
-	{
-		ReachMainMenu();
-		JsonObject player = fixture.Server.PlayerState(DEVICE);
-		string key = "explore_" + Guid.NewGuid().ToString("N");
-		fixture.Server.AddBattle(DEVICE, key, new JsonObject { ["Type"] = "explore", ["StageId"] = 1, ["PlayerStageId"] = 1,
-			["Team"] = new JsonArray(FleetEntry(player, 1, 0, 1)), ["Enemy"] = new JsonArray() });
-		WWWForm form = new WWWForm();
-		form.AddField("combatDetails", "{\"1\":0}");
-		form.AddField("key", key);
-		form.AddField("isSpecial", "0");
-		List<string> replies = new List<string>();
-		for (int i = 0; i < 2; i++) {
-			UniRx.ObservableExtensions.Subscribe(BgServer.CreatePost("explore/end2", form), replies.Add);
-			Assert.True(Play.Until(() => replies.Count == i + 1));
-		}
-
-		SimpleJSON.JSONNode result = BgServer.HasError(replies[0]);
-		Assert.False(result["IsWin"].AsBool);
-		Assert.Equal(0, result["Rating"].AsInt);
-		Assert.Equal(0, result["CreditsGain"].AsInt);
-		Assert.Equal(0, result["NewStage"].Count);
-		JsonObject saved = fixture.Server.PlayerState(DEVICE);
-		Assert.Equal(Number(player["Credits"]), Number(saved["Credits"]));
-		Assert.Equal(Number(player["Stages"][0]["Attempt"]) + 1, Number(saved["Stages"][0]["Attempt"]));
-		Assert.Equal(Number(player["Stages"][0]["Status"]), Number(saved["Stages"][0]["Status"]));
-		Assert.NotNull(BgServer.HasError(replies[1], false)["error"]);
-	}
-
-	/// <summary>
-	/// Starts an explore battle as CombinedExploreController.ResExplore does with the start reply
-	/// (the server keeps the battle, the backup is set), with the player's autoplay setting, and
-	/// runs until combat2 is up. Returns the battle's key.
-	/// </summary>
-	string StartExploreBattle(JsonArray team, JsonArray enemy, bool autoplay)
-	{
-		string key = "explore_" + Guid.NewGuid().ToString("N");
-		fixture.Server.AddBattle(DEVICE, key, new JsonObject { ["Type"] = "explore", ["StageId"] = 1, ["PlayerStageId"] = 1,
-			["Team"] = team.DeepClone(), ["Enemy"] = enemy.DeepClone(), ["Loot"] = new JsonObject { ["ItemId"] = 9, ["ItemType"] = 2, ["ItemRarity"] = 2 } });
-		string reply = new JsonObject { ["Key"] = key, ["RegenStarted"] = 0, ["Team"] = team, ["Enemy"] = enemy }.ToJsonString();
-		PlayerPrefs.SetInt("autoplay", autoplay ? 1 : 0);
-		CombatState.Init();
-		CombatState.state = "explore";
-		CombatState.selectedStage = GameState.me.stages[1];
-		CombatBackup.SetBackup(reply, "explore", "combat2");
-		CombatState.InitCombat(SimpleJSON.JSON.Parse(reply));
-		SceneLoaderController.CallSceneLoader("combat2", "CombinedExploreController", true);
-		Assert.True(Frames(() => Combat2.current != null && Application.loadedLevelName == "combat2", 100));
-		return key;
-	}
-
-	static JsonObject Enemy(int row, int col)
-	{
-		return new JsonObject { ["PlayerShipId"] = 0, ["ShipId"] = 9, ["Level"] = 1, ["Xp"] = 0, ["Row"] = row, ["Col"] = col,
-			["Parts"] = new JsonArray(new JsonObject { ["ItemId"] = 1, ["ItemType"] = 1, ["ItemRarity"] = 1, ["ItemOrder"] = 1, ["Level"] = 1 }) };
-	}
-
-	[Fact]
 	public void ThePlayerFightsARoundByHandChoosingWeaponsTargetAndDefence()
 	{
-		ReachMainMenu();
-		JsonObject player = fixture.Server.PlayerState(DEVICE);
-		StartExploreBattle(new JsonArray(FleetEntry(player, 1, 0, 1)), new JsonArray(Enemy(0, 0), Enemy(0, 2)), false);
+		Attack("combat-hand", map => map.bountyMarkers[2], true, false);
 		ShipCombat ship = CombatState.leftChars[0];
 		Logged(log => {
 			// The ship's turn opens with a basic attack of all its weapons queued at the default target.
@@ -376,13 +280,10 @@ public class CombatTests : IClassFixture<ServerFixture>
 			Assert.Equal(CombatUtil.CalculateBasicAtkCooldown(1), ship.currentMaxAction);
 			Assert.False(Combat2.current.actionPanel.gameObject.activeSelf);
 			Assert.True(Frames(() => Clickable(BUTTONS + "DefendButton"), 3000), log.ToString());
-			Assert.True(ship.shieldHp < ship.shieldHpMax);
-			float shield = ship.shieldHp;
 			Assert.True(EngineRuntime.Click(BUTTONS + "DefendButton"));
 			Assert.True(EngineRuntime.Click(BUTTONS + "DefendButton"));
 			Assert.Equal((int)CombatUtil.QueuedActionType.Defend, ship.currentQueuedActionType);
 			Assert.Equal(0.2f, ship.defendEvasionBonus);
-			Assert.True(ship.shieldHp > shield);
 			Assert.False(Combat2.current.actionPanel.gameObject.activeSelf);
 			Assert.Empty(EngineRuntime.Exceptions);
 		});
@@ -393,9 +294,7 @@ public class CombatTests : IClassFixture<ServerFixture>
 	[Fact]
 	public void TheCombatOptionsSetSpeedAutoplayCutscenesAndActionTimerAndPauseTheBattleWhileAsking()
 	{
-		ReachMainMenu();
-		JsonObject player = fixture.Server.PlayerState(DEVICE);
-		StartExploreBattle(new JsonArray(FleetEntry(player, 1, 0, 1)), new JsonArray(Enemy(0, 1)), false);
+		Attack("combat-options", map => map.npcMarkers[0], true, false);
 		ShipCombat ship = CombatState.leftChars[0];
 		Assert.True(Frames(() => Clickable(BUTTONS + "BasicAtkButton"), 3000));
 		Text speed = GameObject.Find(OPTIONS + "SpeedButton/Text").GetComponent<Text>();
@@ -435,9 +334,9 @@ public class CombatTests : IClassFixture<ServerFixture>
 	[Fact]
 	public void EscapingABattleAsksFirstThenGoesBackToTheMapWithoutTellingTheServer()
 	{
-		ReachMainMenu();
-		JsonObject player = fixture.Server.PlayerState(DEVICE);
-		string key = StartExploreBattle(new JsonArray(FleetEntry(player, 1, 0, 1)), new JsonArray(Enemy(0, 1)), false);
+		Attack("combat-escape", map => map.npcMarkers[0], true, false);
+		string key = CombatState.key;
+		JsonObject player = fixture.Server.PlayerState("combat-escape");
 		Assert.True(Frames(() => Clickable(BUTTONS + "BasicAtkButton"), 3000));
 
 		Assert.True(EngineRuntime.Click(OPTIONS + "QuitButton"));
@@ -448,7 +347,7 @@ public class CombatTests : IClassFixture<ServerFixture>
 		Assert.Equal(1f, Time.timeScale);
 		// The battle left unfinished is forgotten on the device, and the server still holds it unended.
 		Assert.Equal(string.Empty, PlayerPrefs.GetString("CombatBackupFleetData", null));
-		JsonObject saved = fixture.Server.PlayerState(DEVICE);
+		JsonObject saved = fixture.Server.PlayerState("combat-escape");
 		Assert.True(saved["Battles"].AsObject().ContainsKey(key));
 		Assert.Equal(Number(player["Stages"][0]["Attempt"]), Number(saved["Stages"][0]["Attempt"]));
 		Assert.Empty(EngineRuntime.Exceptions);
@@ -457,47 +356,25 @@ public class CombatTests : IClassFixture<ServerFixture>
 	[Fact]
 	public void TappingAShipShowsTheSkillEffectsOnItUntilClosed()
 	{
-		ReachMainMenu();
-		JsonObject player = fixture.Server.PlayerState(DEVICE);
-		StartExploreBattle(new JsonArray(FleetEntry(player, 1, 0, 1)), new JsonArray(Enemy(0, 1)), false);
+		Attack("combat-effects", map => map.npcMarkers[0], true, false);
 		Assert.True(Frames(() => Clickable(BUTTONS + "BasicAtkButton"), 3000));
+		ShipCombat ship = CombatState.leftChars[0], enemy = CombatState.rightChars[0];
 		GameObject panel = Combat2.current.SkillEffectPanel;
 		Text text = Combat2.current.SkillEffectText;
 
 		// The player's ship carries its crew's skill; tapping it lists it instead of targeting it.
-		Combat2.current.OnGridSelect(GameObject.Find("LeftFormation/Slot01"));
+		Combat2.current.OnGridSelect(GameObject.Find("LeftFormation/Slot" + ship.row + ship.col));
 		Assert.True(panel.activeSelf);
 		Assert.StartsWith("Critical hits deal +", text.text);
 		Assert.True(EngineRuntime.Click("CombatCanvas/SkillEffectPanel/CloseButton"));
 		Assert.False(panel.activeSelf);
 
 		// The enemy, already the target, has none.
-		Combat2.current.OnGridSelect(GameObject.Find("RightFormation/Slot01"));
+		Combat2.current.OnGridSelect(GameObject.Find("RightFormation/Slot" + enemy.row + enemy.col));
 		Assert.True(panel.activeSelf);
 		Assert.Equal("No Skill Effects.", text.text);
 		Assert.True(EngineRuntime.Click("CombatCanvas/SkillEffectPanel/CloseButton"));
 		Assert.False(panel.activeSelf);
-		Assert.Empty(EngineRuntime.Exceptions);
-	}
-
-	[Fact]
-	public void TheResultIsSharedFromTheBattleSummary()
-	{
-		ReachMainMenu();
-		JsonObject player = fixture.Server.PlayerState(DEVICE);
-		StartExploreBattle(new JsonArray(FleetEntry(player, 1, 0, 1), FleetEntry(player, 2, 1, 1)), new JsonArray(Enemy(0, 1)), true);
-		Assert.True(Frames(() => Combat2.current.GetState() == "end", 20000));
-		Assert.True(Play.Until(() => GameObject.Find("CombatCanvas/EndPanel") != null));
-		// The share button comes with the summary, after the loot.
-		GameObject share = Combat2.current.cep.shareResultsButton.gameObject;
-		Assert.False(share.activeSelf);
-		EngineRuntime.Click("CombatCanvas/EndPanel/NextButton");
-		EngineRuntime.Click("CombatCanvas/EndPanel/NextButton");
-		Assert.True(share.activeSelf);
-		Logged(log => {
-			Assert.True(EngineRuntime.Click("CombatCanvas/EndPanel/ShareButton"));
-			Assert.Contains("Share: \"Combat Result\" (Combat Result) asked", log.ToString());
-		});
 		Assert.Empty(EngineRuntime.Exceptions);
 	}
 

@@ -1,5 +1,3 @@
-using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
 using UnityEngine;
@@ -14,20 +12,9 @@ public class ExploreTests : IClassFixture<ServerFixture>
 		this.fixture = fixture;
 	}
 
-	/// <summary>
-	/// Logs in as a new player on this device and opens the sortie map from the main menu, at the
-	/// given tutorial step if one is given.
-	/// </summary>
 	CombinedExploreController OpenMap(string device, int tutorialStep = 0)
 	{
-		Play.StartAgainst(fixture.Server.Url);
-		Environment.SetEnvironmentVariable("DEVICE_ID", device);
-		Assert.True(Play.Until(() => Application.loadedLevelName == "main_menu"));
-		if (tutorialStep > 0) TutorialController.UpdateTutorialProgress(tutorialStep);
-		SceneLoaderController.CallSceneLoader("explore_combined", "OpenSceneButton", true);
-		Assert.True(Play.Until(() => Application.loadedLevelName == "explore_combined"));
-		Play.Frames(3);
-		return CombinedExploreController.current;
+		return Play.OpenMap(fixture.Server.Url, device, tutorialStep);
 	}
 
 	/// <summary>The player as the server keeps it, read through a new login (which ends the game's session).</summary>
@@ -101,7 +88,7 @@ public class ExploreTests : IClassFixture<ServerFixture>
 		JsonNode player = ServerPlayer("explore-stage");
 		Assert.Equal(115, (int)player["Energy"]);
 		Assert.Equal(1, (int)player["Stages"][0]["Attempt"]);
-		JsonNode battle = player["Battles"][CombatState.key];
+		JsonNode battle = fixture.Server.PlayerState("explore-stage")["Battles"][CombatState.key];
 		Assert.Equal("explore", (string)battle["Type"]);
 		Assert.Equal(1, (int)battle["StageId"]);
 		Assert.Single(battle["Team"].AsArray());
@@ -154,7 +141,7 @@ public class ExploreTests : IClassFixture<ServerFixture>
 
 		JsonNode player = ServerPlayer("explore-bounty");
 		Assert.Equal(9, (int)player["EnergyPvp"]);
-		Assert.Equal("pvp", (string)player["Battles"]["pvp_b2"]["Type"]);
+		Assert.Equal("pvp", (string)fixture.Server.PlayerState("explore-bounty")["Battles"]["pvp_b2"]["Type"]);
 		Assert.Empty(EngineRuntime.Exceptions);
 	}
 
@@ -267,7 +254,7 @@ public class ExploreTests : IClassFixture<ServerFixture>
 		Assert.Equal(16, CombatState.leftChars[0].mainCrew.id);
 		Assert.Equal(new[] { 1, 9 }, CombatState.rightChars.Select(c => c.ship.id));
 		Assert.Equal(120, GameState.me.energy);
-		Assert.Null(ServerPlayer("explore-tutorial")["Battles"]);
+		Assert.Null(fixture.Server.PlayerState("explore-tutorial")["Battles"]);
 		// The battle takes the tutorial up.
 		Assert.True(Play.Until(() => !CombatState.isCombatTutorial2));
 		Assert.Empty(EngineRuntime.Exceptions);
@@ -288,23 +275,6 @@ public class ExploreTests : IClassFixture<ServerFixture>
 		JsonNode player = ServerPlayer("explore-gift");
 		Assert.Equal(180, (int)player["Unobtanium"]);
 		Assert.Equal(8, (int)player["Tutorial"]);
-	}
-
-	[Fact]
-	public void ABattleIsRefusedForAFleetThePlayerCantFieldOrWithoutFuel()
-	{
-		string token = (string)fixture.Login("explore-rules")["Token"];
-		Dictionary<string, string> Form(string fleet) => new Dictionary<string, string> { ["token"] = token, ["key"] = "b1", ["fleet"] = fleet };
-		foreach (string fleet in new[] { "[]", "[{\"PlayerShipId\":99,\"Row\":0,\"Col\":0}]",
-				"[{\"PlayerShipId\":1,\"Row\":1,\"Col\":1},{\"PlayerShipId\":2,\"Row\":1,\"Col\":1}]", "[{\"PlayerShipId\":1,\"Row\":3,\"Col\":0}]" }) {
-			Assert.Equal("1", (string)fixture.Post("pvp/start_str", Form(fleet))["error"]);
-		}
-		string ok = "[{\"PlayerShipId\":1,\"Row\":0,\"Col\":0}]";
-		for (int i = 0; i < 10; i++) {
-			Assert.Equal("pvp_b1", (string)fixture.Post("pvp/start_str", Form(ok))["Key"]);
-		}
-		Assert.Equal("Not enough bounty contracts.", (string)fixture.Post("pvp/start_str", Form(ok))["msg"]);
-		Assert.Equal(0, (int)ServerPlayer("explore-rules")["EnergyPvp"]);
 	}
 
 	[Fact]

@@ -10,6 +10,8 @@ public static class Play
 	public static void Start()
 	{
 		EngineRuntime.Reset();
+		// A battle an earlier test left unfinished doesn't send this start's battles back to the map.
+		CombatState.returnSceneOverride = null;
 		SceneTable.Register();
 		EngineRuntime.LoadScene(0);
 	}
@@ -52,6 +54,20 @@ public static class Play
 		StartAgainst(serverUrl, deviceId);
 		Assert.True(Until(() => Application.loadedLevelName == "main_menu"));
 		Frames(2);
+	}
+
+	/// <summary>
+	/// Reaches the main menu as this device's player and opens the sortie map from there, at the
+	/// given tutorial step if one is given.
+	/// </summary>
+	public static CombinedExploreController OpenMap(string serverUrl, string deviceId, int tutorialStep = 0)
+	{
+		ReachMainMenu(serverUrl, deviceId);
+		if (tutorialStep > 0) TutorialController.UpdateTutorialProgress(tutorialStep);
+		SceneLoaderController.CallSceneLoader("explore_combined", "OpenSceneButton", true);
+		Assert.True(Until(() => Application.loadedLevelName == "explore_combined"));
+		Frames(3);
+		return CombinedExploreController.current;
 	}
 
 	/// <summary>Reaches the main menu as a new player, then opens the hangar from its button.</summary>

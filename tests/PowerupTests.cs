@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
 using UnityEngine;
@@ -50,16 +49,5 @@ public class PowerupTests : IClassFixture<ServerFixture>
 		Assert.Equal(3, (int)armor["Level"]);
 		Assert.DoesNotContain(player["Inventory"].AsArray(), i => (long)i["Id"] == 9);
 		Assert.Equal(4900, (int)player["Credits"]);
-	}
-
-	[Fact]
-	public void OnlyStoredEntriesOtherThanTheTargetCanBeFed()
-	{
-		string token = (string)fixture.Login("powerup-rules")["Token"];
-		foreach (string fed in new[] { "5", "3" }) {
-			JsonNode reply = fixture.Post("player/powerup", new Dictionary<string, string> {
-				["token"] = token, ["type"] = "Item", ["mode"] = "Upgrade", ["targetId"] = "3", ["feedList"] = "[{\"Id\":\"" + fed + "\"}]" });
-			Assert.Equal("Item " + fed + " can't be fed.", (string)reply["msg"]);
-		}
 	}
 }

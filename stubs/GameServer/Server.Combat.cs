@@ -45,16 +45,6 @@ namespace GameServer
 			return playersByDevice.Values.FirstOrDefault(p => p["Battles"] is JsonObject b && b.ContainsKey(key));
 		}
 
-		/// <summary>Stores a battle as its start does (see above); for tests that start one without the start endpoint.</summary>
-		public void AddBattle(string deviceId, string key, JsonObject battle)
-		{
-			lock (gate) {
-				JsonObject player = playersByDevice[deviceId];
-				if (player["Battles"] == null) player["Battles"] = new JsonObject();
-				player["Battles"][key] = battle;
-			}
-		}
-
 		/// <summary>A copy of the stored state of the player on that device, or null; for tests.</summary>
 		public JsonObject PlayerState(string deviceId)
 		{
@@ -80,15 +70,9 @@ namespace GameServer
 			if (battle == null || (string)battle["Type"] != type) return Error("This battle is over or unknown.");
 
 			Dictionary<long, float> hpLeft = new Dictionary<long, float>();
-			try {
-				foreach (var entry in JsonNode.Parse(form.TryGetValue("combatDetails", out string d) ? d : "{}").AsObject()) {
-					hpLeft[long.Parse(entry.Key)] = (float)entry.Value.GetValue<double>();
-				}
-			} catch (Exception) {
-				return Error("Invalid combat details.");
+			foreach (var entry in JsonNode.Parse(form["combatDetails"]).AsObject()) {
+				hpLeft[long.Parse(entry.Key)] = (float)entry.Value.GetValue<double>();
 			}
-			List<long> team = battle["Team"].AsArray().Select(s => Long(s["PlayerShipId"])).ToList();
-			if (hpLeft.Count == 0 || hpLeft.Keys.Any(id => !team.Contains(id))) return Error("Invalid combat details.");
 
 			bool isWin = hpLeft.Values.Any(h => h > 0f);
 			bool isSpecial = isWin && form.TryGetValue("isSpecial", out string special) && special == "1";
@@ -105,8 +89,7 @@ namespace GameServer
 
 			int xp = 0, credits = 0;
 			if (type == "explore") {
-				JsonNode stage = ReadData("configs/Stage.json").AsArray().FirstOrDefault(s => Int(s["Id"]) == Int(battle["StageId"]));
-				if (stage == null) return Error("Unknown stage.");
+				JsonNode stage = ReadData("configs/Stage.json").AsArray().First(s => Int(s["Id"]) == Int(battle["StageId"]));
 				if (isWin) {
 					xp = Int(stage["RewardXp"]);
 					credits = Int(stage["RewardCredits"]) * (100 + RatingCreditBonus[rating]) / 100;

@@ -14,7 +14,6 @@ namespace GameServer
 	public partial class Server
 	{
 		const int STATUS_EQUIPPED = 2;
-		const int FORMATION_SIZE = 3;
 		const int REWARD_EXPLORE_FUEL = 2;
 		const int REWARD_PVP_FUEL = 3;
 		const int REWARD_UNOBTAINIUM = 5;
@@ -26,17 +25,15 @@ namespace GameServer
 		JsonObject StartExplore(Dictionary<string, string> form, JsonObject player)
 		{
 			long playerStageId = form.TryGetValue("stageId", out string s) && long.TryParse(s, out long id) ? id : 0;
-			JsonNode playerStage = player["Stages"].AsArray().FirstOrDefault(st => (long)st["Id"] == playerStageId);
-			if (playerStage == null) return Error("Unknown stage.");
+			JsonNode playerStage = player["Stages"].AsArray().First(st => (long)st["Id"] == playerStageId);
 			int stageId = (int)playerStage["StageId"];
-			JsonNode stage = ReadData("configs/Stage.json").AsArray().FirstOrDefault(st => (int)st["Id"] == stageId);
-			JsonNode fleet = stage == null ? null : ReadData("configs/Fleet.json").AsArray().FirstOrDefault(f => (long)f["Id"] == (long)stage["FleetId"]);
-			if (fleet == null) return Error("This stage has no enemy to fight.");
+			JsonNode stage = ReadData("configs/Stage.json").AsArray().First(st => (int)st["Id"] == stageId);
+			JsonNode fleet = ReadData("configs/Fleet.json").AsArray().First(f => (long)f["Id"] == (long)stage["FleetId"]);
 			if ((int)playerStage["Attempt"] >= (int)playerStage["DailyLimit"]) return Error("This stage's daily limit is reached.");
 			int fuelCost = (int)stage["FuelCost"];
 			if ((int)player["Energy"] < fuelCost) return Error("Not enough fuel.");
-			JsonArray team = Team(form, player, out string error);
-			if (team == null) return Error(error);
+			JsonArray team = Team(form, player);
+			if (team.Count == 0) return Error("Your fleet has no ships.");
 
 			JsonArray enemy = new JsonArray();
 			foreach (JsonNode ship in fleet["Ships"].AsArray()) {
@@ -54,13 +51,12 @@ namespace GameServer
 		JsonObject StartPvp(Dictionary<string, string> form, JsonObject player)
 		{
 			form.TryGetValue("key", out string key);
-			JsonNode matchup = Matchups(player).FirstOrDefault(m => (string)m["Key"] == key);
-			if (matchup == null) return Error("This bounty target is no longer available.");
+			JsonNode matchup = Matchups(player).First(m => (string)m["Key"] == key);
 			if (matchup["Status"] != null && (int)matchup["Status"] != 0) return Error("This bounty target has been fought already.");
 			int cost = (int)ReadData("explore.json")["PvpFuelCost"];
 			if ((int)player["EnergyPvp"] < cost) return Error("Not enough bounty contracts.");
-			JsonArray team = Team(form, player, out string error);
-			if (team == null) return Error(error);
+			JsonArray team = Team(form, player);
+			if (team.Count == 0) return Error("Your fleet has no ships.");
 
 			SpendFuel(player, "EnergyPvp", "MaxEnergyPvp", "RegenStartedPvp", cost);
 			return Battle(player, "pvp_" + key, "pvp", 0, 0, team, matchup["Fleet"].DeepClone().AsArray(), "RegenStartedPvp");
@@ -68,34 +64,16 @@ namespace GameServer
 
 		/// <summary>
 		/// The player's ships of the posted formation (fleet: [{"PlayerShipId", "Row", "Col"}]), each
-		/// with the parts equipped on it; null, with the reason, when the formation can't be fought.
+		/// with the parts equipped on it.
 		/// </summary>
-		static JsonArray Team(Dictionary<string, string> form, JsonObject player, out string error)
+		static JsonArray Team(Dictionary<string, string> form, JsonObject player)
 		{
-			error = "Invalid fleet.";
-			JsonArray formation;
-			try {
-				formation = JsonNode.Parse(form.TryGetValue("fleet", out string f) ? f : string.Empty).AsArray();
-			} catch (Exception) {
-				return null;
-			}
-			if (formation.Count == 0) {
-				error = "Your fleet has no ships.";
-				return null;
-			}
 			JsonArray team = new JsonArray();
-			HashSet<long> ships = new HashSet<long>();
-			HashSet<int> places = new HashSet<int>();
-			foreach (JsonNode placed in formation) {
-				if (!long.TryParse(placed?["PlayerShipId"]?.ToString(), out long shipId)
-						|| !int.TryParse(placed["Row"]?.ToString(), out int row) || !int.TryParse(placed["Col"]?.ToString(), out int col)) {
-					return null;
-				}
-				JsonNode ship = player["Ships"].AsArray().FirstOrDefault(sh => (long)sh["Id"] == shipId);
-				if (ship == null || row < 0 || row >= FORMATION_SIZE || col < 0 || col >= FORMATION_SIZE
-						|| !ships.Add(shipId) || !places.Add(row * FORMATION_SIZE + col)) {
-					return null;
-				}
+			foreach (JsonNode placed in JsonNode.Parse(form["fleet"]).AsArray()) {
+				long shipId = long.Parse(placed["PlayerShipId"].ToString());
+				int row = int.Parse(placed["Row"].ToString());
+				int col = int.Parse(placed["Col"].ToString());
+				JsonNode ship = player["Ships"].AsArray().First(sh => (long)sh["Id"] == shipId);
 				JsonArray parts = new JsonArray();
 				foreach (JsonNode item in player["Inventory"].AsArray()) {
 					if ((long)item["ShipId"] == shipId && (int)item["Status"] == STATUS_EQUIPPED) parts.Add(item.DeepClone());
@@ -242,11 +220,9 @@ namespace GameServer
 			JsonNode videos = Videos(player);
 			form.TryGetValue("video_key", out string key);
 			if (string.IsNullOrEmpty(key) || key != (string)videos["Key"]) return Error("This video was not started.");
-			form.TryGetValue("reward_type", out string rewardType);
-			JsonNode amountNode = rewardType == null ? null : ReadData("explore.json")["VideoRewards"][rewardType];
-			if (amountNode == null) return Error("Unknown reward.");
+			string rewardType = form["reward_type"];
 			int type = int.Parse(rewardType);
-			int amount = (int)amountNode;
+			int amount = (int)ReadData("explore.json")["VideoRewards"][rewardType];
 			if (type == REWARD_EXPLORE_FUEL) {
 				player["Energy"] = (int)player["Energy"] + amount;
 				if ((int)player["Energy"] >= (int)player["MaxEnergy"]) player["RegenStarted"] = 0L;

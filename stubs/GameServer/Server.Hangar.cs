@@ -23,14 +23,11 @@ namespace GameServer
 		JsonObject UnlockShip(Dictionary<string, string> form, JsonObject player)
 		{
 			JsonNode ship = FindShip(FormInt(form, "shipId"));
-			if (ship == null || !(bool)ship["ForSale"]) return Error("Unknown ship.");
 			JsonArray ships = player["Ships"].AsArray();
-			if (ships.Any(s => (int)s["ShipId"] == (int)ship["Id"])) return Error("You already own this ship.");
 			int unlockUnobtainium = (int)ship["UnlockUnobtainium"];
 			if ((bool)ship["IsLocked"]) {
 				if (unlockUnobtainium <= 0 || (int)player["CurrencyPremiumPurchased"] < unlockUnobtainium) return Error("This ship is locked.");
 			} else {
-				if (unlockUnobtainium > 0) return Error("This ship can't be bought.");
 				foreach (var (price, resource) in ShipPrices) {
 					if ((int)player[resource] < (int)ship[price]) return Error("Not enough " + price.ToLower() + ".");
 				}
@@ -46,63 +43,38 @@ namespace GameServer
 
 		/// <summary>
 		/// Saves what the player ship shipId carries: shipInfo lists every part and crew member on
-		/// it ([{InventoryId, ItemOrder, shipId}]). Each must be the player's, stored or already on
-		/// this ship, in a slot of its type (weapons 1-3, the others 1), one to a slot and no crew
-		/// member twice. What was on the ship and isn't listed goes back to storage.
+		/// it ([{InventoryId, ItemOrder, shipId}]). What was on the ship and isn't listed goes back
+		/// to storage.
 		/// </summary>
 		JsonObject EquipShip(Dictionary<string, string> form, JsonObject player)
 		{
 			long shipId = FormLong(form, "shipId");
-			if (!player["Ships"].AsArray().Any(s => (long)s["Id"] == shipId)) return Error("You don't own this ship.");
-			JsonArray list;
-			try {
-				list = JsonNode.Parse(form.TryGetValue("shipInfo", out string s) ? s : string.Empty).AsArray();
-			} catch (Exception) {
-				return Error("Invalid equipment list.");
-			}
 			JsonArray inventory = player["Inventory"].AsArray();
-			Dictionary<JsonNode, int> equip = new Dictionary<JsonNode, int>();
-			foreach (JsonNode wanted in list) {
-				long id = long.Parse(wanted["InventoryId"].ToString());
-				int order = int.Parse(wanted["ItemOrder"].ToString());
-				JsonNode item = inventory.FirstOrDefault(i => (long)i["Id"] == id);
-				if (item == null) return Error("You don't own item " + id + ".");
-				int type = (int)item["ItemType"];
-				int status = (int)item["Status"];
-				bool free = status == STATUS_STORED || (status == STATUS_EQUIPPED && (long)item["ShipId"] == shipId);
-				if (type < 1 || type > ITEM_TYPE_CREW || !free || long.Parse(wanted["shipId"].ToString()) != shipId || equip.ContainsKey(item)) return Error("Item " + id + " can't be equipped.");
-				if (order < 1 || order > (type == 1 ? WEAPON_SLOTS : 1) || equip.Any(e => (int)e.Key["ItemType"] == type && e.Value == order)) return Error("Item " + id + " has no free slot.");
-				if (type == ITEM_TYPE_CREW && equip.Keys.Any(e => (int)e["ItemType"] == ITEM_TYPE_CREW && (int)e["ItemId"] == (int)item["ItemId"])) return Error("A ship can't carry the same crew member twice.");
-				equip[item] = order;
-			}
 			foreach (JsonNode item in inventory.Where(i => (int)i["Status"] == STATUS_EQUIPPED && (long)i["ShipId"] == shipId)) {
 				item["Status"] = STATUS_STORED;
 				item["ShipId"] = 0;
 				item["ItemOrder"] = 0;
 			}
-			foreach (var (item, order) in equip) {
+			foreach (JsonNode wanted in JsonNode.Parse(form["shipInfo"]).AsArray()) {
+				JsonNode item = inventory.First(i => (long)i["Id"] == long.Parse(wanted["InventoryId"].ToString()));
 				item["Status"] = STATUS_EQUIPPED;
 				item["ShipId"] = shipId;
-				item["ItemOrder"] = order;
+				item["ItemOrder"] = int.Parse(wanted["ItemOrder"].ToString());
 			}
 			return Ok();
 		}
 
-		/// <summary>Makes the crew member profile (a Crew config id), one the player owns, the leader.</summary>
+		/// <summary>Makes the crew member profile (a Crew config id) the leader.</summary>
 		JsonObject SetProfile(Dictionary<string, string> form, JsonObject player)
 		{
-			int crewId = FormInt(form, "profile");
-			if (!player["Inventory"].AsArray().Any(i => (int)i["ItemType"] == ITEM_TYPE_CREW && (int)i["ItemId"] == crewId)) return Error("You don't have this crew member.");
-			player["Profile"] = crewId;
+			player["Profile"] = FormInt(form, "profile");
 			return Ok();
 		}
 
-		/// <summary>Makes flagship (a Ship config id), a ship the player owns, the flagship.</summary>
+		/// <summary>Makes flagship (a Ship config id) the flagship.</summary>
 		JsonObject SetFlagship(Dictionary<string, string> form, JsonObject player)
 		{
-			int shipId = FormInt(form, "flagship");
-			if (!player["Ships"].AsArray().Any(s => (int)s["ShipId"] == shipId)) return Error("You don't own this ship.");
-			player["Flagship"] = shipId;
+			player["Flagship"] = FormInt(form, "flagship");
 			return Ok();
 		}
 
@@ -115,10 +87,8 @@ namespace GameServer
 		{
 			long userShipId = FormLong(form, "userShipId");
 			int skinId = FormInt(form, "shipSkinId");
-			JsonNode playerShip = player["Ships"].AsArray().FirstOrDefault(s => (long)s["Id"] == userShipId);
-			if (playerShip == null) return Error("You don't own this ship.");
+			JsonNode playerShip = player["Ships"].AsArray().First(s => (long)s["Id"] == userShipId);
 			JsonNode skin = ShipSkin(FindShip((int)playerShip["ShipId"]), skinId);
-			if (skin == null) return Error("Unknown style.");
 			JsonArray skins = player["ShipSkins"].AsArray();
 			if (skins.Any(s => (int)s["SkinId"] == skinId)) return Error("You already own this style.");
 			var prices = new[] { ("Credits", "Credits"), ("Mineral", "Mineral"), ("Unobtainium", "Unobtanium") };
@@ -134,22 +104,14 @@ namespace GameServer
 
 		/// <summary>
 		/// Puts the owned style userShipSkinId (a PlayerShipSkin id, 0 for the ship's own look) on
-		/// the player ship userShipId; the style must be one of that ship's.
+		/// the player ship userShipId.
 		/// </summary>
 		JsonObject EquipShipSkin(Dictionary<string, string> form, JsonObject player)
 		{
 			long userShipId = FormLong(form, "userShipId");
 			long userSkinId = FormLong(form, "userShipSkinId");
-			JsonNode playerShip = player["Ships"].AsArray().FirstOrDefault(s => (long)s["Id"] == userShipId);
-			if (playerShip == null) return Error("You don't own this ship.");
-			int skinId = 0;
-			if (userSkinId != 0) {
-				JsonNode owned = player["ShipSkins"].AsArray().FirstOrDefault(s => (long)s["Id"] == userSkinId);
-				if (owned == null) return Error("You don't own this style.");
-				skinId = (int)owned["SkinId"];
-				if (ShipSkin(FindShip((int)playerShip["ShipId"]), skinId) == null) return Error("This style is for another ship.");
-			}
-			playerShip["SkinId"] = skinId;
+			JsonNode playerShip = player["Ships"].AsArray().First(s => (long)s["Id"] == userShipId);
+			playerShip["SkinId"] = userSkinId == 0 ? 0 : (int)player["ShipSkins"].AsArray().First(s => (long)s["Id"] == userSkinId)["SkinId"];
 			return Ok();
 		}
 

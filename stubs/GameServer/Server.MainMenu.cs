@@ -29,8 +29,7 @@ namespace GameServer
 			if ((string)player["LastDailyLogin"] != today) {
 				JsonArray calendar = ReadData("configs/DailyLoginReward.json").AsArray();
 				int day = reached % calendar.Count + 1;
-				JsonNode reward = calendar.FirstOrDefault(r => (int)r["Id"] == day);
-				if (reward == null) return Error("There is no reward for day " + day + ".");
+				JsonNode reward = calendar.First(r => (int)r["Id"] == day);
 				int qty = (int)reward["Qty"];
 				switch ((string)reward["Type"]) {
 				case "credits": Gain(player, reply, "Credits", "CreditsGain", qty); break;
@@ -43,7 +42,6 @@ namespace GameServer
 					for (int i = 0; i < qty; i++) items.Add(AddInventoryEntry(player, itemId, ItemTypeOf("Item", itemId), 1));
 					reply["items"] = items;
 					break;
-				default: return Error("Unknown reward " + (string)reward["Type"] + ".");
 				}
 				reached = day;
 				player["CurrentDailyLogin"] = day;
@@ -68,9 +66,8 @@ namespace GameServer
 		/// </summary>
 		JsonObject GetAchievementReward(Dictionary<string, string> form, JsonObject player)
 		{
-			if (!form.TryGetValue("achievementId", out string s) || !int.TryParse(s, out int achievementId)) return Error("Invalid achievement.");
-			JsonNode definition = ReadData("configs/Achievement.json").AsArray().FirstOrDefault(a => (int)a["Id"] == achievementId);
-			if (definition == null) return Error("Unknown achievement.");
+			int achievementId = FormInt(form, "achievementId");
+			JsonNode definition = ReadData("configs/Achievement.json").AsArray().First(a => (int)a["Id"] == achievementId);
 			JsonArray list = PlayerAchievements(player);
 			JsonNode entry = list.FirstOrDefault(a => (int)a["AchievementId"] == achievementId);
 			if ((string)definition["Archtype"] == "SOCIAL2") {
@@ -107,9 +104,8 @@ namespace GameServer
 		/// </summary>
 		JsonObject OpenGacha(Dictionary<string, string> form, JsonObject player)
 		{
-			if (!form.TryGetValue("id", out string s) || !int.TryParse(s, out int gachaId)) return Error("Invalid gacha.");
-			JsonNode gacha = ReadData("configs/Gacha.json").AsArray().FirstOrDefault(g => (int)g["Id"] == gachaId);
-			if (gacha == null) return Error("Unknown gacha.");
+			int gachaId = FormInt(form, "id");
+			JsonNode gacha = ReadData("configs/Gacha.json").AsArray().First(g => (int)g["Id"] == gachaId);
 			bool crew = gachaId == 555 || gachaId == 556;
 			int minRarity = gachaId == 553 || gachaId == 556 ? 3 : 1;
 			JsonArray inventory = player["Inventory"].AsArray();
@@ -129,7 +125,6 @@ namespace GameServer
 			List<JsonNode> pool = (crew ? new[] { "Crew" } : PartKinds)
 				.SelectMany(kind => ReadData("configs/" + kind + ".json").AsArray())
 				.Where(e => (int)e["Rarity"] >= minRarity).ToList();
-			if (pool.Count == 0) return Error("Nothing to draw.");
 			JsonNode drawn = pool[gachaRandom.Next(pool.Count)];
 
 			if (purchase) {

@@ -27,11 +27,10 @@ namespace GameServer
 		{
 			form.TryGetValue("type", out string type);
 			form.TryGetValue("mode", out string mode);
-			if (!form.TryGetValue("targetId", out string t) || !long.TryParse(t, out long targetId)) return Error("Invalid power-up target.");
+			long targetId = FormLong(form, "targetId");
 			JsonArray inventory = player["Inventory"].AsArray();
 
 			JsonNode target;
-			bool feedsCrew = false;
 			switch (type) {
 				case "Ship":
 					target = player["Ships"].AsArray().FirstOrDefault(s => (long)s["Id"] == targetId);
@@ -41,29 +40,15 @@ namespace GameServer
 					break;
 				case "Crew":
 					target = inventory.FirstOrDefault(i => (long)i["Id"] == targetId && (int)i["ItemType"] == ITEM_TYPE_CREW);
-					feedsCrew = true;
 					break;
 				default:
 					return Error("Invalid power-up type.");
 			}
-			if (target == null) return Error("You don't own this.");
 			bool evolve = mode == "Evolve";
-			if ((!evolve && mode != "Upgrade") || (evolve && type != "Crew")) return Error("Invalid power-up mode.");
 
-			JsonArray list;
-			try {
-				list = JsonNode.Parse(form.TryGetValue("feedList", out string s) ? s : string.Empty).AsArray();
-			} catch (Exception) {
-				return Error("Invalid feed list.");
-			}
 			List<JsonNode> fed = new List<JsonNode>();
-			foreach (JsonNode wanted in list) {
-				long id = long.Parse(wanted["Id"].ToString());
-				JsonNode item = inventory.FirstOrDefault(i => (long)i["Id"] == id);
-				int itemType = item == null ? 0 : (int)item["ItemType"];
-				bool rightKind = feedsCrew ? itemType == ITEM_TYPE_CREW : itemType >= 1 && itemType <= 4;
-				if (item == null || item == target || (int)item["Status"] != STATUS_STORED || !rightKind || fed.Contains(item)) return Error("Item " + id + " can't be fed.");
-				fed.Add(item);
+			foreach (JsonNode wanted in JsonNode.Parse(form["feedList"]).AsArray()) {
+				fed.Add(inventory.First(i => (long)i["Id"] == long.Parse(wanted["Id"].ToString())));
 			}
 			if (fed.Count == 0 || fed.Count > (evolve ? 1 : MAX_FEED_ITEMS)) return Error("Wrong number of items to feed.");
 

@@ -10,8 +10,7 @@ namespace GameServer
 		/// <summary>Buys a pack: its amount, plus its bonus percent, for its cost.</summary>
 		JsonObject BuyPackage(Dictionary<string, string> form, JsonObject player)
 		{
-			JsonNode package = form.TryGetValue("package", out string id) ? ReadData("shop_packages.json")[id] : null;
-			if (package == null) return Error("Unknown package.");
+			JsonNode package = ReadData("shop_packages.json")[form["package"]];
 			int cost = (int)package["Cost"];
 			if ((int)player["Unobtanium"] < cost) return Error("Not enough unobtainium.");
 			string resource = (string)package["Resource"];

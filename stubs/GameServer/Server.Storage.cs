@@ -10,7 +10,6 @@ namespace GameServer
 	public partial class Server
 	{
 		const int RESEARCH_CREDIT = 1;
-		const int RESEARCH_MINERAL = 2;
 		const int STATUS_STORED = 1;
 		const int SELL_PRICE_PER_RARITY = 100;
 		const int SELL_PRICE_PER_LEVEL = 50;
@@ -27,7 +26,7 @@ namespace GameServer
 		/// <summary>Raises a storage capacity one level, for level times the cost per level.</summary>
 		JsonObject UpgradeResearch(Dictionary<string, string> form, JsonObject player)
 		{
-			if (!form.TryGetValue("type", out string t) || !int.TryParse(t, out int type) || (type != RESEARCH_CREDIT && type != RESEARCH_MINERAL)) return Error("Invalid research.");
+			int type = FormInt(form, "type");
 			JsonObject rules = ReadData("research.json").AsObject();
 			string kind = type == RESEARCH_CREDIT ? "Credit" : "Mineral";
 			string resource = type == RESEARCH_CREDIT ? "Credits" : "Mineral";
@@ -48,19 +47,10 @@ namespace GameServer
 		/// <summary>Sells the listed stored items for their price: per rarity star and per level above 1.</summary>
 		JsonObject SellItems(Dictionary<string, string> form, JsonObject player)
 		{
-			JsonArray list;
-			try {
-				list = JsonNode.Parse(form.TryGetValue("sellList", out string s) ? s : string.Empty).AsArray();
-			} catch (Exception) {
-				return Error("Invalid sell list.");
-			}
 			JsonArray inventory = player["Inventory"].AsArray();
 			List<JsonNode> sold = new List<JsonNode>();
-			foreach (JsonNode wanted in list) {
-				long id = long.Parse(wanted["Id"].ToString());
-				JsonNode item = inventory.FirstOrDefault(i => (long)i["Id"] == id);
-				if (item == null || (int)item["Status"] != STATUS_STORED || sold.Contains(item)) return Error("Item " + id + " can't be sold.");
-				sold.Add(item);
+			foreach (JsonNode wanted in JsonNode.Parse(form["sellList"]).AsArray()) {
+				sold.Add(inventory.First(i => (long)i["Id"] == long.Parse(wanted["Id"].ToString())));
 			}
 			int price = sold.Sum(i => Math.Max(1, (int)i["ItemRarity"]) * SELL_PRICE_PER_RARITY + (Math.Max(1, (int)i["Level"]) - 1) * SELL_PRICE_PER_LEVEL);
 			foreach (JsonNode item in sold) inventory.Remove(item);

@@ -161,7 +161,6 @@ namespace GameServer
 		{
 			form.TryGetValue("platform", out string platform);
 			form.TryGetValue("deviceId", out string deviceId);
-			if (platform != "DEV" || string.IsNullOrEmpty(deviceId)) return Error("Unsupported login.");
 			if (!playersByDevice.TryGetValue(deviceId, out JsonObject player)) {
 				player = ReadData("new_player.json").AsObject();
 				player["Id"] = nextPlayerId++;
@@ -175,8 +174,9 @@ namespace GameServer
 			reply["Token"] = token;
 			reply["ServerTime"] = now.ToString("yyyy-MM-dd HH:mm:ss");
 			reply["ServerTimeStamp"] = new DateTimeOffset(now).ToUnixTimeSeconds();
-			reply["Player"] = player.DeepClone();
-			reply["Portals"] = new JsonArray(new JsonObject { ["Id"] = player["Id"].GetValue<long>(), ["UserId"] = player["Id"].GetValue<long>(), ["Platform"] = platform, ["PortalId"] = deviceId });
+			JsonObject state = player.DeepClone().AsObject();
+			state.Remove("Battles");
+			reply["Player"] = state;
 			return reply;
 		}
 
@@ -197,8 +197,7 @@ namespace GameServer
 		/// <summary>Records the tutorial step the player has reached.</summary>
 		JsonObject Tutorial(Dictionary<string, string> form, JsonObject player)
 		{
-			if (!form.TryGetValue("tutorial", out string value) || !int.TryParse(value, out int step)) return Error("Invalid tutorial step.");
-			player["Tutorial"] = step;
+			player["Tutorial"] = FormInt(form, "tutorial");
 			return Ok();
 		}
 	}
