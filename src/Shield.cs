@@ -8,21 +8,20 @@ using SimpleJSON;
 /// </summary>
 public class Shield : Armor
 {
-	/// <summary>Null when the JSON has no ShieldPrefab; combat then keeps the ship's own shield.</summary>
-	public string shieldPrefab;
+    public string shieldPrefab;
 
-	public Shield()
-	{
-	}
+    public Shield()
+    {
+    }
 
-	/// <summary>Hides Armor.init; the Item and Armor fields are read first.</summary>
-	public new void init(JSONNode json)
-	{
-		base.init(json);
+    /// <summary>Hides Armor.init; the Item and Armor fields are read first.</summary>
+    public new void init(JSONNode json)
+    {
+        base.init(json);
 
-		if (json["ShieldPrefab"] != null)
-		{
-			this.shieldPrefab = json["ShieldPrefab"].Value;
-		}
-	}
+        if (json["ShieldPrefab"] != null)
+        {
+            this.shieldPrefab = json["ShieldPrefab"].Value;
+        }
+    }
 }

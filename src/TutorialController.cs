@@ -12,10 +12,10 @@ public class TutorialController : MonoBehaviour
 {
 	const string PROGRESS_PATH = "player/tutorial";
 	const string COMBAT_TUTORIAL_DATA = "Data/combat_tutorial";
+	const string COMBAT_TUTORIAL2_DATA = "Data/combat_tutorial2";
+	const string GACHA_UNOBTAINIUM_PATH = "player/tutorial/unobtainium";
 
-	/// <summary>The step after which no tutorial runs.</summary>
 	public const int COMPLETED_TUTORIAL_ID = 12;
-	/// <summary>The ship the tutorial has the player unlock, and the credits it costs.</summary>
 	public const int UNLOCK_SHIP1_ID = 1;
 	public const int UNLOCK_SHIP1_CREDIT = 5000;
 
@@ -47,9 +47,6 @@ public class TutorialController : MonoBehaviour
 		BgServer.CreatePost(PROGRESS_PATH, form).Subscribe(x => BgServer.HasError(x), ex => BgServer.ErrorResponse(ex, "Error Saving Tutorial Progress"));
 	}
 
-	const string COMBAT_TUTORIAL2_DATA = "Data/combat_tutorial2";
-	const string GACHA_UNOBTAINIUM_PATH = "player/tutorial/unobtainium";
-
 	/// <summary>
 	/// Sets up the second tutorial battle and opens the combat scene: the fleet the player formed
 	/// on the sortie map (its JSON, as CombinedExploreFleetManagement gives it), each ship with the
@@ -63,9 +60,11 @@ public class TutorialController : MonoBehaviour
 		JSONNode formation = JSON.Parse(fleetJson);
 
 		JSONObject team = new JSONObject(JSONObject.Type.ARRAY);
-		for (int i = 0; formation != null && i < formation.Count; i++) {
+		for (int i = 0; formation != null && i < formation.Count; i++)
+		{
 			PlayerShip ps;
-			if (!GameState.me.ships.TryGetValue(formation[i]["PlayerShipId"].AsLong, out ps) || ps.ship == null) {
+			if (!GameState.me.ships.TryGetValue(formation[i]["PlayerShipId"].AsLong, out ps) || ps.ship == null)
+			{
 				continue;
 			}
 			JSONObject entry = new JSONObject(JSONObject.Type.OBJECT);
@@ -77,8 +76,10 @@ public class TutorialController : MonoBehaviour
 			entry.AddField("Col", formation[i]["Col"].AsInt);
 			entry.AddField("SkinId", ps.skinId);
 			JSONObject parts = new JSONObject(JSONObject.Type.ARRAY);
-			foreach (PlayerInventory pi in GameState.me.inventory.Values) {
-				if (pi.shipId != ps.id || pi.status != 2) {
+			foreach (PlayerInventory pi in GameState.me.inventory.Values)
+			{
+				if (pi.shipId != ps.id || pi.status != 2)
+				{
 					continue;
 				}
 				JSONObject part = new JSONObject(JSONObject.Type.OBJECT);
@@ -89,7 +90,8 @@ public class TutorialController : MonoBehaviour
 				part.AddField("ItemOrder", pi.itemOrder);
 				part.AddField("Level", pi.level);
 				JSONObject skills = new JSONObject(JSONObject.Type.ARRAY);
-				foreach (PlayerInventorySkill skill in pi.skills) {
+				foreach (PlayerInventorySkill skill in pi.skills)
+				{
 					JSONObject s = new JSONObject(JSONObject.Type.OBJECT);
 					s.AddField("SkillId", skill.skillId);
 					s.AddField("SkillLevel", skill.level);
@@ -129,11 +131,13 @@ public class TutorialController : MonoBehaviour
 	static void GetUnobtainiumForGatchaTutorialResult(string reply)
 	{
 		JSONNode res = BgServer.HasError(reply);
-		if (res == null) {
+		if (res == null)
+		{
 			return;
 		}
 		GameState.me.unobtanium = res["Unobtanium"].AsInt;
-		if (ResourcesPanel.current != null) {
+		if (ResourcesPanel.current != null)
+		{
 			ResourcesPanel.current.UpdatePremiumCurrencyDisplay(GameState.me.unobtanium);
 		}
 	}
