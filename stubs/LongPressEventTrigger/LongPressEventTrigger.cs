@@ -1,11 +1,7 @@
-// Stand-in for the long-press event trigger UI script: holding a pointer down on the object for
-// durationThreshold seconds invokes onLongPress. There is no touch screen here, so it only keeps
-// its settings; a disabled trigger never fires.
+// Stand-in for the long-press event trigger UI script. There is no touch screen here, so it never
+// fires; the scripts only switch it off.
 using UnityEngine;
-using UnityEngine.Events;
 
 public class LongPressEventTrigger : MonoBehaviour
 {
-	public float durationThreshold = 1f;
-	public UnityEvent onLongPress = new UnityEvent();
 }

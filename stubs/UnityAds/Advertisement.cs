@@ -7,7 +7,6 @@ namespace UnityEngine.Advertisements
 	public enum ShowResult
 	{
 		Failed,
-		Skipped,
 		Finished
 	}
 
@@ -20,12 +19,9 @@ namespace UnityEngine.Advertisements
 
 	public static class Advertisement
 	{
-		public static bool isInitialized { get; private set; }
-
 		public static void Initialize(string gameId)
 		{
 			Debug.Log("Advertisement.Initialize: " + gameId);
-			isInitialized = true;
 		}
 
 		public static bool IsReady(string placementId)

@@ -24,18 +24,9 @@ namespace UnityEngine
 
 	public class LineRenderer : Renderer
 	{
-		readonly List<Vector3> points = new List<Vector3>();
+		public void SetVertexCount(int count) { }
 
-		public void SetVertexCount(int count)
-		{
-			while (points.Count < count) points.Add(Vector3.zero);
-			if (points.Count > count) points.RemoveRange(count, points.Count - count);
-		}
-
-		public void SetPosition(int index, Vector3 position)
-		{
-			points[index] = position;
-		}
+		public void SetPosition(int index, Vector3 position) { }
 	}
 
 	public class Camera : Behaviour
@@ -67,10 +58,10 @@ namespace UnityEngine
 			return new Vector3(Screen.width * 0.5f + v.x * f, Screen.height * 0.5f + v.y * f, v.z);
 		}
 
+		/// <summary>There is no physics to cast the ray into (Physics.RaycastAll hits nothing), so it carries nothing.</summary>
 		public Ray ScreenPointToRay(Vector3 position)
 		{
-			Vector3 dir = new Vector3(position.x - Screen.width * 0.5f, position.y - Screen.height * 0.5f, Focal());
-			return new Ray(transform.position, transform.rotation * dir);
+			return new Ray();
 		}
 	}
 
@@ -81,24 +72,17 @@ namespace UnityEngine
 
 	public class Animator : Behaviour
 	{
-		readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
-		readonly HashSet<string> triggers = new HashSet<string>();
-		string state = string.Empty;
-
 		public float speed = 1f;
 
 		public void Play(string stateName) { Play(stateName, 0, 0f); }
 
 		public void Play(string stateName, int layer) { Play(stateName, layer, 0f); }
 
-		public void Play(string stateName, int layer, float normalizedTime)
-		{
-			state = stateName;
-		}
+		public void Play(string stateName, int layer, float normalizedTime) { }
 
-		public void SetBool(string name, bool value) { bools[name] = value; }
+		public void SetBool(string name, bool value) { }
 
-		public void SetTrigger(string name) { triggers.Add(name); }
+		public void SetTrigger(string name) { }
 
 		/// <summary>No state has a clip here, so the current one has always run to its end.</summary>
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer)
@@ -159,9 +143,7 @@ namespace UnityEngine
 
 	public class CanvasRenderer : Component
 	{
-		float alpha = 1f;
-
-		public void SetAlpha(float alpha) { this.alpha = alpha; }
+		public void SetAlpha(float alpha) { }
 	}
 
 	/// <summary>There is no Java VM: the activity's package manager lists no installed app.</summary>

@@ -1,8 +1,8 @@
-// Stand-in for UnityEngine.SceneManagement: scenes load from the table the host registers.
+// Stand-in for the UnityEngine.SceneManagement namespace, which a script names without calling
+// into it; scenes load through Application.LoadLevel from the table the host registers.
 namespace UnityEngine.SceneManagement
 {
 	public static class SceneManager
 	{
-		public static void LoadScene(string sceneName) { EngineRuntime.LoadScene(sceneName); }
 	}
 }

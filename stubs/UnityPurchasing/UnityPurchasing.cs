@@ -1,7 +1,6 @@
 // Stand-in for Unity IAP (UnityEngine.Purchasing) over Google Play billing: a store that
-// initialises, lists the products it was given (with the placeholder price a store without real
-// billing reports, "$0.01", so the game shows its own prices), and answers every purchase unpaid
-// (PaymentDeclined). The store's answers come on the frame loop, a frame after the call.
+// initialises, lists the products it was given (with no store price, so the game shows its own
+// prices), and answers every purchase unpaid (PaymentDeclined). The store's answers come on the frame loop, a frame after the call.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -94,7 +93,7 @@ namespace UnityEngine.Purchasing
 
 	public class ProductMetadata
 	{
-		public string localizedPriceString { get; internal set; }
+		public string localizedPriceString { get; }
 	}
 
 	public class Product
@@ -123,23 +122,17 @@ namespace UnityEngine.Purchasing
 
 	public class PurchaseEventArgs
 	{
-		public Product purchasedProduct { get; private set; }
-
-		internal PurchaseEventArgs(Product product)
-		{
-			purchasedProduct = product;
-		}
+		public Product purchasedProduct { get; }
 	}
 
 	public static class UnityPurchasing
 	{
-
 		public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
 		{
 			Debug.Log("Billing: initialise with " + builder.products.Count + " products");
 			List<Product> products = builder.products.Select(d => new Product {
 				definition = d,
-				metadata = new ProductMetadata { localizedPriceString = "$0.01" },
+				metadata = new ProductMetadata(),
 				availableToPurchase = true,
 			}).ToList();
 			Store store = new Store(listener, new ProductCollection(products));

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Random: the engine's shared random source, over System.Random and seedable with InitState.
+// Stand-in for UnityEngine.Random: the engine's shared random source, over System.Random.
 using System;
 
 namespace UnityEngine
@@ -6,12 +6,6 @@ namespace UnityEngine
 	public static class Random
 	{
 		static System.Random s_Random = new System.Random();
-
-		// Restarts the sequence: the same seed gives the same numbers afterwards.
-		public static void InitState(int seed)
-		{
-			s_Random = new System.Random(seed);
-		}
 
 		// A float in [0, 1].
 		public static float value

@@ -1,16 +1,9 @@
-// Stand-in for UnityEngine.RaycastHit: one hit returned by Physics.RaycastAll; the scripts read only its collider.
+// Stand-in for UnityEngine.RaycastHit: one hit of Physics.RaycastAll, which hits nothing here; the
+// scripts read only its collider.
 namespace UnityEngine
 {
 	public struct RaycastHit
 	{
-		Collider m_Collider;
-
-		// For the engine side (Physics.RaycastAll) to build hits; the scripts never construct one.
-		internal RaycastHit(Collider collider)
-		{
-			m_Collider = collider;
-		}
-
-		public Collider collider { get { return m_Collider; } }
+		public Collider collider { get { return null; } }
 	}
 }

@@ -39,11 +39,7 @@ namespace UnityEngine.UI
 	{
 		public Texture texture;
 
-		/// <summary>Sizes the image to its texture.</summary>
-		public void SetNativeSize()
-		{
-			if (texture != null) ((RectTransform)transform).sizeDelta = new Vector2(texture.width, texture.height);
-		}
+		public void SetNativeSize() { }
 	}
 
 	public struct ColorBlock
