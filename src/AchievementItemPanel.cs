@@ -8,7 +8,6 @@ using UnityEngine.UI;
 /// </summary>
 public class AchievementItemPanel : MonoBehaviour
 {
-	/// <summary>The achievement definition this row shows; its id is what a claim sends.</summary>
 	[HideInInspector]
 	public int achievementId;
 
@@ -16,17 +15,11 @@ public class AchievementItemPanel : MonoBehaviour
 	public Text achievementDescriptionLabel;
 	public Button claimBtn;
 	public Text txtClaimButton;
-	/// <summary>Shown over a row whose reward has been claimed.</summary>
 	public Image completedOverlay;
-	/// <summary>The "new" badge, for an achievement first seen in a reward reply.</summary>
 	public GameObject newAchievementNotification;
 	public Image rewardImage;
 	public Text rewardAmt;
 
-	/// <summary>
-	/// The claim button's handler. The button is disabled at once so repeated taps send one
-	/// claim; the list is rebuilt from the reply.
-	/// </summary>
 	public void ClaimButtonClick()
 	{
 		AudioManager.current.play_sfx("UI/sfx_ui_click");

@@ -8,11 +8,7 @@ public class AchievementRequirement
 {
 	public int id;
 	public int achievementId;
-	/// <summary>What is counted, for example "WIN_STAGES" or "REACH_LEVEL_X" (shown without progress).</summary>
 	public string requirementType;
-	/// <summary>
-	/// Target count as text; progress is shown as " (3 / 5)" only when it parses as an integer.
-	/// </summary>
 	public string requirementCount;
 	public string requirementDescription;
 

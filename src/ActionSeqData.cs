@@ -9,7 +9,6 @@ using Svelto.Tasks;
 /// </summary>
 public class ActionSeqData
 {
-	/// <summary>The ship taking the action.</summary>
 	public ShipCombat activeShip;
 
 	private SerialTaskCollection seqStartTurn = new SerialTaskCollection();

@@ -10,10 +10,8 @@ public class AssetBundleManager : MonoBehaviour
 {
 	const string BUNDLE_LIST = "Data/bundles";
 
-	/// <summary>Bundle name (lower case) to its version, one entry per listed bundle.</summary>
 	public static Hashtable bundlesHashTable = new Hashtable();
 	public static JSONClass assetsList;
-	/// <summary>The data version a complete download reaches (PlayerPrefs AssetDownloadVer).</summary>
 	public static int latestVersion = 0;
 
 	public static void InitAssetBundle()

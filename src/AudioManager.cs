@@ -22,7 +22,6 @@ public class AudioManager : MonoBehaviour
 		DontDestroyOnLoad(gameObject);
 	}
 
-	/// <summary>Plays a sound effect; with stopPrevious the one still playing is cut off first.</summary>
 	public void play_sfx(string sfxName, bool stopPrevious = true)
 	{
 		AudioClip clip = Resources.Load("Sounds/" + sfxName, typeof(AudioClip)) as AudioClip;
@@ -32,7 +31,6 @@ public class AudioManager : MonoBehaviour
 		sfxSource.PlayOneShot(clip);
 	}
 
-	/// <summary>Starts a music track, unless it is the one already playing.</summary>
 	public void play_bgm(string bgmName, bool loop)
 	{
 		AudioClip clip = Resources.Load("Sounds/" + bgmName, typeof(AudioClip)) as AudioClip;

@@ -22,20 +22,11 @@ public static class BgServer
 		}
 	}
 
-	/// <summary>
-	/// Posts the form. While the request runs, blockInput sets GameState.waitingServerResponse. When the connection fails and a retry action
-	/// is given, the player may retry; otherwise the error goes to the subscriber.
-	/// </summary>
 	public static IObservable<string> CreatePost(string path, WWWForm form, string waitMessage = null, bool blockInput = false, Action retry = null)
 	{
 		return new Request(serverURL + path, form, blockInput, retry);
 	}
 
-	/// <summary>
-	/// The parsed reply, or null when it is not JSON or is the server's error. With show, the error
-	/// is shown in the message box; without it, the server's error reply is given back for the
-	/// caller to read its "error" and "msg".
-	/// </summary>
 	public static JSONNode HasError(string reply, bool show = true)
 	{
 		JSONNode node = JSON.Parse(reply);
@@ -53,7 +44,6 @@ public static class BgServer
 		return node;
 	}
 
-	/// <summary>Logs a failed request and, with show, tells the player.</summary>
 	public static void ErrorResponse(Exception ex, string text, bool show = false)
 	{
 		Debug.LogWarning(text + ": " + ex.Message);

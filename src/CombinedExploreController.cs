@@ -120,7 +120,6 @@ public class CombinedExploreController : MonoBehaviour {
 
   [Header("Tutorial")]
   public GameObject tutorialArrow;
-  /// <summary>The arrow the resource-node tutorial copies onto the nodes it points at.</summary>
   public GameObject tutorialArrow2;
 
   [Header("UI Translations")]
@@ -990,15 +989,10 @@ public class CombinedExploreController : MonoBehaviour {
         originalMapRotation.z);
   }
 
-  /// <summary>Lets the player scroll the map, or holds it still while a tutorial points at it.</summary>
   public void EnableMapScrolling(bool enable) {
     mapScrollRect.enabled = enable;
   }
 
-  /// <summary>
-  /// Scrolls the map so the world point (x, y) comes to the middle of the view, the view's middle
-  /// being the world origin; (0, 0) leaves the map where it is.
-  /// </summary>
   public void CenterCameraOnPosition(float x, float y) {
     SortieMapScrollContent.anchoredPosition -= new Vector2(x, y);
   }

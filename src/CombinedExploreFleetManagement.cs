@@ -13,18 +13,14 @@ using UnityEngine.UI;
 public class CombinedExploreFleetManagement : MonoBehaviour
 {
 	public static CombinedExploreFleetManagement current;
-	/// <summary>The PlayerPrefs key of the fleet being set up.</summary>
 	public static string playerPrefFleetName = "explore_fleet";
 
 	public GameObject mainPanel;
 	public Button btnAttack;
-	/// <summary>Where the player's ships are listed.</summary>
 	public GameObject shipListHolder;
-	/// <summary>The formation places, row by row: place i is row i / MAX_COL, column i % MAX_COL.</summary>
 	public FleetManageShipIcon[] playerSlots;
 	public FleetManageShipIcon[] enemySlots;
 
-	/// <summary>The enemy's ships, and their places in its formation.</summary>
 	public List<PlayerShip> enemyShips = new List<PlayerShip>();
 	public List<PlayerFleetShip> enemyFleetShips = new List<PlayerFleetShip>();
 
@@ -44,7 +40,6 @@ public class CombinedExploreFleetManagement : MonoBehaviour
 		mainPanel.SetActive(false);
 	}
 
-	/// <summary>Opens the panel with the player's ships listed and the formation empty.</summary>
 	public void Show()
 	{
 		foreach (FleetManageShipIcon icon in shipIcons) {
@@ -86,7 +81,6 @@ public class CombinedExploreFleetManagement : MonoBehaviour
 		return mainPanel.activeInHierarchy;
 	}
 
-	/// <summary>A ship with no weapon equipped is marked, as it can't attack.</summary>
 	static bool HasWeapons(PlayerShip ps)
 	{
 		foreach (KeyValuePair<long, PlayerInventory> item in GameState.me.inventory) {
@@ -97,7 +91,6 @@ public class CombinedExploreFleetManagement : MonoBehaviour
 		return false;
 	}
 
-	/// <summary>A listed ship's tap: out of the formation if it is in it, else into the first free place.</summary>
 	public void ShipIconClick(FleetManageShipIcon icon)
 	{
 		AudioManager.current.play_sfx("UI/sfx_ui_click", false);
@@ -114,7 +107,6 @@ public class CombinedExploreFleetManagement : MonoBehaviour
 		RefreshAll();
 	}
 
-	/// <summary>A formation place's tap takes its ship out.</summary>
 	public void FormationSlotClick(FleetManageShipIcon slot)
 	{
 		if (slot.ship == null) {
@@ -155,7 +147,6 @@ public class CombinedExploreFleetManagement : MonoBehaviour
 		}
 	}
 
-	/// <summary>Shows the enemy's ships at their places in its formation.</summary>
 	public void LoadEnemyFleet()
 	{
 		foreach (FleetManageShipIcon slot in enemySlots) {
@@ -172,7 +163,6 @@ public class CombinedExploreFleetManagement : MonoBehaviour
 		}
 	}
 
-	/// <summary>The formation as JSON: each placed ship with its row and column.</summary>
 	public string FleetDataToJSONString()
 	{
 		JSONObject fleet = new JSONObject(JSONObject.Type.ARRAY);
@@ -189,12 +179,6 @@ public class CombinedExploreFleetManagement : MonoBehaviour
 		return fleet.ToString();
 	}
 
-	/// <summary>
-	/// Sets the formation from its JSON; an empty string reads the one saved under
-	/// playerPrefFleetName. Ships the player no longer has, and places outside the formation or
-	/// taken already, are skipped. When nothing is placed, the player's ships fill the formation in
-	/// order.
-	/// </summary>
 	public void JSONStringToPlayerFleetData(string json)
 	{
 		if (string.IsNullOrEmpty(json)) {
@@ -227,7 +211,6 @@ public class CombinedExploreFleetManagement : MonoBehaviour
 		RefreshAll();
 	}
 
-	/// <summary>A fleet needs at least one ship to attack.</summary>
 	public bool IsValidFleet()
 	{
 		if (System.Array.Exists(playerSlots, s => s.ship != null)) {

@@ -7,10 +7,8 @@ using SimpleJSON;
 public class DailyLoginReward
 {
 	public int id;
-	/// <summary>"credits", "minerals", "gas", "unobtainium" or "item".</summary>
 	public string type;
 	public int qty;
-	/// <summary>For type "item": the id of the rewarded entry in the Item config; 0 otherwise.</summary>
 	public int itemId;
 
 	public DailyLoginReward()

@@ -23,10 +23,6 @@ public class DetailsControllerInstance : MonoBehaviour
 	private long inventoryId = -1;
 	private SellCallBack sellCallBack;
 
-	/// <summary>
-	/// Shows title and details, the texture texture_path from the bundle of its type (none when
-	/// empty), and the sell button when showSellButton is set.
-	/// </summary>
 	public void ShowDetails(string title, string details, string texture_path, Utils.TextureType type, bool showSellButton, long inventoryId, SellCallBack sellCallBack)
 	{
 		containerPanel.SetActive(true);
@@ -44,10 +40,6 @@ public class DetailsControllerInstance : MonoBehaviour
 		sellButton.gameObject.SetActive(showSellButton);
 	}
 
-	/// <summary>
-	/// Shows the player's inventory entry inventoryId: its name, description, level, stats and
-	/// skills. The sell button is offered when sellCallBack is given.
-	/// </summary>
 	public void ShowInventoryDetails(long inventoryId, SellCallBack sellCallBack)
 	{
 		PlayerInventory inventory;
@@ -76,13 +68,11 @@ public class DetailsControllerInstance : MonoBehaviour
 		ShowDetails(item.translatedName(), details, Picture(item), item.textureType, sellCallBack != null, inventoryId, sellCallBack);
 	}
 
-	/// <summary>Shows an item from the game data, owned or not: its name, description and picture.</summary>
 	public void ShowGenericItemDetails(Item item)
 	{
 		ShowDetails(item.translatedName(), Description(item), Picture(item), item.textureType, false, -1, null);
 	}
 
-	/// <summary>The item's description and a line break; nothing when it has only the placeholder text.</summary>
 	private static string Description(Item item)
 	{
 		if (string.IsNullOrEmpty(item.description) || item.description == "Description")
@@ -92,7 +82,6 @@ public class DetailsControllerInstance : MonoBehaviour
 		return item.translatedDescription() + "\n";
 	}
 
-	/// <summary>A crew member's full portrait, else the item's icon.</summary>
 	private static string Picture(Item item)
 	{
 		Crew crew = item as Crew;
@@ -103,7 +92,6 @@ public class DetailsControllerInstance : MonoBehaviour
 		return item.iconName;
 	}
 
-	/// <summary>The sell button: closes the panel and hands the item to the caller's SellCallBack.</summary>
 	public void SellButtonClick()
 	{
 		AudioManager.current.play_sfx("UI/sfx_ui_click");

@@ -34,46 +34,21 @@ public class Item
 	public int id;
 	public string name;
 	public string description;
-	/// <summary>
-	/// Category code from the JSON Type key, numbered like Item.Type; 6 marks a skill item, which
-	/// the loot panel shows without level or rarity.
-	/// </summary>
 	public int type;
-	/// <summary>
-	/// Base rarity of the definition. The stat formulas of the subclasses use it when a caller
-	/// passes rarity 0.
-	/// </summary>
 	public float rarity;
-	/// <summary>Premium-currency price (unobtainium); the gacha shop shows it for bought crates.</summary>
 	public int price;
-	/// <summary>Credit cost; 0 or less means the gacha opens for free.</summary>
 	public int cost;
-	/// <summary>
-	/// Whether the item can go in a ship slot; the equipment list skips items that cannot. Items
-	/// without the key count as equippable.
-	/// </summary>
 	public bool canEquip = true;
 	public string iconName;
-	/// <summary>Icon used in lists; init sets it to iconName, and Crew replaces it.</summary>
 	public string iconNameThumb;
-	/// <summary>Which asset bundle the icons load from; init sets Equipment, and Crew replaces it.</summary>
 	public Utils.TextureType textureType = Utils.TextureType.Equipment;
-	/// <summary>
-	/// Ids of the skills (the ItemSkill config) that the item carries, from the SkillIds array.
-	/// init does not resolve them: whoever loads the configs fills skills from these ids.
-	/// </summary>
 	public List<int> skillIds = new List<int>();
-	/// <summary>The skills the item carries, in skillIds order. Empty until resolved.</summary>
 	public List<Skill> skills = new List<Skill>();
 
 	public Item()
 	{
 	}
 
-	/// <summary>
-	/// Subclasses declare their own init that calls this one first, so a loader must call init on
-	/// the concrete type (a Crew through a Crew reference) to read the subclass keys too.
-	/// </summary>
 	public void init(JSONNode json)
 	{
 		if (json["Id"] != null)
@@ -127,30 +102,18 @@ public class Item
 		}
 	}
 
-	/// <summary>
-	/// The key is the class name in capitals plus the id, for example WEAPON3 or CREW16, in the
-	/// sheet of the item's kind (see TranslationSheet). The raw name is the fallback.
-	/// </summary>
 	public string translatedName()
 	{
 		string key = GetType().Name.ToUpperInvariant() + id;
 		return LocalizationPackage.Language.Get(key, TranslationSheet(), this.name);
 	}
 
-	/// <summary>
-	/// Same sheet as translatedName, with keys such as WEAPON3_DESC. The raw description is the
-	/// fallback.
-	/// </summary>
 	public string translatedDescription()
 	{
 		string key = GetType().Name.ToUpperInvariant() + id + "_DESC";
 		return LocalizationPackage.Language.Get(key, TranslationSheet(), this.description);
 	}
 
-	/// <summary>
-	/// Chosen by class name: Weapon uses the Weapons sheet, Armor, Shield and Engine the Parts sheet,
-	/// Crew the Crew sheet, and Gacha crates and plain items the Gacha sheet.
-	/// </summary>
 	private string TranslationSheet()
 	{
 		switch (GetType().Name)

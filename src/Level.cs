@@ -13,34 +13,21 @@ public static class Level
 	private const int PLAYER_XP_STEP = 100;
 	private const int ITEM_XP_STEP = 50;
 
-	/// <summary>Total player XP needed to be at level. Levels below 1 give 0.</summary>
 	public static int GetPlayerXpByLevel2(int level)
 	{
 		return Threshold(level, PLAYER_XP_STEP);
 	}
 
-	/// <summary>
-	/// The highest player level whose threshold xp reaches, at most MAX_PLAYER_LEVEL. Example: 299
-	/// XP is level 2, 300 XP is level 3.
-	/// </summary>
 	public static int GetPlayerLevelByXp2(int xp)
 	{
 		return LevelOf(xp, PLAYER_XP_STEP, MAX_PLAYER_LEVEL);
 	}
 
-	/// <summary>
-	/// Total item (or crew, or ship) XP needed to be at level. It takes a float so a level kept as
-	/// float fits too; the fraction is dropped.
-	/// </summary>
 	public static int GetXpByLevel2(float level)
 	{
 		return Threshold((int)level, ITEM_XP_STEP);
 	}
 
-	/// <summary>
-	/// The highest item level whose threshold xp reaches. There is no cap here: the cap depends on
-	/// rarity (Rarity.GetMaxLevel).
-	/// </summary>
 	public static int GetLevelByXp2(int xp)
 	{
 		return LevelOf(xp, ITEM_XP_STEP, int.MaxValue);

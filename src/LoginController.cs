@@ -73,10 +73,6 @@ public class LoginController : MonoBehaviour
 		SceneLoaderController.CallSceneLoader(GameState.me.tutorial == 1 ? "prologue" : "main_menu", "Login");
 	}
 
-	/// <summary>
-	/// Fills GameState.configs: per kind, a Hashtable of id to the object its class's init builds.
-	/// Skills load first, because items and ships carry skills by id.
-	/// </summary>
 	public static void LoadConfigs(JSONNode configs)
 	{
 		Hashtable skills = Load(configs, "ItemSkill", n => {
@@ -121,7 +117,6 @@ public class LoginController : MonoBehaviour
 		}
 	}
 
-	/// <summary>Gives an item the skills its SkillIds name.</summary>
 	static DictionaryEntry WithSkills(Item item, Hashtable skills)
 	{
 		foreach (int skillId in item.skillIds) {
@@ -132,7 +127,6 @@ public class LoginController : MonoBehaviour
 		return new DictionaryEntry(item.id, item);
 	}
 
-	/// <summary>Builds one kind: each entry's id to the object its class's init made of it.</summary>
 	static Hashtable Load(JSONNode configs, string kind, Func<JSONNode, DictionaryEntry> build)
 	{
 		Hashtable table = new Hashtable();

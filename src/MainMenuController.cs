@@ -70,7 +70,6 @@ public class MainMenuController : MonoBehaviour
 		return false;
 	}
 
-	/// <summary>Closes every sub-menu (and the exit prompt); with showMainMenu the menu shows again.</summary>
 	public void CloseSubMenu(bool showMainMenu)
 	{
 		foreach (GameObject menu in subMenus) {
@@ -83,7 +82,6 @@ public class MainMenuController : MonoBehaviour
 		}
 	}
 
-	/// <summary>The exit prompt's confirm button.</summary>
 	public void ExitGame()
 	{
 		PlayerPrefs.Save();
@@ -95,7 +93,6 @@ public class MainMenuController : MonoBehaviour
 		loadingBlocker.SetActive(show);
 	}
 
-	/// <summary>The gacha result is shown full screen, over the menu.</summary>
 	public void ShowGachaResult()
 	{
 		gachaResultCanvas.SetActive(true);
@@ -122,7 +119,6 @@ public class MainMenuController : MonoBehaviour
 		energyPvpText.text = GameState.me.energyPvp + "/" + GameState.me.maxEnergyPvp;
 	}
 
-	/// <summary>The badge on the shop button counts the gacha tickets the player holds.</summary>
 	public void UpdateGachaAmountDisplay()
 	{
 		int tickets = 0;

@@ -105,9 +105,6 @@ public class MessageControllerNew : MonoBehaviour
         Init();
         thisInstance.ShowMessage(msg,type,confirmCallBackFunction,cancelCallBackFunction);
     }
-    /// <summary>
-    /// A short notice in the message box that closes itself after the given seconds.
-    /// </summary>
     public static void ShowSystemNotice(string msg, float seconds = 2f) {
         ShowMessage(msg, Type.NoClose);
         thisInstance.Invoke("FadeOutAndClose", seconds);

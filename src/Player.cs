@@ -19,10 +19,6 @@ public class Player
 	public int mineral;
 	public int gas;
 	public int unobtanium;
-	/// <summary>
-	/// Unobtanium bought with real money, counted up by purchases; some ships unlock once it
-	/// reaches their unlockUnobtainium.
-	/// </summary>
 	public int currencyPremiumPurchased;
 
 	public int creditsCapacity;
@@ -32,57 +28,36 @@ public class Player
 	public int crewsInventoryMax;
 	public int partsInventoryMax;
 
-	/// <summary>Explore fuel, its regeneration cap and the server time its regeneration started
-	/// (0 when it is not regenerating).</summary>
 	public int energy;
 	public int maxEnergy = Constants.FUEL_CAP;
 	public long regenStarted;
 
-	/// <summary>PvP fuel (bounty contracts), with its own cap and regeneration start.</summary>
 	public int energyPvp;
 	public int maxEnergyPvp = Constants.PVP_FUEL_CAP;
 	public long regenStartedPvp;
 
-	/// <summary>Seconds until the bounty targets are renewed.</summary>
 	public double pvpCountdown;
 	public int pvpPoint;
 	public int combatPoint;
 
-	/// <summary>Crew item id shown as the player's portrait; 0 means none was chosen.</summary>
 	public int profile;
-	/// <summary>Ship definition id shown on the sortie map; 0 means none was chosen.</summary>
 	public int flagship;
-	/// <summary>Tutorial step reached. Steps 1 to 9 each drive a tutorial prompt; 12 is the last
-	/// step recorded, after which no tutorial runs.</summary>
 	public int tutorial;
 	public int dailyLoginCnt;
 	public int memberLevel;
 
-	/// <summary>Owned items by inventory id.</summary>
 	public Dictionary<long, PlayerInventory> inventory = new Dictionary<long, PlayerInventory>();
-	/// <summary>Owned ships by player ship id.</summary>
 	public Dictionary<long, PlayerShip> ships = new Dictionary<long, PlayerShip>();
-	/// <summary>Unlocked ship styles by player skin id.</summary>
 	public Dictionary<long, PlayerShipSkin> shipSkins = new Dictionary<long, PlayerShipSkin>();
-	/// <summary>Reached stages by player stage id.</summary>
 	public Dictionary<long, PlayerStage> stages = new Dictionary<long, PlayerStage>();
-	/// <summary>Reached areas by player area id.</summary>
 	public Dictionary<long, PlayerArea> areas = new Dictionary<long, PlayerArea>();
-	/// <summary>Achievement records by player achievement id.</summary>
 	public Dictionary<long, PlayerAchievement> achievements = new Dictionary<long, PlayerAchievement>();
-	/// <summary>Owned resource nodes by resource node (definition) id; a node without an entry is
-	/// locked.</summary>
 	public Dictionary<int, PlayerResourceNode> playerResourceNodes = new Dictionary<int, PlayerResourceNode>();
 
 	public Player()
 	{
 	}
 
-	/// <summary>
-	/// Reads the login reply's player. Fields whose key is absent keep their current value; each
-	/// array present replaces its collection. Entries are keyed by their Id (resource nodes by
-	/// ResourceNodeId), so a repeated Id keeps the last entry.
-	/// </summary>
 	public void init(JSONNode json)
 	{
 		if (json["Id"] != null)
@@ -271,12 +246,6 @@ public class Player
 		}
 	}
 
-	/// <summary>
-	/// Rewards (achievements, daily login, videos) may take fuel past maxEnergy, as the server
-	/// keeps it. Once fuel is at or above maxEnergy the
-	/// regeneration stops (regenStarted 0). Example: 100 of 120 plus 30 gives 130, not
-	/// regenerating.
-	/// </summary>
 	public void AddExploreEnergy(int fuelGain)
 	{
 		energy += fuelGain;
@@ -286,7 +255,6 @@ public class Player
 		}
 	}
 
-	/// <summary>Same rule as AddExploreEnergy, against maxEnergyPvp and regenStartedPvp.</summary>
 	public void AddPVPEnergy(int fuelPvpGain)
 	{
 		energyPvp += fuelPvpGain;
@@ -296,10 +264,6 @@ public class Player
 		}
 	}
 
-	/// <summary>
-	/// Spends fuel. regenStarted is left alone: the caller stores the
-	/// server's RegenStarted from the same reply.
-	/// </summary>
 	public void RemoveExploreEnergy(int fuelCost)
 	{
 		energy -= fuelCost;
@@ -310,10 +274,6 @@ public class Player
 		energyPvp -= pVPFuelCost;
 	}
 
-	/// <summary>
-	/// Sets fuel to an exact amount, for example a refill to
-	/// maxEnergy on level-up; reaching maxEnergy stops the regeneration.
-	/// </summary>
 	public void SetExploreEnergy(int amount)
 	{
 		energy = amount;
@@ -332,10 +292,6 @@ public class Player
 		}
 	}
 
-	/// <summary>
-	/// Number of inventory entries of one item type (equipped or not), compared by the enum's
-	/// int value with PlayerInventory.itemType, e.g. Item.Type.Crew with itemType 5.
-	/// </summary>
 	public int GetInventoryCount(Item.Type type)
 	{
 		int count = 0;
@@ -349,10 +305,6 @@ public class Player
 		return count;
 	}
 
-	/// <summary>
-	/// How many of one item the player holds, for example gacha crates (item id 553): each
-	/// inventory entry with that itemId counts as one.
-	/// </summary>
 	public int GetItemAmount(int itemId)
 	{
 		int count = 0;
@@ -366,10 +318,6 @@ public class Player
 		return count;
 	}
 
-	/// <summary>
-	/// Removes up to quantity inventory entries with that itemId, lowest inventory id first;
-	/// holding fewer removes all of them.
-	/// </summary>
 	public void RemoveItemByItemId(int itemId, int quantity)
 	{
 		List<long> keys = new List<long>();
@@ -387,10 +335,6 @@ public class Player
 		}
 	}
 
-	/// <summary>
-	/// True when the player has any record of that achievement definition, completed or not;
-	/// a purchase grant adds a bare record (IAPManagerInstance) and counts as having it.
-	/// </summary>
 	public bool HasAchievement(int achievementId)
 	{
 		foreach (KeyValuePair<long, PlayerAchievement> entry in achievements)

@@ -13,9 +13,7 @@ public class PlayerCombatFleet
 {
 	public string key;
 	public string name;
-	/// <summary>Empty when the target is in no guild.</summary>
 	public string guildName;
-	/// <summary>The target's infamy, and its threat level.</summary>
 	public int pvpPoint;
 	public int combatPoint;
 	public List<ShipCombat> ships = new List<ShipCombat>();
@@ -24,8 +22,6 @@ public class PlayerCombatFleet
 	{
 	}
 
-	/// <summary>Missing keys keep their defaults (a missing Key leaves key null). A ship whose
-	/// ShipId the configs lack is kept, without its ship.</summary>
 	public void init(JSONNode json)
 	{
 		if (json["Key"] != null)

@@ -12,7 +12,6 @@ public class PlayerFleet
 {
 	public long id;
 	public List<PlayerShip> ships = new List<PlayerShip>();
-	/// <summary>Each ship with its row and column.</summary>
 	public List<PlayerFleetShip> list = new List<PlayerFleetShip>();
 
 	public PlayerFleet()

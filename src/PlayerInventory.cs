@@ -21,28 +21,18 @@ public class PlayerInventory
 	public int xp;
 	public int level = 1;
 	public int status;
-	/// <summary>The config object for itemId (a Weapon, Armor, Shield, Engine, Crew or plain
-	/// Item); null when the configs have no such entry.</summary>
 	public Item item;
 	public List<PlayerInventorySkill> skills = new List<PlayerInventorySkill>();
 
-	/// <summary>Sell price: SELL_PRICE_PER_RARITY per rarity star plus SELL_PRICE_PER_LEVEL per
-	/// level above 1.</summary>
 	public const int SELL_PRICE_PER_RARITY = 100;
 	public const int SELL_PRICE_PER_LEVEL = 50;
 
-	/// <summary>Stat keys whose value is a fraction, shown as a percentage when formatted.</summary>
 	static readonly string[] PERCENT_STATS = { "Accuracy", "Critical", "Evasion" };
 
 	public PlayerInventory()
 	{
 	}
 
-	/// <summary>
-	/// Reads one inventory entry and links item (see SetItem). Keys that are absent keep their
-	/// defaults. Skills come from the Skills array; an entry without one gets its item's own
-	/// skills (a crew's), each at level 1.
-	/// </summary>
 	public void initInventory(JSONNode json)
 	{
 		if (json["Id"] != null)
@@ -98,11 +88,6 @@ public class PlayerInventory
 		}
 	}
 
-	/// <summary>
-	/// Sets itemId and itemType and links item from GameState.configs: the table named after the
-	/// Item.Type member for itemType (Weapon, Armor, Shield, Engine, Crew), else the Item table,
-	/// then the Gacha table. A missing table or entry leaves item null.
-	/// </summary>
 	public void SetItem(int itemId, int itemType)
 	{
 		this.itemId = itemId;
@@ -133,15 +118,6 @@ public class PlayerInventory
 		return table[itemId] as Item;
 	}
 
-	/// <summary>
-	/// Stat values at a level and rarity; 0 for either means this entry's own. Keys by item class:
-	/// Weapon: "Physical Damage" / "Energy Damage" / "Explosive Damage" (by its damage type),
-	/// "Accuracy", "Power Cost", "Speed". Armor (and a Shield that derives from it): "HP", "Armor",
-	/// "Resist", "Shield", "Recovery", "Power Cost", "Speed", "Evasion". Engine: "Power",
-	/// "Evasion", "Speed", "Shield", "Recovery". Crew: "HP", "Shield", "Speed" (its initiative),
-	/// "Evasion", "Accuracy", "Critical". Accuracy, Critical and Evasion are fractions (0.05 is 5%).
-	/// Other items give no stats.
-	/// </summary>
 	public Dictionary<string, float> GetStatsVal(int nlevel, int nrarity)
 	{
 		Dictionary<string, float> stats = new Dictionary<string, float>();
@@ -206,12 +182,6 @@ public class PlayerInventory
 		return stats;
 	}
 
-	/// <summary>
-	/// The same stats as text, in the same order. Formatted: whole numbers with thousands
-	/// separators ("1,250"), fractions as percentages ("5%", "12.5%"), a part's Speed with its
-	/// sign ("+3", "-2", "+0"); a zero reads "0", "0%" or "+0". Unformatted: the plain number in
-	/// the current culture, which float.Parse reads back.
-	/// </summary>
 	public Dictionary<string, string> GetStats(int nlevel = 0, int nrarity = 0, bool format = true)
 	{
 		Dictionary<string, string> result = new Dictionary<string, string>();
@@ -238,11 +208,6 @@ public class PlayerInventory
 		return result;
 	}
 
-	/// <summary>
-	/// Credits the storage confirm dialog shows for selling or dismissing this entry (the server's
-	/// Price is what is paid). Rarity and level count from 1. Example: rarity 3, level 5 gives
-	/// 3 × 100 + 4 × 50 = 500.
-	/// </summary>
 	public int GetSellPrice()
 	{
 		int r = Math.Max(1, rarity);

@@ -47,10 +47,6 @@ public class PlayerInventorySkill
 		SetSkill(table != null ? table[skillId] as Skill : null, level);
 	}
 
-	/// <summary>
-	/// Links the skill and picks its effects for the level: the list stored under that level,
-	/// else under the highest lower level, else none (null).
-	/// </summary>
 	public void SetSkill(Skill s, int skillLevel)
 	{
 		skill = s;

@@ -20,24 +20,17 @@ public class PlayerShip
 	public int row;
 	public int col;
 
-	/// <summary>Share of the base value each level above 1 adds to HP, Armor, Resist and
-	/// Power. Speed, Evasion and Critical do not grow with level.</summary>
 	public const float STAT_GROWTH_PER_LEVEL = 0.05f;
 
 	public PlayerShip()
 	{
 	}
 
-	/// <summary>
-	/// Texture name of the ship's icon: the style's icon when a style with one is in use, else
-	/// the ship's prefab name, else empty.
-	/// </summary>
 	public string Icon
 	{
 		get { return IconOf(ship, skin); }
 	}
 
-	/// <summary>The icon of a ship in a style (or none): as Icon, for any ship of a fleet.</summary>
 	public static string IconOf(Ship ship, ShipSkin skin)
 	{
 		if (skin != null && !string.IsNullOrEmpty(skin.icon))
@@ -89,12 +82,6 @@ public class PlayerShip
 		}
 	}
 
-	/// <summary>
-	/// Base stats of the ship at a level (0 means this ship's level): "HP", "Armor", "Resist",
-	/// "Power" grow by STAT_GROWTH_PER_LEVEL of the base per level above 1; "Speed", "Evasion"
-	/// and "Critical" are the base values (Evasion and Critical are fractions). Example: base HP
-	/// 1000 at level 5 gives 1000 × 1.2 = 1200. Without a ship only "HP" is given, as 0.
-	/// </summary>
 	public Dictionary<string, float> GetStatsVal(int nlevel)
 	{
 		Dictionary<string, float> stats = new Dictionary<string, float>();

@@ -16,10 +16,7 @@ using UniRx;
 /// </summary>
 public class PowerupController : MonoBehaviour
 {
-	/// <summary>XP a fed entry gives: this much per rarity star, plus the XP it had gained. Example:
-	/// a rarity 2 part with 30 XP gives 280.</summary>
 	public const int FEED_XP_PER_RARITY = 125;
-	/// <summary>Credits each fed entry costs.</summary>
 	public const int CREDITS_PER_FEED = 100;
 	private const int MAX_FEED_ITEMS = 10;
 	private const int STATUS_STORED = 1;
@@ -78,11 +75,6 @@ public class PowerupController : MonoBehaviour
 		powerupPanel.SetActive(false);
 	}
 
-	/// <summary>
-	/// Opens the panel for a ship (by player ship id) or an item or crew member (by inventory id),
-	/// listing the stored entries that can be fed to it. A target the player doesn't own closes
-	/// the panel with a message.
-	/// </summary>
 	public void OpenEnhancePanel(EnhanceType enhanceType, EnhanceMode enhanceMode, long inventoryOrShipId)
 	{
 		this.enhanceType = enhanceType;
@@ -126,10 +118,6 @@ public class PowerupController : MonoBehaviour
 		PopulateInventory();
 	}
 
-	/// <summary>
-	/// Lists the entries that can be fed to the target: stored (not equipped) crew for a crew
-	/// member, of its rarity when evolving; stored parts for an item or a ship.
-	/// </summary>
 	private void PopulateInventory()
 	{
 		inventoryItemsOrdered = GameState.me.inventory.Values.Where(CanFeed).ToList();
@@ -153,7 +141,6 @@ public class PowerupController : MonoBehaviour
 		return PART_TYPES.Contains(inventory.itemType);
 	}
 
-	/// <summary>Hides every listed icon; GenerateInventoryIcons shows them again in order.</summary>
 	public void ResetInventory()
 	{
 		foreach (KeyValuePair<long, PowerupIcon> entry in inventoryIcons)
@@ -162,10 +149,6 @@ public class PowerupController : MonoBehaviour
 		}
 	}
 
-	/// <summary>
-	/// Passing None keeps the last chosen sort. Level and Rarity put the highest first; unsorted
-	/// lists by inventory id.
-	/// </summary>
 	public void SortInventory(ItemSort.Type sortType = ItemSort.Type.None)
 	{
 		if (sortType != ItemSort.Type.None)
@@ -193,10 +176,6 @@ public class PowerupController : MonoBehaviour
 		}
 	}
 
-	/// <summary>
-	/// Shows one icon per listed entry in list order. Icons are kept by inventory id; a kept icon
-	/// refreshes its level and texture only with refresh.
-	/// </summary>
 	public void GenerateInventoryIcons(bool refresh = false)
 	{
 		for (int i = 0; i < inventoryItemsOrdered.Count; i++)
@@ -229,10 +208,6 @@ public class PowerupController : MonoBehaviour
 		}
 	}
 
-	/// <summary>
-	/// Selects or deselects a listed entry for feeding. Upgrade takes up to MAX_FEED_ITEMS,
-	/// Evolve one; a pick beyond that is refused with the cancel sound.
-	/// </summary>
 	public void SelectFeedItem(PowerupIcon icon)
 	{
 		PlayerInventory inventory = icon.inventory;
@@ -264,10 +239,6 @@ public class PowerupController : MonoBehaviour
 		return enhanceMode == EnhanceMode.Evolve ? 1 : MAX_FEED_ITEMS;
 	}
 
-	/// <summary>
-	/// Shows the target as it is and what the selected entries would make of it: a row each for
-	/// level, XP and every stat, the changed ones beside it. Also the fee and the selected count.
-	/// </summary>
 	private void UpdateEnhanceDisplay()
 	{
 		int level = GetTargetLevel();
@@ -308,10 +279,6 @@ public class PowerupController : MonoBehaviour
 		enhanceButton.interactable = selectedFeedItems.Count > 0 && CanEnhance();
 	}
 
-	/// <summary>
-	/// Upgrade: below the level cap. Evolve: a crew member at its level cap whose rarity may still
-	/// evolve.
-	/// </summary>
 	private bool CanEnhance()
 	{
 		int rarity = GetTargetRarity();
@@ -323,10 +290,6 @@ public class PowerupController : MonoBehaviour
 		return GetTargetLevel() < GetMaxLevel(rarity);
 	}
 
-	/// <summary>
-	/// The target after feeding the selection. Upgrade adds the fed XP, up to the XP of the level
-	/// cap, and takes the level that XP reaches. Evolve adds a rarity star and keeps level and XP.
-	/// </summary>
 	private void GetResult(out int newXp, out int newLevel, out int newRarity)
 	{
 		int xp = GetTargetXp();
@@ -381,10 +344,6 @@ public class PowerupController : MonoBehaviour
 		MessageControllerNew.ShowMessage(message, MessageControllerNew.Type.Confirm, DoEnhance);
 	}
 
-	/// <summary>
-	/// Posts the power-up: the target (type, mode, targetId) and the entries fed (feedList, a JSON
-	/// array of {"Id"}).
-	/// </summary>
 	private void DoEnhance()
 	{
 		MessageControllerNew.ShowMessage(LocalizationPackage.Language.Get("LOADING", "General", "Loading") + "...", MessageControllerNew.Type.NoClose);
@@ -420,10 +379,6 @@ public class PowerupController : MonoBehaviour
 		return items.ToString();
 	}
 
-	/// <summary>
-	/// Applies the reply (the target's Xp, Level and Rarity, the player's Credits), removes the fed
-	/// entries and shows the results. An error reply keeps everything as it was.
-	/// </summary>
 	private void EnhanceResult(string result)
 	{
 		MessageControllerNew.Hide();
@@ -466,7 +421,6 @@ public class PowerupController : MonoBehaviour
 		ShowResults();
 	}
 
-	/// <summary>The results panel: the target's new level, its progress to the next and its stars.</summary>
 	private void ShowResults()
 	{
 		AudioManager.current.play_sfx("sfx_charge", false);
@@ -497,7 +451,6 @@ public class PowerupController : MonoBehaviour
 		ShowIcon(resultsItemRawImage, null);
 	}
 
-	/// <summary>Closing the results goes back to the panel while the target can take more, else to the hangar.</summary>
 	public void ClosePowerupResultButtonClick()
 	{
 		AudioManager.current.play_sfx("UI/sfx_ui_cancel");
@@ -530,7 +483,6 @@ public class PowerupController : MonoBehaviour
 		EquipmentController.current.SetCurrentShipDetails();
 	}
 
-	/// <summary>The target's texture on image and, given a label, its level.</summary>
 	private void ShowIcon(RawImage image, Text levelLabel)
 	{
 		if (levelLabel != null)
@@ -567,13 +519,11 @@ public class PowerupController : MonoBehaviour
 		return targetShip != null ? targetShip.xp : targetInventory.xp;
 	}
 
-	/// <summary>Ships have no rarity; 0 stands for none.</summary>
 	private int GetTargetRarity()
 	{
 		return targetShip != null ? 0 : targetInventory.rarity;
 	}
 
-	/// <summary>Ships cap at Level.MAX_SHIP_LEVEL, items and crew by their rarity.</summary>
 	private int GetMaxLevel(int rarity)
 	{
 		return targetShip != null ? Level.MAX_SHIP_LEVEL : Rarity.GetMaxLevel(rarity);
@@ -584,8 +534,6 @@ public class PowerupController : MonoBehaviour
 		return targetShip != null ? targetShip.GetStatsVal(level) : targetInventory.GetStatsVal(level, rarity);
 	}
 
-	/// <summary>As the hangar shows items: armor and engines without Shield and Recovery, shields
-	/// without Armor and Resist.</summary>
 	private bool IsHiddenStat(string key)
 	{
 		if (targetInventory == null)
@@ -602,7 +550,6 @@ public class PowerupController : MonoBehaviour
 		}
 	}
 
-	/// <summary>Fractions (Accuracy, Critical, Evasion) as percentages, the rest as whole numbers.</summary>
 	private static string FormatStat(string key, float value)
 	{
 		if (key == "Accuracy" || key == "Critical" || key == "Evasion")

@@ -10,10 +10,8 @@ public class PowerupIcon : MonoBehaviour, IPointerClickHandler
 {
 	public RawImage iconImage;
 	public Text levelLabel;
-	/// <summary>Shown while the entry is selected for feeding.</summary>
 	public GameObject hightlightImage;
 
-	/// <summary>The entry this icon shows; null for a ship.</summary>
 	[System.NonSerialized]
 	public PlayerInventory inventory;
 

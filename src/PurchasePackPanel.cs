@@ -16,7 +16,6 @@ public class PurchasePackPanel : MonoBehaviour
 	public GameObject discountPanel;
 	public Text discountText;
 
-	/// <summary>The button's handler: a panel not filled by the store yet sells nothing.</summary>
 	public void PurchaseClick()
 	{
 		if (packageItem == null)

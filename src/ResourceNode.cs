@@ -7,15 +7,9 @@ using SimpleJSON;
 public class ResourceNode
 {
 	public int id;
-	/// <summary>
-	/// Resource it yields, numbered like Constants.RESOURCE_TYPE (1 credits, 4 mineral, 6 gas);
-	/// 0 hides the node.
-	/// </summary>
 	public int resourceType;
-	/// <summary>Map position, used as the marker's anchored position.</summary>
 	public float x;
 	public float y;
-	/// <summary>Texture name after "nodes/node_"; empty hides the icon.</summary>
 	public string image = string.Empty;
 	// Fallback text for translatedName.
 	private string name;
@@ -52,10 +46,6 @@ public class ResourceNode
 		}
 	}
 
-	/// <summary>
-	/// The key is RESOURCENODE plus the id, for example RESOURCENODE15, in the Stages sheet, with
-	/// the raw name as the fallback.
-	/// </summary>
 	public string translatedName()
 	{
 		return LocalizationPackage.Language.Get("RESOURCENODE" + this.id, Constants.TRANSLATION_SHEET_STAGES, this.name);

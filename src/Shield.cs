@@ -14,7 +14,6 @@ public class Shield : Armor
     {
     }
 
-    /// <summary>Hides Armor.init; the Item and Armor fields are read first.</summary>
     public new void init(JSONNode json)
     {
         base.init(json);

@@ -12,43 +12,29 @@ public class Ship
 	public int id;
 	public string name;
 	public ShipClass shipClass;
-	/// <summary>Prefab under Resources/Ships/, also used as the ship's icon name.</summary>
 	public string shipPrefab;
-	/// <summary>Lighter model for the explore map and the hangar.</summary>
 	public string shipPrefabSimple;
-	/// <summary>Default body and weapon textures; a skin replaces them. Empty when unset.</summary>
 	public string textureBody = string.Empty;
 	public string textureWeapon = string.Empty;
 
 	public float baseHp;
 	public float baseArmor;
 	public float baseResist;
-	/// <summary>Power (charge) the ship starts with.</summary>
 	public float baseCharge;
 	public float baseSpeed;
-	/// <summary>Fractions: 0.1 means 10%.</summary>
 	public float baseCritical;
 	public float baseEvasion;
 
-	/// <summary>Build prices; a price of 0 is not shown.</summary>
 	public int credits;
 	public int mineral;
 	public int unobtainium;
-	/// <summary>
-	/// A locked ship cannot be bought with the prices above. It opens once the player has
-	/// purchased unlockUnobtainium premium currency; lockReason says why it is locked.
-	/// </summary>
 	public bool isLocked;
 	public string lockReason;
 	public int unlockUnobtainium;
-	/// <summary>Only ships for sale are listed in the shipyard.</summary>
 	public bool forSale;
 
-	/// <summary>Skill id of the ship's special; 0 means the ship has none.</summary>
 	public int skillUlti;
-	/// <summary>The special's skill, resolved from skillUlti by the config loader; null until then.</summary>
 	public Skill special;
-	/// <summary>Skins keyed by skin id, in the order of the Skins array. Never null.</summary>
 	public Dictionary<int, ShipSkin> skinList = new Dictionary<int, ShipSkin>();
 
 	public Ship()
@@ -160,10 +146,6 @@ public class Ship
 		}
 	}
 
-	/// <summary>
-	/// The key is SHIP plus the id, for example SHIP6, in the Ships and Specials sheet, with the
-	/// raw name as the fallback.
-	/// </summary>
 	public string translatedName()
 	{
 		return LocalizationPackage.Language.Get("SHIP" + this.id, Constants.TRANSLATION_SHEET_SHIPS_N_SPECIALS, this.name);

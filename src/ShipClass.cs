@@ -24,10 +24,6 @@ public class ShipClass
 		}
 	}
 
-	/// <summary>
-	/// The key is SHIPCLASS plus the id, for example SHIPCLASS2, in the Ships and Specials sheet,
-	/// with the raw name as the fallback.
-	/// </summary>
 	public string translatedName()
 	{
 		return LocalizationPackage.Language.Get("SHIPCLASS" + this.id, Constants.TRANSLATION_SHEET_SHIPS_N_SPECIALS, this.name);

@@ -16,7 +16,6 @@ using UnityEngine.UI;
 /// </summary>
 public class ShipCombat
 {
-	/// <summary>Stats kept whole: a skill effect changing them is rounded down.</summary>
 	public static Dictionary<string, bool> needsFloor = new Dictionary<string, bool>()
 	{
 		{ "hp", true },
@@ -25,13 +24,11 @@ public class ShipCombat
 		{ "shieldHpMax", true },
 	};
 
-	/// <summary>The player's ship id (PlayerShipId).</summary>
 	public long id;
 	public Ship ship;
 	public ShipClass shipclass;
 	public int level;
 	public int xp;
-	/// <summary>0 means no skin; skin stays null unless skinId is one of the ship's skins.</summary>
 	public int skinId;
 	public ShipSkin skin;
 
@@ -39,7 +36,6 @@ public class ShipCombat
 	public int col;
 	public string charType;
 	public int charId;
-	/// <summary>The fleet entry's status, as the server gives it for a bounty target's ships.</summary>
 	public int status;
 
 	// Stats, from Init.
@@ -47,30 +43,22 @@ public class ShipCombat
 	public float hp;
 	public float shieldHpMax;
 	public float shieldHp;
-	/// <summary>Shield regained on each turn that ends a cooldown, and by defending.</summary>
 	public float shieldRegen;
 	public float armor;
 	public float resist;
 	public float speed;
-	/// <summary>Added to each weapon's own accuracy.</summary>
 	public float accuracy;
 	public float evasion;
 	public float critical;
-	/// <summary>The ship's power: its charge at its level plus its engine's capacity. Specials scale with it.</summary>
 	public int power;
-	/// <summary>Evasion added while the ship defends (20%), until its next turn.</summary>
 	public float defendEvasionBonus;
-	/// <summary>Multipliers of the heals the ship receives and of its special's cooldown and cast time.</summary>
 	public float multiplierHealHp = 1f;
 	public float multiplierHealHpShield = 1f;
 	public float multiplierUltiCooldown = 1f;
 	public float multiplierUltiDelay = 1f;
-	/// <summary>The last damage (negative: heal) a skill effect did to the hull.</summary>
 	public float damage;
-	/// <summary>Share of the hull left when the battle ended, 0 to 1.</summary>
 	public float hpLeft;
 
-	/// <summary>Damage the ship's weapons dealt (or took) in the attack being worked out, by type.</summary>
 	public float totalWeaponDamageDealtPhysical;
 	public float totalWeaponDamageDealtEnergy;
 	public float totalWeaponDamageDealtExplosive;
@@ -88,7 +76,6 @@ public class ShipCombat
 	public ShipCombat lastSpecialTarget;
 
 	// State in the battle.
-	/// <summary>Team ships warp in on their first turn; until then they can't be targeted.</summary>
 	public bool isWarpingIn;
 	public bool deactivated;
 	public bool IsScheduledToExplode;
@@ -113,21 +100,16 @@ public class ShipCombat
 	public float displayShield;
 	public float displayShieldTarget;
 
-	/// <summary>The ship's special, built from the first level 1 effect of ship.special; null when the ship has none.</summary>
 	public CombatEffect ulti;
 
-	/// <summary>Parts: weapons and crews accumulate, armor, shield and engine are one each.</summary>
 	public List<PlayerInventory> shipWeapons = new List<PlayerInventory>();
-	/// <summary>One entry per weapon, with its damage worked out and the weapon's own effects.</summary>
 	public List<ShipEquip> shipEquips = new List<ShipEquip>();
 	public PlayerInventory shipArmor;
 	public PlayerInventory shipShield;
 	public PlayerInventory shipEngine;
 	public List<PlayerInventory> shipCrews = new List<PlayerInventory>();
-	/// <summary>The crew in slot 1.</summary>
 	public Crew mainCrew;
 
-	/// <summary>Effects of the ship's parts, by the moment they trigger at (SkillEffect.Trigger).</summary>
 	public List<CombatEffect> effectStats = new List<CombatEffect>();
 	public List<CombatEffect> effectStartTurn = new List<CombatEffect>();
 	public List<CombatEffect> effectStartAttack = new List<CombatEffect>();
@@ -141,22 +123,16 @@ public class ShipCombat
 	{
 	}
 
-	/// <summary>The icon texture: the skin's icon when a skin with one is used, else the ship's prefab name.</summary>
 	public string Icon
 	{
 		get { return PlayerShip.IconOf(ship, skin); }
 	}
 
-	/// <summary>Seconds (in action time) until the ship's meter is full.</summary>
 	public float timeUntilNextAction
 	{
 		get { return Mathf.Max(currentMaxAction - action, 0f) / speed; }
 	}
 
-	/// <summary>
-	/// A stat or state field by its name, as skill effects name them ("hp", "shieldHpMax",
-	/// "armor"...); null for a name the ship has no field for. Setting converts to the field's type.
-	/// </summary>
 	public object this[string fieldName]
 	{
 		get
@@ -191,12 +167,6 @@ public class ShipCombat
 		return charType == "player";
 	}
 
-	/// <summary>
-	/// Places the ship in battle at its formation slot admGo and works out its stats: the ship's
-	/// at its level (PlayerShip.GetStatsVal), plus its parts' at their level and rarity
-	/// (PlayerInventory.GetStatsVal), plus the stat effects aimed at it; then it starts with full
-	/// hull and shield and warps in.
-	/// </summary>
 	public void Init(GameObject admGo)
 	{
 		go = admGo;
@@ -271,10 +241,6 @@ public class ShipCombat
 		return stats.TryGetValue(key, out v) ? v : 0f;
 	}
 
-	/// <summary>
-	/// Adds a stat effect another ship's part aims at this one. Applied at Init, or at once when
-	/// the ship is already in battle.
-	/// </summary>
 	public void AddEffectStats(CombatEffect combatEffect)
 	{
 		if (combatEffect == null)
@@ -289,7 +255,6 @@ public class ShipCombat
 		}
 	}
 
-	/// <summary>Raises the effect's stat by its base value plus its value (times the ValueOf stat when named).</summary>
 	void ApplyEffectStat(CombatEffect ce)
 	{
 		if (ce == null || ce.effect == null || this[ce.effect.actionTarget] == null)
@@ -304,24 +269,18 @@ public class ShipCombat
 		this[ce.effect.actionTarget] = Convert.ToSingle(this[ce.effect.actionTarget]) + value;
 	}
 
-	/// <summary>Keeps hull and shield between 0 and their maximum.</summary>
 	public void capStats()
 	{
 		hp = Mathf.Clamp(hp, 0f, Mathf.Max(hpMax, 0f));
 		shieldHp = Mathf.Clamp(shieldHp, 0f, Mathf.Max(shieldHpMax, 0f));
 	}
 
-	/// <summary>Takes damage on the hull (a negative amount repairs it), between 0 and hpMax.</summary>
 	public void receiveDamage(int dmg)
 	{
 		hp -= dmg;
 		capStats();
 	}
 
-	/// <summary>
-	/// Recharges the shield by amount, up to shieldHpMax; with useHealMultiplier the ship's
-	/// multiplierHealHpShield scales it.
-	/// </summary>
 	public void HealShield(float amount, bool useHealMultiplier = false)
 	{
 		if (useHealMultiplier)
@@ -337,13 +296,11 @@ public class ShipCombat
 		return hp / hpMax;
 	}
 
-	/// <summary>How full the meter is; a ship needing no action for its next turn (a special cast at once) is infinitely ready.</summary>
 	public float GetShipActionPercent()
 	{
 		return action / currentMaxAction;
 	}
 
-	/// <summary>Fills the action meter (a negative amount drains it, not below 0); with updateBar the bar shows it at once.</summary>
 	public void AddShipAction(float amount, bool updateBar = false)
 	{
 		action = Mathf.Max(action + amount, 0f);
@@ -354,7 +311,6 @@ public class ShipCombat
 		}
 	}
 
-	/// <summary>Sets how full the meter must be for the next turn, and the bar's colour for it.</summary>
 	public void SetCurrentMaxAction(float maxAction, Color32 barColor)
 	{
 		currentMaxAction = maxAction;
@@ -374,11 +330,6 @@ public class ShipCombat
 		UpdateActionCountdown();
 	}
 
-	/// <summary>
-	/// Empties the meter for the turn the ship takes now. With endDefend, a ship whose defence
-	/// has lasted its turn stops defending (its evasion bonus ends) and goes on as after a
-	/// cooldown, so it chooses its next action.
-	/// </summary>
 	public void ResetAction(bool endDefend)
 	{
 		action = 0f;
@@ -393,25 +344,17 @@ public class ShipCombat
 		}
 	}
 
-	/// <summary>Defends: recharges the shield by its regen and raises evasion by 20% until the ship's next turn.</summary>
 	public void PerformDefendAction()
 	{
 		HealShield(shieldRegen, true);
 		defendEvasionBonus = 0.2f;
 	}
 
-	/// <summary>Ends what lasts only until the ship's next turn: the defence bonus.</summary>
 	public void ResetTempEffects()
 	{
 		defendEvasionBonus = 0f;
 	}
 
-	/// <summary>
-	/// A turn has passed for the ship's skill effects: each cooldown drops by one, and an effect
-	/// another ship put on it for a number of turns (these go to its start of turn effects; see
-	/// CombatSkill's Apply) loses one, leaving at none unless permanent. The ship's own effects
-	/// stay: their duration is that of what they apply.
-	/// </summary>
 	public void UpdateCooldown()
 	{
 		List<CombatEffect>[] lists = { effectStats, effectStartTurn, effectStartAttack, effectOnAttackHit, effectStartDefend, effectOnDefendHit, effectEndDefend, effectEndAttack };
@@ -446,7 +389,6 @@ public class ShipCombat
 		}
 	}
 
-	/// <summary>Counts the special's cooldown down by the time passed (in action time).</summary>
 	public void UpdateSkillCooldownTime(float updatePeriod)
 	{
 		if (ulti1 != null && ulti1.currentCooldownTime > 0f)
@@ -463,7 +405,6 @@ public class ShipCombat
 		totalWeaponDamageAll = 0f;
 	}
 
-	/// <summary>Shows on the status panel the seconds until the ship's next turn.</summary>
 	public void UpdateActionCountdown()
 	{
 		if (shipStatusScript != null && shipStatusScript.CountdownLabel != null)
@@ -473,7 +414,6 @@ public class ShipCombat
 		}
 	}
 
-	/// <summary>Shows or hides the glow around a ship charging its special.</summary>
 	public void ShowChargingEffect(bool show)
 	{
 		if (chargingEffect != null)
@@ -482,7 +422,6 @@ public class ShipCombat
 		}
 	}
 
-	/// <summary>Shows or hides the main crew's line over the ship.</summary>
 	public void ShowCrewDialogue(bool show)
 	{
 		if (shipStatusScript == null || shipStatusScript.CrewDialogue == null)
@@ -496,20 +435,11 @@ public class ShipCombat
 		shipStatusScript.CrewDialogue.SetActive(show);
 	}
 
-	/// <summary>Marks the ship as the target of the action being chosen.</summary>
 	public void ShowBeingTargetedUI(bool show)
 	{
 		isBeingTargeted = show;
 	}
 
-	/// <summary>
-	/// Adds the effects of every skill of a part (armor, shield, engine or crew) to the list of
-	/// the moment it triggers at. Each effect becomes a CombatEffect carrying its skill and the
-	/// part's item. A stat effect aimed at this ship (target Default or Self) goes to effectStats;
-	/// one aimed at other ships is queued in CombatState.additionalStatEffectList with this ship
-	/// as its source, for CombatSkill to spread once both fleets are built. Effects triggering on
-	/// death, critical, glancing hit or ulti have no list here and are dropped.
-	/// </summary>
 	public void AddEffects(PlayerInventory pio)
 	{
 		foreach (CombatEffect ce in ShipEquip.PartEffects(pio))

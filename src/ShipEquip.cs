@@ -12,9 +12,7 @@ public class ShipEquip
 	public int level;
 	public int rarity;
 	public int damageFinal;
-	/// <summary>0 means the weapon can fire this turn.</summary>
 	public int turnsRequiredForCooldown;
-	/// <summary>Whether the weapon fires in the ship's basic attack; the player can toggle it.</summary>
 	public bool isSelectedForActivation;
 	public List<CombatEffect> effects = new List<CombatEffect>();
 
@@ -22,16 +20,11 @@ public class ShipEquip
 	{
 	}
 
-	/// <summary>
-	/// Adds every effect of the weapon entry's skills to effects, each as a CombatEffect carrying
-	/// its skill and the weapon item.
-	/// </summary>
 	public void AddEffects(PlayerInventory pio)
 	{
 		effects.AddRange(PartEffects(pio));
 	}
 
-	/// <summary>Every effect of a part's skills, each as a CombatEffect carrying its skill and the part's item.</summary>
 	public static IEnumerable<CombatEffect> PartEffects(PlayerInventory pio)
 	{
 		if (pio == null || pio.skills == null)

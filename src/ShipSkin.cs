@@ -8,18 +8,9 @@ public class ShipSkin
 {
 	public int id;
 	public string name;
-	/// <summary>Shipyard icon shown instead of the ship's own while the skin is in use.</summary>
 	public string icon;
-	/// <summary>
-	/// Empty rather than null by default: the hangar reads a new ShipSkin with an empty body as
-	/// "no skin", the default look.
-	/// </summary>
 	public string body = string.Empty;
 	public string weapon = string.Empty;
-	/// <summary>
-	/// Unlock prices. A skin with no price at all, or an unobtainium price of 100000 or more, is
-	/// shown as not available.
-	/// </summary>
 	public int credits;
 	public int mineral;
 	public int unobtainium;

@@ -97,7 +97,6 @@ public class ShopPopupController : MonoBehaviour
 		shopPanel.SetActive(false);
 	}
 
-	/// <summary>Asks to confirm buying the pack for its cost in unobtainium.</summary>
 	public static void PromptPurchasePackage(string packageId)
 	{
 		AudioManager.current.play_sfx("UI/sfx_ui_click");
@@ -116,7 +115,6 @@ public class ShopPopupController : MonoBehaviour
 		BgServer.CreatePost(BUY_PATH, form, null, true).Subscribe(PurchaseResult, ex => BgServer.ErrorResponse(ex, "Error Buying Package", true));
 	}
 
-	/// <summary>The reply holds the player's resources after the purchase.</summary>
 	void PurchaseResult(string reply)
 	{
 		JSONNode res = BgServer.HasError(reply);
@@ -140,7 +138,6 @@ public class ShopPopupController : MonoBehaviour
 		MessageControllerNew.ShowMessage(Language.Get("TRANSACTION_COMPLETED", "General"), MessageControllerNew.Type.AutoClose);
 	}
 
-	/// <summary>Shows the player's unobtainium again after it changed elsewhere, such as a store purchase.</summary>
 	public static void UpdateUnobtainiumDisplay()
 	{
 		if (current != null) {
@@ -148,7 +145,6 @@ public class ShopPopupController : MonoBehaviour
 		}
 	}
 
-	/// <summary>The page of bounty contract packs.</summary>
 	public GameObject bountyFuelPage;
 
 	public static void ShowBuyMoreBountyFuel()

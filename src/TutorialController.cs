@@ -19,7 +19,6 @@ public class TutorialController : MonoBehaviour
 	public const int UNLOCK_SHIP1_ID = 1;
 	public const int UNLOCK_SHIP1_CREDIT = 5000;
 
-	/// <summary>Sets up the first tutorial battle and opens the combat scene.</summary>
 	public static void StartCombatTutorial()
 	{
 		TextAsset fleets = Resources.Load(COMBAT_TUTORIAL_DATA, typeof(TextAsset)) as TextAsset;
@@ -30,14 +29,12 @@ public class TutorialController : MonoBehaviour
 		SceneLoaderController.CallSceneLoader("combat2", "TutorialController", true);
 	}
 
-	/// <summary>Starts the named tutorial conversation, ending the one running.</summary>
 	public static void StartConversation(string title)
 	{
 		DialogueManager.StopConversation();
 		DialogueManager.StartConversation(title);
 	}
 
-	/// <summary>Moves the player to the given tutorial step, here and on the server.</summary>
 	public static void UpdateTutorialProgress(int step)
 	{
 		GameState.me.tutorial = step;
@@ -47,12 +44,6 @@ public class TutorialController : MonoBehaviour
 		BgServer.CreatePost(PROGRESS_PATH, form).Subscribe(x => BgServer.HasError(x), ex => BgServer.ErrorResponse(ex, "Error Saving Tutorial Progress"));
 	}
 
-	/// <summary>
-	/// Sets up the second tutorial battle and opens the combat scene: the fleet the player formed
-	/// on the sortie map (its JSON, as CombinedExploreFleetManagement gives it), each ship with the
-	/// parts equipped on it, against the tutorial enemy in Resources/Data/combat_tutorial2. Like the
-	/// first, it is never fought on the server.
-	/// </summary>
 	public static void StartCombatTutorial2(string fleetJson)
 	{
 		TextAsset fleets = Resources.Load(COMBAT_TUTORIAL2_DATA, typeof(TextAsset)) as TextAsset;
@@ -117,10 +108,6 @@ public class TutorialController : MonoBehaviour
 		SceneLoaderController.CallSceneLoader("combat2", "TutorialController", true);
 	}
 
-	/// <summary>
-	/// The black market tutorial's gift: the server gives the player the unobtainium for one crew
-	/// and one item draw, once.
-	/// </summary>
 	public static void GetUnobtainiumForGatchaTutorialCall()
 	{
 		WWWForm form = new WWWForm();

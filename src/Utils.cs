@@ -34,7 +34,6 @@ public static partial class Utils
 		Debug.LogWarning(message);
 	}
 
-	/// <summary>Shows a panel kept alive under a canvas group, and lets it take touches.</summary>
 	public static void ShowCanvasGroup(CanvasGroup group)
 	{
 		group.alpha = 1f;
@@ -42,7 +41,6 @@ public static partial class Utils
 		group.blocksRaycasts = true;
 	}
 
-	/// <summary>Hides a panel kept alive under a canvas group, and lets touches pass through it.</summary>
 	public static void HideCanvasGroup(CanvasGroup group)
 	{
 		group.alpha = 0f;
@@ -50,11 +48,6 @@ public static partial class Utils
 		group.blocksRaycasts = false;
 	}
 
-	/// <summary>
-	/// Loads the texture iconName from the bundle of its kind and shows it on image. An empty name
-	/// leaves the image as it was. enableImage turns on an image kept hidden while it loads;
-	/// setNativeSize sizes the image to its texture.
-	/// </summary>
 	public static IEnumerator SetTextureAssetBundle(string iconName, RawImage image, TextureType type, bool enableImage = false, bool setNativeSize = false)
 	{
 		if (string.IsNullOrEmpty(iconName)) yield break;
@@ -66,7 +59,6 @@ public static partial class Utils
 		if (setNativeSize) image.SetNativeSize();
 	}
 
-	/// <summary>Swaps the ship texture oldTexture for texture on every renderer of the ship model.</summary>
 	public static IEnumerator SetSimpleShipTexture(string texture, string oldTexture, GameObject shipModel)
 	{
 		if (string.IsNullOrEmpty(texture) || texture == oldTexture || shipModel == null) yield break;
@@ -82,7 +74,6 @@ public static partial class Utils
 		}
 	}
 
-	/// <summary>Puts the space scene sceneName under holder, at position.</summary>
 	public static IEnumerator GetSpaceSceneAssetBundle(string sceneName, GameObject holder, Vector3 position)
 	{
 		AssetBundle bundle = null;
@@ -93,19 +84,16 @@ public static partial class Utils
 		scene.transform.localPosition = position;
 	}
 
-	/// <summary>A new instance of the prefab name of the given kind.</summary>
 	public static GameObject GetGameObject(string name, GameObjectType type)
 	{
 		return Object.Instantiate(Resources.Load(type + "s/" + name, typeof(GameObject))) as GameObject;
 	}
 
-	/// <summary>An item stat's display name ("attack", "hp"...), from the Game Terms sheet.</summary>
 	public static string translatedItemStatName(string key)
 	{
 		return LocalizationPackage.Language.Get(key.ToUpper(), Constants.TRANSLATION_SHEET_GAME_TERMS, key);
 	}
 
-	/// <summary>Sets the label of button to the translation of key in sheet, fallback when there is none.</summary>
 	public static void UpdateButtonTranslationText(Button button, string key, string sheet, string fallback)
 	{
 		Text label = button.GetComponentInChildren<Text>();
@@ -114,7 +102,6 @@ public static partial class Utils
 		}
 	}
 
-	/// <summary>The downloaded bundle name, at the version the bundle list gives it; null if it can't be had.</summary>
 	static IEnumerator LoadBundle(string name, System.Action<AssetBundle> done)
 	{
 		object version = AssetBundleManager.bundlesHashTable[name.ToLower()];
@@ -132,16 +119,11 @@ public static partial class Utils
 		done(www.assetBundle);
 	}
 
-	/// <summary>
-	/// The level an item, crew member or ship with xp experience has reached (Level.GetLevelByXp2),
-	/// never below its level now. The caller keeps it within its rarity's level cap.
-	/// </summary>
 	public static int CheckLevelUp2(int level, int xp)
 	{
 		return Mathf.Max(level, Level.GetLevelByXp2(xp));
 	}
 
-	/// <summary>Swaps the ship texture oldTexture for texture on the fractured ship model.</summary>
 	public static IEnumerator GetShipTextureAssetBundle(string texture, string oldTexture, FracturedObject fractured)
 	{
 		if (fractured == null) yield break;

@@ -53,7 +53,6 @@ public class VideoAdManager : MonoBehaviour
 		return Vungle.isAdvertAvailable();
 	}
 
-	/// <summary>Plays a rewarded video for the player userId from the first network that has one.</summary>
 	public void PlayVideoAd(string userId, Action onNotFinished, Action onFinished)
 	{
 		pendingFinished = onFinished;
