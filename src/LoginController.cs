@@ -41,12 +41,6 @@ public class LoginController : MonoBehaviour
 		GameState.token = res["Token"].Value;
 		GameState.serverTime = DateTime.ParseExact(res["ServerTime"].Value, "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
 		GameState.serverTimeStamp = res["ServerTimeStamp"].AsDouble;
-		GameState.portals.Clear();
-		for (int i = 0; i < res["Portals"].Count; i++) {
-			PlayerPortal portal = new PlayerPortal();
-			portal.init(res["Portals"][i]);
-			GameState.portals.Add(portal);
-		}
 		// The player links its items, ships and stages to the configs, so it is read after them.
 		playerNode = res["Player"];
 
@@ -79,10 +73,6 @@ public class LoginController : MonoBehaviour
 		SceneLoaderController.CallSceneLoader(GameState.me.tutorial == 1 ? "prologue" : "main_menu", "Login");
 	}
 
-	/// <summary>
-	/// Fills GameState.configs: per kind, a Hashtable of id to the object its class's init builds.
-	/// Skills load first, because items and ships carry skills by id.
-	/// </summary>
 	public static void LoadConfigs(JSONNode configs)
 	{
 		Hashtable skills = Load(configs, "ItemSkill", n => {
@@ -127,7 +117,6 @@ public class LoginController : MonoBehaviour
 		}
 	}
 
-	/// <summary>Gives an item the skills its SkillIds name.</summary>
 	static DictionaryEntry WithSkills(Item item, Hashtable skills)
 	{
 		foreach (int skillId in item.skillIds) {
@@ -138,7 +127,6 @@ public class LoginController : MonoBehaviour
 		return new DictionaryEntry(item.id, item);
 	}
 
-	/// <summary>Builds one kind: each entry's id to the object its class's init made of it.</summary>
 	static Hashtable Load(JSONNode configs, string kind, Func<JSONNode, DictionaryEntry> build)
 	{
 		Hashtable table = new Hashtable();

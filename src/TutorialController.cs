@@ -12,14 +12,13 @@ public class TutorialController : MonoBehaviour
 {
 	const string PROGRESS_PATH = "player/tutorial";
 	const string COMBAT_TUTORIAL_DATA = "Data/combat_tutorial";
+	const string COMBAT_TUTORIAL2_DATA = "Data/combat_tutorial2";
+	const string GACHA_UNOBTAINIUM_PATH = "player/tutorial/unobtainium";
 
-	/// <summary>The step after which no tutorial runs.</summary>
 	public const int COMPLETED_TUTORIAL_ID = 12;
-	/// <summary>The ship the tutorial has the player unlock, and the credits it costs.</summary>
 	public const int UNLOCK_SHIP1_ID = 1;
 	public const int UNLOCK_SHIP1_CREDIT = 5000;
 
-	/// <summary>Sets up the first tutorial battle and opens the combat scene.</summary>
 	public static void StartCombatTutorial()
 	{
 		TextAsset fleets = Resources.Load(COMBAT_TUTORIAL_DATA, typeof(TextAsset)) as TextAsset;
@@ -30,14 +29,12 @@ public class TutorialController : MonoBehaviour
 		SceneLoaderController.CallSceneLoader("combat2", "TutorialController", true);
 	}
 
-	/// <summary>Starts the named tutorial conversation, ending the one running.</summary>
 	public static void StartConversation(string title)
 	{
 		DialogueManager.StopConversation();
 		DialogueManager.StartConversation(title);
 	}
 
-	/// <summary>Moves the player to the given tutorial step, here and on the server.</summary>
 	public static void UpdateTutorialProgress(int step)
 	{
 		GameState.me.tutorial = step;
@@ -47,15 +44,6 @@ public class TutorialController : MonoBehaviour
 		BgServer.CreatePost(PROGRESS_PATH, form).Subscribe(x => BgServer.HasError(x), ex => BgServer.ErrorResponse(ex, "Error Saving Tutorial Progress"));
 	}
 
-	const string COMBAT_TUTORIAL2_DATA = "Data/combat_tutorial2";
-	const string GACHA_UNOBTAINIUM_PATH = "player/tutorial/unobtainium";
-
-	/// <summary>
-	/// Sets up the second tutorial battle and opens the combat scene: the fleet the player formed
-	/// on the sortie map (its JSON, as CombinedExploreFleetManagement gives it), each ship with the
-	/// parts equipped on it, against the tutorial enemy in Resources/Data/combat_tutorial2. Like the
-	/// first, it is never fought on the server.
-	/// </summary>
 	public static void StartCombatTutorial2(string fleetJson)
 	{
 		TextAsset fleets = Resources.Load(COMBAT_TUTORIAL2_DATA, typeof(TextAsset)) as TextAsset;
@@ -63,9 +51,11 @@ public class TutorialController : MonoBehaviour
 		JSONNode formation = JSON.Parse(fleetJson);
 
 		JSONObject team = new JSONObject(JSONObject.Type.ARRAY);
-		for (int i = 0; formation != null && i < formation.Count; i++) {
+		for (int i = 0; formation != null && i < formation.Count; i++)
+		{
 			PlayerShip ps;
-			if (!GameState.me.ships.TryGetValue(formation[i]["PlayerShipId"].AsLong, out ps) || ps.ship == null) {
+			if (!GameState.me.ships.TryGetValue(formation[i]["PlayerShipId"].AsLong, out ps) || ps.ship == null)
+			{
 				continue;
 			}
 			JSONObject entry = new JSONObject(JSONObject.Type.OBJECT);
@@ -77,8 +67,10 @@ public class TutorialController : MonoBehaviour
 			entry.AddField("Col", formation[i]["Col"].AsInt);
 			entry.AddField("SkinId", ps.skinId);
 			JSONObject parts = new JSONObject(JSONObject.Type.ARRAY);
-			foreach (PlayerInventory pi in GameState.me.inventory.Values) {
-				if (pi.shipId != ps.id || pi.status != 2) {
+			foreach (PlayerInventory pi in GameState.me.inventory.Values)
+			{
+				if (pi.shipId != ps.id || pi.status != 2)
+				{
 					continue;
 				}
 				JSONObject part = new JSONObject(JSONObject.Type.OBJECT);
@@ -89,7 +81,8 @@ public class TutorialController : MonoBehaviour
 				part.AddField("ItemOrder", pi.itemOrder);
 				part.AddField("Level", pi.level);
 				JSONObject skills = new JSONObject(JSONObject.Type.ARRAY);
-				foreach (PlayerInventorySkill skill in pi.skills) {
+				foreach (PlayerInventorySkill skill in pi.skills)
+				{
 					JSONObject s = new JSONObject(JSONObject.Type.OBJECT);
 					s.AddField("SkillId", skill.skillId);
 					s.AddField("SkillLevel", skill.level);
@@ -115,10 +108,6 @@ public class TutorialController : MonoBehaviour
 		SceneLoaderController.CallSceneLoader("combat2", "TutorialController", true);
 	}
 
-	/// <summary>
-	/// The black market tutorial's gift: the server gives the player the unobtainium for one crew
-	/// and one item draw, once.
-	/// </summary>
 	public static void GetUnobtainiumForGatchaTutorialCall()
 	{
 		WWWForm form = new WWWForm();
@@ -129,11 +118,13 @@ public class TutorialController : MonoBehaviour
 	static void GetUnobtainiumForGatchaTutorialResult(string reply)
 	{
 		JSONNode res = BgServer.HasError(reply);
-		if (res == null) {
+		if (res == null)
+		{
 			return;
 		}
 		GameState.me.unobtanium = res["Unobtanium"].AsInt;
-		if (ResourcesPanel.current != null) {
+		if (ResourcesPanel.current != null)
+		{
 			ResourcesPanel.current.UpdatePremiumCurrencyDisplay(GameState.me.unobtanium);
 		}
 	}
