@@ -17,6 +17,8 @@ public class LoginController : MonoBehaviour
 	const string CONFIG_PATH = "config/all";
 
 	JSONNode playerNode;
+	float clockTime;
+	bool keepTime;
 
 	void Start()
 	{
@@ -41,6 +43,7 @@ public class LoginController : MonoBehaviour
 		GameState.token = res["Token"].Value;
 		GameState.serverTime = DateTime.ParseExact(res["ServerTime"].Value, "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
 		GameState.serverTimeStamp = res["ServerTimeStamp"].AsDouble;
+		clockTime = Time.realtimeSinceStartup;
 		GameState.portals.Clear();
 		for (int i = 0; i < res["Portals"].Count; i++) {
 			PlayerPortal portal = new PlayerPortal();
@@ -65,6 +68,10 @@ public class LoginController : MonoBehaviour
 		GameState.me = new Player();
 		GameState.me.init(playerNode);
 		GameState.SetEnergyRegenRate();
+		Regenerate();
+		// The login step stays through every scene, moving the server clock and the fuel on.
+		keepTime = true;
+		DontDestroyOnLoad(gameObject);
 		CombatState.Init();
 		CombatState.InitPvpList2(playerNode["Matchups"] as JSONArray);
 		Debug.Log("Logged in as " + GameState.me.name + " (player " + GameState.me.id + "), " + GameState.configs.Count + " kinds of game data loaded");
@@ -77,6 +84,46 @@ public class LoginController : MonoBehaviour
 		// A new player, at the first tutorial step, watches the prologue, which leads on to the
 		// first battle; everyone else goes to the main menu.
 		SceneLoaderController.CallSceneLoader(GameState.me.tutorial == 1 ? "prologue" : "main_menu", "Login");
+	}
+
+	// Real time, so a faster or paused battle (Time.timeScale) doesn't change the clock.
+	void Update()
+	{
+		int seconds = Mathf.FloorToInt(Time.realtimeSinceStartup - clockTime);
+		if (!keepTime || seconds < 1) {
+			return;
+		}
+		clockTime += seconds;
+		GameState.serverTime = GameState.serverTime.AddSeconds(seconds);
+		GameState.serverTimeStamp += seconds;
+		Regenerate();
+		if (CombinedExploreController.current != null) {
+			CombinedExploreController.current.UpdateFuelPanels();
+		}
+		if (MainMenuController.current != null) {
+			MainMenuController.current.UpdateEnergyBar();
+			MainMenuController.current.UpdateEnergyBarPvp();
+		}
+	}
+
+	static void Regenerate()
+	{
+		Player me = GameState.me;
+		me.AddExploreEnergy(Regenerated(me.energy, me.maxEnergy, ref me.regenStarted, GameState.fuelRegenRate, ref GameState.energyCountdown));
+		me.AddPVPEnergy(Regenerated(me.energyPvp, me.maxEnergyPvp, ref me.regenStartedPvp, GameState.energyRegenRate, ref GameState.energyCountdownPvp));
+	}
+
+	// One unit a rate's seconds since regenStarted, which moves on by the units, up to max; the
+	// countdown is the seconds to the next unit.
+	static int Regenerated(int fuel, int max, ref long regenStarted, int rate, ref double countdown)
+	{
+		if (regenStarted <= 0 || fuel >= max) {
+			return 0;
+		}
+		int units = (int)Math.Max(0, Math.Min(max - fuel, Math.Floor((GameState.serverTimeStamp - regenStarted) / rate)));
+		regenStarted += (long)units * rate;
+		countdown = regenStarted + rate - GameState.serverTimeStamp;
+		return units;
 	}
 
 	/// <summary>

@@ -71,6 +71,29 @@ public class ExploreTests : IClassFixture<ServerFixture>
 	}
 
 	[Fact]
+	public void AfterABattleTheFuelTimerCountsDownToTheNextUnit()
+	{
+		CombinedExploreController map = OpenMap("explore-regen");
+		GameState.me.RemoveExploreEnergy(5);
+		GameState.me.regenStarted = (long)GameState.serverTimeStamp - 290;
+		Assert.True(Play.Until(() => map.fuelTimeLabel.text == "00:05"));
+		Assert.Equal("115 / 120", map.fuelLabel.text);
+		Assert.True(Play.Until(() => map.fuelLabel.text == "116 / 120"));
+		Assert.Equal("05:00", map.fuelTimeLabel.text);
+	}
+
+	[Fact]
+	public void RegenerationStopsAtTheMaximum()
+	{
+		CombinedExploreController map = OpenMap("explore-regen-full");
+		GameState.me.RemoveExploreEnergy(2);
+		GameState.me.regenStarted = (long)GameState.serverTimeStamp - 3 * Constants.FUEL_REGEN;
+		Assert.True(Play.Until(() => GameState.me.regenStarted == 0));
+		Assert.Equal(120, GameState.me.energy);
+		Assert.Equal("FULL", map.fuelTimeLabel.text);
+	}
+
+	[Fact]
 	public void AStageIsFoughtWithTheFleetFormedForIt()
 	{
 		CombinedExploreController map = OpenMap("explore-stage");
@@ -198,7 +221,7 @@ public class ExploreTests : IClassFixture<ServerFixture>
 		Assert.False(outpost.isReadyForCollection);
 		EngineRuntime.Click("PopupCanvas/CollectResourcePanel/CloseButton");
 		Play.Frames(31);
-		Assert.StartsWith("60:", outpost.timerText.text);
+		Assert.Matches(@"^(59:\d\d|60:00)$", outpost.timerText.text);
 
 		// Collecting again before the node refills is refused.
 		nodes.StartCollect(outpost);

@@ -1,8 +1,9 @@
 // The game server stand-in's sortie map: starting explore and PvP battles, each remembered under
 // its key in player["Battles"] for the battle's end (see Server.Combat.cs),
 // resetting the bounty targets (drawn from data/bounty_targets.json), collecting from resource
-// nodes, the rewarded videos' daily count and rewards, and the black market tutorial's gift. The
-// rules and amounts are in data/explore.json; the enemy fleets in data/configs/Fleet.json.
+// nodes, the rewarded videos' daily count and rewards, the black market tutorial's gift, and the
+// regeneration of fuel and bounty contracts (at the game's rates, on every request of a signed-in
+// player). The rules and amounts are in data/explore.json; the enemy fleets in data/configs/Fleet.json.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -18,6 +19,8 @@ namespace GameServer
 		const int REWARD_EXPLORE_FUEL = 2;
 		const int REWARD_PVP_FUEL = 3;
 		const int REWARD_UNOBTAINIUM = 5;
+		const int FUEL_REGEN = 300;
+		const int PVP_FUEL_REGEN = 1800;
 		const string NODE_TIME_FORMAT = "yyyy-MM-dd'T'HH:mm:ss'Z'";
 
 		// ------------------------------------------------------------ battles
@@ -115,6 +118,26 @@ namespace GameServer
 			if ((int)player[fuel] < (int)player[max] && long.Parse(player[regenStarted].ToJsonString()) == 0) {
 				player[regenStarted] = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 			}
+		}
+
+		/// <summary>
+		/// Adds the fuel and bounty contracts regenerated since RegenStarted (Unix seconds, as
+		/// ServerTimeStamp), one a rate's seconds, moving RegenStarted on by them; at the cap it stops.
+		/// </summary>
+		static void Regenerate(JsonObject player)
+		{
+			Regenerate(player, "Energy", "MaxEnergy", "RegenStarted", FUEL_REGEN);
+			Regenerate(player, "EnergyPvp", "MaxEnergyPvp", "RegenStartedPvp", PVP_FUEL_REGEN);
+		}
+
+		static void Regenerate(JsonObject player, string fuel, string max, string regenStarted, int rate)
+		{
+			long started = long.Parse(player[regenStarted].ToJsonString());
+			if (started <= 0) return;
+			int room = (int)player[max] - (int)player[fuel];
+			int units = (int)Math.Max(0, Math.Min(room, (DateTimeOffset.UtcNow.ToUnixTimeSeconds() - started) / rate));
+			player[fuel] = (int)player[fuel] + units;
+			player[regenStarted] = units >= room ? 0L : started + (long)units * rate;
 		}
 
 		/// <summary>Remembers the battle under its key and replies as the combat scene reads it.</summary>

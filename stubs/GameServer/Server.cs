@@ -121,6 +121,7 @@ namespace GameServer
 			if (path != "player/login") {
 				string token = form.TryGetValue("token", out string t) ? t : string.Empty;
 				if (!playersByToken.TryGetValue(token, out player)) return Error("Your session has expired. Please log in again.");
+				Regenerate(player);
 			}
 			return handler(form, player);
 		}
@@ -170,6 +171,7 @@ namespace GameServer
 			string token = Guid.NewGuid().ToString("N");
 			foreach (string old in playersByToken.Where(p => p.Value == player).Select(p => p.Key).ToList()) playersByToken.Remove(old);
 			playersByToken[token] = player;
+			Regenerate(player);
 			DateTime now = DateTime.UtcNow;
 			JsonObject reply = Ok();
 			reply["Token"] = token;
