@@ -71,9 +71,10 @@ public class ExploreTests : IClassFixture<ServerFixture>
 	}
 
 	[Fact]
-	public void AfterABattleTheFuelTimerCountsDownToTheNextUnit()
+	public void TheFuelTimerCountsDownToTheNextUnit()
 	{
 		CombinedExploreController map = OpenMap("explore-regen");
+		// As a battle's start leaves the fuel, 290 seconds into the regeneration.
 		GameState.me.RemoveExploreEnergy(5);
 		GameState.me.regenStarted = (long)GameState.serverTimeStamp - 290;
 		Assert.True(Play.Until(() => map.fuelTimeLabel.text == "00:05"));
