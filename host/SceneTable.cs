@@ -36,6 +36,7 @@ public static class SceneTable
 			box.noButton.onClick.AddListener(box.CancelButtonClick);
 			box.closeButton.onClick.AddListener(box.HideButtonClick);
 			box.overlayCloseButton.onClick.AddListener(box.HideButtonClick);
+			box.txtErrorCloseButton = Listen(box.errorPanel, "CloseButton", box.HideButtonClick).GetComponentsInChildren<Text>(true)[0];
 		};
 		EngineRuntime.Prefabs["GUI/ExploreCombined/Stage Node Marker Button"] = prefab => {
 			prefab.GetComponent<Button>().onClick.AddListener(prefab.GetComponent<StageNodeMarker>().OnClick);
