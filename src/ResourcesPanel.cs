@@ -3,7 +3,7 @@ using UnityEngine.UI;
 
 /// <summary>
 /// The bar at the top of the menus with the player's credits, mineral, gas and premium currency,
-/// and the storage capacities. The numbers are passed in by the screens that change them.
+/// and the storage capacities. It shows GameState.me's current amounts, whatever a caller passes.
 /// </summary>
 public class ResourcesPanel : MonoBehaviour
 {
@@ -51,12 +51,12 @@ public class ResourcesPanel : MonoBehaviour
 
 	public void UpdateIngameCurrencyDisplay(int credits)
 	{
-		creditsText.text = Format(credits);
+		creditsText.text = Format(GameState.me.credits);
 	}
 
 	public void UpdateMineralDisplay(int mineral)
 	{
-		mineralText.text = Format(mineral);
+		mineralText.text = Format(GameState.me.mineral);
 	}
 
 	public void UpdateGasDisplay(int gas)

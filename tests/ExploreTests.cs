@@ -171,6 +171,7 @@ public class ExploreTests : IClassFixture<ServerFixture>
 		MessageControllerNew.thisInstance.ConfirmButtonClick();
 		Assert.True(Play.Until(() => MessageControllerNew.thisInstance.label.text == "Reset of Bounty Targets completed."));
 		Assert.Equal(4900, GameState.me.credits);
+		Assert.Equal(4900.ToString("N0", Constants.CULTURE), ResourcesPanel.current.creditsText.text);
 		Assert.Equal(new[] { "Nadia Sol", "Vex Marrow", "Iris Kade" }, map.bountyMarkers.Select(m => m.nameText.text));
 		Assert.Equal(new[] { "Nadia Sol", "Vex Marrow", "Iris Kade" }, CombatState.matchups.Select(m => m.name));
 
