@@ -11,14 +11,14 @@ public static class Rarity
 	public const int MIN_CREW_EVOLVE_RARITY = 1;
 	public const int MAX_CREW_EVOLVE_RARITY = 9;
 
-	/// <summary>10 levels per star: rarity 1 caps at 10, rarity 3 at 30. Below 1 counts as 1.</summary>
+	/// <summary>20 levels per star: rarity 1 caps at 20, rarity 3 at 60. Below 1 counts as 1.</summary>
 	public static int GetMaxLevel(int rarity)
 	{
 		if (rarity < 1)
 		{
 			rarity = 1;
 		}
-		return rarity * 10;
+		return rarity * 20;
 	}
 
 	/// <summary>

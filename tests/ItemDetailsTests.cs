@@ -24,7 +24,7 @@ public class ItemDetailsTests : IClassFixture<ServerFixture>
 		Assert.True(DetailsController.isActive);
 		Assert.True(GameObject.Find("MainMenuCanvas") == null);
 		Assert.Equal(armor.item.translatedName(), panel.titleText.text);
-		Assert.Contains("Lv 1 / 20", panel.detailsText.text);
+		Assert.Contains("Lv 1 / 40", panel.detailsText.text);
 		Assert.True(panel.sellButton.gameObject.activeSelf);
 
 		panel.SellButtonClick();

@@ -14,8 +14,13 @@ public class PowerupTests : IClassFixture<ServerFixture>
 	}
 
 	[Fact]
-	public void FeedingAStoredPartPowersUpAnItem()
+	public void FeedingThreeStoredPartsPowersUpAnItem()
 	{
+		// Both ships' weapons go to storage: three rarity 1 parts at 0 XP.
+		string token = (string)fixture.Login("test-device")["Token"];
+		fixture.Post("player/ship/equip_str", new Dictionary<string, string> { ["token"] = token, ["shipId"] = "1",
+			["shipInfo"] = "[" + string.Join(",", new[] { 3, 4, 5, 6 }.Select(id => "{\"InventoryId\":" + id + ",\"ItemOrder\":1,\"shipId\":1}")) + "]" });
+		fixture.Post("player/ship/equip_str", new Dictionary<string, string> { ["token"] = token, ["shipId"] = "2", ["shipInfo"] = "[{\"InventoryId\":8,\"ItemOrder\":1,\"shipId\":2}]" });
 		EquipmentController hangar = Play.EnterHangar(fixture.Server.Url, "test-device");
 		PowerupController panel = PowerupController.current;
 		// The armor slot's item (armor 3, rarity 1) goes to the power-up panel.
@@ -24,19 +29,19 @@ public class PowerupTests : IClassFixture<ServerFixture>
 		Assert.True(panel.powerupMainPanel.activeInHierarchy);
 		Assert.False(hangar.equipmentPanel.activeSelf);
 
-		// It is fed the stored rarity 2 armor: 2 × 125 XP, level 3.
-		Assert.Equal(new[] { "PowerupIcon9" }, panel.inventoryScrollContainer.transform.Cast<Transform>().Select(t => t.name));
-		Assert.True(EngineRuntime.Click("HangarCanvas/PowerupPanel/MainPanel/Items/PowerupIcon9"));
-		Assert.StartsWith("+ 2\n+ 250\n", panel.itemBuffedStatsLabel.text);
-		Assert.Equal("100", panel.itemCreditsFeeLabel.text);
+		// It is fed the three weapons: 3 × 125 XP, level 2 (300 XP) with 75 of the 500 to level 3.
+		foreach (int id in new[] { 1, 2, 7 }) Assert.True(EngineRuntime.Click("HangarCanvas/PowerupPanel/MainPanel/Items/PowerupIcon" + id));
+		Assert.StartsWith("+ 1\n+ 375\n", panel.itemBuffedStatsLabel.text);
+		Assert.Equal("300", panel.itemCreditsFeeLabel.text);
 		EngineRuntime.Click("HangarCanvas/PowerupPanel/MainPanel/EnhanceButton");
 		MessageControllerNew.thisInstance.ConfirmButtonClick();
 		Assert.True(Play.Until(() => panel.resultsPanel.activeSelf));
-		Assert.Equal("Level 3", panel.resultsLevelText.text);
-		Assert.Equal(250, GameState.me.inventory[3].xp);
-		Assert.Equal(3, GameState.me.inventory[3].level);
-		Assert.False(GameState.me.inventory.ContainsKey(9));
-		Assert.Equal(4900, GameState.me.credits);
+		Assert.Equal("Level 2", panel.resultsLevelText.text);
+		Assert.Equal((75, 500), (panel.resultsXPSlider.value, panel.resultsXPSlider.maxValue));
+		Assert.Equal(375, GameState.me.inventory[3].xp);
+		Assert.Equal(2, GameState.me.inventory[3].level);
+		Assert.False(GameState.me.inventory.ContainsKey(7));
+		Assert.Equal(4700, GameState.me.credits);
 
 		panel.ClosePowerupResultButtonClick();
 		Assert.True(panel.powerupMainPanel.activeInHierarchy);
@@ -46,10 +51,10 @@ public class PowerupTests : IClassFixture<ServerFixture>
 
 		JsonNode player = fixture.Login("test-device")["Player"];
 		JsonNode armor = player["Inventory"].AsArray().First(i => (long)i["Id"] == 3);
-		Assert.Equal(250, (int)armor["Xp"]);
-		Assert.Equal(3, (int)armor["Level"]);
-		Assert.DoesNotContain(player["Inventory"].AsArray(), i => (long)i["Id"] == 9);
-		Assert.Equal(4900, (int)player["Credits"]);
+		Assert.Equal(375, (int)armor["Xp"]);
+		Assert.Equal(2, (int)armor["Level"]);
+		Assert.DoesNotContain(player["Inventory"].AsArray(), i => (long)i["Id"] == 7);
+		Assert.Equal(4700, (int)player["Credits"]);
 	}
 
 	[Fact]

@@ -227,7 +227,7 @@ namespace GameServer
 			player["RegenStartedPvp"] = 0;
 		}
 
-		/// <summary>The team's crew below their rarity's level cap (10 per star) gain the XP (level L from 25 × L × (L − 1)).</summary>
+		/// <summary>The team's crew below their rarity's level cap gain the XP.</summary>
 		static void GainCrewXp(JsonObject player, JsonObject battle, int xp)
 		{
 			if (xp <= 0) return;
@@ -236,9 +236,9 @@ namespace GameServer
 				foreach (JsonNode part in ship["Parts"]?.AsArray() ?? new JsonArray()) {
 					if (Int(part["ItemType"]) != ITEM_TYPE_CREW || part["Id"] == null) continue;
 					JsonNode crew = inventory.FirstOrDefault(i => Long(i["Id"]) == Long(part["Id"]));
-					if (crew == null || Int(crew["Level"]) >= Math.Max(1, Int(crew["ItemRarity"])) * 10) continue;
+					if (crew == null || Int(crew["Level"]) >= ItemMaxLevel(Int(crew["ItemRarity"]))) continue;
 					crew["Xp"] = Int(crew["Xp"]) + xp;
-					crew["Level"] = Math.Max(Int(crew["Level"]), LevelOf(Int(crew["Xp"]), ITEM_XP_STEP, int.MaxValue));
+					crew["Level"] = Math.Max(Int(crew["Level"]), ItemLevelOf(Int(crew["Xp"]), int.MaxValue));
 				}
 			}
 		}

@@ -14,7 +14,6 @@ namespace GameServer
 		const int CREDITS_PER_FEED = 100;
 		const int MAX_FEED_ITEMS = 10;
 		const int MAX_SHIP_LEVEL = 60;
-		const int ITEM_XP_STEP = 50;
 		const int MIN_CREW_EVOLVE_RARITY = 1;
 		const int MAX_CREW_EVOLVE_RARITY = 9;
 
@@ -70,7 +69,7 @@ namespace GameServer
 			int rarity = type == "Ship" ? 0 : (int)target["ItemRarity"];
 			int level = (int)target["Level"];
 			int xp = (int)target["Xp"];
-			int maxLevel = type == "Ship" ? MAX_SHIP_LEVEL : Math.Max(1, rarity) * 10;
+			int maxLevel = type == "Ship" ? MAX_SHIP_LEVEL : ItemMaxLevel(rarity);
 			if (evolve) {
 				if (level < maxLevel || rarity < MIN_CREW_EVOLVE_RARITY || rarity >= MAX_CREW_EVOLVE_RARITY) return Error("This crew member can't evolve.");
 				if ((int)fed[0]["ItemRarity"] != rarity) return Error("Evolving takes a crew member of the same rarity.");
@@ -86,7 +85,7 @@ namespace GameServer
 			} else {
 				int gain = fed.Sum(i => FEED_XP_PER_RARITY * Math.Max(1, (int)i["ItemRarity"]) + (int)i["Xp"]);
 				xp = Math.Max(xp, Math.Min(xp + gain, ItemXpThreshold(maxLevel)));
-				level = Math.Max(level, LevelOf(xp, ITEM_XP_STEP, maxLevel));
+				level = Math.Max(level, ItemLevelOf(xp, maxLevel));
 				target["Xp"] = xp;
 				target["Level"] = level;
 			}
@@ -101,10 +100,23 @@ namespace GameServer
 			return reply;
 		}
 
-		/// <summary>Total XP an item, crew member or ship needs to be at level: 25 × L × (L − 1).</summary>
+		/// <summary>Total XP an item, crew member or ship needs to be at level: 100 × (L² − 1).</summary>
 		static int ItemXpThreshold(int level)
 		{
-			return level <= 1 ? 0 : ITEM_XP_STEP * level * (level - 1) / 2;
+			return level <= 1 ? 0 : 100 * level * level - 100;
+		}
+
+		static int ItemLevelOf(int xp, int maxLevel)
+		{
+			int level = 1;
+			while (level < maxLevel && ItemXpThreshold(level + 1) <= xp) level++;
+			return level;
+		}
+
+		/// <summary>An item's or crew member's level cap: 20 per star.</summary>
+		static int ItemMaxLevel(int rarity)
+		{
+			return Math.Max(1, rarity) * 20;
 		}
 	}
 }
