@@ -526,8 +526,9 @@ public class PowerupController : MonoBehaviour
 		powerupPanel.SetActive(false);
 		EquipmentController.current.equipmentPanel.SetActive(true);
 		EquipmentController.current.shipModelHolder.SetActive(true);
-		// The hangar shows the target's new stats.
+		// The hangar shows the target's new stats and level.
 		EquipmentController.current.SetCurrentShipDetails();
+		EquipmentController.current.UpdateInventoryPanel();
 	}
 
 	/// <summary>The target's texture on image and, given a label, its level.</summary>
