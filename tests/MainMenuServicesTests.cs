@@ -178,6 +178,23 @@ public class MainMenuServicesTests : IClassFixture<ServerFixture>
 	}
 
 	[Fact]
+	public void ARecruitBeaconHoldingTheHighestIdGivesANewCrewMember()
+	{
+		ReachMainMenu();
+		GachaController gacha = Play.Live<GachaController>();
+		long beacon = GameState.me.inventory.Keys.Max();
+		Assert.Equal((int)GachaController.GachaID.Crew_Regular, GameState.me.inventory[beacon].itemId);
+		int crew = GameState.me.GetInventoryCount(Item.Type.Crew);
+
+		gacha.OpenGacha(GachaController.GachaType.Crew, GachaController.GachaID.Crew_Regular);
+		MessageControllerNew.thisInstance.ConfirmButtonClick();
+		Assert.True(Play.Until(() => GameState.me.GetInventoryCount(Item.Type.Crew) == crew + 1));
+		Assert.False(GameState.me.inventory.ContainsKey(beacon));
+		Assert.True(gacha.gachaResultPanel.activeSelf);
+		Assert.Empty(EngineRuntime.Exceptions);
+	}
+
+	[Fact]
 	public void TheBlackMarketTutorialWalksThroughABeaconThenACrateAndEnds()
 	{
 		ReachMainMenu();

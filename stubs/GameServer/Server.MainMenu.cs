@@ -192,12 +192,14 @@ namespace GameServer
 			return entry;
 		}
 
-		/// <summary>Stores a new item (or crew member, with its skills) and gives a copy of its entry.</summary>
+		/// <summary>Stores a new item (or crew member, with its skills), its id never one used before, and gives a copy of its entry.</summary>
 		JsonObject AddInventoryEntry(JsonObject player, int itemId, int itemType, int rarity, int level = 1)
 		{
 			JsonArray inventory = player["Inventory"].AsArray();
+			long id = (long)player["NextInventoryId"];
+			player["NextInventoryId"] = id + 1;
 			JsonObject entry = new JsonObject {
-				["Id"] = inventory.Count == 0 ? 1 : inventory.Max(i => (long)i["Id"]) + 1,
+				["Id"] = id,
 				["UserId"] = (long)player["Id"],
 				["ShipId"] = 0,
 				["ItemId"] = itemId,
