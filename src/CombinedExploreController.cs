@@ -580,6 +580,9 @@ public class CombinedExploreController : MonoBehaviour {
       case 7:
         TutorialController.StartConversation("BlackMarketTutorialStart");
         break;
+      case 10:
+        ResourceNodeController.current.StartResourceNodeTutorial();
+        break;
     }
   }
 

@@ -311,9 +311,9 @@ public class ExploreTests : IClassFixture<ServerFixture>
 	[Fact]
 	public void TheResourceNodeTutorialPointsAtTheMinesThenEnds()
 	{
-		CombinedExploreController map = OpenMap("explore-node-tutorial", 11);
+		// After the Black Market tutorial (step 10), the map starts the resource-node tutorial.
+		CombinedExploreController map = OpenMap("explore-node-tutorial", 10);
 		ResourceNodeController nodes = ResourceNodeController.current;
-		nodes.StartResourceNodeTutorial();
 		Assert.False(map.mapScrollRect.enabled);
 
 		// Each conversation's end moves the tutorial on; the arrows' steps move on by themselves.
@@ -326,7 +326,7 @@ public class ExploreTests : IClassFixture<ServerFixture>
 		Play.Frames(35);
 		nodes.updatResourceNodeTutorialProgress();
 		Assert.True(map.mapScrollRect.enabled);
-		Assert.Equal(TutorialController.COMPLETED_TUTORIAL_ID, GameState.me.tutorial);
+		Assert.True(Play.Until(() => (int)fixture.Server.PlayerState("explore-node-tutorial")["Tutorial"] == TutorialController.COMPLETED_TUTORIAL_ID));
 		Assert.Empty(EngineRuntime.Exceptions);
 	}
 
