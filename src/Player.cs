@@ -270,6 +270,9 @@ public class Player
 				playerResourceNodes[prn.resourceNodeId] = prn;
 			}
 		}
+		// The battles' saved speed, clamped as Combat2.initCombatSpeed clamps it.
+		float combatSpeed = UnityEngine.Mathf.Floor(UnityEngine.PlayerPrefs.GetFloat("combat_speed"));
+		CombatState.combatSpeed = combatSpeed > 3 || combatSpeed < 1 ? 1 : combatSpeed;
 	}
 
 	/// <summary>

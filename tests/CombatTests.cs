@@ -202,7 +202,7 @@ public class CombatTests : IClassFixture<ServerFixture>
 		JsonArray team = new JsonArray(FleetEntry(player, 1, 0, 0), FleetEntry(player, 2, 0, 2));
 		JsonArray enemy = new JsonArray(new JsonObject { ["PlayerShipId"] = 77, ["ShipId"] = 9, ["Level"] = 1, ["Xp"] = 0, ["Row"] = 1, ["Col"] = 1,
 			["Parts"] = new JsonArray(new JsonObject { ["ItemId"] = 1, ["ItemType"] = 1, ["ItemRarity"] = 1, ["ItemOrder"] = 1, ["Level"] = 1 }) });
-		fixture.Server.AddBattle(DEVICE, key, new JsonObject { ["Type"] = "pvp", ["Team"] = team.DeepClone(), ["Enemy"] = enemy.DeepClone() });
+		fixture.Server.AddBattle(DEVICE, key, new JsonObject { ["Type"] = "pvp", ["MatchupKey"] = "b1", ["Team"] = team.DeepClone(), ["Enemy"] = enemy.DeepClone() });
 		JsonObject reply = new JsonObject { ["Key"] = key, ["RegenStarted"] = 0, ["Team"] = team, ["Enemy"] = enemy };
 		int mineral = GameState.me.mineral;
 		int points = GameState.me.pvpPoint;

@@ -100,11 +100,18 @@ public class ExploreTests : IClassFixture<ServerFixture>
 
 		JsonNode player = ServerPlayer("explore-stage");
 		Assert.Equal(115, (int)player["Energy"]);
-		Assert.Equal(1, (int)player["Stages"][0]["Attempt"]);
+		Assert.Equal(0, (int)player["Stages"][0]["Attempt"]);
 		JsonNode battle = player["Battles"][CombatState.key];
 		Assert.Equal("explore", (string)battle["Type"]);
 		Assert.Equal(1, (int)battle["StageId"]);
 		Assert.Single(battle["Team"].AsArray());
+
+		// Won, the stage gives what it drops (a Pulse Laser), shown on the loot page.
+		Combat2.current.ToggleAutoPlay();
+		Assert.True(Play.Until(() => GameObject.Find("CombatCanvas/EndPanel") != null, 20000));
+		EngineRuntime.Click("CombatCanvas/EndPanel/NextButton");
+		Assert.Equal(1f, Combat2.current.cep.panelLoot.alpha);
+		Assert.Equal("Pulse Laser", Combat2.current.cep.lootPanel.lootName.text);
 		Assert.Empty(EngineRuntime.Exceptions);
 	}
 

@@ -9,7 +9,7 @@
 //     "Team": [the player's fleet entries, as in the start reply: "PlayerShipId", "ShipId", "Level",
 //              "Row", "Col", "Parts": [{"Id" (inventory id), "ItemId", "ItemType", ...}]],
 //     "Enemy": [the enemy fleet entries],
-//     "Loot": an item won on a victory, {"ItemId", "ItemType", "ItemRarity"[, "Level"]} (optional),
+//     "Loot": an item won on a victory, {"ItemId", "ItemType", "ItemRarity"[, "Level"]} (optional; the stage's Loot),
 //     "ResourceLoot": resources won on a victory, {"Type": "Credit" or "Mineral", "Qty"} (optional)
 //   }
 // The client posts no session token with the result, only the key, so these two routes find
@@ -17,7 +17,7 @@
 // of the team is left (combatDetails gives each team ship's share of hull left); the rating is 1
 // plus one for each of a special finish, no ship lost and no damage taken (0 for a defeat). A
 // victory brings the stage's XP (to the player and to the team's crew) and credits (more by
-// rating), the loot, opens the stage's next stage and its area; PvP brings fixed rewards.
+// rating), the loot, opens the stage's next stage and its area; PvP brings the bounty target's rewards.
 // Every ended battle is removed, so a key ends one battle only.
 using System;
 using System.Collections.Generic;
@@ -28,10 +28,6 @@ namespace GameServer
 {
 	public partial class Server
 	{
-		const int PVP_WIN_XP = 40;
-		const int PVP_WIN_CREDITS = 500;
-		const int PVP_WIN_MINERAL = 200;
-		const int PVP_WIN_POINTS = 10;
 		const int MAX_PLAYER_LEVEL = 60;
 		/// <summary>Credit bonus percent by rating 1 to 4, as the result screen shows it.</summary>
 		static readonly int[] RatingCreditBonus = { 0, 0, 30, 60, 100 };
@@ -113,11 +109,12 @@ namespace GameServer
 				}
 				EndStage(player, battle, stage, isWin, rating, reply);
 			} else {
-				int mineral = isWin ? PVP_WIN_MINERAL : 0;
-				int points = isWin ? PVP_WIN_POINTS : 0;
+				JsonNode target = (player["Matchups"] as JsonArray)?.FirstOrDefault(m => (string)m["Key"] == MatchupKey(battle, key));
+				int mineral = isWin ? Int(target?["RewardMineral"]) : 0;
+				int points = isWin ? Int(target?["RewardPvpPoint"]) : 0;
 				if (isWin) {
-					xp = PVP_WIN_XP;
-					credits = PVP_WIN_CREDITS;
+					xp = Int(target?["RewardXp"]);
+					credits = Int(target?["RewardCredits"]);
 					player["CombatPoint"] = Int(player["CombatPoint"]) + 1;
 				}
 				player["Mineral"] = Int(player["Mineral"]) + mineral;
@@ -207,8 +204,7 @@ namespace GameServer
 		void EndMatchup(JsonObject player, JsonObject battle, string key, JsonObject reply)
 		{
 			if (!(player["Matchups"] is JsonArray matchups)) return;
-			string matchupKey = (string)battle["MatchupKey"] ?? (key.Length > 4 ? key.Substring(4) : key);
-			JsonNode fought = matchups.FirstOrDefault(m => (string)m["Key"] == matchupKey);
+			JsonNode fought = matchups.FirstOrDefault(m => (string)m["Key"] == MatchupKey(battle, key));
 			if (fought != null) matchups.Remove(fought);
 			reply["Matchups"] = matchups.DeepClone();
 		}
@@ -241,6 +237,11 @@ namespace GameServer
 					crew["Level"] = Math.Max(Int(crew["Level"]), ItemLevelOf(Int(crew["Xp"]), int.MaxValue));
 				}
 			}
+		}
+
+		static string MatchupKey(JsonObject battle, string key)
+		{
+			return (string)battle["MatchupKey"] ?? (key.Length > 4 ? key.Substring(4) : key);
 		}
 
 		/// <summary>A stored number as a long, whatever JSON number it was written as; absent is 0.</summary>

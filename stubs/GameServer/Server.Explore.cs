@@ -22,7 +22,7 @@ namespace GameServer
 
 		// ------------------------------------------------------------ battles
 
-		/// <summary>Starts a stage's battle: takes its fuel and counts the attempt.</summary>
+		/// <summary>Starts a stage's battle and takes its fuel; its end counts the attempt.</summary>
 		JsonObject StartExplore(Dictionary<string, string> form, JsonObject player)
 		{
 			long playerStageId = form.TryGetValue("stageId", out string s) && long.TryParse(s, out long id) ? id : 0;
@@ -46,8 +46,7 @@ namespace GameServer
 				enemy.Add(entry);
 			}
 			SpendFuel(player, "Energy", "MaxEnergy", "RegenStarted", fuelCost);
-			playerStage["Attempt"] = (int)playerStage["Attempt"] + 1;
-			return Battle(player, "exp_" + Guid.NewGuid().ToString("N").Substring(0, 12), "explore", stageId, playerStageId, team, enemy, "RegenStarted");
+			return Battle(player, "exp_" + Guid.NewGuid().ToString("N").Substring(0, 12), "explore", stageId, playerStageId, team, enemy, "RegenStarted", stage["Loot"]);
 		}
 
 		/// <summary>Starts the battle against a bounty target, for a bounty contract.</summary>
@@ -63,7 +62,7 @@ namespace GameServer
 			if (team == null) return Error(error);
 
 			SpendFuel(player, "EnergyPvp", "MaxEnergyPvp", "RegenStartedPvp", cost);
-			return Battle(player, "pvp_" + key, "pvp", 0, 0, team, matchup["Fleet"].DeepClone().AsArray(), "RegenStartedPvp");
+			return Battle(player, "pvp_" + key, "pvp", 0, 0, team, matchup["Fleet"].DeepClone().AsArray(), "RegenStartedPvp", null);
 		}
 
 		/// <summary>
@@ -118,11 +117,11 @@ namespace GameServer
 		}
 
 		/// <summary>Remembers the battle under its key and replies as the combat scene reads it.</summary>
-		static JsonObject Battle(JsonObject player, string key, string type, int stageId, long playerStageId, JsonArray team, JsonArray enemy, string regenStarted)
+		static JsonObject Battle(JsonObject player, string key, string type, int stageId, long playerStageId, JsonArray team, JsonArray enemy, string regenStarted, JsonNode loot)
 		{
 			if (player["Battles"] == null) player["Battles"] = new JsonObject();
 			player["Battles"][key] = new JsonObject {
-				["Type"] = type, ["StageId"] = stageId, ["PlayerStageId"] = playerStageId, ["Team"] = team.DeepClone(), ["Enemy"] = enemy.DeepClone()
+				["Type"] = type, ["StageId"] = stageId, ["PlayerStageId"] = playerStageId, ["Team"] = team.DeepClone(), ["Enemy"] = enemy.DeepClone(), ["Loot"] = loot?.DeepClone()
 			};
 			JsonObject reply = Ok();
 			reply["Key"] = key;
