@@ -97,7 +97,7 @@ namespace GameServer
 				}
 				JsonArray parts = new JsonArray();
 				foreach (JsonNode item in player["Inventory"].AsArray()) {
-					if ((long)item["ShipId"] == shipId && (int)item["Status"] == STATUS_EQUIPPED) parts.Add(item.DeepClone());
+					if (Long(item["ShipId"]) == shipId && (int)item["Status"] == STATUS_EQUIPPED) parts.Add(item.DeepClone());
 				}
 				team.Add(new JsonObject {
 					["PlayerShipId"] = shipId, ["ShipId"] = ship["ShipId"].DeepClone(), ["Level"] = ship["Level"].DeepClone(),
