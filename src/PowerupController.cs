@@ -479,8 +479,9 @@ public class PowerupController : MonoBehaviour
 		powerupPanel.SetActive(false);
 		EquipmentController.current.equipmentPanel.SetActive(true);
 		EquipmentController.current.shipModelHolder.SetActive(true);
-		// The hangar shows the target's new stats.
+		// The hangar shows the target's new stats and level.
 		EquipmentController.current.SetCurrentShipDetails();
+		EquipmentController.current.UpdateInventoryPanel();
 	}
 
 	private void ShowIcon(RawImage image, Text levelLabel)

@@ -13,7 +13,7 @@ public static class Rarity
 		{
 			rarity = 1;
 		}
-		return rarity * 10;
+		return rarity * 20;
 	}
 
 	public static string GetRaritySprite(int rarity)

@@ -111,11 +111,18 @@ public class ExploreTests : IClassFixture<ServerFixture>
 
 		JsonNode player = ServerPlayer("explore-stage");
 		Assert.Equal(115, (int)player["Energy"]);
-		Assert.Equal(1, (int)player["Stages"][0]["Attempt"]);
+		Assert.Equal(0, (int)player["Stages"][0]["Attempt"]);
 		JsonNode battle = fixture.Server.PlayerState("explore-stage")["Battles"][CombatState.key];
 		Assert.Equal("explore", (string)battle["Type"]);
 		Assert.Equal(1, (int)battle["StageId"]);
 		Assert.Single(battle["Team"].AsArray());
+
+		// Won, the stage gives what it drops (a Pulse Laser), shown on the loot page.
+		Combat2.current.ToggleAutoPlay();
+		Assert.True(Play.Until(() => GameObject.Find("CombatCanvas/EndPanel") != null, 20000));
+		EngineRuntime.Click("CombatCanvas/EndPanel/NextButton");
+		Assert.Equal(1f, Combat2.current.cep.panelLoot.alpha);
+		Assert.Equal("Pulse Laser", Combat2.current.cep.lootPanel.lootName.text);
 		Assert.Empty(EngineRuntime.Exceptions);
 	}
 
@@ -182,6 +189,7 @@ public class ExploreTests : IClassFixture<ServerFixture>
 		MessageControllerNew.thisInstance.ConfirmButtonClick();
 		Assert.True(Play.Until(() => MessageControllerNew.thisInstance.label.text == "Reset of Bounty Targets completed."));
 		Assert.Equal(4900, GameState.me.credits);
+		Assert.Equal(4900.ToString("N0", Constants.CULTURE), ResourcesPanel.current.creditsText.text);
 		Assert.Equal(new[] { "Nadia Sol", "Vex Marrow", "Iris Kade" }, map.bountyMarkers.Select(m => m.nameText.text));
 		Assert.Equal(new[] { "Nadia Sol", "Vex Marrow", "Iris Kade" }, CombatState.matchups.Select(m => m.name));
 
@@ -318,9 +326,9 @@ public class ExploreTests : IClassFixture<ServerFixture>
 	[Fact]
 	public void TheResourceNodeTutorialPointsAtTheMinesThenEnds()
 	{
-		CombinedExploreController map = OpenMap("explore-node-tutorial", 11);
+		// After the Black Market tutorial (step 10), the map starts the resource-node tutorial.
+		CombinedExploreController map = OpenMap("explore-node-tutorial", 10);
 		ResourceNodeController nodes = ResourceNodeController.current;
-		nodes.StartResourceNodeTutorial();
 		Assert.False(map.mapScrollRect.enabled);
 
 		// Each conversation's end moves the tutorial on; the arrows' steps move on by themselves.
@@ -333,7 +341,7 @@ public class ExploreTests : IClassFixture<ServerFixture>
 		Play.Frames(35);
 		nodes.updatResourceNodeTutorialProgress();
 		Assert.True(map.mapScrollRect.enabled);
-		Assert.Equal(TutorialController.COMPLETED_TUTORIAL_ID, GameState.me.tutorial);
+		Assert.True(Play.Until(() => (int)fixture.Server.PlayerState("explore-node-tutorial")["Tutorial"] == TutorialController.COMPLETED_TUTORIAL_ID));
 		Assert.Empty(EngineRuntime.Exceptions);
 	}
 
