@@ -137,9 +137,10 @@ public class CombatTests : IClassFixture<ServerFixture>
 		Assert.Equal(crewXp + 50, Number(saved["Inventory"].AsArray().First(i => Number(i["Id"]) == 6)["Xp"]));
 		Assert.False(saved["Battles"].AsObject().ContainsKey(key));
 
-		// The summary, with the share button, then back to the sortie map.
+		// The loot, the summary with the share button, then back to the sortie map.
 		GameObject share = Combat2.current.cep.shareResultsButton.gameObject;
 		Assert.False(share.activeSelf);
+		EngineRuntime.Click("CombatCanvas/EndPanel/NextButton");
 		EngineRuntime.Click("CombatCanvas/EndPanel/NextButton");
 		Assert.Equal(1f, Combat2.current.cep.panelSummary.alpha);
 		Assert.True(share.activeSelf);

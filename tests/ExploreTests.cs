@@ -165,14 +165,13 @@ public class ExploreTests : IClassFixture<ServerFixture>
 		map.ConfirmAttack();
 		Assert.True(Play.Until(() => Application.loadedLevelName == "combat2"));
 		Assert.Equal("pvp", CombatState.state);
-		Assert.Equal("pvp_b2", CombatState.key);
 		Assert.Equal(2, CombatState.leftChars.Length);
 		Assert.Equal(9021, CombatState.rightChars.Single().id);
 		Assert.Equal(9, GameState.me.energyPvp);
 
 		JsonNode player = ServerPlayer("explore-bounty");
 		Assert.Equal(9, (int)player["EnergyPvp"]);
-		Assert.Equal("pvp", (string)fixture.Server.PlayerState("explore-bounty")["Battles"]["pvp_b2"]["Type"]);
+		Assert.Equal("b2", (string)fixture.Server.PlayerState("explore-bounty")["Battles"][CombatState.key]["MatchupKey"]);
 		Assert.Empty(EngineRuntime.Exceptions);
 	}
 

@@ -5,7 +5,7 @@
 //     "Type": "explore" or "pvp",
 //     "StageId": the Stage config id fought (explore),
 //     "PlayerStageId": the player's stage entry (its "Id" in player["Stages"]) (explore),
-//     "MatchupKey": the bounty target's key in player["Matchups"] (pvp; default: key without "pvp_"),
+//     "MatchupKey": the bounty target's key in player["Matchups"] (pvp),
 //     "Team": [the player's fleet entries, as in the start reply: "PlayerShipId", "ShipId", "Level",
 //              "Row", "Col", "Parts": [{"Id" (inventory id), "ItemId", "ItemType", ...}]],
 //     "Enemy": [the enemy fleet entries],
@@ -92,7 +92,7 @@ namespace GameServer
 				}
 				EndStage(player, battle, stage, isWin, rating, reply);
 			} else {
-				JsonNode target = (player["Matchups"] as JsonArray)?.FirstOrDefault(m => (string)m["Key"] == MatchupKey(battle, key));
+				JsonNode target = (player["Matchups"] as JsonArray)?.FirstOrDefault(m => (string)m["Key"] == (string)battle["MatchupKey"]);
 				int mineral = isWin ? Int(target?["RewardMineral"]) : 0;
 				int points = isWin ? Int(target?["RewardPvpPoint"]) : 0;
 				if (isWin) {
@@ -187,7 +187,7 @@ namespace GameServer
 		void EndMatchup(JsonObject player, JsonObject battle, string key, JsonObject reply)
 		{
 			if (!(player["Matchups"] is JsonArray matchups)) return;
-			JsonNode fought = matchups.FirstOrDefault(m => (string)m["Key"] == MatchupKey(battle, key));
+			JsonNode fought = matchups.FirstOrDefault(m => (string)m["Key"] == (string)battle["MatchupKey"]);
 			if (fought != null) matchups.Remove(fought);
 			reply["Matchups"] = matchups.DeepClone();
 		}
@@ -220,11 +220,6 @@ namespace GameServer
 					crew["Level"] = Math.Max(Int(crew["Level"]), ItemLevelOf(Int(crew["Xp"]), int.MaxValue));
 				}
 			}
-		}
-
-		static string MatchupKey(JsonObject battle, string key)
-		{
-			return (string)battle["MatchupKey"] ?? (key.Length > 4 ? key.Substring(4) : key);
 		}
 
 		/// <summary>A stored number as a long, whatever JSON number it was written as; absent is 0.</summary>

@@ -61,7 +61,10 @@ namespace GameServer
 			if (team.Count == 0) return Error("Your fleet has no ships.");
 
 			SpendFuel(player, "EnergyPvp", "MaxEnergyPvp", "RegenStartedPvp", cost);
-			return Battle(player, "pvp_" + key, "pvp", 0, 0, team, matchup["Fleet"].DeepClone().AsArray(), "RegenStartedPvp", null);
+			string battleKey = "pvp_" + Guid.NewGuid().ToString("N").Substring(0, 12);
+			JsonObject reply = Battle(player, battleKey, "pvp", 0, 0, team, matchup["Fleet"].DeepClone().AsArray(), "RegenStartedPvp", null);
+			player["Battles"][battleKey]["MatchupKey"] = key;
+			return reply;
 		}
 
 		/// <summary>
