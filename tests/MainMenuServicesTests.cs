@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using Xunit;
@@ -92,6 +94,29 @@ public class MainMenuServicesTests : IClassFixture<ServerFixture>
 		Assert.Equal("500", patrol.rewardAmt.text);
 		Assert.Equal(new[] { "Crate Collector", "Elite Recruiter" },
 			screen.longtermContainer.content.GetComponentsInChildren<AchievementItemPanel>(true).Select(p => p.achievementTitleLabel.text));
+		Assert.Empty(EngineRuntime.Exceptions);
+	}
+
+	[Fact]
+	public void ThreeStagesWonTodayLetTheDailyPatrolRowClaimItsReward()
+	{
+		string token = (string)fixture.Login(device)["Token"];
+		for (int i = 0; i < 3; i++) {
+			JsonNode battle = fixture.Post("explore/start_str", new Dictionary<string, string> {
+				["token"] = token, ["stageId"] = "1", ["fleet"] = "[{\"PlayerShipId\":1,\"Row\":0,\"Col\":0}]" });
+			fixture.Post("explore/end2", new Dictionary<string, string> { ["key"] = (string)battle["Key"], ["combatDetails"] = "{\"1\":1}" });
+		}
+		ReachMainMenu();
+		EngineRuntime.Click("MainMenuServicesCanvas/ServiceButtons/AchievementsButton");
+		Assert.True(Play.Until(ServerAnswered));
+		AchievementSystemController screen = Play.Live<AchievementSystemController>();
+		AchievementItemPanel Patrol() => screen.dailyContainer.content.GetComponentsInChildren<AchievementItemPanel>(true).Single();
+		Assert.Equal("Win 3 battles today (3 / 3)", Patrol().achievementDescriptionLabel.text);
+		int credits = GameState.me.credits;
+
+		Patrol().claimBtn.onClick.Invoke();
+		Assert.True(Play.Until(() => GameState.me.credits == credits + 500));
+		Assert.Equal("COMPLETED", Patrol().txtClaimButton.text);
 		Assert.Empty(EngineRuntime.Exceptions);
 	}
 

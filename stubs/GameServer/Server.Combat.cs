@@ -91,6 +91,7 @@ namespace GameServer
 					credits = Int(stage["RewardCredits"]) * (100 + RatingCreditBonus[rating]) / 100;
 				}
 				EndStage(player, battle, stage, isWin, rating, reply);
+				if (isWin) Advance(player, "WIN_STAGES", 1);
 			} else {
 				JsonNode target = (player["Matchups"] as JsonArray)?.FirstOrDefault(m => (string)m["Key"] == (string)battle["MatchupKey"]);
 				int mineral = isWin ? Int(target?["RewardMineral"]) : 0;

@@ -199,6 +199,7 @@ namespace GameServer
 			}
 			player[resource] = (int)player[resource] + amount;
 			owned["CollectionTime"] = now.AddMinutes((int)yield["CollectMinutes"]).ToString(NODE_TIME_FORMAT, CultureInfo.InvariantCulture);
+			Advance(player, "COLLECT_RESOURCES", 1);
 
 			JsonObject reply = Ok();
 			reply["ResourceAmt"] = amount;

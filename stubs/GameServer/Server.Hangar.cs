@@ -50,6 +50,7 @@ namespace GameServer
 		{
 			long shipId = FormLong(form, "shipId");
 			JsonArray inventory = player["Inventory"].AsArray();
+			int stored = inventory.Count(i => (int)i["Status"] == STATUS_STORED);
 			foreach (JsonNode item in inventory.Where(i => (int)i["Status"] == STATUS_EQUIPPED && (long)i["ShipId"] == shipId)) {
 				item["Status"] = STATUS_STORED;
 				item["ShipId"] = 0;
@@ -61,6 +62,7 @@ namespace GameServer
 				item["ShipId"] = shipId;
 				item["ItemOrder"] = int.Parse(wanted["ItemOrder"].ToString());
 			}
+			Advance(player, "EQUIP_ITEMS", Math.Max(0, stored - inventory.Count(i => (int)i["Status"] == STATUS_STORED)));
 			return Ok();
 		}
 

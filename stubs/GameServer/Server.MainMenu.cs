@@ -94,6 +94,26 @@ namespace GameServer
 			return reply;
 		}
 
+		/// <summary>
+		/// Counts a deed (a requirement type) towards each achievement that asks for it; one whose
+		/// requirements are all met is completed. Progress is kept as "requirementId:count" pairs.
+		/// </summary>
+		void Advance(JsonObject player, string requirementType, int amount)
+		{
+			JsonArray requirements = ReadData("configs/AchievementRequirement.json").AsArray();
+			foreach (JsonNode requirement in requirements.Where(r => (string)r["RequirementType"] == requirementType)) {
+				int achievementId = (int)requirement["AchievementId"];
+				JsonNode entry = PlayerAchievements(player).FirstOrDefault(a => (int)a["AchievementId"] == achievementId) ?? AddAchievementEntry(player, achievementId, false);
+				if ((bool)entry["IsCompleted"]) continue;
+				Dictionary<int, int> progress = ((string)entry["ProgressParam"]).Split(',', StringSplitOptions.RemoveEmptyEntries)
+					.Select(pair => pair.Split(':')).ToDictionary(pair => int.Parse(pair[0]), pair => int.Parse(pair[1]));
+				progress[(int)requirement["Id"]] = progress.GetValueOrDefault((int)requirement["Id"]) + amount;
+				entry["ProgressParam"] = string.Join(",", progress.Select(pair => pair.Key + ":" + pair.Value));
+				entry["IsCompleted"] = requirements.Where(r => (int)r["AchievementId"] == achievementId)
+					.All(r => progress.GetValueOrDefault((int)r["Id"]) >= (int)r["RequirementCount"]);
+			}
+		}
+
 		// ------------------------------------------------------------ gacha
 
 		/// <summary>

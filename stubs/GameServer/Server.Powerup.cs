@@ -82,6 +82,7 @@ namespace GameServer
 			reply["Level"] = level;
 			reply["Rarity"] = rarity;
 			reply["Credits"] = (int)player["Credits"];
+			Advance(player, "UPGRADE_ITEMS", 1);
 			return reply;
 		}
 
