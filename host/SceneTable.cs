@@ -573,6 +573,16 @@ public static class SceneTable
 		nodes.resourceNodesHolder = Child(mapPanel, "ResourceNodes");
 		nodes.collectResourcePanel = Child(popups, "CollectResourcePanel");
 		nodes.closeButton = Listen(nodes.collectResourcePanel, "CloseButton", nodes.CloseButtonClick);
+		nodes.txtClose = nodes.closeButton.GetComponentsInChildren<Text>(true)[0];
+		nodes.titleText = Text(nodes.collectResourcePanel, "Title");
+		nodes.nodeImage = Child(nodes.collectResourcePanel, "NodeImage").AddComponent<RawImage>();
+		nodes.progressBarPanel = Child(nodes.collectResourcePanel, "ProgressPanel");
+		nodes.progressBarImage = Child(nodes.progressBarPanel, "ProgressBar").AddComponent<Image>();
+		nodes.progressText = Text(nodes.progressBarPanel, "Progress");
+		nodes.txtCollecting = Text(nodes.progressBarPanel, "Collecting");
+		nodes.resultsPanel = Child(nodes.collectResourcePanel, "ResultsPanel");
+		nodes.resultsResourceLootImage = Child(nodes.resultsPanel, "Resource").AddComponent<Image>();
+		nodes.resultsQuantity = Text(nodes.resultsPanel, "Quantity");
 	}
 
 	/// <summary>A place in a fleet formation, with the panel image and canvas group it shows through.</summary>
