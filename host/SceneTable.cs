@@ -159,7 +159,8 @@ public static class SceneTable
 		storage.sellCanvasGroup = sell.AddComponent<CanvasGroup>();
 		storage.sellQuantityText = Text(sell, "Selected");
 		storage.sellButton = Listen(sell, "SellButton", storage.SellButtonClick);
-		Listen(panel, "CloseButton", storage.CloseStoragePanelButtonClick);
+		// Closing also brings back the top bar that the research panel hid.
+		Listen(panel, "CloseButton", storage.CloseStoragePanelButtonClick).onClick.AddListener(UnityEngine.Object.FindObjectOfType<ResourcesPanel>().Show);
 
 		GameObject research = storage.researchPanel = Child(panel, "ResearchPanel");
 		storage.upgradeCreditsTitleLevelText = Text(research, "CreditsLevel");
