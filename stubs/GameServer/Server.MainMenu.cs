@@ -94,6 +94,21 @@ namespace GameServer
 			return reply;
 		}
 
+		/// <summary>A new day opens the stages' daily attempts again and starts the daily achievements afresh.</summary>
+		void NewDay(JsonObject player)
+		{
+			string today = DateTime.UtcNow.ToString("yyyy-MM-dd");
+			if ((string)player["Day"] == today) return;
+			player["Day"] = today;
+			foreach (JsonNode stage in player["Stages"].AsArray()) stage["Attempt"] = 0;
+			HashSet<int> daily = ReadData("configs/Achievement.json").AsArray().Where(a => (string)a["Archtype"] == "DAILY").Select(a => (int)a["Id"]).ToHashSet();
+			foreach (JsonNode entry in PlayerAchievements(player).Where(a => daily.Contains((int)a["AchievementId"]))) {
+				entry["IsCompleted"] = false;
+				entry["RewardClaimed"] = false;
+				entry["ProgressParam"] = string.Join(",", ((string)entry["ProgressParam"]).Split(',', StringSplitOptions.RemoveEmptyEntries).Select(pair => pair.Split(':')[0] + ":0"));
+			}
+		}
+
 		/// <summary>
 		/// Counts a deed (a requirement type) towards each achievement that asks for it; one whose
 		/// requirements are all met is completed. Progress is kept as "requirementId:count" pairs.

@@ -125,6 +125,7 @@ namespace GameServer
 				string token = form.TryGetValue("token", out string t) ? t : string.Empty;
 				if (!playersByToken.TryGetValue(token, out player)) return Error("Your session has expired. Please log in again.");
 				Regenerate(player);
+				NewDay(player);
 			}
 			return handler(form, player);
 		}
@@ -174,6 +175,7 @@ namespace GameServer
 			foreach (string old in playersByToken.Where(p => p.Value == player).Select(p => p.Key).ToList()) playersByToken.Remove(old);
 			playersByToken[token] = player;
 			Regenerate(player);
+			NewDay(player);
 			DateTime now = DateTime.UtcNow;
 			JsonObject reply = Ok();
 			reply["Token"] = token;
