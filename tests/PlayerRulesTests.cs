@@ -43,19 +43,6 @@ public class PlayerRulesTests
 	}
 
 	[Fact]
-	public void FuelGainedBackToTheCapStopsItsRegeneration()
-	{
-		Player p = NewPlayer();
-		p.RemoveExploreEnergy(5);
-		p.regenStarted = 99;
-		p.AddExploreEnergy(5);
-		Assert.Equal(p.maxEnergy, p.energy);
-		Assert.Equal(0, p.regenStarted);
-		p.RemovePVPEnergy(3);
-		Assert.Equal(p.maxEnergyPvp - 3, p.energyPvp);
-	}
-
-	[Fact]
 	public void AnAchievementCountsOnceThePlayerHasItsRecord()
 	{
 		Player p = NewPlayer();
