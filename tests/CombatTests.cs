@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 using UnityEngine;
@@ -24,19 +23,6 @@ public class CombatTests : IClassFixture<ServerFixture>
 		Play.Frames(2);
 	}
 
-	/// <summary>Runs the action, collecting what the game prints.</summary>
-	static void Logged(Action<StringWriter> action)
-	{
-		TextWriter console = Console.Out;
-		StringWriter log = new StringWriter();
-		Console.SetOut(log);
-		try {
-			action(log);
-		} finally {
-			Console.SetOut(console);
-		}
-	}
-
 	/// <summary>Runs frames (no server request pending) until the condition holds.</summary>
 	static bool Frames(Func<bool> condition, int maxFrames)
 	{
@@ -58,7 +44,7 @@ public class CombatTests : IClassFixture<ServerFixture>
 		ReachMainMenu();
 		GameState.me.tutorial = 1;
 		TutorialController.StartCombatTutorial();
-		Logged(log => {
+		Play.Logged(log => {
 			Assert.True(Play.Until(() => Combat2.current != null && Application.loadedLevelName == "combat2", 100));
 
 			// The guided steps: each conversation ends with the next step (its last line, tapped
@@ -144,7 +130,7 @@ public class CombatTests : IClassFixture<ServerFixture>
 		EngineRuntime.Click("CombatCanvas/EndPanel/NextButton");
 		Assert.Equal(1f, Combat2.current.cep.panelSummary.alpha);
 		Assert.True(share.activeSelf);
-		Logged(log => {
+		Play.Logged(log => {
 			Assert.True(EngineRuntime.Click("CombatCanvas/EndPanel/ShareButton"));
 			Assert.Contains("Share: \"Combat Result\" (Combat Result) asked", log.ToString());
 		});
@@ -159,7 +145,7 @@ public class CombatTests : IClassFixture<ServerFixture>
 		// A server with the new player as shipped: at the first tutorial step.
 		using GameServer.Server shipped = new GameServer.Server("http://127.0.0.1:" + ServerFixture.FreePort() + "/");
 		shipped.Start();
-		Logged(log => {
+		Play.Logged(log => {
 			Play.StartAgainst(shipped.Url, "newcomer");
 			Assert.True(Play.Until(() => Application.loadedLevelName == "prologue"));
 			Assert.True(Frames(() => Play.Live<PrologueController>().noticeLabel.text.StartsWith("The discovery"), 100));
@@ -258,7 +244,7 @@ public class CombatTests : IClassFixture<ServerFixture>
 	{
 		Attack("combat-hand", map => map.bountyMarkers[2], true, false);
 		ShipCombat ship = CombatState.leftChars[0];
-		Logged(log => {
+		Play.Logged(log => {
 			// The ship's turn opens with a basic attack of all its weapons queued at the default target.
 			Assert.True(Frames(() => Clickable(BUTTONS + "BasicAtkButton"), 3000), log.ToString());
 			Assert.Equal((int)CombatUtil.QueuedActionType.BasicAtk, ship.currentQueuedActionType);

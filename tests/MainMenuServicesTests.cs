@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 using UnityEngine;
@@ -28,20 +27,6 @@ public class MainMenuServicesTests : IClassFixture<ServerFixture>
 		PlayerPrefs.SetInt("daily_login_reward_popup", dailyPopup ? 0 : DateTime.UtcNow.Day);
 		Assert.True(Play.Until(() => Application.loadedLevelName == "main_menu"));
 		Play.Frames(2);
-	}
-
-	/// <summary>What the game printed while the action ran.</summary>
-	static string Output(Action action)
-	{
-		TextWriter console = Console.Out;
-		StringWriter captured = new StringWriter();
-		Console.SetOut(captured);
-		try {
-			action();
-		} finally {
-			Console.SetOut(console);
-		}
-		return captured.ToString();
 	}
 
 	static int Parts()
@@ -131,7 +116,7 @@ public class MainMenuServicesTests : IClassFixture<ServerFixture>
 		int unobtanium = GameState.me.unobtanium;
 
 		// The first tap opens the page and arms the claim; the button is back after two seconds.
-		string printed = Output(() => EngineRuntime.Click("MainMenuServicesCanvas/AchievementsPanel/SocialTab/TwitterButton"));
+		string printed = Play.Output(() => EngineRuntime.Click("MainMenuServicesCanvas/AchievementsPanel/SocialTab/TwitterButton"));
 		Assert.Contains("Application.OpenURL: https://twitter.com/intent/follow", printed);
 		Assert.Equal("CLAIM", screen.TwitterClaimBtnText.text);
 		Assert.True(Play.Until(() => screen.TwitterClaimBtn.interactable, 90));
@@ -219,13 +204,13 @@ public class MainMenuServicesTests : IClassFixture<ServerFixture>
 		const string BUY = "MainMenuServicesCanvas/BlackMarketPanel/BuyPanel/";
 		MainMenuTutorialController tutorial = Play.Live<MainMenuTutorialController>();
 		GachaController gacha = Play.Live<GachaController>();
-		Assert.Contains("Conversation: BlackMarketTutorial", Output(() => EngineRuntime.Click("MainMenuServicesCanvas/ServiceButtons/BlackMarketButton")));
+		Assert.Contains("Conversation: BlackMarketTutorial", Play.Output(() => EngineRuntime.Click("MainMenuServicesCanvas/ServiceButtons/BlackMarketButton")));
 
 		// Where the conversation ends: the elite beacon (50 of the player's 100 unobtainium) alone can be bought.
 		tutorial.updateGatchaTutorialProgress();
 		Assert.True(tutorial.PremiumCrewBuyButton.interactable && !tutorial.PremiumItemBuyButton.interactable);
 		// Bought, the beacon moves the tutorial on, and the next conversation starts as the shop shows again.
-		string printed = Output(() => {
+		string printed = Play.Output(() => {
 			Assert.True(EngineRuntime.Click(BUY + "BuyEliteBeaconButton"));
 			MessageControllerNew.thisInstance.ConfirmButtonClick();
 			Assert.True(Play.Until(() => GameState.me.unobtanium == 50 && ServerAnswered()));
@@ -298,12 +283,12 @@ public class MainMenuServicesTests : IClassFixture<ServerFixture>
 		Assert.True(Play.Until(() => announcements.mainPanel.activeSelf));
 		Assert.True(announcements.announcementButton.interactable);
 
-		string printed = Output(() => EngineRuntime.Click("MainMenuServicesCanvas/AnnouncementPanel/Image"));
+		string printed = Play.Output(() => EngineRuntime.Click("MainMenuServicesCanvas/AnnouncementPanel/Image"));
 		Assert.Contains("Application.OpenURL: https://web.studio.example/news/double-credits", printed);
 		// Closing one shows the next; closing the last closes the panel.
 		EngineRuntime.Click("MainMenuServicesCanvas/AnnouncementPanel/CloseButton");
 		Assert.True(announcements.mainPanel.activeSelf);
-		printed = Output(() => EngineRuntime.Click("MainMenuServicesCanvas/AnnouncementPanel/Image"));
+		printed = Play.Output(() => EngineRuntime.Click("MainMenuServicesCanvas/AnnouncementPanel/Image"));
 		Assert.Contains("Application.OpenURL: https://web.studio.example/news/new-ships", printed);
 		EngineRuntime.Click("MainMenuServicesCanvas/AnnouncementPanel/CloseButton");
 		Assert.False(announcements.mainPanel.activeSelf);
@@ -318,7 +303,7 @@ public class MainMenuServicesTests : IClassFixture<ServerFixture>
 		Assert.Equal(1, PlayerPrefs.GetInt("google_play_service", -1));
 		GameState.me.level = 5;
 
-		string printed = Output(() => EngineRuntime.Click("MainMenuServicesCanvas/ServiceButtons/GooglePlayButton"));
+		string printed = Play.Output(() => EngineRuntime.Click("MainMenuServicesCanvas/ServiceButtons/GooglePlayButton"));
 		Assert.Contains("Google Play: achievement level_5 unlocked", printed);
 		Assert.DoesNotContain("level_10", printed);
 		Assert.DoesNotContain("ships_3", printed);
@@ -332,10 +317,10 @@ public class MainMenuServicesTests : IClassFixture<ServerFixture>
 		ReachMainMenu();
 		GameState.me.energy = GameState.me.maxEnergy - 3;
 
-		string printed = Output(() => NotificationController.SetNotificationsState(true));
+		string printed = Play.Output(() => NotificationController.SetNotificationsState(true));
 		Assert.Contains("Notification scheduled in " + 3 * Constants.FUEL_REGEN + " s: Star Battleships: Your Fuel tanks are full.", printed);
 
-		printed = Output(() => {
+		printed = Play.Output(() => {
 			NotificationController.SetNotificationsState(false);
 			NotificationController.SetEnergyNotifications();
 		});

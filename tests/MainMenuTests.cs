@@ -19,19 +19,6 @@ public class MainMenuTests : IClassFixture<ServerFixture>
 		Play.Frames(2);
 	}
 
-	static string Output(Action action)
-	{
-		TextWriter console = Console.Out;
-		StringWriter captured = new StringWriter();
-		Console.SetOut(captured);
-		try {
-			action();
-		} finally {
-			Console.SetOut(console);
-		}
-		return captured.ToString();
-	}
-
 	[Fact]
 	public void TheResourcesPanelShowsThePlayersResources()
 	{
@@ -68,7 +55,7 @@ public class MainMenuTests : IClassFixture<ServerFixture>
 	{
 		ReachMainMenu();
 		EngineRuntime.Click("MainMenuCanvas/MainMenuPanel/SettingsButton");
-		string printed = Output(() => EngineRuntime.Click("MainMenuCanvas/SettingsPanel/WebsiteButton"));
+		string printed = Play.Output(() => EngineRuntime.Click("MainMenuCanvas/SettingsPanel/WebsiteButton"));
 		Assert.Contains("Application.OpenURL: " + Constants.AppURL, printed);
 	}
 

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -19,6 +20,30 @@ public static class Play
 	public static void Frames(int n)
 	{
 		for (int i = 0; i < n; i++) EngineRuntime.Frame();
+	}
+
+	/// <summary>Runs the action, collecting what the game prints.</summary>
+	public static void Logged(System.Action<StringWriter> action)
+	{
+		TextWriter console = System.Console.Out;
+		StringWriter log = new StringWriter();
+		System.Console.SetOut(log);
+		try {
+			action(log);
+		} finally {
+			System.Console.SetOut(console);
+		}
+	}
+
+	/// <summary>What the game printed while the action ran.</summary>
+	public static string Output(System.Action action)
+	{
+		string printed = null;
+		Logged(log => {
+			action();
+			printed = log.ToString();
+		});
+		return printed;
 	}
 
 	/// <summary>Runs frames, letting requests to the server finish, until the condition holds.</summary>
