@@ -105,7 +105,7 @@ namespace GameServer
 			foreach (JsonNode entry in PlayerAchievements(player).Where(a => daily.Contains((int)a["AchievementId"]))) {
 				entry["IsCompleted"] = false;
 				entry["RewardClaimed"] = false;
-				entry["ProgressParam"] = string.Join(",", ((string)entry["ProgressParam"]).Split(',', StringSplitOptions.RemoveEmptyEntries).Select(pair => pair.Split(':')[0] + ":0"));
+				entry["ProgressParam"] = string.Join(",", Progress(entry).Keys.Select(requirementId => requirementId + ":0"));
 			}
 		}
 
@@ -120,13 +120,18 @@ namespace GameServer
 				int achievementId = (int)requirement["AchievementId"];
 				JsonNode entry = PlayerAchievements(player).FirstOrDefault(a => (int)a["AchievementId"] == achievementId) ?? AddAchievementEntry(player, achievementId, false);
 				if ((bool)entry["IsCompleted"]) continue;
-				Dictionary<int, int> progress = ((string)entry["ProgressParam"]).Split(',', StringSplitOptions.RemoveEmptyEntries)
-					.Select(pair => pair.Split(':')).ToDictionary(pair => int.Parse(pair[0]), pair => int.Parse(pair[1]));
+				Dictionary<int, int> progress = Progress(entry);
 				progress[(int)requirement["Id"]] = progress.GetValueOrDefault((int)requirement["Id"]) + amount;
 				entry["ProgressParam"] = string.Join(",", progress.Select(pair => pair.Key + ":" + pair.Value));
 				entry["IsCompleted"] = requirements.Where(r => (int)r["AchievementId"] == achievementId)
 					.All(r => progress.GetValueOrDefault((int)r["Id"]) >= (int)r["RequirementCount"]);
 			}
+		}
+
+		static Dictionary<int, int> Progress(JsonNode entry)
+		{
+			return ((string)entry["ProgressParam"]).Split(',', StringSplitOptions.RemoveEmptyEntries)
+				.Select(pair => pair.Split(':')).ToDictionary(pair => int.Parse(pair[0]), pair => int.Parse(pair[1]));
 		}
 
 		// ------------------------------------------------------------ gacha
