@@ -377,10 +377,7 @@ public static class SceneTable
 	/// <summary>A button whose click the UI toolkit delivers to its object as the message OnClick.</summary>
 	static T Message<T>(GameObject parent, string name) where T : Component
 	{
-		GameObject go = Child(parent, name);
-		go.AddComponent<Button>().onClick.AddListener(() => go.SendMessage("OnClick"));
-		Text(go, "Text");
-		return go.AddComponent<T>();
+		return Button<T>(parent, name, script => () => script.gameObject.SendMessage("OnClick"));
 	}
 
 	/// <summary>
