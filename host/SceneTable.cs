@@ -46,8 +46,17 @@ public static class SceneTable
 			marker.nodeButton.onClick.AddListener(() => ResourceNodeController.current.StartCollect(marker));
 		};
 		EngineRuntime.Prefabs["GUI/Panels/IAPManagerInstance"] = prefab => {
-			foreach (PurchasePackPanel pack in prefab.GetComponent<IAPManagerInstance>().buttons) {
+			IAPManagerInstance store = prefab.GetComponent<IAPManagerInstance>();
+			foreach (PurchasePackPanel pack in store.buttons) {
 				pack.GetComponent<Button>().onClick.AddListener(pack.PurchaseClick);
+			}
+			Listen(prefab, "CloseButton", store.HideButtonClick);
+			// The side panel opens the promotions, whose packs each have a buy button.
+			Listen(store.sidePromotionPanel, "PromotionsButton", store.ShowPromotionPanel);
+			Listen(store.promotionPanel, "CloseButton", store.HidePromotionPanel);
+			foreach (PromotionPack pack in new[] { store.starterPackPanel, store.veteranPackPanel, store.admiralPackPanel }) {
+				pack.transform.SetParent(store.promotionPanel.transform, false);
+				Listen(pack.gameObject, "BuyButton", pack.PurchaseClick);
 			}
 		};
 		EngineRuntime.Prefabs["GUI/Panels/AchievementItemPanel"] = prefab => {

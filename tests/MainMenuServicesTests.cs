@@ -255,22 +255,37 @@ public class MainMenuServicesTests : IClassFixture<ServerFixture>
 	}
 
 	[Fact]
-	public void AnUnpaidPurchaseLeavesThePlayerUnchanged()
+	public void AnUnpaidPurchaseLeavesThePlayerUnchangedAndAnOwnedPackIsRefused()
 	{
 		ReachMainMenu();
 		int unobtanium = GameState.me.unobtanium;
+		// The player already owns the Veteran Pack.
+		GameState.me.achievements.Add(-6, new PlayerAchievement { id = -6, achievementId = 6 });
 		EngineRuntime.Click("MainMenuServicesCanvas/ServiceButtons/StoreButton");
 		IAPManagerInstance store = Play.Live<IAPManagerInstance>();
 		Assert.True(Play.Until(() => store.buttons[0].packageItem != null));
 		Play.Frames(2);
 		// The store gives no real price, so the game's own prices show.
 		Assert.Equal("US$ 2.99", store.buttons[0].costText.text);
+		Assert.Equal("Purchased", store.veteranPackPanel.costText.text);
 
-		store.buttons[0].PurchaseClick();
+		Assert.True(EngineRuntime.Click("IAPManagerInstance/sidePromotionPanel/PromotionsButton"));
+		Assert.True(store.promotionPanel.activeSelf);
+		Assert.True(EngineRuntime.Click("IAPManagerInstance/promotionPanel/starterPackPanel/BuyButton"));
 		Assert.True(Play.Until(() => MessageControllerNew.isActive && MessageControllerNew.thisInstance.label.text == "Purchase failed or cancelled."));
 		Play.Frames(5);
 		Assert.Equal(unobtanium, GameState.me.unobtanium);
 		Assert.Equal(0, GameState.me.currencyPremiumPurchased);
+		Assert.False(GameState.me.HasAchievement(5));
+		MessageControllerNew.thisInstance.HideButtonClick();
+
+		Assert.True(EngineRuntime.Click("IAPManagerInstance/promotionPanel/veteranPackPanel/BuyButton"));
+		Assert.Equal("You can only purchase this item once.", MessageControllerNew.thisInstance.label.text);
+		MessageControllerNew.thisInstance.HideButtonClick();
+		Assert.True(EngineRuntime.Click("IAPManagerInstance/promotionPanel/CloseButton"));
+		Assert.False(store.promotionPanel.activeSelf);
+		Assert.True(EngineRuntime.Click("IAPManagerInstance/CloseButton"));
+		Assert.False(IAPManager.isActive);
 		Assert.Empty(EngineRuntime.Exceptions);
 	}
 
