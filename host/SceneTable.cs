@@ -440,6 +440,9 @@ public static class SceneTable
 		objectives.achievementTitleLabel = Text(objectives.mainPanel, "ObjectiveTitle");
 		objectives.achievementDescriptionLabel = Text(objectives.mainPanel, "ObjectiveDescription");
 		objectives.noObjectiveText = Text(objectives.mainPanel, "NoObjective");
+		// The requirement rows; the first is the template itself, shown when used.
+		objectives.objectiveItemPanelsHolder = Child(objectives.mainPanel, "Requirements").transform;
+		objectives.objectiveItemPanelPrefab = HiddenPanel(objectives.objectiveItemPanelsHolder.gameObject, "Requirement").AddComponent<ObjectiveItemPanel>();
 		objectives.rewardPanel = Child(objectives.mainPanel, "RewardPanel");
 		objectives.rewardAmt = Text(objectives.rewardPanel, "Amount");
 		objectives.claimBtn = Listen(objectives.mainPanel, "ClaimButton", objectives.ClaimAchievementRewardButtonClick);

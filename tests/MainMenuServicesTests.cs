@@ -134,19 +134,33 @@ public class MainMenuServicesTests : IClassFixture<ServerFixture>
 	}
 
 	[Fact]
-	public void TheObjectivePanelShowsTheFirstOpenObjective()
+	public void AClaimedObjectiveGivesWayToTheNextAtOnce()
 	{
+		// The first battle is won.
+		string token = (string)fixture.Login(device)["Token"];
+		JsonNode battle = fixture.Post("explore/start_str", new Dictionary<string, string> {
+			["token"] = token, ["stageId"] = "1", ["fleet"] = "[{\"PlayerShipId\":1,\"Row\":0,\"Col\":0}]" });
+		fixture.Post("explore/end2", new Dictionary<string, string> { ["key"] = (string)battle["Key"], ["combatDetails"] = "{\"1\":1}" });
 		ReachMainMenu();
 		EngineRuntime.Click("MainMenuServicesCanvas/ServiceButtons/ObjectivesButton");
 		Assert.True(Play.Until(ServerAnswered));
 		ObjectivesSystemController screen = Play.Live<ObjectivesSystemController>();
 		Assert.True(screen.mainPanel.activeSelf);
-		Assert.False(screen.noObjectiveText.gameObject.activeSelf);
 		Assert.Equal("Win your first battle", screen.objectiveItemPanelPrefab.objectiveDescriptionLabel.text);
-		Assert.Equal(" (0 / 1)", screen.objectiveItemPanelPrefab.objectiveProgressLabel.text);
+		Assert.True(screen.objectiveItemPanelPrefab.tickImage.gameObject.activeSelf);
+		Assert.Equal("CLAIM", screen.txtClaimButton.text);
+		Assert.Equal("1000", screen.rewardAmt.text);
+		int credits = GameState.me.credits;
+
+		Assert.True(EngineRuntime.Click("MainMenuServicesCanvas/ObjectivesPanel/ClaimButton"));
+		Assert.True(Play.Until(() => GameState.me.credits == credits + 1000));
+		Assert.False(screen.noObjectiveText.gameObject.activeSelf);
+		ObjectiveItemPanel[] rows = screen.objectiveItemPanelsHolder.GetComponentsInChildren<ObjectiveItemPanel>();
+		Assert.Equal(new[] { "Equip 3 items (0 / 3)", "Upgrade an item (0 / 1)" }, rows.Select(r => r.objectiveDescriptionLabel.text + r.objectiveProgressLabel.text).OrderBy(t => t));
 		Assert.Equal("IN PROGRESS", screen.txtClaimButton.text);
 		Assert.False(screen.claimBtn.interactable);
-		Assert.Equal("1000", screen.rewardAmt.text);
+		EngineRuntime.Click("MainMenuServicesCanvas/ObjectivesPanel/CloseButton");
+		Assert.False(rows[1].gameObject.activeInHierarchy);
 		Assert.Empty(EngineRuntime.Exceptions);
 	}
 

@@ -61,13 +61,14 @@ namespace GameServer
 
 		/// <summary>
 		/// Gives the reward of a completed achievement not claimed yet (form field achievementId,
-		/// the achievement's definition id). A social follow or like (archtype SOCIAL2) is taken on
-		/// the player's word: claiming it completes it.
+		/// the achievement's definition id), with the next objective after an objective. A social
+		/// follow or like (archtype SOCIAL2) is taken on the player's word: claiming it completes it.
 		/// </summary>
 		JsonObject GetAchievementReward(Dictionary<string, string> form, JsonObject player)
 		{
 			int achievementId = FormInt(form, "achievementId");
-			JsonNode definition = ReadData("configs/Achievement.json").AsArray().First(a => (int)a["Id"] == achievementId);
+			JsonArray definitions = ReadData("configs/Achievement.json").AsArray();
+			JsonNode definition = definitions.First(a => (int)a["Id"] == achievementId);
 			JsonArray list = PlayerAchievements(player);
 			JsonNode entry = list.FirstOrDefault(a => (int)a["AchievementId"] == achievementId);
 			if ((string)definition["Archtype"] == "SOCIAL2") {
@@ -77,7 +78,18 @@ namespace GameServer
 			if (entry == null || !(bool)entry["IsCompleted"] || (bool)entry["RewardClaimed"]) return Error("This reward can't be claimed.");
 			entry["RewardClaimed"] = true;
 			JsonObject reply = new JsonObject();
-			reply["UpdatedAchievements"] = new JsonArray(entry.DeepClone());
+			JsonArray updated = new JsonArray(entry.DeepClone());
+			reply["UpdatedAchievements"] = updated;
+			if ((string)definition["Archtype"] == "OBJECTIVE") {
+				// The next objective, by the objectives' order: the first not claimed yet, opened
+				// for the player if it has no entry.
+				foreach (JsonNode objective in definitions.Where(a => (string)a["Archtype"] == "OBJECTIVE").OrderByDescending(a => (int)a["Ordering"])) {
+					JsonNode next = list.FirstOrDefault(a => (int)a["AchievementId"] == (int)objective["Id"]);
+					if (next != null && (bool)next["RewardClaimed"]) continue;
+					updated.Add((next ?? AddAchievementEntry(player, (int)objective["Id"], false)).DeepClone());
+					break;
+				}
+			}
 			// "type:amount" pairs, types numbered as the game's RESOURCE_TYPE.
 			foreach (string pair in ((string)definition["RewardParam"] ?? string.Empty).Split(',', StringSplitOptions.RemoveEmptyEntries)) {
 				string[] p = pair.Split(':');
