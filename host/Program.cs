@@ -4,6 +4,7 @@
 //   call Type.Method [args]   invoke a public method of the live script of that type (an object
 //                             argument is the object at that path)
 //   click PATH                tap the object at that path
+//   press PATH                press the object at that path long
 //   key NAME                  press a key for one frame (Escape is the phone's back button)
 //   wait N                    run N frames
 //   show                      print the active objects' paths with their texts
@@ -74,11 +75,14 @@ public static class Program
 			case "click":
 				Console.WriteLine(EngineRuntime.Click(rest) ? "clicked " + rest : "nothing to click at " + rest);
 				break;
+			case "press":
+				Console.WriteLine(EngineRuntime.LongPress(rest) ? "pressed " + rest : "nothing to press at " + rest);
+				break;
 			case "call":
 				Call(rest);
 				break;
 			default:
-				Console.WriteLine("commands: call Type.Method [args], click PATH, key NAME, wait N, show, quit");
+				Console.WriteLine("commands: call Type.Method [args], click PATH, press PATH, key NAME, wait N, show, quit");
 				break;
 		}
 		return true;

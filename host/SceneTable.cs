@@ -160,8 +160,7 @@ public static class SceneTable
 		storage.partsInventoryScrollContainer = Slots(storage.partsInventoryPanel);
 		storage.crewInventoryPanel = Child(panel, "CrewPanel");
 		storage.crewInventoryScrollContainer = Slots(storage.crewInventoryPanel);
-		storage.inventoryIconPrefab = Child(panel, "InventoryIcon");
-		storage.inventoryIconPrefab.AddComponent<EquipmentNewGUIIcon>();
+		storage.inventoryIconPrefab = InventoryIcon(Child(panel, "InventoryIcon"));
 		storage.storageSlotsTextPanel = Child(panel, "SlotsPanel");
 		storage.storageSlotsText = Text(storage.storageSlotsTextPanel, "Slots");
 		GameObject sell = Child(panel, "SellPanel");
@@ -182,6 +181,14 @@ public static class SceneTable
 		storage.upgradeMineralCostValueText = Text(research, "MineralCost");
 		storage.upgradeMineralCapacityText = Text(research, "MineralCapacity");
 		storage.upgradeMineralButton = Listen(research, "UpgradeMineralButton", storage.UpgradeMineralCapacityButtonClick);
+	}
+
+	/// <summary>An inventory icon template, whose long press shows its item's details.</summary>
+	static GameObject InventoryIcon(GameObject go)
+	{
+		EquipmentNewGUIIcon icon = go.AddComponent<EquipmentNewGUIIcon>();
+		go.AddComponent<LongPressEventTrigger>().onLongPress.AddListener(icon.ShowItemDetailsButtonLongPress);
+		return go;
 	}
 
 	/// <summary>A storage panel's slot list, ending with its expand button.</summary>
@@ -260,8 +267,7 @@ public static class SceneTable
 		GameObject scroll = Child(hangar.inventoryPanel.gameObject, "Scroll");
 		scroll.AddComponent<ScrollRect>();
 		hangar.iconsScrollPanel = Child(scroll, "Items");
-		hangar.equipmentNewGUIIconPrefab = Child(hangar.inventoryPanel.gameObject, "ItemIcon");
-		hangar.equipmentNewGUIIconPrefab.AddComponent<EquipmentNewGUIIcon>();
+		hangar.equipmentNewGUIIconPrefab = InventoryIcon(HiddenPanel(hangar.inventoryPanel.gameObject, "ItemIcon"));
 		Listen(hangar.inventoryPanel.gameObject, "CloseButton", hangar.CloseInventoryPanelButtonClick);
 		hangar.sortLevelButton = SortBy(hangar.inventoryPanel.gameObject, "SortLevelButton", ItemSort.Type.Level);
 		hangar.sortRarityButton = SortBy(hangar.inventoryPanel.gameObject, "SortRarityButton", ItemSort.Type.Rarity);

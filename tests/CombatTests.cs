@@ -99,47 +99,6 @@ public class CombatTests : IClassFixture<ServerFixture>
 	}
 
 	[Fact]
-	public void AnExploreBattleEndsOnTheServerShowsItsRewardsAndIsShared()
-	{
-		const string device = "combat-explore";
-		Play.ReachMainMenu(fixture.Server.Url, device);
-		int credits = GameState.me.credits;
-		int xp = GameState.me.xp;
-		int crewXp = (int)Number(fixture.Server.PlayerState(device)["Inventory"].AsArray().First(i => Number(i["Id"]) == 6)["Xp"]);
-		Attack(device, map => map.npcMarkers[0], false, true);
-		string key = CombatState.key;
-
-		Assert.True(Frames(() => Combat2.current.GetState() == "end", 20000));
-		Assert.True(Play.Until(() => GameObject.Find("CombatCanvas/EndPanel") != null));
-		Assert.True(CombatState.rightChars.All(c => c.hp <= 0));
-		JsonObject saved = fixture.Server.PlayerState(device);
-		Assert.Equal(xp + 50, GameState.me.xp);
-		Assert.Equal(xp + 50, saved["Xp"].GetValue<int>());
-		Assert.True(GameState.me.credits > credits);
-		Assert.Equal(GameState.me.credits, saved["Credits"].GetValue<int>());
-		Assert.Equal(1, saved["Stages"][0]["Status"].GetValue<int>());
-		Assert.Equal(2, saved["Stages"][1]["StageId"].GetValue<int>());
-		Assert.True(GameState.me.stages.ContainsKey(saved["Stages"][1]["Id"].GetValue<long>()));
-		Assert.Equal(crewXp + 50, Number(saved["Inventory"].AsArray().First(i => Number(i["Id"]) == 6)["Xp"]));
-		Assert.False(saved["Battles"].AsObject().ContainsKey(key));
-
-		// The loot, the summary with the share button, then back to the sortie map.
-		GameObject share = Combat2.current.cep.shareResultsButton.gameObject;
-		Assert.False(share.activeSelf);
-		EngineRuntime.Click("CombatCanvas/EndPanel/NextButton");
-		EngineRuntime.Click("CombatCanvas/EndPanel/NextButton");
-		Assert.Equal(1f, Combat2.current.cep.panelSummary.alpha);
-		Assert.True(share.activeSelf);
-		Play.Logged(log => {
-			Assert.True(EngineRuntime.Click("CombatCanvas/EndPanel/ShareButton"));
-			Assert.Contains("Share: \"Combat Result\" (Combat Result) asked", log.ToString());
-		});
-		EngineRuntime.Click("CombatCanvas/EndPanel/NextButton");
-		Assert.True(Play.Until(() => Application.loadedLevelName == "explore_combined"));
-		Assert.Empty(EngineRuntime.Exceptions);
-	}
-
-	[Fact]
 	public void ANewPlayerWatchesThePrologueWhichEndsInTheCombatTutorial()
 	{
 		// A server with the new player as shipped: at the first tutorial step.
@@ -153,29 +112,6 @@ public class CombatTests : IClassFixture<ServerFixture>
 			Assert.True(Frames(() => log.ToString().Contains("Conversation: CombatTutorial1"), 1000));
 			Assert.Empty(EngineRuntime.Exceptions);
 		});
-	}
-
-	[Fact]
-	public void ABountyBattleEndsOnTheServerWithItsPvpRewards()
-	{
-		const string device = "combat-bounty";
-		Play.ReachMainMenu(fixture.Server.Url, device);
-		int mineral = GameState.me.mineral;
-		int points = GameState.me.pvpPoint;
-		int combatPoint = GameState.me.combatPoint;
-		Attack(device, map => map.bountyMarkers[0], false, true);
-
-		Assert.True(Frames(() => Combat2.current.GetState() == "end", 20000));
-		Assert.True(Play.Until(() => GameObject.Find("CombatCanvas/EndPanel") != null));
-		Assert.True(CombatState.rightChars.All(c => c.hp <= 0));
-		JsonObject saved = fixture.Server.PlayerState(device);
-		Assert.Equal(mineral + 200, GameState.me.mineral);
-		Assert.Equal(GameState.me.mineral, saved["Mineral"].GetValue<int>());
-		Assert.Equal(points + 10, GameState.me.pvpPoint);
-		Assert.Equal(points + 10, saved["PvpPoint"].GetValue<int>());
-		Assert.Equal(combatPoint + 1, GameState.me.combatPoint);
-		Assert.Null(CombatState.selectedMatchup);
-		Assert.Empty(EngineRuntime.Exceptions);
 	}
 
 	[Fact]
@@ -322,7 +258,6 @@ public class CombatTests : IClassFixture<ServerFixture>
 	public void EscapingABattleAsksFirstThenGoesBackToTheMapWithoutTellingTheServer()
 	{
 		Attack("combat-escape", map => map.npcMarkers[0], true, false);
-		string key = CombatState.key;
 		JsonObject player = fixture.Server.PlayerState("combat-escape");
 		Assert.True(Frames(() => Clickable(BUTTONS + "BasicAtkButton"), 3000));
 
@@ -332,10 +267,10 @@ public class CombatTests : IClassFixture<ServerFixture>
 		MessageControllerNew.thisInstance.ConfirmButtonClick();
 		Assert.True(Play.Until(() => Application.loadedLevelName == "explore_combined"));
 		Assert.Equal(1f, Time.timeScale);
-		// The battle left unfinished is forgotten on the device, and the server still holds it unended.
+		// The battle left unfinished is forgotten on the device, and the server gave nothing for it.
 		Assert.Equal(string.Empty, PlayerPrefs.GetString("CombatBackupFleetData", null));
 		JsonObject saved = fixture.Server.PlayerState("combat-escape");
-		Assert.True(saved["Battles"].AsObject().ContainsKey(key));
+		Assert.Equal(Number(player["Xp"]), Number(saved["Xp"]));
 		Assert.Equal(Number(player["Stages"][0]["Attempt"]), Number(saved["Stages"][0]["Attempt"]));
 		Assert.Empty(EngineRuntime.Exceptions);
 	}

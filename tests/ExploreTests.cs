@@ -82,9 +82,12 @@ public class ExploreTests : IClassFixture<ServerFixture>
 	}
 
 	[Fact]
-	public void AStageIsFoughtWithTheFleetFormedForIt()
+	public void AStageIsFoughtWithTheFleetFormedForItAndEndsOnTheServerWithItsRewards()
 	{
 		CombinedExploreController map = OpenMap("explore-stage");
+		int credits = GameState.me.credits;
+		int xp = GameState.me.xp;
+		int crewXp = GameState.me.inventory[6].xp;
 		Select(map.npcMarkers[0]);
 		Assert.Equal(1f, map.targetPanelCanvasGroup.alpha);
 		Assert.Equal("5", map.markerActionCostLabel.text);
@@ -108,21 +111,38 @@ public class ExploreTests : IClassFixture<ServerFixture>
 		Assert.Equal(9, CombatState.rightChars.Single().ship.id);
 		Assert.Equal(115, GameState.me.energy);
 		Assert.Equal("[{\"PlayerShipId\":1,\"Row\":0,\"Col\":0}]", PlayerPrefs.GetString("explore_fleet", ""));
-
-		JsonNode player = ServerPlayer("explore-stage");
+		JsonObject player = fixture.Server.PlayerState("explore-stage");
 		Assert.Equal(115, (int)player["Energy"]);
 		Assert.Equal(0, (int)player["Stages"][0]["Attempt"]);
-		JsonNode battle = fixture.Server.PlayerState("explore-stage")["Battles"][CombatState.key];
-		Assert.Equal("explore", (string)battle["Type"]);
-		Assert.Equal(1, (int)battle["StageId"]);
-		Assert.Single(battle["Team"].AsArray());
 
-		// Won, the stage gives what it drops (a Pulse Laser), shown on the loot page.
+		// Won on autoplay, the stage gives its rewards, on the server too, and opens the next stage.
 		Combat2.current.ToggleAutoPlay();
 		Assert.True(Play.Until(() => GameObject.Find("CombatCanvas/EndPanel") != null, 20000));
+		Assert.True(CombatState.rightChars.All(c => c.hp <= 0));
+		player = fixture.Server.PlayerState("explore-stage");
+		Assert.Equal(xp + 50, GameState.me.xp);
+		Assert.Equal(xp + 50, (int)player["Xp"]);
+		Assert.True(GameState.me.credits > credits);
+		Assert.Equal(GameState.me.credits, (int)player["Credits"]);
+		Assert.Equal(1, (int)player["Stages"][0]["Status"]);
+		Assert.Equal(1, (int)player["Stages"][0]["Attempt"]);
+		Assert.Equal(2, (int)player["Stages"][1]["StageId"]);
+		Assert.True(GameState.me.stages.ContainsKey((long)player["Stages"][1]["Id"]));
+		Assert.Equal(crewXp + 50, (int)player["Inventory"].AsArray().First(i => (long)i["Id"] == 6)["Xp"]);
+
+		// The loot (a Pulse Laser), the summary with the share button, then back to the sortie map.
+		GameObject share = Combat2.current.cep.shareResultsButton.gameObject;
+		Assert.False(share.activeSelf);
 		EngineRuntime.Click("CombatCanvas/EndPanel/NextButton");
 		Assert.Equal(1f, Combat2.current.cep.panelLoot.alpha);
 		Assert.Equal("Pulse Laser", Combat2.current.cep.lootPanel.lootName.text);
+		EngineRuntime.Click("CombatCanvas/EndPanel/NextButton");
+		Assert.Equal(1f, Combat2.current.cep.panelSummary.alpha);
+		Assert.True(share.activeSelf);
+		string printed = Play.Output(() => Assert.True(EngineRuntime.Click("CombatCanvas/EndPanel/ShareButton")));
+		Assert.Contains("Share: \"Combat Result\" (Combat Result) asked", printed);
+		EngineRuntime.Click("CombatCanvas/EndPanel/NextButton");
+		Assert.True(Play.Until(() => Application.loadedLevelName == "explore_combined"));
 		Assert.Empty(EngineRuntime.Exceptions);
 	}
 
@@ -153,9 +173,12 @@ public class ExploreTests : IClassFixture<ServerFixture>
 	}
 
 	[Fact]
-	public void ABountyTargetIsFoughtForABountyContract()
+	public void ABountyTargetIsFoughtForABountyContractAndGivesItsPvpRewards()
 	{
 		CombinedExploreController map = OpenMap("explore-bounty");
+		int mineral = GameState.me.mineral;
+		int points = GameState.me.pvpPoint;
+		int combatPoint = GameState.me.combatPoint;
 		Select(map.bountyMarkers[1]);
 		Assert.Equal("Iris Kade", map.markerNameLabel.text);
 		Assert.Equal("310", map.markerRightTextValueLabel.text);
@@ -168,10 +191,19 @@ public class ExploreTests : IClassFixture<ServerFixture>
 		Assert.Equal(2, CombatState.leftChars.Length);
 		Assert.Equal(9021, CombatState.rightChars.Single().id);
 		Assert.Equal(9, GameState.me.energyPvp);
+		Assert.Equal(9, (int)fixture.Server.PlayerState("explore-bounty")["EnergyPvp"]);
 
-		JsonNode player = ServerPlayer("explore-bounty");
-		Assert.Equal(9, (int)player["EnergyPvp"]);
-		Assert.Equal("b2", (string)fixture.Server.PlayerState("explore-bounty")["Battles"][CombatState.key]["MatchupKey"]);
+		// Won, the battle gives this target's rewards, on the server too.
+		Combat2.current.ToggleAutoPlay();
+		Assert.True(Play.Until(() => GameObject.Find("CombatCanvas/EndPanel") != null, 20000));
+		Assert.True(CombatState.rightChars.All(c => c.hp <= 0));
+		JsonObject player = fixture.Server.PlayerState("explore-bounty");
+		Assert.Equal(mineral + 300, GameState.me.mineral);
+		Assert.Equal(GameState.me.mineral, (int)player["Mineral"]);
+		Assert.Equal(points + 15, GameState.me.pvpPoint);
+		Assert.Equal(points + 15, (int)player["PvpPoint"]);
+		Assert.Equal(combatPoint + 1, GameState.me.combatPoint);
+		Assert.Null(CombatState.selectedMatchup);
 		Assert.Empty(EngineRuntime.Exceptions);
 	}
 
@@ -299,7 +331,7 @@ public class ExploreTests : IClassFixture<ServerFixture>
 		Assert.Equal(16, CombatState.leftChars[0].mainCrew.id);
 		Assert.Equal(new[] { 1, 9 }, CombatState.rightChars.Select(c => c.ship.id));
 		Assert.Equal(120, GameState.me.energy);
-		Assert.Null(fixture.Server.PlayerState("explore-tutorial")["Battles"]);
+		Assert.Equal(120, (int)fixture.Server.PlayerState("explore-tutorial")["Energy"]);
 		// The battle takes the tutorial up.
 		Assert.True(Play.Until(() => !CombatState.isCombatTutorial2));
 		Assert.Empty(EngineRuntime.Exceptions);

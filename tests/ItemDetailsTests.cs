@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -11,32 +12,32 @@ public class ItemDetailsTests : IClassFixture<ServerFixture>
 	}
 
 	[Fact]
-	public void TheDetailsPanelShowsAnOwnedItemAndHandsItToTheSeller()
+	public void ALongPressOnAnInventoryIconShowsThatItemsDetails()
 	{
-		Play.StartAgainst(fixture.Server.Url);
-		Assert.True(Play.Until(() => Application.loadedLevelName == "main_menu"));
-		Play.Frames(2);
-		PlayerInventory armor = GameState.me.inventory[9];
+		EquipmentController hangar = Play.EnterHangar(fixture.Server.Url, "details");
+		EngineRuntime.Click("HangarCanvas/EquipmentPanel/Slot4");
+		Assert.False(hangar.equipmentNewGUIIconPrefab.activeSelf);
+		EquipmentNewGUIIcon[] icons = hangar.iconsScrollPanel.GetComponentsInChildren<EquipmentNewGUIIcon>();
+		Assert.Equal(2, icons.Length);
 
-		long sold = 0;
-		DetailsController.ShowInventoryDetails(armor.id, id => sold = id);
-		DetailsControllerInstance panel = Play.Live<DetailsControllerInstance>();
-		Assert.True(DetailsController.isActive);
-		Assert.True(GameObject.Find("MainMenuCanvas") == null);
-		Assert.Equal(armor.item.translatedName(), panel.titleText.text);
-		Assert.Contains("Lv 1 / 40", panel.detailsText.text);
-		Assert.True(panel.sellButton.gameObject.activeSelf);
+		for (int i = 1; i >= 0; i--) {
+			PlayerInventory item = GameState.me.inventory[icons[i].inventoryId];
+			Assert.True(EngineRuntime.LongPress("HangarCanvas/InventoryPanel/Scroll/Items/ItemIcon(Clone)[" + i + "]"));
+			DetailsControllerInstance panel = Play.Live<DetailsControllerInstance>();
+			Assert.True(DetailsController.isActive);
+			Assert.True(GameObject.Find("HangarCanvas") == null);
+			Assert.Equal(item.item.translatedName(), panel.titleText.text);
+			Assert.Contains("Lv " + item.level + " / ", panel.detailsText.text);
+			Assert.False(panel.sellButton.gameObject.activeSelf);
+			// Nothing was equipped by the press.
+			Assert.False(hangar.equimentsChanged);
 
-		panel.SellButtonClick();
-		Assert.Equal(armor.id, sold);
-		Assert.False(DetailsController.isActive);
-		Assert.True(GameObject.Find("MainMenuCanvas") != null);
-
-		DetailsController.ShowInventoryDetails(armor.id);
-		Assert.False(panel.sellButton.gameObject.activeSelf);
-		EngineRuntime.PressKey(KeyCode.Escape);
-		Play.Frames(1);
-		Assert.False(DetailsController.isActive);
-		Assert.True(GameObject.Find("MainMenuCanvas") != null);
+			if (i == 1) Assert.True(EngineRuntime.Click("ItemDetailsCanvas/closeButton"));
+			else EngineRuntime.PressKey(KeyCode.Escape);
+			Play.Frames(1);
+			Assert.False(DetailsController.isActive);
+			Assert.True(GameObject.Find("HangarCanvas") != null);
+		}
+		Assert.Empty(EngineRuntime.Exceptions);
 	}
 }

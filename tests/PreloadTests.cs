@@ -7,11 +7,11 @@ public class PreloadTests
 	public void SavedLanguageAndQualityAreAppliedAtStart()
 	{
 		Play.Start();
-		PlayerPrefs.SetString("Language", "JA");
+		PlayerPrefs.SetString("Language", "DE");
 		PlayerPrefs.SetInt("quality", (int)GameState.GameQuality.High);
 		Play.Frames(2);
-		Assert.Equal(SystemLanguage.Japanese, GameState.selectedLang);
-		Assert.Equal(LocalizationPackage.LanguageCode.JA, LocalizationPackage.Language.CurrentLanguage());
+		Assert.Equal(SystemLanguage.German, GameState.selectedLang);
+		Assert.Equal(LocalizationPackage.LanguageCode.DE, LocalizationPackage.Language.CurrentLanguage());
 		Assert.Equal(GameState.GameQuality.High, GameState.quality);
 		Assert.Equal(2, QualitySettings.antiAliasing);
 	}

@@ -7,7 +7,18 @@ namespace LocalizationPackage
 	public enum LanguageCode
 	{
 		EN,
+		ZH_CN,
+		ZH_TW,
 		JA,
+		KO,
+		ID,
+		DE,
+		FR,
+		IT,
+		ES,
+		TH,
+		RU,
+		PL,
 	}
 
 	public static class Language

@@ -645,17 +645,39 @@ namespace UnityEngine
 		/// <summary>A tap on the object at this path: pointer down, up and click, as the EventSystem sends them.</summary>
 		public static bool Click(string path)
 		{
-			GameObject go = FindForClick(path);
+			GameObject go = FindForTouch(path);
 			if (go == null) return false;
-			for (Transform t = go.transform; t != null; t = t.parent) {
-				if (t.gameObject.components.OfType<CanvasGroup>().Any(g => !g.blocksRaycasts)) return false;
-			}
 			PointerEventData data = new PointerEventData();
 			bool handled = false;
 			handled |= Send<IPointerDownHandler>(go, h => h.OnPointerDown(data));
 			handled |= Send<IPointerUpHandler>(go, h => h.OnPointerUp(data));
 			handled |= Send<IPointerClickHandler>(go, h => h.OnPointerClick(data));
 			return handled;
+		}
+
+		/// <summary>
+		/// A long press on the object at this path: pointer down, two seconds of frames, pointer
+		/// up. What the press opened is under the finger when it lifts, so no click follows.
+		/// </summary>
+		public static bool LongPress(string path)
+		{
+			GameObject go = FindForTouch(path);
+			if (go == null) return false;
+			PointerEventData data = new PointerEventData();
+			bool handled = Send<IPointerDownHandler>(go, h => h.OnPointerDown(data));
+			for (int i = 0; i < 2 / FrameStep; i++) Frame();
+			return Send<IPointerUpHandler>(go, h => h.OnPointerUp(data)) | handled;
+		}
+
+		/// <summary>The object at a path, unless a canvas group over it blocks touches.</summary>
+		static GameObject FindForTouch(string path)
+		{
+			GameObject go = FindForClick(path);
+			if (go == null) return null;
+			for (Transform t = go.transform; t != null; t = t.parent) {
+				if (t.gameObject.components.OfType<CanvasGroup>().Any(g => !g.blocksRaycasts)) return null;
+			}
+			return go;
 		}
 
 		/// <summary>

@@ -203,6 +203,5 @@ namespace UnityEngine
 	public class RectTransform : Transform
 	{
 		public Vector2 anchoredPosition;
-		public Vector2 sizeDelta;
 	}
 }
