@@ -2,7 +2,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>How the game reads the server's error replies.</summary>
-public class PlayerRulesTests
+public class ServerErrorTests
 {
 	[Fact]
 	public void ServerErrorsAreShownOrHandedBackAsAsked()
