@@ -471,7 +471,9 @@ public static class SceneTable
 
 		GachaController gacha = UnityEngine.Object.FindObjectOfType<GachaController>();
 		GameObject shop = HiddenPanel(canvas, "BlackMarketPanel");
-		menu.subMenus = new System.Collections.Generic.List<GameObject>(menu.subMenus) { shop }.ToArray();
+		// The panels whose close only hides them close with the main menu's back button too.
+		menu.subMenus = new System.Collections.Generic.List<GameObject>(menu.subMenus) { shop, daily.mainPanel, achievements.mainPanel,
+			objectives.mainPanel, UnityEngine.Object.FindObjectOfType<StorageController>().storageMainPanel }.ToArray();
 		gacha.buyPanel = Child(shop, "BuyPanel");
 		OpenPanelButton blackMarket = Message<OpenPanelButton>(buttons, "BlackMarketButton");
 		blackMarket.panel = shop;

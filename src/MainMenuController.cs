@@ -4,7 +4,7 @@ using UnityEngine.UI;
 /// <summary>
 /// The main menu scene: the cover-flow menu with its sub-menus, the fuel bars, the gacha ticket
 /// badge, the loading blocker and the slowly turning view of the player's ships. Escape closes
-/// an open sub-menu, else asks whether to leave the game.
+/// the topmost open panel, else asks whether to leave the game.
 /// </summary>
 public class MainMenuController : MonoBehaviour
 {
@@ -26,6 +26,7 @@ public class MainMenuController : MonoBehaviour
 	public GameObject camera_parent;
 	public bool rotate_camera = true;
 	public float rotateSpeed = 2f;
+	bool popupOpen;
 
 	void Awake()
 	{
@@ -48,13 +49,23 @@ public class MainMenuController : MonoBehaviour
 		if (rotate_camera) {
 			camera_parent.transform.Rotate(0f, rotateSpeed * Time.deltaTime, 0f);
 		}
-		if (Input.GetKeyUp(KeyCode.Escape) && !MessageControllerNew.isActive) {
-			if (IsSubMenuOpen()) {
+		// A message, the item details, the resource shop or the store (a purchase) keeps the key;
+		// it counts as open when the last frame ended with it open, as it may close itself first.
+		if (Input.GetKeyUp(KeyCode.Escape) && !popupOpen) {
+			if (AnnouncementController.current && AnnouncementController.current.mainPanel.activeInHierarchy) {
+				AnnouncementController.current.HideButtonClick();
+			} else if (IsSubMenuOpen()) {
 				CloseSubMenu(true);
 			} else {
 				exitPromptPanel.SetActive(true);
 			}
 		}
+	}
+
+	void LateUpdate()
+	{
+		popupOpen = MessageControllerNew.isActive || DetailsController.isActive || ShopPopupController.isActive
+			|| PurchaseController.isActive;
 	}
 
 	bool IsSubMenuOpen()

@@ -51,6 +51,57 @@ public class MainMenuTests : IClassFixture<ServerFixture>
 	}
 
 	[Fact]
+	public void TheBackButtonClosesOnlyTheTopmostThing()
+	{
+		Play.ReachMainMenu(fixture.Server.Url, "back-button");
+		GameObject storage = StorageController.current.storageMainPanel;
+		EngineRuntime.Click("MainMenuCanvas/MainMenuPanel/StorageButton");
+		Assert.True(EngineRuntime.LongPress("MainMenuCanvas/StoragePanel/PartsPanel/Slots/InventoryIcon(Clone)"));
+		Assert.True(DetailsController.isActive);
+		Escape();
+		Assert.False(DetailsController.isActive);
+		Assert.True(storage.activeSelf);
+		Escape();
+		Assert.False(storage.activeSelf);
+		// An announcement closes as its close button closes it: the next one shows, then the panel closes.
+		GameObject announcements = AnnouncementController.current.mainPanel;
+		EngineRuntime.Click("MainMenuServicesCanvas/ServiceButtons/AnnouncementsButton");
+		Assert.True(Play.Until(() => announcements.activeSelf));
+		Escape();
+		Assert.True(announcements.activeSelf);
+		Escape();
+		Assert.False(announcements.activeSelf);
+		Assert.True(GameObject.Find("MainMenuCanvas/ExitPromptPanel") == null);
+
+		// Back from the hangar, the store (kept across scenes) takes the key before the main menu does.
+		EngineRuntime.Click("MainMenuCanvas/MainMenuPanel/HangarButton");
+		Assert.True(Play.Until(() => EquipmentController.current != null));
+		Play.Frames(2);
+		Escape();
+		Assert.True(Play.Until(() => MainMenuController.current != null && Application.loadedLevelName == "main_menu"));
+		Play.Frames(2);
+		EngineRuntime.Click("MainMenuServicesCanvas/ServiceButtons/BlackMarketButton");
+		EngineRuntime.Click("MainMenuServicesCanvas/ServiceButtons/StoreButton");
+		Play.Frames(1);
+		Escape();
+		Assert.False(IAPManager.isActive);
+		Assert.True(GameObject.Find("MainMenuServicesCanvas/BlackMarketPanel") != null);
+		Escape();
+		Assert.True(GameObject.Find("MainMenuServicesCanvas/BlackMarketPanel") == null);
+		Assert.True(GameObject.Find("MainMenuCanvas/ExitPromptPanel") == null);
+		Escape();
+		Assert.True(GameObject.Find("MainMenuCanvas/ExitPromptPanel") != null);
+		Escape();
+		Assert.True(GameObject.Find("MainMenuCanvas/ExitPromptPanel") == null);
+	}
+
+	static void Escape()
+	{
+		EngineRuntime.PressKey(KeyCode.Escape);
+		Play.Frames(2);
+	}
+
+	[Fact]
 	public void AUrlButtonPrintsItsUrl()
 	{
 		ReachMainMenu();

@@ -108,6 +108,8 @@ namespace GameServer
 				reply = Error("Server error: " + e.Message);
 			}
 			byte[] body = Encoding.UTF8.GetBytes(reply.ToJsonString());
+			// No kept-alive connection: the client would send on one that the listener resets when idle.
+			context.Response.KeepAlive = false;
 			context.Response.ContentType = "application/json";
 			context.Response.ContentLength64 = body.Length;
 			context.Response.OutputStream.Write(body, 0, body.Length);
