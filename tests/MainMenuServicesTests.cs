@@ -82,15 +82,21 @@ public class MainMenuServicesTests : IClassFixture<ServerFixture>
 		Assert.Empty(EngineRuntime.Exceptions);
 	}
 
-	[Fact]
-	public void ThreeStagesWonTodayLetTheDailyPatrolRowClaimItsReward()
+	/// <summary>The player wins the first stage on the server this many times, each battle started and ended as the game does.</summary>
+	void WinFirstStage(int times)
 	{
 		string token = (string)fixture.Login(device)["Token"];
-		for (int i = 0; i < 3; i++) {
+		for (int i = 0; i < times; i++) {
 			JsonNode battle = fixture.Post("explore/start_str", new Dictionary<string, string> {
 				["token"] = token, ["stageId"] = "1", ["fleet"] = "[{\"PlayerShipId\":1,\"Row\":0,\"Col\":0}]" });
 			fixture.Post("explore/end2", new Dictionary<string, string> { ["key"] = (string)battle["Key"], ["combatDetails"] = "{\"1\":1}" });
 		}
+	}
+
+	[Fact]
+	public void ThreeStagesWonTodayLetTheDailyPatrolRowClaimItsReward()
+	{
+		WinFirstStage(3);
 		ReachMainMenu();
 		EngineRuntime.Click("MainMenuServicesCanvas/ServiceButtons/AchievementsButton");
 		Assert.True(Play.Until(ServerAnswered));
@@ -136,11 +142,7 @@ public class MainMenuServicesTests : IClassFixture<ServerFixture>
 	[Fact]
 	public void AClaimedObjectiveGivesWayToTheNextAtOnce()
 	{
-		// The first battle is won.
-		string token = (string)fixture.Login(device)["Token"];
-		JsonNode battle = fixture.Post("explore/start_str", new Dictionary<string, string> {
-			["token"] = token, ["stageId"] = "1", ["fleet"] = "[{\"PlayerShipId\":1,\"Row\":0,\"Col\":0}]" });
-		fixture.Post("explore/end2", new Dictionary<string, string> { ["key"] = (string)battle["Key"], ["combatDetails"] = "{\"1\":1}" });
+		WinFirstStage(1);
 		ReachMainMenu();
 		EngineRuntime.Click("MainMenuServicesCanvas/ServiceButtons/ObjectivesButton");
 		Assert.True(Play.Until(ServerAnswered));
