@@ -359,17 +359,17 @@ public class AchievementSystemController : MonoBehaviour
 	
 	private void ClearAchievementPanels()
 	{
-		foreach(AchievementItemPanel p in dailyContainer.GetComponentsInChildren<AchievementItemPanel>())
+		foreach(AchievementItemPanel p in dailyContainer.GetComponentsInChildren<AchievementItemPanel>(true))
 		{
 			Destroy(p.gameObject);
 		}
 		
-		foreach(AchievementItemPanel p in longtermContainer.GetComponentsInChildren<AchievementItemPanel>())
+		foreach(AchievementItemPanel p in longtermContainer.GetComponentsInChildren<AchievementItemPanel>(true))
 		{
 			Destroy(p.gameObject);
 		}
 		
-		foreach(AchievementItemPanel p in socialContainer.GetComponentsInChildren<AchievementItemPanel>())
+		foreach(AchievementItemPanel p in socialContainer.GetComponentsInChildren<AchievementItemPanel>(true))
 		{
 			Destroy(p.gameObject);
 		}
@@ -621,6 +621,8 @@ public class AchievementSystemController : MonoBehaviour
 			
 			if (AchievementDict[x.achievementId].ordering == AchievementDict[y.achievementId].ordering)
 			{
+				if (AchievementDict[x.achievementId].id == AchievementDict[y.achievementId].id)
+					return 0;
 				return AchievementDict[x.achievementId].id < AchievementDict[y.achievementId].id ? -1 : 1;
 			}
 			else
