@@ -86,7 +86,7 @@ public class AnnouncementController : MonoBehaviour
 			return;
 		}
 
-		// Blocks overlapping requests; the flag clears when the data arrives.
+		// Blocks overlapping requests; the flag clears when the request ends.
 		if (isPullingData) {
 			return;
 		}
@@ -100,7 +100,18 @@ public class AnnouncementController : MonoBehaviour
 		CreateGet (uri)
 		.Subscribe (
 			x => ProcessAnnoucementData(x), 
-			ex => BgServer.ErrorResponse(ex, "Error Retrieving Announcements", false));
+			ex => {
+				EndPull ();
+				BgServer.ErrorResponse(ex, "Error Retrieving Announcements", false);
+			},
+			() => EndPull ());
+	}
+
+	private void EndPull(){
+		isPullingData = false;
+		if (announcementButton != null) {
+			announcementButton.interactable = true;
+		}
 	}
 
 	void ProcessAnnoucementData(string result){
@@ -152,7 +163,7 @@ public class AnnouncementController : MonoBehaviour
 
 	/// <summary>
 	/// Times out after 30 seconds and retries 5 seconds apart, with a retry count of 3. A
-	/// WWWErrorException then ends the stream with no value, so neither callback in
+	/// WWWErrorException then ends the stream with no value, so only the completion callback in
 	/// PullAnnouncements runs.
 	/// </summary>
 	private IObservable<string> CreateGet(string uri)

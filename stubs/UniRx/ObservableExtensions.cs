@@ -22,6 +22,12 @@ namespace UniRx
 			return source.Subscribe(System.Reactive.Observer.Create(onNext, onError));
 		}
 
+		public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext, Action<Exception> onError, Action onCompleted)
+		{
+			if (source == null) throw new ArgumentNullException(nameof(source));
+			return source.Subscribe(System.Reactive.Observer.Create(onNext, onError, onCompleted));
+		}
+
 		static void Rethrow(Exception e)
 		{
 			ExceptionDispatchInfo.Capture(e).Throw();
