@@ -535,13 +535,13 @@ public partial class Combat2 : MonoBehaviour {
 
 		// The second wave reuses the same four paths with a 0.5 s delay.
 		GameObject fighter5 = CombatUIUtil.current.GetFxObject("MolochHeavyBomber", path1[0], c.go.transform.rotation, 4.5f);
-		fighter1.SetActive(true);
+		fighter5.SetActive(true);
 		GameObject fighter6 = CombatUIUtil.current.GetFxObject("MolochHeavyBomber", path2[0], c.go.transform.rotation, 5.0f);
-		fighter2.SetActive(true);
+		fighter6.SetActive(true);
 		GameObject fighter7 = CombatUIUtil.current.GetFxObject("MolochHeavyBomber", path3[0], c.go.transform.rotation, 4.5f);
-		fighter3.SetActive(true);
+		fighter7.SetActive(true);
 		GameObject fighter8 = CombatUIUtil.current.GetFxObject("MolochHeavyBomber", path4[0], c.go.transform.rotation, 4.6f);
-		fighter4.SetActive(true);
+		fighter8.SetActive(true);
 
 		tweenArgs = new Hashtable();
 		tweenArgs.Add("easeType", iTween.EaseType.easeInOutSine);
@@ -579,13 +579,13 @@ public partial class Combat2 : MonoBehaviour {
 		
 		// The third wave starts after a 1.0 s delay, making twelve bombers in total.
 		GameObject fighter9 = CombatUIUtil.current.GetFxObject("MolochHeavyBomber", path1[0], c.go.transform.rotation, 4.5f);
-		fighter1.SetActive(true);
+		fighter9.SetActive(true);
 		GameObject fighter10 = CombatUIUtil.current.GetFxObject("MolochHeavyBomber", path2[0], c.go.transform.rotation, 5.0f);
-		fighter2.SetActive(true);
+		fighter10.SetActive(true);
 		GameObject fighter11 = CombatUIUtil.current.GetFxObject("MolochHeavyBomber", path3[0], c.go.transform.rotation, 4.5f);
-		fighter3.SetActive(true);
+		fighter11.SetActive(true);
 		GameObject fighter12 = CombatUIUtil.current.GetFxObject("MolochHeavyBomber", path4[0], c.go.transform.rotation, 4.6f);
-		fighter4.SetActive(true);
+		fighter12.SetActive(true);
 
 		tweenArgs = new Hashtable();
 		tweenArgs.Add("easeType", iTween.EaseType.easeInOutSine);
