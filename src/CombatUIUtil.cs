@@ -64,7 +64,8 @@ public class CombatUIUtil : MonoBehaviour {
 
         if (go == null)
         {
-            go = Instantiate(Resources.Load("FX/" + prefabname), position, rotation) as GameObject;
+            UnityEngine.Object res = Resources.Load("FX/" + prefabname);
+            go = res != null ? Instantiate(res, position, rotation) as GameObject : null;
 
             if (go == null)
             {
