@@ -162,8 +162,7 @@ public class DailyLoginRewardController : MonoBehaviour
 		WWWForm w = new WWWForm();
 		w.AddField("token", GameState.token);
 		
-		// The blocker and the hidden calendar are undone only on success. The error path leaves
-		// both in place.
+		// The blocker and the hidden calendar are undone on success and on error.
 		MainMenuController.current.ShowLoadingBlocker(true);
 		dailyLoginRewardContainer.gameObject.SetActive(false);
 		BgServer.CreatePost("player/dailyloginreward/claim", w).Subscribe(
@@ -171,6 +170,8 @@ public class DailyLoginRewardController : MonoBehaviour
 				ProcessPlayerLoginReward(x);
 			},
 			ex => {
+				MainMenuController.current.ShowLoadingBlocker(false);
+				dailyLoginRewardContainer.gameObject.SetActive(true);
 				BgServer.ErrorResponse(ex, "Error Retrieving Daily Login Reward");
 			});
 	}
