@@ -53,7 +53,9 @@ public class FleetManageShipIcon : MonoBehaviour
 				{
 					shipClassIcon.gameObject.SetActive(true);
 					// Uses the same id-1 mapping as Refresh.
-					shipClassIcon.sprite = CombinedExploreController.current.markerShipsClassIconsLibrary[ship.shipclass.id-1];
+					int iconInd = ship.shipclass.id-1;
+					if (iconInd >= 0 && iconInd < CombinedExploreController.current.markerShipsClassIconsLibrary.Length)
+						shipClassIcon.sprite = CombinedExploreController.current.markerShipsClassIconsLibrary[iconInd];
 				}
 			}
 
