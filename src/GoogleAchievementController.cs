@@ -7,6 +7,7 @@ public class GoogleAchievementController : MonoBehaviour {
     public JSONClass AchievementsJSON;
     public GameObject GooglePlayButton;
     private bool showUICalled = false;
+    private bool handlersSubscribed = false;
 
     private void Awake() {
         GooglePlayButton.SetActive(true);
@@ -26,8 +27,9 @@ public class GoogleAchievementController : MonoBehaviour {
             GooglePlayConnection.ActionConnectionResultReceived += onGooglePlayConnectionResultReceived;
             GooglePlayConnection.ActionPlayerDisconnected += OnPlayerDisconnected;
             // The flag lives on GameState so later Awake calls do not subscribe the handlers
-            // again.
+            // again while this instance is alive.
             GameState.googlePlayServiceInitialized = true;
+            handlersSubscribed = true;
         }
         // Once the key exists, with 1 for success and 0 for failure or skipped, Awake never
         // auto-connects again.
@@ -54,6 +56,16 @@ public class GoogleAchievementController : MonoBehaviour {
     }
     private void OnPlayerDisconnected() {
 
+    }
+
+    private void OnDestroy() {
+        if (handlersSubscribed) {
+            GooglePlayConnection.ActionPlayerConnected -= OnPlayerConnected;
+            GooglePlayConnection.ActionConnectionResultReceived -= onGooglePlayConnectionResultReceived;
+            GooglePlayConnection.ActionPlayerDisconnected -= OnPlayerDisconnected;
+            GameState.googlePlayServiceInitialized = false;
+            handlersSubscribed = false;
+        }
     }
 
     private void OnPlayerConnected() {
