@@ -77,6 +77,7 @@ public class MessageControllerInstance : MonoBehaviour
         errorPanel.gameObject.SetActive(false);
         // Check type
         this.msgType = msgType;
+        CancelInvoke("FadeOutAndClose");
 
         switch (msgType)
         {
@@ -147,13 +148,13 @@ public class MessageControllerInstance : MonoBehaviour
         yesButton.gameObject.SetActive(false);
         noButton.gameObject.SetActive(false);
 
-        // The cancel callback runs before hiding, so a message it opens on this instance is closed
-        // by the hide that follows.
+        // Hiding runs before the cancel callback, so a message it opens on this instance stays
+        // on screen.
+        HideButtonClick();
         if (cancelCallBackFunction != null)
         {
             cancelCallBackFunction();
         }
-        HideButtonClick();
     }
 
     public void FadeOutAndClose()

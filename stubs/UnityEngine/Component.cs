@@ -84,5 +84,10 @@ namespace UnityEngine
 		{
 			EngineRuntime.ScheduleInvoke(this, methodName, time);
 		}
+
+		public void CancelInvoke(string methodName)
+		{
+			EngineRuntime.CancelInvoke(this, methodName);
+		}
 	}
 }

@@ -592,6 +592,11 @@ namespace UnityEngine
 			invocations.Add(new Invocation { target = target, method = method, time = Time.time + time });
 		}
 
+		internal static void CancelInvoke(MonoBehaviour target, string method)
+		{
+			invocations.RemoveAll(i => i.target == target && i.method == method);
+		}
+
 		static void RunInvocations()
 		{
 			foreach (Invocation i in invocations.ToList()) {
