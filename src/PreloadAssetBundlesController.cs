@@ -210,10 +210,11 @@ public class PreloadAssetBundlesController : MonoBehaviour {
 		// A cached bundle with the same version is reused instead of being downloaded again.
 		WWW www = WWW.LoadFromCacheOrDownload(url, fileVersion);
 		yield return www;
-		// A failed file is not recorded, is not counted and starts no replacement. Only the stall
-		// rule in Update moves past it.
+		// A failed file is not recorded or counted; it is requested again.
 		if (!string.IsNullOrEmpty(www.error)) {
 			Debug.Log(www.error + " url: " + url);
+			www.Dispose();
+			StartCoroutine(DownloadSingleAsset(asset, fileVersion));
 			yield break;
 		}
 		// The version is stored only after success, so a failed file stays queued on later runs.
