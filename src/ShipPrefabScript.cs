@@ -84,9 +84,9 @@ public class  ShipPrefabScript : MonoBehaviour
                 PhysicalTurretsOriginalPosition = new Vector3[PhysicalTurrets.Length];
 
                 for(int i = 0; i < PhysicalTurrets.Length; ++i) {
-                    // World-space angles captured once here. ResetTurrets writes them back as
-                    // world angles.
-                    PhysicalTurretsOriginalPosition[i] = PhysicalTurrets[i].transform.eulerAngles;
+                    // Local angles captured once here. ResetTurrets writes them back as
+                    // local angles.
+                    PhysicalTurretsOriginalPosition[i] = PhysicalTurrets[i].transform.localEulerAngles;
                 }
 
                 HasPhysicalTurrets = true;
@@ -103,7 +103,7 @@ public class  ShipPrefabScript : MonoBehaviour
                 EnergyTurretsOriginalPosition = new Vector3[EnergyTurrets.Length];
 
                 for(int i = 0; i < EnergyTurrets.Length; ++i) {
-                    EnergyTurretsOriginalPosition[i] = EnergyTurrets[i].transform.eulerAngles;
+                    EnergyTurretsOriginalPosition[i] = EnergyTurrets[i].transform.localEulerAngles;
                 }
 
                 HasEnergyTurrets = true;
@@ -321,7 +321,7 @@ public class  ShipPrefabScript : MonoBehaviour
                 GameObject turret = PhysicalTurrets[i];
                 if(turret != null)
                 {
-                    turret.transform.eulerAngles = PhysicalTurretsOriginalPosition[i];
+                    turret.transform.localEulerAngles = PhysicalTurretsOriginalPosition[i];
                 }
             }
         }
@@ -333,7 +333,7 @@ public class  ShipPrefabScript : MonoBehaviour
                 GameObject turret = EnergyTurrets[i];
                 if(turret != null)
                 {
-                    turret.transform.eulerAngles = EnergyTurretsOriginalPosition[i];
+                    turret.transform.localEulerAngles = EnergyTurretsOriginalPosition[i];
                 }
             }
         }
