@@ -10,7 +10,7 @@ public class ShipTurretScript : MonoBehaviour
 
     void Start()
     {
-        defaultRotate = new Quaternion();
+        defaultRotate = Quaternion.identity;
     }
 
     void Update()
