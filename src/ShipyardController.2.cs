@@ -288,9 +288,9 @@ public class ShipyardController : MonoBehaviour
 			}
 		}
 		// The current selection is kept only if its icon is still visible under the new class
-		// filter. Otherwise the first visible ship is chosen, and that is null when the class has
-		// no ships.
-		if(this.selectedShip == null || this.selectedShip.shipIcon == null || !this.selectedShip.shipIcon.gameObject.activeInHierarchy)
+		// filter. Otherwise the first visible ship is chosen; when the class has no ships, the
+		// previous selection stays.
+		if(firstShip != null && (this.selectedShip == null || this.selectedShip.shipIcon == null || !this.selectedShip.shipIcon.gameObject.activeInHierarchy))
 		{
 			this.selectedShip =  firstShip;
 		}
