@@ -432,7 +432,7 @@ public class StorageController : MonoBehaviour
 	{
 		UpdateUITranslations();
 		// Passing Null keeps the previously chosen type, so the panel can be reopened without
-		// naming one. Note that later checks in this method read the parameter, not the field.
+		// naming one. Later checks in this method read the field, not the parameter.
 		if (storageType != StorageType.Null)
 			this.storageType = storageType;
     
@@ -441,7 +441,7 @@ public class StorageController : MonoBehaviour
 		storageSlotsTextPanel.SetActive(true);
 		Utils.ShowCanvasGroup(sellCanvasGroup);
 
-		if (storageType == StorageType.Crew)
+		if (this.storageType == StorageType.Crew)
 		{
 			crewInventoryPanel.SetActive(true);
 			partsInventoryPanel.SetActive(false);
