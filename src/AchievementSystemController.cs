@@ -117,6 +117,7 @@ public class AchievementSystemController : MonoBehaviour
 			ProcessPlayerAchievements(result);
 		}, ex =>
 		{
+			MainMenuController.current.ShowLoadingBlocker(false);
 			BgServer.ErrorResponse(ex, "Error Retrieving Player Achievement", false);
 		});
 	}
@@ -237,6 +238,7 @@ public class AchievementSystemController : MonoBehaviour
 			ClaimAchievementRewardResult(result);
 		}, ex =>
 		{
+			MainMenuController.current.ShowLoadingBlocker(false);
 			BgServer.ErrorResponse(ex, "Error Collecting Player Achievement Reward", true);
 		});
 	}

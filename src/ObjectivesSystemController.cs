@@ -124,6 +124,7 @@ public class ObjectivesSystemController : MonoBehaviour
               },
               ex =>
               {
+                  MainMenuController.current.ShowLoadingBlocker(false);
                   BgServer.ErrorResponse(ex, "Error Retrieving Player Achievement");
               }
             );
