@@ -59,6 +59,13 @@ public class MainMenuServicesTests : IClassFixture<ServerFixture>
 		Assert.True(Play.Until(ServerAnswered));
 		Assert.Equal(credits + 1000, GameState.me.credits);
 		Assert.Equal(1, GameState.me.dailyLoginCnt);
+
+		// With the server gone, the failed claim leaves the calendar shown and the menu usable.
+		daily.HideButtonClick();
+		Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:1/");
+		daily.ShowButtonClick();
+		Assert.True(Play.Until(ServerAnswered));
+		Assert.True(daily.dailyLoginRewardContainer.gameObject.activeSelf);
 		Assert.Empty(EngineRuntime.Exceptions);
 	}
 
@@ -79,6 +86,13 @@ public class MainMenuServicesTests : IClassFixture<ServerFixture>
 		Assert.Equal("500", patrol.rewardAmt.text);
 		Assert.Equal(new[] { "Crate Collector", "Elite Recruiter" },
 			screen.longtermContainer.content.GetComponentsInChildren<AchievementItemPanel>(true).Select(p => p.achievementTitleLabel.text));
+
+		// Opened again, on the daily tab, the hidden long-term tab holds each row once.
+		screen.HideButtonClick();
+		screen.ShowButtonClick();
+		Assert.True(Play.Until(ServerAnswered));
+		Play.Frames(1);
+		Assert.Equal(2, screen.longtermContainer.content.GetComponentsInChildren<AchievementItemPanel>(true).Length);
 		Assert.Empty(EngineRuntime.Exceptions);
 	}
 

@@ -149,6 +149,17 @@ public class MainMenuTests : IClassFixture<ServerFixture>
 		Assert.True(cancelled && confirmed);
 		Assert.False(MessageControllerNew.isActive);
 
+		// A message that a cancel opens, or that follows an auto-closing one, stays up.
+		MessageControllerNew.ShowMessage("Leave?", MessageControllerNew.Type.Confirm, null, () => MessageControllerNew.ShowMessage("Stayed", MessageControllerNew.Type.Close));
+		MessageControllerNew.thisInstance.CancelButtonClick();
+		Assert.True(MessageControllerNew.isActive);
+		MessageControllerNew.ShowMessage("Saved", MessageControllerNew.Type.AutoClose);
+		MessageControllerNew.ShowMessage("Buy?", MessageControllerNew.Type.Confirm, () => confirmed = true);
+		Play.Frames(40);
+		Assert.Equal("Buy?", MessageControllerNew.thisInstance.label.text);
+		Assert.True(MessageControllerNew.isActive);
+		MessageControllerNew.thisInstance.ConfirmButtonClick();
+
 		MessageControllerNew.ShowMessage("Please wait", MessageControllerNew.Type.NoClose);
 		EngineRuntime.PressKey(KeyCode.Escape);
 		Play.Frames(1);
