@@ -47,8 +47,7 @@ public class CombatSkill
         session["HasShield"] = 0;
         session["ShipUltiCooldown"] = 0;
 
-        // The int cast does not change what is stored; the dictionary still holds a float.
-        session["TotalDamage"] = (int)0;
+        session["TotalDamage"] = 0;
         session["AttackerHpPercent"] = 0;
         session["DefenderHpPercent"] = 0;
     }

@@ -115,14 +115,12 @@ public class CombatUtil
     /// </summary>
     public static float CalculateDmgAfterArmorMultiplier(float armor)
     {
-        float dmgVal = 100 / (100 + armor);
-        return dmgVal;
+        return 100 / (100 + armor);
     }
 
     public static float CalculateDmgAfterResistMultiplier(float resist)
     {
-        float dmgVal = 100 / (100 + resist);
-        return dmgVal;
+        return 100 / (100 + resist);
     }
 
     /// <summary>

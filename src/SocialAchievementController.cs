@@ -14,11 +14,11 @@ public class SocialAchievementController : MonoBehaviour
 
 	public void OpenCalbeviaTwitterFollow()
 	{
-		// Second tap: claims reward 165 and disarms. This branch dereferences
+		// Second tap: claims the Twitter reward and disarms. This branch dereferences
 		// AchievementSystemController.current with no null check.
 		if (hasClickedTwitterAchievement)
 		{
-			AchievementSystemController.current.ClaimAchievementReward(165);
+			AchievementSystemController.current.ClaimAchievementReward(AchievementSystemController.twitterAchievementId);
 			hasClickedTwitterAchievement = false;
 		}
 		else
@@ -48,7 +48,7 @@ public class SocialAchievementController : MonoBehaviour
 	{
 		if (hasClickedCalbeviaAchievement)
 		{
-			AchievementSystemController.current.ClaimAchievementReward(166);
+			AchievementSystemController.current.ClaimAchievementReward(AchievementSystemController.calbeviaLikeAchievementId);
 			hasClickedCalbeviaAchievement = false;
 		}
 		else
@@ -82,7 +82,7 @@ public class SocialAchievementController : MonoBehaviour
 	{
 		if (hasClickedGameAchievement)
 		{
-			AchievementSystemController.current.ClaimAchievementReward(167);
+			AchievementSystemController.current.ClaimAchievementReward(AchievementSystemController.gameLikeAchievementId);
 			hasClickedGameAchievement = false;
 		}
 		else
