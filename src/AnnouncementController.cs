@@ -115,10 +115,7 @@ public class AnnouncementController : MonoBehaviour
 	}
 
 	void ProcessAnnoucementData(string result){
-		isPullingData = false;
-		if (announcementButton != null) {
-			announcementButton.interactable = true;
-		}
+		EndPull ();
 		
 		if (announcementDict == null) {
 			announcementDict = new Dictionary<int, AnnouncementData>();
