@@ -1172,7 +1172,8 @@ public class CombinedExploreController : MonoBehaviour {
   }
 
 	public void InitiateExplore () {
-		// isLoading blocks repeat submits until the server answers or fails; both paths clear it.
+		// isLoading blocks repeat submits until the server answers or fails; both paths clear it,
+		// and a refusal or a failure makes the Attack button usable again.
 		if (isLoading) return ;
 		if (!efm.IsValidFleet()) return;
 
@@ -1217,6 +1218,7 @@ public class CombinedExploreController : MonoBehaviour {
       x => ResExplore(x),
       ex => {
         isLoading = false;
+        efm.btnAttack.interactable = true;
         BgServer.ErrorResponse(ex, "Error Start Exploration", true);
       }
     );
@@ -1229,7 +1231,10 @@ public class CombinedExploreController : MonoBehaviour {
     
     JSONNode jn = BgServer.HasError(res);
     // A null node ends handling here, before any state changes.
-    if (jn == null) return;
+    if (jn == null) {
+      efm.btnAttack.interactable = true;
+      return;
+    }
 
     CombatState.state = "explore";
     CombatState.returnSceneOverride = "explore_combined";
@@ -1288,6 +1293,7 @@ public class CombinedExploreController : MonoBehaviour {
       x => ResPvpStart(x),
       ex => {
         isLoading = false;
+        efm.btnAttack.interactable = true;
         BgServer.ErrorResponse(ex, "Error Start PvP", true);
       }
     );
@@ -1299,7 +1305,10 @@ public class CombinedExploreController : MonoBehaviour {
 		MessageControllerNew.Hide();
     
     JSONNode jn = BgServer.HasError(res);
-    if (jn == null) return;
+    if (jn == null) {
+      efm.btnAttack.interactable = true;
+      return;
+    }
     
 		// Contracts are deducted only after the server accepts, as with explore fuel.
 		GameState.me.RemovePVPEnergy(PVPFuelCost);

@@ -102,6 +102,14 @@ public class ExploreTests : IClassFixture<ServerFixture>
 		Assert.True(EngineRuntime.Click("SortieMapCanvas/FleetPanel/Panel/Ships/Ship2"));
 		Assert.Equal(1, fleet.playerSlots.Count(s => s.ship != null));
 
+		// A start the server refuses (here an expired session) leaves the Attack button usable.
+		string token = GameState.token;
+		GameState.token = "expired";
+		Assert.True(EngineRuntime.Click("SortieMapCanvas/FleetPanel/Panel/AttackButton"));
+		Assert.True(Play.Until(() => MessageControllerNew.thisInstance.label.text.Contains("session has expired")));
+		Assert.True(fleet.btnAttack.interactable);
+		GameState.token = token;
+		MessageControllerNew.Hide();
 		Assert.True(EngineRuntime.Click("SortieMapCanvas/FleetPanel/Panel/AttackButton"));
 		Assert.True(Play.Until(() => Application.loadedLevelName == "combat2"));
 		Assert.Equal("explore", CombatState.state);
@@ -185,6 +193,14 @@ public class ExploreTests : IClassFixture<ServerFixture>
 
 		map.ShowFleetManage();
 		Assert.Equal(2, CombinedExploreFleetManagement.current.enemySlots[4].ship.ship.id);
+		// A start that fails (the server can't be reached) leaves the Attack button usable.
+		string url = System.Environment.GetEnvironmentVariable("GAME_SERVER_URL");
+		System.Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:1/");
+		map.ConfirmAttack();
+		Assert.True(Play.Until(() => MessageControllerNew.thisInstance.label.text.Contains("Error Start PvP")));
+		Assert.True(CombinedExploreFleetManagement.current.btnAttack.interactable);
+		System.Environment.SetEnvironmentVariable("GAME_SERVER_URL", url);
+		MessageControllerNew.Hide();
 		map.ConfirmAttack();
 		Assert.True(Play.Until(() => Application.loadedLevelName == "combat2"));
 		Assert.Equal("pvp", CombatState.state);
