@@ -221,6 +221,9 @@ public class CombinedExploreController : MonoBehaviour {
 			} else if (targetPanelCanvasGroup.alpha == 1f) {
         HideTargetPanel();
 
+			} else if (campaignPanel.activeSelf) {
+				HideCampaignPanel();
+
 			} else if (ObjectivesSystemController.current && ObjectivesSystemController.current.mainPanel.activeInHierarchy) {
 				ObjectivesSystemController.current.HideButtonClick();
 

@@ -404,6 +404,12 @@ public class ExploreTests : IClassFixture<ServerFixture>
 		EngineRuntime.PressKey(KeyCode.Escape);
 		Play.Frames(1);
 		Assert.Equal(0f, map.targetPanelCanvasGroup.alpha);
+		// A node's campaign panel closes the same way.
+		Select(map.stageNodesHolder.GetComponentInChildren<StageNodeMarker>());
+		Assert.True(map.campaignPanel.activeSelf);
+		EngineRuntime.PressKey(KeyCode.Escape);
+		Play.Frames(1);
+		Assert.False(map.campaignPanel.activeSelf);
 		EngineRuntime.PressKey(KeyCode.Escape);
 		Assert.True(Play.Until(() => Application.loadedLevelName == "main_menu"));
 
