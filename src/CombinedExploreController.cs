@@ -155,6 +155,7 @@ public class CombinedExploreController : MonoBehaviour {
 		
 		// The starting scroll position is the reference that PanMap measures camera rotation from.
 		originalMapPosition = mapScrollRect.normalizedPosition;
+		originalMapRotation = spaceCamera.transform.eulerAngles;
 		
 		isLoading = false;
 
