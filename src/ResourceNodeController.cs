@@ -261,10 +261,6 @@ public class ResourceNodeController : MonoBehaviour
         if (marker == null || marker.resourceNode == null)
             return;
         
-        // selectedMarker is set before the re-entry guard, so a second tap during a pending
-        // request still redirects where the response is applied.
-        selectedMarker = marker;
-
         // Blocks a second request until CloseCollectResourcePanel resets the flag, whether on
         // close, on error, or on a bad response.
         if (hasSubmitted)
@@ -272,6 +268,10 @@ public class ResourceNodeController : MonoBehaviour
             Utils.DebugLog("already submitted");
             return;
         }
+
+        // selectedMarker is set past the re-entry guard, so a second tap during a pending
+        // request cannot redirect where the response is applied.
+        selectedMarker = marker;
 
         // Types 1, 4 and 6 are checked against storage capacity; any other type skips the cap
         // check, and reaching capacity exactly counts as full.

@@ -259,6 +259,8 @@ public class ExploreTests : IClassFixture<ServerFixture>
 
 		// The outpost is the third node; its button, copied with the marker, collects from that copy.
 		Assert.True(EngineRuntime.Click("SortieMapCanvas/Map/ResourceNodes/Resource Node Marker Button(Clone)[2]/nodeButton"));
+		// A tap on another node while the collection is pending doesn't take the outpost's reply.
+		Assert.True(EngineRuntime.Click("SortieMapCanvas/Map/ResourceNodes/Resource Node Marker Button(Clone)[0]/nodeButton"));
 		Assert.True(Play.Until(() => nodes.resultsPanel.activeSelf));
 		Assert.Equal("x 1500", nodes.resultsQuantity.text);
 		Assert.Equal(6500, GameState.me.credits);
