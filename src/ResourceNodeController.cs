@@ -583,6 +583,7 @@ public class ResourceNodeController : MonoBehaviour
                 TutorialController.StartConversation("ResourceNodeTutorial3");
                 break;
             case 5:
+                DeleteAllTutorialArrows();
                 if (CombinedExploreController.current != null)
                 {
                     CombinedExploreController.current.EnableMapScrolling(true);

@@ -390,6 +390,7 @@ public class ExploreTests : IClassFixture<ServerFixture>
 		Play.Frames(35);
 		nodes.updatResourceNodeTutorialProgress();
 		Assert.True(map.mapScrollRect.enabled);
+		Assert.DoesNotContain(mine.transform.Cast<Transform>(), t => t.name.StartsWith("tutorialArrow2") && t.gameObject.activeSelf);
 		Assert.True(Play.Until(() => (int)fixture.Server.PlayerState("explore-node-tutorial")["Tutorial"] == TutorialController.COMPLETED_TUTORIAL_ID));
 		Assert.Empty(EngineRuntime.Exceptions);
 	}
