@@ -395,6 +395,8 @@ public class ObjectivesSystemController : MonoBehaviour
 					ClaimAchievementRewardResult (x);
 				},
 				ex => {
+                    MainMenuController.current.ShowLoadingBlocker (false);
+                    claimBtn.interactable = true;
                     BgServer.ErrorResponse (ex, "Error Collecting Player Achievement Reward", true);
 				}
 			);

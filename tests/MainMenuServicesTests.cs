@@ -168,6 +168,12 @@ public class MainMenuServicesTests : IClassFixture<ServerFixture>
 		Assert.Equal("1000", screen.rewardAmt.text);
 		int credits = GameState.me.credits;
 
+		// With the server gone, the failed claim takes the blocker away and CLAIM can be tapped again.
+		Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:1/");
+		EngineRuntime.Click("MainMenuServicesCanvas/ObjectivesPanel/ClaimButton");
+		Assert.True(Play.Until(() => ServerAnswered() && screen.claimBtn.interactable));
+		Environment.SetEnvironmentVariable("GAME_SERVER_URL", fixture.Server.Url);
+		MessageControllerNew.thisInstance.HideButtonClick();
 		Assert.True(EngineRuntime.Click("MainMenuServicesCanvas/ObjectivesPanel/ClaimButton"));
 		Assert.True(Play.Until(() => GameState.me.credits == credits + 1000));
 		Assert.False(screen.noObjectiveText.gameObject.activeSelf);
