@@ -317,11 +317,14 @@ public class ObjectivesSystemController : MonoBehaviour
             Utils.DebugLog("p.objectiveDescriptionLabel.text is " + p.objectiveDescriptionLabel.text);
 
             // A requirement with no entry in progressParam gets an empty progress label and no
-            // tick update.
+            // tick.
             if (dict.ContainsKey(ar.id))
                 GeneratePlayerProgressString(dict[ar.id], ar, p);
             else
+            {
+                p.tickImage.gameObject.SetActive(false);
                 p.objectiveProgressLabel.text = string.Empty;
+            }
 
             index+=1;
         }

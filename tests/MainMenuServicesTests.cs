@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Text.Json.Nodes;
 using UnityEngine;
 using UnityEngine.Purchasing;
@@ -166,6 +167,14 @@ public class MainMenuServicesTests : IClassFixture<ServerFixture>
 		Assert.True(screen.objectiveItemPanelPrefab.tickImage.gameObject.activeSelf);
 		Assert.Equal("CLAIM", screen.txtClaimButton.text);
 		Assert.Equal("1000", screen.rewardAmt.text);
+
+		// A reply the stand-in never gives: an objective opened with nothing counted yet ticks no
+		// row it reuses.
+		void Reply(string handler, string json) => typeof(ObjectivesSystemController).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(screen, new object[] { json });
+		Reply("ClaimAchievementRewardResult", "{\"UpdatedAchievements\":[{\"Id\":5,\"AchievementId\":10,\"ProgressParam\":\"\"}]}");
+		Assert.False(screen.objectiveItemPanelPrefab.tickImage.gameObject.activeSelf);
+		EngineRuntime.Click("MainMenuServicesCanvas/ServiceButtons/ObjectivesButton");
+		Assert.True(Play.Until(ServerAnswered));
 		int credits = GameState.me.credits;
 
 		// With the server gone, the failed claim takes the blocker away and CLAIM can be tapped again.
