@@ -131,16 +131,14 @@ public class ObjectivesSystemController : MonoBehaviour
     }
 
     /// <summary>
-    /// Expects a JSON array of player achievements. An empty array returns early, leaving the panel
-    /// with every section hidden by Show.
+    /// Expects a JSON array of player achievements. An empty array finds no objective, so the
+    /// "no objective" text shows.
     /// </summary>
     private void ProcessPlayerObjective(string result)
     {
         MainMenuController.current.ShowLoadingBlocker(false);
 
         var list = JSON.Parse(result) as JSONArray;
-        if (list.Count == 0)
-            return;
 
 
         // Requirements are attached to their parent achievement here; a requirement whose

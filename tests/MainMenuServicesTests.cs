@@ -168,11 +168,13 @@ public class MainMenuServicesTests : IClassFixture<ServerFixture>
 		Assert.Equal("CLAIM", screen.txtClaimButton.text);
 		Assert.Equal("1000", screen.rewardAmt.text);
 
-		// A reply the stand-in never gives: an objective opened with nothing counted yet ticks no
-		// row it reuses.
+		// Replies the stand-in never gives: an objective opened with nothing counted yet ticks no
+		// row it reuses, and a player with no records gets the no-objective text.
 		void Reply(string handler, string json) => typeof(ObjectivesSystemController).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(screen, new object[] { json });
 		Reply("ClaimAchievementRewardResult", "{\"UpdatedAchievements\":[{\"Id\":5,\"AchievementId\":10,\"ProgressParam\":\"\"}]}");
 		Assert.False(screen.objectiveItemPanelPrefab.tickImage.gameObject.activeSelf);
+		Reply("ProcessPlayerObjective", "[]");
+		Assert.True(screen.noObjectiveText.gameObject.activeSelf);
 		EngineRuntime.Click("MainMenuServicesCanvas/ServiceButtons/ObjectivesButton");
 		Assert.True(Play.Until(ServerAnswered));
 		int credits = GameState.me.credits;
