@@ -99,7 +99,7 @@ public class AchievementSystemController : MonoBehaviour
 		
 		// Show always reopens on the daily tab.
 		dailyToggle.isOn = true;
-		dailyTab.SetActive(true);
+		ShowTab(TAB_TYPE.Daily);
 	}
 	
     public void Hide()

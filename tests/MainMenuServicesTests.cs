@@ -88,11 +88,14 @@ public class MainMenuServicesTests : IClassFixture<ServerFixture>
 		Assert.Equal(new[] { "Crate Collector", "Elite Recruiter" },
 			screen.longtermContainer.content.GetComponentsInChildren<AchievementItemPanel>(true).Select(p => p.achievementTitleLabel.text));
 
-		// Opened again, on the daily tab, the hidden long-term tab holds each row once.
+		// Left on the long-term tab and opened again, it shows the daily tab alone; the hidden
+		// long-term tab holds each row once.
+		Assert.True(EngineRuntime.Click("MainMenuServicesCanvas/AchievementsPanel/LongTermTabButton"));
 		screen.HideButtonClick();
 		screen.ShowButtonClick();
 		Assert.True(Play.Until(ServerAnswered));
 		Play.Frames(1);
+		Assert.True(screen.dailyTab.activeSelf && !screen.longtermTab.activeSelf);
 		Assert.Equal(2, screen.longtermContainer.content.GetComponentsInChildren<AchievementItemPanel>(true).Length);
 		Assert.Empty(EngineRuntime.Exceptions);
 	}
