@@ -28,12 +28,12 @@ public class DailyLoginRewardController : MonoBehaviour
 		current = this;
 		PopulateDailyLoginRewards();
 
-		// The popup opens by itself once per calendar day of server time. Only the day of the
-		// month is stored, so the same day number in the next month suppresses it.
-		int day = GameState.serverTime.Day;
-		int prevDay = PlayerPrefs.GetInt("daily_login_reward_popup", 0);
+		// The popup opens by itself once per calendar day of server time. The whole date is
+		// stored, so the same day number in a later month opens it again.
+		string day = GameState.serverTime.ToString("yyyy-MM-dd");
+		string prevDay = PlayerPrefs.GetString("daily_login_reward_popup", string.Empty);
 		if (day != prevDay) {
-			PlayerPrefs.SetInt("daily_login_reward_popup", day);
+			PlayerPrefs.SetString("daily_login_reward_popup", day);
 			PlayerPrefs.Save();
 			StartCoroutine(ShowDelayed());
 		}

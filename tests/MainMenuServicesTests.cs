@@ -25,7 +25,7 @@ public class MainMenuServicesTests : IClassFixture<ServerFixture>
 	{
 		Play.StartAgainst(fixture.Server.Url);
 		Environment.SetEnvironmentVariable("DEVICE_ID", device);
-		PlayerPrefs.SetInt("daily_login_reward_popup", dailyPopup ? 0 : DateTime.UtcNow.Day);
+		PlayerPrefs.SetString("daily_login_reward_popup", dailyPopup ? "" : DateTime.UtcNow.ToString("yyyy-MM-dd"));
 		Assert.True(Play.Until(() => Application.loadedLevelName == "main_menu"));
 		Play.Frames(2);
 	}
@@ -60,6 +60,18 @@ public class MainMenuServicesTests : IClassFixture<ServerFixture>
 		Assert.True(Play.Until(ServerAnswered));
 		Assert.Equal(credits + 1000, GameState.me.credits);
 		Assert.Equal(1, GameState.me.dailyLoginCnt);
+
+		// Shown by itself on this day number a month ago, it opens by itself again today.
+		DateTime today = GameState.serverTime;
+		GameState.serverTime = today.AddMonths(-1);
+		EngineRuntime.LoadScene("main_menu");
+		Play.Frames(2);
+		GameState.serverTime = today;
+		EngineRuntime.LoadScene("main_menu");
+		Play.Frames(2);
+		daily = Play.Live<DailyLoginRewardController>();
+		Assert.False(daily.mainPanel.activeSelf);
+		Assert.True(Play.Until(() => daily.mainPanel.activeSelf && ServerAnswered()));
 
 		// With the server gone, the failed claim leaves the calendar shown and the menu usable.
 		daily.HideButtonClick();

@@ -70,7 +70,7 @@ public static class Play
 		AssetBundleManager.InitAssetBundle();
 		PlayerPrefs.SetInt("AssetDownloadVer", AssetBundleManager.latestVersion);
 		// Today's daily reward was seen: its popup doesn't come up over the screen under test.
-		PlayerPrefs.SetInt("daily_login_reward_popup", System.DateTime.UtcNow.Day);
+		PlayerPrefs.SetString("daily_login_reward_popup", System.DateTime.UtcNow.ToString("yyyy-MM-dd"));
 	}
 
 	/// <summary>Starts against this server as a new player and runs until the main menu shows.</summary>
