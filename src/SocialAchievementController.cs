@@ -20,6 +20,7 @@ public class SocialAchievementController : MonoBehaviour
 		{
 			AchievementSystemController.current.ClaimAchievementReward(AchievementSystemController.twitterAchievementId);
 			hasClickedTwitterAchievement = false;
+			StartCoroutine(DelaySetButtonInteractable(AchievementSystemController.current.TwitterClaimBtn));
 		}
 		else
 		{
@@ -36,8 +37,8 @@ public class SocialAchievementController : MonoBehaviour
 				}
 			}
 		}
-		// Runs on both taps, so the button is disabled right after a claim and also during the
-		// two-second wait after opening the page.
+		// Runs on both taps, so the button is disabled for the two-second wait after a claim and
+		// after opening the page.
 		if (AchievementSystemController.current != null && AchievementSystemController.current.TwitterClaimBtn != null)
 		{
 			AchievementSystemController.current.TwitterClaimBtn.interactable = false;
@@ -50,6 +51,7 @@ public class SocialAchievementController : MonoBehaviour
 		{
 			AchievementSystemController.current.ClaimAchievementReward(AchievementSystemController.calbeviaLikeAchievementId);
 			hasClickedCalbeviaAchievement = false;
+			StartCoroutine(DelaySetButtonInteractable(AchievementSystemController.current.CalbeviaFBClaimBtn));
 		}
 		else
 		{
@@ -84,6 +86,7 @@ public class SocialAchievementController : MonoBehaviour
 		{
 			AchievementSystemController.current.ClaimAchievementReward(AchievementSystemController.gameLikeAchievementId);
 			hasClickedGameAchievement = false;
+			StartCoroutine(DelaySetButtonInteractable(AchievementSystemController.current.GameFBClaimBtn));
 		}
 		else
 		{

@@ -151,13 +151,23 @@ public class MainMenuServicesTests : IClassFixture<ServerFixture>
 		screen.ShowTab(AchievementSystemController.TAB_TYPE.Social);
 		int unobtanium = GameState.me.unobtanium;
 
+		const string TWITTER = "MainMenuServicesCanvas/AchievementsPanel/SocialTab/TwitterButton";
 		// The first tap opens the page and arms the claim; the button is back after two seconds.
-		string printed = Play.Output(() => EngineRuntime.Click("MainMenuServicesCanvas/AchievementsPanel/SocialTab/TwitterButton"));
+		string printed = Play.Output(() => EngineRuntime.Click(TWITTER));
 		Assert.Contains("Application.OpenURL: https://twitter.com/intent/follow", printed);
 		Assert.Equal("CLAIM", screen.TwitterClaimBtnText.text);
 		Assert.True(Play.Until(() => screen.TwitterClaimBtn.interactable, 90));
 
-		EngineRuntime.Click("MainMenuServicesCanvas/AchievementsPanel/SocialTab/TwitterButton");
+		// With the server gone the claim fails, and the button is back after two seconds too.
+		Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:1/");
+		EngineRuntime.Click(TWITTER);
+		Assert.True(Play.Until(() => screen.TwitterClaimBtn.interactable, 90));
+		Environment.SetEnvironmentVariable("GAME_SERVER_URL", fixture.Server.Url);
+		MessageControllerNew.thisInstance.HideButtonClick();
+		EngineRuntime.Click(TWITTER);
+		Assert.True(Play.Until(() => screen.TwitterClaimBtn.interactable, 90));
+
+		EngineRuntime.Click(TWITTER);
 		Assert.True(Play.Until(() => screen.hasClaimedTwitterAchievement));
 		Assert.Equal(unobtanium + 20, GameState.me.unobtanium);
 		Assert.Equal("COMPLETED", screen.TwitterClaimBtnText.text);
