@@ -399,7 +399,7 @@ public class GachaController : MonoBehaviour
 		}
 		
 		BgServer.CreatePost( sz, form).Subscribe(x => OpenGachaResult(x), 
-						ex => BgServer.ErrorResponse(ex, string.Empty, true));
+						ex => { HideGachaPanel(); BgServer.ErrorResponse(ex, string.Empty, true); });
 	}
 
 	void TestServerDelayOpenGacha ()

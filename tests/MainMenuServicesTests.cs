@@ -230,6 +230,14 @@ public class MainMenuServicesTests : IClassFixture<ServerFixture>
 		int credits = GameState.me.credits;
 		int parts = Parts();
 
+		// With the server gone, the failed request takes the chest and its backdrop away.
+		Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:1/");
+		gacha.OpenGacha(GachaController.GachaType.Item, GachaController.GachaID.Item_Standard_Crate);
+		EngineRuntime.Click("MessageCanvas/yesButton");
+		Assert.True(Play.Until(() => !gacha.gachaResultBGImageCanvas.activeSelf && !gacha.itemGachaChestModelHolder.activeSelf));
+		Environment.SetEnvironmentVariable("GAME_SERVER_URL", fixture.Server.Url);
+		MessageControllerNew.thisInstance.HideButtonClick();
+
 		gacha.OpenGacha(GachaController.GachaType.Item, GachaController.GachaID.Item_Standard_Crate);
 		Assert.True(EngineRuntime.Click("MessageCanvas/yesButton"));
 		Assert.True(Play.Until(() => GameState.me.GetItemAmount((int)GachaController.GachaID.Item_Standard_Crate) == 0));
