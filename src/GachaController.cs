@@ -198,15 +198,16 @@ public class GachaController : MonoBehaviour
             break;
         }
 
-		// The first open for an achievement id creates its entry with progress 1, keyed by that
-		// id.
+		// The first open for an achievement id creates its entry with progress 1, keyed by the
+		// negated id so it stays apart from the server's record ids.
 		if(!found){
 			PlayerAchievement a = new PlayerAchievement();
+			a.id = -1 * achievementId;
 			a.achievementId = achievementId;
 			a.progress = 1;
 			a.userId = GameState.me.id;
 			
-			GameState.me.achievements.Add(achievementId, a);
+			GameState.me.achievements.Add(a.id, a);
 			
 		}
 	}

@@ -316,6 +316,8 @@ public class MainMenuServicesTests : IClassFixture<ServerFixture>
 		ReachMainMenu();
 		GachaController gacha = Play.Live<GachaController>();
 		int crew = GameState.me.GetInventoryCount(Item.Type.Crew);
+		// The player has no Elite Recruiter record yet, and another record has the id 3.
+		GameState.me.achievements[3] = new PlayerAchievement { id = 3, achievementId = 9 };
 
 		for (int bought = 1; bought <= 2; bought++) {
 			gacha.OpenGacha(GachaController.GachaType.Crew, GachaController.GachaID.Crew_Elite_Buy);
