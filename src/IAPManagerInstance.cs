@@ -406,7 +406,7 @@ public class IAPManagerInstance : MonoBehaviour, IStoreListener
 
     /// <summary>
     /// Repackages the Unity IAP receipt (Store, Payload, signature) as the JSON the server expects.
-    /// The product is kept in currentPurchasingProduct so the server reply can confirm it.
+    /// The product goes with the request, so the server reply confirms the product it was sent for.
     /// </summary>
     public void ProcessTransaction(Product p, OnPurchaseDone onPurchaseDoneFunc) {
 	    JSONClass receiptData = new JSONClass();
@@ -429,20 +429,16 @@ public class IAPManagerInstance : MonoBehaviour, IStoreListener
 	        receiptData["payload"] = "";
         }
 
-	    // Only one product is tracked. A second ProcessPurchase before the first reply arrives
-	    // replaces it, and that reply then confirms the later product.
-	    currentPurchasingProduct = p;
-
         receiptData["developerPayload"] = "";
 
-		CallServerPurchase(receiptData, onPurchaseDoneFunc);
+		CallServerPurchase(receiptData, onPurchaseDoneFunc, p);
     }
 	
     /// <summary>
     /// The Payload string is parsed again here, and its signature and json fields overwrite the
     /// receipt's own signature before sending.
     /// </summary>
-    private void CallServerPurchase(JSONClass receiptData, OnPurchaseDone onPurchaseDoneFunc)
+    private void CallServerPurchase(JSONClass receiptData, OnPurchaseDone onPurchaseDoneFunc, Product p)
     {
 	    WWWForm form = new WWWForm();
 
@@ -463,6 +459,8 @@ public class IAPManagerInstance : MonoBehaviour, IStoreListener
 
 		BgServer.CreatePost(uri, form, null, true, null).Subscribe(
 			xs => {
+				// Another purchase may have come in since; this reply confirms its own product.
+				currentPurchasingProduct = p;
 				ProcessPurchaseRes(xs, onPurchaseDoneFunc);
 			},
 			ex => {
