@@ -92,7 +92,8 @@ public class IAPManagerInstance : MonoBehaviour, IStoreListener
 
 	/// <summary>
 	/// Guarded so repeated Show calls build the catalog and start UnityPurchasing only once.
-	/// initDone is set right after Initialize is requested, not when OnInitialized arrives.
+	/// initDone is set right after Initialize is requested; OnInitializeFailed clears it, so the
+	/// next Show tries again.
 	/// </summary>
 	public void Init() {
 		if (initDone || initInProgress) {
@@ -358,6 +359,7 @@ public class IAPManagerInstance : MonoBehaviour, IStoreListener
     {
         // Purchasing set-up has not succeeded. Check the error for reason.
         RecordLog(string.Format("OnInitializeFailed InitializationFailureReason:" + error));
+        initDone = false;
     }
 
     /// <summary>
