@@ -672,13 +672,14 @@ public class IAPManagerInstance : MonoBehaviour, IStoreListener
     }
 
     /// <summary>
-    /// buttons must have at least as many entries as PACKAGES. A null button is skipped without
-    /// advancing i, so the next pack reuses that index.
+    /// buttons must have at least as many entries as PACKAGES. A null button is skipped with its
+    /// pack, and the next pack goes on the next button.
     /// </summary>
     private void UpdatePackageDisplay () {
 	    int i = 0;
 	    foreach (KeyValuePair<string, PackageItem> entry in PACKAGES) {
 		    if (buttons[i] == null) {
+			    i++;
 			    continue;
 		    }
 

@@ -343,12 +343,16 @@ public class MainMenuServicesTests : IClassFixture<ServerFixture>
 		int unobtanium = GameState.me.unobtanium;
 		// The player already owns the Veteran Pack.
 		GameState.me.achievements.Add(-6, new PlayerAchievement { id = -6, achievementId = 6 });
+		// The store's second pack button is missing: only its pack goes unshown.
+		Action<GameObject> build = EngineRuntime.Prefabs["GUI/Panels/IAPManagerInstance"];
+		EngineRuntime.Prefabs["GUI/Panels/IAPManagerInstance"] = prefab => { build(prefab); prefab.GetComponent<IAPManagerInstance>().buttons[1] = null; };
 		EngineRuntime.Click("MainMenuServicesCanvas/ServiceButtons/StoreButton");
 		IAPManagerInstance store = Play.Live<IAPManagerInstance>();
 		Assert.True(Play.Until(() => store.buttons[0].packageItem != null));
 		Play.Frames(2);
 		// The store gives no real price, so the game's own prices show.
 		Assert.Equal("US$ 2.99", store.buttons[0].costText.text);
+		Assert.Equal("US$ 9.99", store.buttons[2].costText.text);
 		Assert.Equal("Purchased", store.veteranPackPanel.costText.text);
 
 		Assert.True(EngineRuntime.Click("IAPManagerInstance/sidePromotionPanel/PromotionsButton"));
