@@ -201,6 +201,7 @@ public class PreloadAssetBundlesController : MonoBehaviour {
 		// This is written only once every needed file is done, so an interrupted run shows the
 		// prompt again on the next launch.
 		PlayerPrefs.SetInt("AssetDownloadVer", latestVersion);
+		Screen.sleepTimeout = SleepTimeout.SystemSetting;
 		LoadNextScene();
 	}
 

@@ -31,6 +31,8 @@ public class PreloadTests
 			Assert.Equal(1, PlayerPrefs.GetInt("preload_asset_" + bundle, 0));
 		}
 		Assert.Equal(AssetBundleManager.latestVersion, PlayerPrefs.GetInt("AssetDownloadVer", 0));
+		// The screen, kept awake for the download, may sleep again as the system has it.
+		Assert.Equal(SleepTimeout.SystemSetting, Screen.sleepTimeout);
 		Play.Frames(1);
 		Assert.Equal(1, Application.loadedLevel);
 
