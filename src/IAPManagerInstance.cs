@@ -92,7 +92,8 @@ public class IAPManagerInstance : MonoBehaviour, IStoreListener
 
 	/// <summary>
 	/// Guarded so repeated Show calls build the catalog and start UnityPurchasing only once.
-	/// initDone is set right after Initialize is requested, not when OnInitialized arrives.
+	/// initDone is set right after Initialize is requested; OnInitializeFailed clears it, so the
+	/// next Show tries again.
 	/// </summary>
 	public void Init() {
 		if (initDone || initInProgress) {
@@ -358,6 +359,7 @@ public class IAPManagerInstance : MonoBehaviour, IStoreListener
     {
         // Purchasing set-up has not succeeded. Check the error for reason.
         RecordLog(string.Format("OnInitializeFailed InitializationFailureReason:" + error));
+        initDone = false;
     }
 
     /// <summary>
@@ -406,7 +408,7 @@ public class IAPManagerInstance : MonoBehaviour, IStoreListener
 
     /// <summary>
     /// Repackages the Unity IAP receipt (Store, Payload, signature) as the JSON the server expects.
-    /// The product is kept in currentPurchasingProduct so the server reply can confirm it.
+    /// The product goes with the request, so the server reply confirms the product it was sent for.
     /// </summary>
     public void ProcessTransaction(Product p, OnPurchaseDone onPurchaseDoneFunc) {
 	    JSONClass receiptData = new JSONClass();
@@ -429,20 +431,16 @@ public class IAPManagerInstance : MonoBehaviour, IStoreListener
 	        receiptData["payload"] = "";
         }
 
-	    // Only one product is tracked. A second ProcessPurchase before the first reply arrives
-	    // replaces it, and that reply then confirms the later product.
-	    currentPurchasingProduct = p;
-
         receiptData["developerPayload"] = "";
 
-		CallServerPurchase(receiptData, onPurchaseDoneFunc);
+		CallServerPurchase(receiptData, onPurchaseDoneFunc, p);
     }
 	
     /// <summary>
     /// The Payload string is parsed again here, and its signature and json fields overwrite the
     /// receipt's own signature before sending.
     /// </summary>
-    private void CallServerPurchase(JSONClass receiptData, OnPurchaseDone onPurchaseDoneFunc)
+    private void CallServerPurchase(JSONClass receiptData, OnPurchaseDone onPurchaseDoneFunc, Product p)
     {
 	    WWWForm form = new WWWForm();
 
@@ -463,6 +461,8 @@ public class IAPManagerInstance : MonoBehaviour, IStoreListener
 
 		BgServer.CreatePost(uri, form, null, true, null).Subscribe(
 			xs => {
+				// Another purchase may have come in since; this reply confirms its own product.
+				currentPurchasingProduct = p;
 				ProcessPurchaseRes(xs, onPurchaseDoneFunc);
 			},
 			ex => {
@@ -672,13 +672,14 @@ public class IAPManagerInstance : MonoBehaviour, IStoreListener
     }
 
     /// <summary>
-    /// buttons must have at least as many entries as PACKAGES. A null button is skipped without
-    /// advancing i, so the next pack reuses that index.
+    /// buttons must have at least as many entries as PACKAGES. A null button is skipped with its
+    /// pack, and the next pack goes on the next button.
     /// </summary>
     private void UpdatePackageDisplay () {
 	    int i = 0;
 	    foreach (KeyValuePair<string, PackageItem> entry in PACKAGES) {
 		    if (buttons[i] == null) {
+			    i++;
 			    continue;
 		    }
 

@@ -131,16 +131,14 @@ public class ObjectivesSystemController : MonoBehaviour
     }
 
     /// <summary>
-    /// Expects a JSON array of player achievements. An empty array returns early, leaving the panel
-    /// with every section hidden by Show.
+    /// Expects a JSON array of player achievements. An empty array finds no objective, so the
+    /// "no objective" text shows.
     /// </summary>
     private void ProcessPlayerObjective(string result)
     {
         MainMenuController.current.ShowLoadingBlocker(false);
 
         var list = JSON.Parse(result) as JSONArray;
-        if (list.Count == 0)
-            return;
 
 
         // Requirements are attached to their parent achievement here; a requirement whose
@@ -317,11 +315,14 @@ public class ObjectivesSystemController : MonoBehaviour
             Utils.DebugLog("p.objectiveDescriptionLabel.text is " + p.objectiveDescriptionLabel.text);
 
             // A requirement with no entry in progressParam gets an empty progress label and no
-            // tick update.
+            // tick.
             if (dict.ContainsKey(ar.id))
                 GeneratePlayerProgressString(dict[ar.id], ar, p);
             else
+            {
+                p.tickImage.gameObject.SetActive(false);
                 p.objectiveProgressLabel.text = string.Empty;
+            }
 
             index+=1;
         }
@@ -395,6 +396,8 @@ public class ObjectivesSystemController : MonoBehaviour
 					ClaimAchievementRewardResult (x);
 				},
 				ex => {
+                    MainMenuController.current.ShowLoadingBlocker (false);
+                    claimBtn.interactable = true;
                     BgServer.ErrorResponse (ex, "Error Collecting Player Achievement Reward", true);
 				}
 			);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Text.Json.Nodes;
 using UnityEngine;
 using UnityEngine.Purchasing;
@@ -24,7 +25,7 @@ public class MainMenuServicesTests : IClassFixture<ServerFixture>
 	{
 		Play.StartAgainst(fixture.Server.Url);
 		Environment.SetEnvironmentVariable("DEVICE_ID", device);
-		PlayerPrefs.SetInt("daily_login_reward_popup", dailyPopup ? 0 : DateTime.UtcNow.Day);
+		PlayerPrefs.SetString("daily_login_reward_popup", dailyPopup ? "" : DateTime.UtcNow.ToString("yyyy-MM-dd"));
 		Assert.True(Play.Until(() => Application.loadedLevelName == "main_menu"));
 		Play.Frames(2);
 	}
@@ -60,6 +61,18 @@ public class MainMenuServicesTests : IClassFixture<ServerFixture>
 		Assert.Equal(credits + 1000, GameState.me.credits);
 		Assert.Equal(1, GameState.me.dailyLoginCnt);
 
+		// Shown by itself on this day number a month ago, it opens by itself again today.
+		DateTime today = GameState.serverTime;
+		GameState.serverTime = today.AddMonths(-1);
+		EngineRuntime.LoadScene("main_menu");
+		Play.Frames(2);
+		GameState.serverTime = today;
+		EngineRuntime.LoadScene("main_menu");
+		Play.Frames(2);
+		daily = Play.Live<DailyLoginRewardController>();
+		Assert.False(daily.mainPanel.activeSelf);
+		Assert.True(Play.Until(() => daily.mainPanel.activeSelf && ServerAnswered()));
+
 		// With the server gone, the failed claim leaves the calendar shown and the menu usable.
 		daily.HideButtonClick();
 		Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:1/");
@@ -87,11 +100,14 @@ public class MainMenuServicesTests : IClassFixture<ServerFixture>
 		Assert.Equal(new[] { "Crate Collector", "Elite Recruiter" },
 			screen.longtermContainer.content.GetComponentsInChildren<AchievementItemPanel>(true).Select(p => p.achievementTitleLabel.text));
 
-		// Opened again, on the daily tab, the hidden long-term tab holds each row once.
+		// Left on the long-term tab and opened again, it shows the daily tab alone; the hidden
+		// long-term tab holds each row once.
+		Assert.True(EngineRuntime.Click("MainMenuServicesCanvas/AchievementsPanel/LongTermTabButton"));
 		screen.HideButtonClick();
 		screen.ShowButtonClick();
 		Assert.True(Play.Until(ServerAnswered));
 		Play.Frames(1);
+		Assert.True(screen.dailyTab.activeSelf && !screen.longtermTab.activeSelf);
 		Assert.Equal(2, screen.longtermContainer.content.GetComponentsInChildren<AchievementItemPanel>(true).Length);
 		Assert.Empty(EngineRuntime.Exceptions);
 	}
@@ -135,13 +151,23 @@ public class MainMenuServicesTests : IClassFixture<ServerFixture>
 		screen.ShowTab(AchievementSystemController.TAB_TYPE.Social);
 		int unobtanium = GameState.me.unobtanium;
 
+		const string TWITTER = "MainMenuServicesCanvas/AchievementsPanel/SocialTab/TwitterButton";
 		// The first tap opens the page and arms the claim; the button is back after two seconds.
-		string printed = Play.Output(() => EngineRuntime.Click("MainMenuServicesCanvas/AchievementsPanel/SocialTab/TwitterButton"));
+		string printed = Play.Output(() => EngineRuntime.Click(TWITTER));
 		Assert.Contains("Application.OpenURL: https://twitter.com/intent/follow", printed);
 		Assert.Equal("CLAIM", screen.TwitterClaimBtnText.text);
 		Assert.True(Play.Until(() => screen.TwitterClaimBtn.interactable, 90));
 
-		EngineRuntime.Click("MainMenuServicesCanvas/AchievementsPanel/SocialTab/TwitterButton");
+		// With the server gone the claim fails, and the button is back after two seconds too.
+		Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:1/");
+		EngineRuntime.Click(TWITTER);
+		Assert.True(Play.Until(() => screen.TwitterClaimBtn.interactable, 90));
+		Environment.SetEnvironmentVariable("GAME_SERVER_URL", fixture.Server.Url);
+		MessageControllerNew.thisInstance.HideButtonClick();
+		EngineRuntime.Click(TWITTER);
+		Assert.True(Play.Until(() => screen.TwitterClaimBtn.interactable, 90));
+
+		EngineRuntime.Click(TWITTER);
 		Assert.True(Play.Until(() => screen.hasClaimedTwitterAchievement));
 		Assert.Equal(unobtanium + 20, GameState.me.unobtanium);
 		Assert.Equal("COMPLETED", screen.TwitterClaimBtnText.text);
@@ -166,8 +192,24 @@ public class MainMenuServicesTests : IClassFixture<ServerFixture>
 		Assert.True(screen.objectiveItemPanelPrefab.tickImage.gameObject.activeSelf);
 		Assert.Equal("CLAIM", screen.txtClaimButton.text);
 		Assert.Equal("1000", screen.rewardAmt.text);
+
+		// Replies the stand-in never gives: an objective opened with nothing counted yet ticks no
+		// row it reuses, and a player with no records gets the no-objective text.
+		void Reply(string handler, string json) => typeof(ObjectivesSystemController).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(screen, new object[] { json });
+		Reply("ClaimAchievementRewardResult", "{\"UpdatedAchievements\":[{\"Id\":5,\"AchievementId\":10,\"ProgressParam\":\"\"}]}");
+		Assert.False(screen.objectiveItemPanelPrefab.tickImage.gameObject.activeSelf);
+		Reply("ProcessPlayerObjective", "[]");
+		Assert.True(screen.noObjectiveText.gameObject.activeSelf);
+		EngineRuntime.Click("MainMenuServicesCanvas/ServiceButtons/ObjectivesButton");
+		Assert.True(Play.Until(ServerAnswered));
 		int credits = GameState.me.credits;
 
+		// With the server gone, the failed claim takes the blocker away and CLAIM can be tapped again.
+		Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:1/");
+		EngineRuntime.Click("MainMenuServicesCanvas/ObjectivesPanel/ClaimButton");
+		Assert.True(Play.Until(() => ServerAnswered() && screen.claimBtn.interactable));
+		Environment.SetEnvironmentVariable("GAME_SERVER_URL", fixture.Server.Url);
+		MessageControllerNew.thisInstance.HideButtonClick();
 		Assert.True(EngineRuntime.Click("MainMenuServicesCanvas/ObjectivesPanel/ClaimButton"));
 		Assert.True(Play.Until(() => GameState.me.credits == credits + 1000));
 		Assert.False(screen.noObjectiveText.gameObject.activeSelf);
@@ -187,6 +229,14 @@ public class MainMenuServicesTests : IClassFixture<ServerFixture>
 		GachaController gacha = Play.Live<GachaController>();
 		int credits = GameState.me.credits;
 		int parts = Parts();
+
+		// With the server gone, the failed request takes the chest and its backdrop away.
+		Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:1/");
+		gacha.OpenGacha(GachaController.GachaType.Item, GachaController.GachaID.Item_Standard_Crate);
+		EngineRuntime.Click("MessageCanvas/yesButton");
+		Assert.True(Play.Until(() => !gacha.gachaResultBGImageCanvas.activeSelf && !gacha.itemGachaChestModelHolder.activeSelf));
+		Environment.SetEnvironmentVariable("GAME_SERVER_URL", fixture.Server.Url);
+		MessageControllerNew.thisInstance.HideButtonClick();
 
 		gacha.OpenGacha(GachaController.GachaType.Item, GachaController.GachaID.Item_Standard_Crate);
 		Assert.True(EngineRuntime.Click("MessageCanvas/yesButton"));
@@ -266,6 +316,8 @@ public class MainMenuServicesTests : IClassFixture<ServerFixture>
 		ReachMainMenu();
 		GachaController gacha = Play.Live<GachaController>();
 		int crew = GameState.me.GetInventoryCount(Item.Type.Crew);
+		// The player has no Elite Recruiter record yet, and another record has the id 3.
+		GameState.me.achievements[3] = new PlayerAchievement { id = 3, achievementId = 9 };
 
 		for (int bought = 1; bought <= 2; bought++) {
 			gacha.OpenGacha(GachaController.GachaType.Crew, GachaController.GachaID.Crew_Elite_Buy);
@@ -291,12 +343,16 @@ public class MainMenuServicesTests : IClassFixture<ServerFixture>
 		int unobtanium = GameState.me.unobtanium;
 		// The player already owns the Veteran Pack.
 		GameState.me.achievements.Add(-6, new PlayerAchievement { id = -6, achievementId = 6 });
+		// The store's second pack button is missing: only its pack goes unshown.
+		Action<GameObject> build = EngineRuntime.Prefabs["GUI/Panels/IAPManagerInstance"];
+		EngineRuntime.Prefabs["GUI/Panels/IAPManagerInstance"] = prefab => { build(prefab); prefab.GetComponent<IAPManagerInstance>().buttons[1] = null; };
 		EngineRuntime.Click("MainMenuServicesCanvas/ServiceButtons/StoreButton");
 		IAPManagerInstance store = Play.Live<IAPManagerInstance>();
 		Assert.True(Play.Until(() => store.buttons[0].packageItem != null));
 		Play.Frames(2);
 		// The store gives no real price, so the game's own prices show.
 		Assert.Equal("US$ 2.99", store.buttons[0].costText.text);
+		Assert.Equal("US$ 9.99", store.buttons[2].costText.text);
 		Assert.Equal("Purchased", store.veteranPackPanel.costText.text);
 
 		Assert.True(EngineRuntime.Click("IAPManagerInstance/sidePromotionPanel/PromotionsButton"));
