@@ -926,7 +926,7 @@ public partial class Combat2 : MonoBehaviour
 			// Hull popup damage is the round total minus the shield part. It uses uncapped ship
 			// damage, unlike the hp bar, which uses actualShipDmg.
 			CreatePopupTextShieldAndHull(seqData.GetSeqPostAction(), t, totalShieldDamage, combatSingle.totalDmg - totalShieldDamage, 0.4f);
-			seqData.GetSeqPostAction().onComplete += () => { isAwaitingBasicAtkCutscene = false; };
 		}
+		seqData.GetSeqPostAction().onComplete += () => { isAwaitingBasicAtkCutscene = false; };
 	}
 }

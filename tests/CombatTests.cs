@@ -208,6 +208,13 @@ public class CombatTests : IClassFixture<ServerFixture>
 			Assert.Equal((int)CombatUtil.QueuedActionType.Defend, ship.currentQueuedActionType);
 			Assert.Equal(0.2f, ship.defendEvasionBonus);
 			Assert.False(Combat2.current.actionPanel.gameObject.activeSelf);
+
+			// With the first weapon off as well, the attack fires nothing and the battle goes on.
+			Assert.True(Frames(() => Clickable(BUTTONS + "BasicAtkButton"), 3000), log.ToString());
+			Assert.True(EngineRuntime.Click(BUTTONS + "WeaponButton1"));
+			Assert.DoesNotContain(ship.shipEquips, e => e.isSelectedForActivation);
+			Assert.True(EngineRuntime.Click(BUTTONS + "BasicAtkButton"));
+			Assert.True(Frames(() => Clickable(BUTTONS + "BasicAtkButton"), 3000), log.ToString());
 			Assert.Empty(EngineRuntime.Exceptions);
 		});
 	}
