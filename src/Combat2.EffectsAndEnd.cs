@@ -866,6 +866,8 @@ public partial class Combat2 : MonoBehaviour
 					ResCombatEnd(x);
 				}, ex => {
 					BgServer.ErrorResponse(ex, errorType, true);
+					ShowLoadingAnimation(false);
+					BackToMainMenu();
 				});
 			};
 			callServerWithRetryFunc();
@@ -888,16 +890,18 @@ public partial class Combat2 : MonoBehaviour
 
 		private void ResCombatEnd(string res)
 		{
-			// The state is set before the error check, so a failed response still blocks EndCombat
-			// from posting again.
 			game_state = "end_display";
 			
 			CombatBackup.Clear();
 
 			//hide/show loading sequence only after play has confirmed that they have ended combat.
 			SimpleJSON.JSONNode json = BgServer.HasError(res);
+			// A failed response hides the loading and leaves the battle the way BackToMainMenu goes,
+			// as the error callback in EndCombat does.
 			if(json == null)
 			{
+				ShowLoadingAnimation(false);
+				BackToMainMenu();
 				return;
 			}
 

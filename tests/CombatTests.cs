@@ -283,6 +283,22 @@ public class CombatTests : IClassFixture<ServerFixture>
 	}
 
 	[Fact]
+	public void ABattleWhoseResultTheServerRefusesOrCannotTakeGoesBackToTheMap()
+	{
+		// An autoplayed battle ends; its result goes with a key the server doesn't know, or to no
+		// server at all, and the offered retry is declined.
+		foreach (bool unreachable in new[] { false, true }) {
+			Attack("combat-end-" + unreachable, map => map.npcMarkers[0], true, true);
+			if (unreachable) Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:1/");
+			else CombatState.key = "unknown";
+			Assert.True(Play.Until(() => MessageControllerNew.isActive, 20000));
+			if (unreachable) MessageControllerNew.thisInstance.CancelButtonClick();
+			Assert.True(Play.Until(() => Application.loadedLevelName == "explore_combined"));
+		}
+		Assert.Empty(EngineRuntime.Exceptions);
+	}
+
+	[Fact]
 	public void TappingAShipShowsTheSkillEffectsOnItUntilClosed()
 	{
 		Attack("combat-effects", map => map.npcMarkers[0], true, false);
