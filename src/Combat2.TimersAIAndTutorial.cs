@@ -156,9 +156,9 @@ public partial class Combat2 : MonoBehaviour
                 }
                 else
                 {
-                    // A plain hit keeps whatever colours the previous weapon in the loop set,
-                    // because the colours are only reset when the method starts.
                     displayText = Language.Get("HIT", "General");
+                    textColorTop = PopupTextColorWhite;
+                    textColorBottom = PopupTextColorWhite;
                 }
             }
             else
