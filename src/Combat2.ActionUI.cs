@@ -149,7 +149,7 @@ public partial class Combat2 : MonoBehaviour
 				ultiSkillBtn_SkillBtnScript.btn.interactable = false;
 
 			//cal.
-			float percent = c.ulti1.currentCooldownTime / (c.ulti1.baseCooldownTime * c.multiplierUltiCooldown);
+			float percent = c.ulti1.currentCooldownTime / CombatUtil.CalculateActionDelay(c.speed, c.ulti1.baseCooldownTime * c.multiplierUltiCooldown * CombatUtil.SECOND_TO_ACTION);
 			ultiSkillBtn_SkillBtnScript.cooldownOverlay.fillAmount = percent;
 			ultiSkillBtn_SkillBtnScript.cooldownLabel.text = c.ulti1.currentCooldownTime.ToString("F2") + "s";
 			ultiSkillBtn_SkillBtnScript.cooldownLabel.gameObject.SetActive(true);

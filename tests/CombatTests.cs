@@ -49,6 +49,7 @@ public class CombatTests : IClassFixture<ServerFixture>
 
 			// The guided steps: each conversation ends with the next step (its last line, tapped
 			// away), each highlighted button is tapped on the player's turn.
+			string cooldown = null;
 			foreach (string step in new[] { "CombatTutorial1", "CombatTutorial2", BUTTONS + "BasicAtkButton", "CombatTutorial3",
 					BUTTONS + "DefendButton", BUTTONS + "DefendButton", "CombatTutorial5", BUTTONS + "SpecialButton", BUTTONS + "SpecialButton", "CombatTutorial6" }) {
 				if (step.StartsWith("CombatTutorial")) {
@@ -57,9 +58,20 @@ public class CombatTests : IClassFixture<ServerFixture>
 				} else {
 					Assert.True(Frames(() => Clickable(step), 3000), "no " + step + "\n" + log);
 					Assert.True(EngineRuntime.Click(step));
+					// The special's first tap shows its full cooldown in the info panel.
+					if (step.EndsWith("SpecialButton")) cooldown ??= GameObject.Find("CombatCanvas/ActionInfoPanel/Cooldown").GetComponent<Text>().text;
 				}
 			}
 			Assert.True(Play.Until(() => fixture.Server.PlayerState(DEVICE)["Tutorial"].GetValue<int>() == 2));
+
+			// At the ship's next turn, the special's cooldown overlay fills the share of that
+			// cooldown that its label says is left.
+			SkillBtnUnityUI ult = Combat2.current.ultiPanel.GetComponent<SkillBtnUnityUI>();
+			Assert.True(Frames(() => {
+				if (Clickable(BUTTONS + "BasicAtkButton") && string.IsNullOrEmpty(ult.cooldownLabel.text)) EngineRuntime.Click(BUTTONS + "BasicAtkButton");
+				return !string.IsNullOrEmpty(ult.cooldownLabel.text);
+			}, 3000), log.ToString());
+			Assert.Equal(float.Parse(ult.cooldownLabel.text.TrimEnd('s')) / float.Parse(cooldown.TrimEnd('s')), ult.cooldownOverlay.fillAmount, 0.01);
 
 			// The options are hidden in the tutorial: the player attacks on each of the team's turns.
 			Assert.True(Frames(() => {
