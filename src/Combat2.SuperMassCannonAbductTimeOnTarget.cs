@@ -137,17 +137,15 @@ public partial class Combat2 : MonoBehaviour {
 			shipDamageAnimation.Add(HardcodedSuperMassCannonHitTarget(c, seqData));
 			shipDamageAnimation.Add(UpdateShieldBar(c, shieldTextDmgToShow));
 			shipDamageAnimation.Add(UpdateHPBar(c, (int)dmg));
-			// A ship that survives always ends the chain. The leftover set above only counts when
-			// the ship is destroyed.
+			// A ship that survives always ends the chain. A destroyed ship passes it on only
+			// with power left over.
 			if(c.hp <= 0) {
 				// The explosion flag is set now, while building the sequence, so later checks see
 				// the ship as doomed before the animation plays.
 				c.IsScheduledToExplode = true;
 				shipDamageAnimation.Add(ExplodeShip(c));
 
-				if(weaponDamage > 0) {
-					hasPowerLeftOver = true;
-				}
+				hasPowerLeftOver = weaponDamage > 0;
 			}
 			else {
 				// A survivor is held for half a second in place of the explosion, so its bars stay
