@@ -209,7 +209,7 @@ public partial class Combat2 : MonoBehaviour
 		Color32 colorToUse = GetDamageEffectivenessColor(damageType, targetShip);
 		// The panel shows shield plus hull damage for the target only. The attacker's self-damage
 		// appears only in its popups.
-		camRamEffectHitSerial.Add(UpdateDisplayDamageCoroutine(0, damageShieldPopup + (int)dmgAfterShield, string.Empty, colorToUse, colorToUse, null, null));
+		camRamEffectHitSerial.Add(UpdateDisplayDamageCoroutine(0, damageShieldPopup + damageHullPopup, string.Empty, colorToUse, colorToUse, null, null));
 		camRamEffectHitSerial.Add(PlayCameraSequence(targetShip, camSequence)); ;
 
 		camRamEffectHitPara.Add(HardcodedBarrierRushFireHit(attackerShip, targetShip));
