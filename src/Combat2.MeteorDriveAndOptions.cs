@@ -144,10 +144,11 @@ public partial class Combat2 : MonoBehaviour
 			//Move the enemy ship ahead
 			t.go.transform.position = c.go.transform.position + c.go.transform.forward * WEAPON_TRAVEL_DISTANCE + c.go.transform.right * (1f) * directionModifier;
 			
-			if (mps != null && mps.AllThrustersHolder != null) {
-				mps.AllThrustersHolder.SetActive(false);
+			if (mps != null) {
+				if (mps.AllThrustersHolder != null)
+					mps.AllThrustersHolder.SetActive(false);
 				// This tilt is undone by the opposite Rotate in the action-phase onComplete; both
-				// are gated by mps being non-null, and the undo does not check AllThrustersHolder.
+				// are gated by mps being non-null alone.
 				c.shipGo.transform.Rotate(mps.CutsceneRotationOffset.x, 0, 0);
 			}
 			
