@@ -258,14 +258,14 @@ public class  ShipPrefabScript : MonoBehaviour
 
                 // Wraps 0 to 360 so the gap is measured the short way. With a target of 0 and a
                 // current of 315, the gap is 360 - 315 = 45 instead of 315.
-                if(targetY == 0 && currentY > 180)
+                if(currentY - targetY > 180)
                 {
-                    targetY = 360;
+                    targetY += 360;
                 }
 
-                if(currentY == 0 && targetY > 180)
+                if(targetY - currentY > 180)
                 {
-                    currentY = 360;
+                    currentY += 360;
                 }
 
                 angle = Mathf.Abs(currentY - targetY);
@@ -274,8 +274,6 @@ public class  ShipPrefabScript : MonoBehaviour
                     continue;
                 }
 
-                // Only the two exact-zero cases are wrapped. A current of 315 and a target of 45
-                // give a gap of 270, so that turret stays put.
                 if (angle < MAX_TURRET_ROTATION_ANGLE)
                 {
                     iTween.RotateTo(turret, hashtable);
@@ -438,14 +436,14 @@ public class  ShipPrefabScript : MonoBehaviour
                     targetY  = rotateTarget.y;
                     currentY = spawnArray[i].transform.parent.gameObject.transform.localEulerAngles.y;
                     
-                    if(targetY == 0 && currentY > 180)
+                    if(currentY - targetY > 180)
                     {
-                        targetY = 360;
+                        targetY += 360;
                     }
 
-                    if(currentY == 0 && targetY > 180)
+                    if(targetY - currentY > 180)
                     {
-                        currentY = 360;
+                        currentY += 360;
                     }
 
                     // Same wrap as in AnimateTurrets, but a gap of exactly 95 is accepted here.

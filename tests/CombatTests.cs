@@ -151,6 +151,20 @@ public class CombatTests : IClassFixture<ServerFixture>
 	}
 
 	[Fact]
+	public void ATurretTurnsTheShortWayPastZeroAndKeepsItsSpawnPoint()
+	{
+		GameObject turret = new GameObject("Turret"), spawn = new GameObject("Spawn");
+		spawn.transform.SetParent(turret.transform);
+		turret.transform.localEulerAngles = new Vector3(0f, 315f, 0f);
+		ShipPrefabScript ship = new GameObject("Ship").AddComponent<ShipPrefabScript>();
+		ship.EnergyTurrets = new[] { turret };
+		ship.EnergyWeaponSpawnLocation = new[] { spawn };
+		// From diagonal left (315) to diagonal right (45) is a turn of 90 degrees.
+		Assert.True(ship.AnimateTurrets(ShipPrefabScript.TurretType.EnergyTurret, new Vector3(0f, 45f, 0f)));
+		Assert.Single(ship.GetValidWeaponSpawnLocation(Weapon.DamageType.Energy, new Vector3(0f, 45f, 0f)));
+	}
+
+	[Fact]
 	public void AnAppliedEffectHitsAtOnceThenEachTurnForItsDurationAndWaitsOutItsCooldown()
 	{
 		CombatSkill.resetSession();
