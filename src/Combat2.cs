@@ -441,9 +441,7 @@ public partial class Combat2 : MonoBehaviour
 
         // weapons init
         string weaponPhysicalJSON = "{\"DamageType\":1,\"Density\":1,\"TotalShot\":15,\"DelayTime\":0.05,\"TravelTime\":0.5,\"PrefabOnshoot\":\"fx_MiningunMuzzleFlash\",\"PrefabWeapon\":\"fx_CannonProjectile2\",\"PrefabExplosion\":\"fx_Explosion3\",\"SfxWeapon\":\"\",\"SfxExplosion\":\"explosion\"}";
-        // The energy JSON has no SfxExplosion key, unlike the physical one. Its explosion sound is
-        // whatever Weapon.init uses when the key is absent.
-        string weaponEnergyJSON = "{\"DamageType\":2,\"Density\":1,\"TotalShot\":15,\"DelayTime\":0.05,\"TravelTime\":0.5,\"PrefabOnshoot\":\"fx_MiningunMuzzleFlash\",\"PrefabWeapon\":\"fx_SingleRedLaser\",\"PrefabExplosion\":\"fx_RedSparksExplosionShort\",\"SfxWeapon\":\"\"}";
+        string weaponEnergyJSON = "{\"DamageType\":2,\"Density\":1,\"TotalShot\":15,\"DelayTime\":0.05,\"TravelTime\":0.5,\"PrefabOnshoot\":\"fx_MiningunMuzzleFlash\",\"PrefabWeapon\":\"fx_SingleRedLaser\",\"PrefabExplosion\":\"fx_RedSparksExplosionShort\",\"SfxWeapon\":\"\",\"SfxExplosion\":\"explosion\"}";
 
         // Parsing happens before the Weapon objects exist, so a malformed literal shows up at init
         // rather than at construction.
