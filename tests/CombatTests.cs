@@ -49,6 +49,7 @@ public class CombatTests : IClassFixture<ServerFixture>
 
 			// The guided steps: each conversation ends with the next step (its last line, tapped
 			// away), each highlighted button is tapped on the player's turn.
+			string cooldown = null;
 			foreach (string step in new[] { "CombatTutorial1", "CombatTutorial2", BUTTONS + "BasicAtkButton", "CombatTutorial3",
 					BUTTONS + "DefendButton", BUTTONS + "DefendButton", "CombatTutorial5", BUTTONS + "SpecialButton", BUTTONS + "SpecialButton", "CombatTutorial6" }) {
 				if (step.StartsWith("CombatTutorial")) {
@@ -57,9 +58,20 @@ public class CombatTests : IClassFixture<ServerFixture>
 				} else {
 					Assert.True(Frames(() => Clickable(step), 3000), "no " + step + "\n" + log);
 					Assert.True(EngineRuntime.Click(step));
+					// The special's first tap shows its full cooldown in the info panel.
+					if (step.EndsWith("SpecialButton")) cooldown ??= GameObject.Find("CombatCanvas/ActionInfoPanel/Cooldown").GetComponent<Text>().text;
 				}
 			}
 			Assert.True(Play.Until(() => fixture.Server.PlayerState(DEVICE)["Tutorial"].GetValue<int>() == 2));
+
+			// At the ship's next turn, the special's cooldown overlay fills the share of that
+			// cooldown that its label says is left.
+			SkillBtnUnityUI ult = Combat2.current.ultiPanel.GetComponent<SkillBtnUnityUI>();
+			Assert.True(Frames(() => {
+				if (Clickable(BUTTONS + "BasicAtkButton") && string.IsNullOrEmpty(ult.cooldownLabel.text)) EngineRuntime.Click(BUTTONS + "BasicAtkButton");
+				return !string.IsNullOrEmpty(ult.cooldownLabel.text);
+			}, 3000), log.ToString());
+			Assert.Equal(float.Parse(ult.cooldownLabel.text.TrimEnd('s')) / float.Parse(cooldown.TrimEnd('s')), ult.cooldownOverlay.fillAmount, 0.01);
 
 			// The options are hidden in the tutorial: the player attacks on each of the team's turns.
 			Assert.True(Frames(() => {
@@ -139,6 +151,20 @@ public class CombatTests : IClassFixture<ServerFixture>
 	}
 
 	[Fact]
+	public void ATurretTurnsTheShortWayPastZeroAndKeepsItsSpawnPoint()
+	{
+		GameObject turret = new GameObject("Turret"), spawn = new GameObject("Spawn");
+		spawn.transform.SetParent(turret.transform);
+		turret.transform.localEulerAngles = new Vector3(0f, 315f, 0f);
+		ShipPrefabScript ship = new GameObject("Ship").AddComponent<ShipPrefabScript>();
+		ship.EnergyTurrets = new[] { turret };
+		ship.EnergyWeaponSpawnLocation = new[] { spawn };
+		// From diagonal left (315) to diagonal right (45) is a turn of 90 degrees.
+		Assert.True(ship.AnimateTurrets(ShipPrefabScript.TurretType.EnergyTurret, new Vector3(0f, 45f, 0f)));
+		Assert.Single(ship.GetValidWeaponSpawnLocation(Weapon.DamageType.Energy, new Vector3(0f, 45f, 0f)));
+	}
+
+	[Fact]
 	public void AnAppliedEffectHitsAtOnceThenEachTurnForItsDurationAndWaitsOutItsCooldown()
 	{
 		CombatSkill.resetSession();
@@ -208,6 +234,13 @@ public class CombatTests : IClassFixture<ServerFixture>
 			Assert.Equal((int)CombatUtil.QueuedActionType.Defend, ship.currentQueuedActionType);
 			Assert.Equal(0.2f, ship.defendEvasionBonus);
 			Assert.False(Combat2.current.actionPanel.gameObject.activeSelf);
+
+			// With the first weapon off as well, the attack fires nothing and the battle goes on.
+			Assert.True(Frames(() => Clickable(BUTTONS + "BasicAtkButton"), 3000), log.ToString());
+			Assert.True(EngineRuntime.Click(BUTTONS + "WeaponButton1"));
+			Assert.DoesNotContain(ship.shipEquips, e => e.isSelectedForActivation);
+			Assert.True(EngineRuntime.Click(BUTTONS + "BasicAtkButton"));
+			Assert.True(Frames(() => Clickable(BUTTONS + "BasicAtkButton"), 3000), log.ToString());
 			Assert.Empty(EngineRuntime.Exceptions);
 		});
 	}
@@ -272,6 +305,22 @@ public class CombatTests : IClassFixture<ServerFixture>
 		JsonObject saved = fixture.Server.PlayerState("combat-escape");
 		Assert.Equal(Number(player["Xp"]), Number(saved["Xp"]));
 		Assert.Equal(Number(player["Stages"][0]["Attempt"]), Number(saved["Stages"][0]["Attempt"]));
+		Assert.Empty(EngineRuntime.Exceptions);
+	}
+
+	[Fact]
+	public void ABattleWhoseResultTheServerRefusesOrCannotTakeGoesBackToTheMap()
+	{
+		// An autoplayed battle ends; its result goes with a key the server doesn't know, or to no
+		// server at all, and the offered retry is declined.
+		foreach (bool unreachable in new[] { false, true }) {
+			Attack("combat-end-" + unreachable, map => map.npcMarkers[0], true, true);
+			if (unreachable) Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:1/");
+			else CombatState.key = "unknown";
+			Assert.True(Play.Until(() => MessageControllerNew.isActive, 20000));
+			if (unreachable) MessageControllerNew.thisInstance.CancelButtonClick();
+			Assert.True(Play.Until(() => Application.loadedLevelName == "explore_combined"));
+		}
 		Assert.Empty(EngineRuntime.Exceptions);
 	}
 
