@@ -462,7 +462,7 @@ public partial class EquipmentController : MonoBehaviour {
 			{
 				return;
 			}
-			SceneLoaderController.CallSceneLoader("main_menu", "Back Button", false);
+			BackToMainMenuButtonClick();
 		}
 	}
 

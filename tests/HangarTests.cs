@@ -35,10 +35,18 @@ public class HangarTests : IClassFixture<ServerFixture>
 		Assert.Equal(2, GameState.me.inventory[9].status);
 		Assert.Equal(1, GameState.me.inventory[3].status);
 
-		Play.EnterHangar(fixture.Server.Url, "equipper");
+		hangar = Play.EnterHangar(fixture.Server.Url, "equipper");
 		Assert.Equal(2, GameState.me.inventory[9].status);
 		Assert.Equal(1, GameState.me.inventory[9].shipId);
 		Assert.Equal(1, GameState.me.inventory[3].status);
+
+		// The back key saves as the Back button does: the first armor goes back in.
+		EngineRuntime.Click(PANEL + "Slot4");
+		ClickInventoryIcon(3);
+		hangar.CloseInventoryPanelButtonClick();
+		EngineRuntime.PressKey(KeyCode.Escape);
+		Assert.True(Play.Until(() => Application.loadedLevelName == "main_menu"));
+		Assert.Equal(2, GameState.me.inventory[3].status);
 		Assert.Empty(EngineRuntime.Exceptions);
 	}
 
