@@ -1895,9 +1895,8 @@ public partial class EquipmentController : MonoBehaviour {
 					shipIcon.levelText.text = ps.level.ToString();
 				}
 				
-				// Remembers the first owned ship in list order as the initial selection. Because
-				// owned ships sort first, this is usually index 0.
-				if(selectedShipCounter == 0)
+				// Remembers the first owned ship in list order as the initial selection.
+				if(selectedPlayerShipId == 0)
 				{
 					selectedShipCounter = i;
 					selectedPlayerShipId = ps.id;

@@ -77,7 +77,9 @@ public class HangarTests : IClassFixture<ServerFixture>
 		Assert.True(Play.Until(() => GameState.me.ships.Values.Any(s => s.ship.id == 1)));
 		Assert.Equal(0, GameState.me.credits);
 
-		Play.ReachMainMenu(fixture.Server.Url, "builder");
+		// The hangar opens on the first owned ship.
+		hangar = Play.EnterHangar(fixture.Server.Url, "builder");
+		Assert.Equal("Pathfinder", hangar.shipNameText.text);
 		Assert.Contains(GameState.me.ships.Values, s => s.ship.id == 1);
 		Assert.Equal(0, GameState.me.credits);
 	}
