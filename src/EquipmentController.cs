@@ -1088,9 +1088,6 @@ public partial class EquipmentController : MonoBehaviour {
 
     void SaveResult(string result)
     {
-        // The changed flag is cleared before the status check, so a failed save is not retried
-        // automatically.
-        equimentsChanged = false;
         MessageControllerNew.Hide();
 
         JSONNode ship = JSON.Parse(result);
@@ -1100,6 +1097,7 @@ public partial class EquipmentController : MonoBehaviour {
             MessageControllerNew.ShowMessage("Error: " + result, MessageControllerNew.Type.Close, null, null);
             return;
         }
+        equimentsChanged = false;
 
         //update inventory cache here
         foreach (KeyValuePair<long, EquipmentItem> entry in equipmentItems)

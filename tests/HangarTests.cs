@@ -30,6 +30,12 @@ public class HangarTests : IClassFixture<ServerFixture>
 		ClickInventoryIcon(9);
 		Assert.True(hangar.equimentsChanged);
 		hangar.CloseInventoryPanelButtonClick();
+		// A save refused (the session ended elsewhere) is made again by the next Back.
+		string token = (string)fixture.Login("equipper")["Token"];
+		EngineRuntime.Click(PANEL + "BackButton");
+		Assert.True(Play.Until(() => MessageControllerNew.thisInstance.label.text.StartsWith("Error")));
+		MessageControllerNew.Hide();
+		GameState.token = token;
 		EngineRuntime.Click(PANEL + "BackButton");
 		Assert.True(Play.Until(() => Application.loadedLevelName == "main_menu"));
 		Assert.Equal(2, GameState.me.inventory[9].status);
