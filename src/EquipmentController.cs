@@ -2261,6 +2261,7 @@ public partial class EquipmentController : MonoBehaviour {
 		unlockShipButton.interactable = false;
 		currentSelectedShipyardShip = shipyardShips[selectedShipId];
 		if(CanUnlockShip() == false){
+			unlockShipButton.interactable = true;
 			return;
 		}
 		
@@ -2282,6 +2283,7 @@ public partial class EquipmentController : MonoBehaviour {
         }, (e) =>
         {
             BgServer.ErrorResponse(e,"Error Unlock Ship", true);
+            unlockShipButton.interactable = true;
         });
 	}
 	
@@ -2290,6 +2292,7 @@ public partial class EquipmentController : MonoBehaviour {
         if (jsonObject["error"].Value != null && jsonObject["msg"] != null)
         {
             MessageControllerNew.ShowMessage("Error unlocking ship. Error Code: " + jsonObject["msg"].Value, MessageControllerNew.Type.Close);
+            unlockShipButton.interactable = true;
             return;
         }
         else if (jsonObject["status"] != null && jsonObject["id"] != null)
@@ -2356,6 +2359,7 @@ public partial class EquipmentController : MonoBehaviour {
         else//error
         {
             MessageControllerNew.ShowMessage("Error unlocking ship. Error Code: " + result, MessageControllerNew.Type.Close);
+            unlockShipButton.interactable = true;
         }
 
     }

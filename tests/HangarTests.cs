@@ -78,6 +78,14 @@ public class HangarTests : IClassFixture<ServerFixture>
 		// new player's whole purse.
 		Assert.True(EngineRuntime.Click(PANEL + "Ships/icon4"));
 		Assert.Equal("Vanguard", hangar.shipNameText.text);
+		// A refused unlock (the session ended elsewhere) leaves the button usable for another try.
+		string token = (string)fixture.Login("builder")["Token"];
+		EngineRuntime.Click(PANEL + "UnlockShipPanel/UnlockShipButton");
+		MessageControllerNew.thisInstance.ConfirmButtonClick();
+		Assert.True(Play.Until(() => MessageControllerNew.thisInstance.label.text.StartsWith("Error")));
+		Assert.True(hangar.unlockShipButton.interactable);
+		MessageControllerNew.Hide();
+		GameState.token = token;
 		EngineRuntime.Click(PANEL + "UnlockShipPanel/UnlockShipButton");
 		MessageControllerNew.thisInstance.ConfirmButtonClick();
 		Assert.True(Play.Until(() => GameState.me.ships.Values.Any(s => s.ship.id == 1)));
