@@ -2371,21 +2371,18 @@ public partial class EquipmentController : MonoBehaviour {
         WWWForm wForm = new WWWForm();
         wForm.AddField("token", GameState.token);
         wForm.AddField("profile", crewId.ToString());
-		
-		// The leader is set locally before the server replies, so a failed request leaves the
-		// local value changed.
-		GameState.me.profile = crewId;
 
         BgServer.CreatePost("player/profile", wForm, null, false, null).Subscribe((result) =>
         {
-            SaveProfileResult(result);
+            SaveProfileResult(result, crewId);
         }, (e) =>
         {
             BgServer.ErrorResponse(e, "Error save profile", true);
+            if (current != null) inventoryPanelSetAsLeaderButton.gameObject.SetActive(true);
         });
     }
 
-    void SaveProfileResult(string result)
+    void SaveProfileResult(string result, int crewId)
     {
         // The reply can arrive after the scene is gone.
         if (current == null)
@@ -2394,6 +2391,7 @@ public partial class EquipmentController : MonoBehaviour {
         }
 
         JSONNode ship = JSON.Parse(result);
+        inventoryPanelSetAsLeaderButton.gameObject.SetActive(true);
 
         if (ship["Status"] == null || ship["Status"].Value != "1")
         {
@@ -2401,7 +2399,7 @@ public partial class EquipmentController : MonoBehaviour {
             return;
         }
 
-        inventoryPanelSetAsLeaderButton.gameObject.SetActive(true);
+        GameState.me.profile = crewId;
 
 		inventoryPanelSetAsLeaderButton.enabled = false;
 		inventoryPanelSetAsLeaderButton.GetComponentInChildren<Text>().text = LocalizationPackage.Language.Get("LEADER", "General", "LEADER");

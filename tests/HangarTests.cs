@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -101,9 +102,21 @@ public class HangarTests : IClassFixture<ServerFixture>
 	[Fact]
 	public void TheLeaderFlagshipAndShipStyleAreSetAndKept()
 	{
+		// The second ship's crew member (crew 19) takes the first ship's crew slot.
+		string token = (string)fixture.Login("captain")["Token"];
+		fixture.Post("player/ship/equip_str", new Dictionary<string, string> { ["token"] = token, ["shipId"] = "1", ["shipInfo"] = "[{\"InventoryId\":8,\"ItemOrder\":1,\"shipId\":1}]" });
 		EquipmentController hangar = Play.EnterHangar(fixture.Server.Url, "captain");
 		EngineRuntime.Click(PANEL + "Slot7");
+		// A refused request (the session ended elsewhere) keeps the old leader and the button.
+		token = (string)fixture.Login("captain")["Token"];
 		EngineRuntime.Click("HangarCanvas/InventoryPanel/SetLeaderButton");
+		Assert.True(Play.Until(() => MessageControllerNew.isActive));
+		Assert.Equal(16, GameState.me.profile);
+		Assert.True(hangar.inventoryPanelSetAsLeaderButton.gameObject.activeSelf);
+		MessageControllerNew.Hide();
+		GameState.token = token;
+		EngineRuntime.Click("HangarCanvas/InventoryPanel/SetLeaderButton");
+		Assert.True(Play.Until(() => GameState.me.profile == 19));
 		hangar.CloseInventoryPanelButtonClick();
 		EngineRuntime.Click(PANEL + "SetFlagshipButton");
 
@@ -118,7 +131,7 @@ public class HangarTests : IClassFixture<ServerFixture>
 		Assert.True(Play.Until(() => GameState.me.ships[1].skinId == 4));
 
 		Play.ReachMainMenu(fixture.Server.Url, "captain");
-		Assert.Equal(16, GameState.me.profile);
+		Assert.Equal(19, GameState.me.profile);
 		Assert.Equal(6, GameState.me.flagship);
 		Assert.Equal(4, GameState.me.ships[1].skinId);
 		Assert.Equal(0, GameState.me.mineral);
