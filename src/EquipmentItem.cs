@@ -20,15 +20,14 @@ public class EquipmentItem
     {
         this.inventory = inventory;
         shipId = inventory.shipId;
-        itemOrder = inventory.itemOrder;
 
         isSelected = false;
         // Status 2 marks an equipped record; any other status is treated as unequipped.
         if (inventory.status == 2)
         {
             isEquipped = true;
-            // An equipped item with order 0 is moved to slot 1, so holderId never starts below the
-            // type's first slot.
+            // An equipped item with order 0 is moved to slot 1, so neither holderId nor itemOrder
+            // starts below the type's first slot.
             if (inventory.itemOrder == 0)
                 inventory.itemOrder = 1;
             // Maps type and 1-based order to a flat equipContainers index: type 1 uses 0-2, types
@@ -66,6 +65,7 @@ public class EquipmentItem
             isEquipped = false;
             
         }
+        itemOrder = inventory.itemOrder;
         return this;
     }
 

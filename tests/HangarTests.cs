@@ -23,6 +23,10 @@ public class HangarTests : IClassFixture<ServerFixture>
 	[Fact]
 	public void AnItemPutInASlotIsSavedWhenLeavingTheHangar()
 	{
+		// The server holds the first ship's armor at order 0 (the rest goes to storage): the hangar
+		// reads it as slot 1.
+		string token = (string)fixture.Login("equipper")["Token"];
+		fixture.Post("player/ship/equip_str", new Dictionary<string, string> { ["token"] = token, ["shipId"] = "1", ["shipInfo"] = "[{\"InventoryId\":3,\"ItemOrder\":0,\"shipId\":1}]" });
 		EquipmentController hangar = Play.EnterHangar(fixture.Server.Url, "equipper");
 		Assert.Equal("Pathfinder", hangar.shipNameText.text);
 		EngineRuntime.Click(PANEL + "Slot4");
@@ -32,7 +36,7 @@ public class HangarTests : IClassFixture<ServerFixture>
 		Assert.True(hangar.equimentsChanged);
 		hangar.CloseInventoryPanelButtonClick();
 		// A save refused (the session ended elsewhere) is made again by the next Back.
-		string token = (string)fixture.Login("equipper")["Token"];
+		token = (string)fixture.Login("equipper")["Token"];
 		EngineRuntime.Click(PANEL + "BackButton");
 		Assert.True(Play.Until(() => MessageControllerNew.thisInstance.label.text.StartsWith("Error")));
 		MessageControllerNew.Hide();
