@@ -1061,6 +1061,7 @@ public partial class EquipmentController : MonoBehaviour {
 		if (invPowerCost > shipPower)
         {
             equipmentPanel.SetActive(true);
+            shipModelHolder.SetActive(true);
 
             string errorMsg = LocalizationPackage.Language.Get("INSUFFICIENT_POWER", "General") + ". ";
             errorMsg += string.Format(LocalizationPackage.Language.Get("REQUIRES_X_POWER", "General"), invPowerCost, shipPower) + ". ";
