@@ -452,9 +452,11 @@ public class StorageController : MonoBehaviour
 			partsInventoryPanel.SetActive(true);
 		}
 
-		// Each opening starts a fresh selection. Items flagged as selected earlier keep their
-		// isSelected flag, though, because the cached EquipmentItem objects persist.
+		// Each opening starts a fresh selection. The cached EquipmentItem objects persist, so
+		// their isSelected flags are cleared too.
 		selectedSellItems = new Dictionary<long, EquipmentItem>();
+		foreach (KeyValuePair<long, EquipmentItem> entry in inventoryItems)
+			entry.Value.isSelected = false;
 		
 		// Update text count
 		sellQuantityText.text = "0 / " + MAX_SELL_ITEMS;

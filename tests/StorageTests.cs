@@ -81,6 +81,12 @@ public class StorageTests : IClassFixture<ServerFixture>
 		EquipmentNewGUIIcon armor = Object.FindObjectsOfType<EquipmentNewGUIIcon>().First(i => i.inventoryId == 9);
 		armor.OnPointerClick(null);
 		Assert.Equal("1 / 10", storage.sellQuantityText.text);
+		// Storage reopened starts a fresh selection: the first tap selects the armor again.
+		storage.CloseStoragePanelButtonClick();
+		EngineRuntime.Click(MENU + "StorageButton");
+		Assert.Equal("0 / 10", storage.sellQuantityText.text);
+		armor.OnPointerClick(null);
+		Assert.Equal("1 / 10", storage.sellQuantityText.text);
 		EngineRuntime.Click("MainMenuCanvas/StoragePanel/SellPanel/SellButton");
 		MessageControllerNew.thisInstance.ConfirmButtonClick();
 		Assert.True(Play.Until(() => !GameState.me.inventory.ContainsKey(9)));
