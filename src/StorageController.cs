@@ -632,9 +632,8 @@ public class StorageController : MonoBehaviour
 			max = GetMaxStorageCount(StorageType.Parts);
 		}
         
-        // ResetSlots hides slots named EmptySlot1 through EmptySlotmax, while SetEmptySlot names
-        // them from zero. The loop bounds decide which of those names are reached.
-        for (int i = 1; i <= max; i++)
+        // Hides the slots named EmptySlot0 through EmptySlot(max - 1), the names SetEmptySlot gives.
+        for (int i = 0; i < max; i++)
 		{
             Transform slotTransform = null;
 			if (storageType == StorageType.Crew)

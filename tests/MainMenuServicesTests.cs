@@ -216,12 +216,20 @@ public class MainMenuServicesTests : IClassFixture<ServerFixture>
 		long beacon = GameState.me.inventory.Keys.Max();
 		Assert.Equal((int)GachaController.GachaID.Crew_Regular, GameState.me.inventory[beacon].itemId);
 		int crew = GameState.me.GetInventoryCount(Item.Type.Crew);
+		StorageController storage = Play.Live<StorageController>();
+		EngineRuntime.Click("MainMenuCanvas/MainMenuPanel/CrewReservesButton");
+		storage.CloseStoragePanelButtonClick();
 
 		gacha.OpenGacha(GachaController.GachaType.Crew, GachaController.GachaID.Crew_Regular);
 		MessageControllerNew.thisInstance.ConfirmButtonClick();
 		Assert.True(Play.Until(() => GameState.me.GetInventoryCount(Item.Type.Crew) == crew + 1));
 		Assert.False(GameState.me.inventory.ContainsKey(beacon));
 		Assert.True(gacha.gachaResultPanel.activeSelf);
+		// Reopened, the crew reserves show the new member and the empty slots up to their capacity.
+		gacha.HideGachaPanel();
+		MessageControllerNew.Hide();
+		Assert.True(EngineRuntime.Click("MainMenuCanvas/MainMenuPanel/CrewReservesButton"));
+		Assert.Equal(GameState.me.crewsInventoryMax, storage.crewInventoryScrollContainer.GetComponentsInChildren<EquipmentNewGUIIcon>().Length);
 		Assert.Empty(EngineRuntime.Exceptions);
 	}
 
