@@ -357,6 +357,7 @@ public class StorageController : MonoBehaviour
             ex =>
             {
                 BgServer.ErrorResponse(ex, "Error DoResearch", true);
+                UpdateBaseResearchDisplay();
             }
             );
     }

@@ -118,6 +118,14 @@ public class StorageTests : IClassFixture<ServerFixture>
 		Assert.StartsWith("INSUFFICIENT MINERAL", MessageControllerNew.thisInstance.label.text);
 		Assert.False(MessageControllerNew.thisInstance.yesButton.gameObject.activeSelf);
 		Assert.Equal(25000, GameState.me.mineralCapacity);
+
+		// A request that doesn't reach the server gives the button back.
+		MessageControllerNew.Hide();
+		System.Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:" + ServerFixture.FreePort() + "/");
+		storage.UpgradeCreditsCapacityButtonClick();
+		MessageControllerNew.thisInstance.ConfirmButtonClick();
+		Assert.False(storage.upgradeCreditsButton.interactable);
+		Assert.True(Play.Until(() => storage.upgradeCreditsButton.interactable));
 	}
 
 	[Fact]
