@@ -62,6 +62,7 @@ public class GetMoreController : MonoBehaviour
         VideoAdManager.Instance.Init();
 
         watchVideoText.text = "Checking...";
+        watchVideoButton.interactable = false;
         WWWForm form = new WWWForm();
         form.AddField("token", GameState.token);
 

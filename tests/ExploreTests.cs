@@ -274,6 +274,9 @@ public class ExploreTests : IClassFixture<ServerFixture>
 		JsonNode player = ServerPlayer("explore-video-reward");
 		Assert.Equal(130, (int)player["Energy"]);
 		Assert.Equal(1, (int)player["Videos"]["Watched"]);
+		// Opened again, the button waits for the count again.
+		getMore.Show(Constants.RESOURCE_TYPE.EXPLORE_FUEL);
+		Assert.False(getMore.watchVideoButton.interactable);
 		Assert.Empty(EngineRuntime.Exceptions);
 	}
 
