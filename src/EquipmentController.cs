@@ -462,7 +462,7 @@ public partial class EquipmentController : MonoBehaviour {
 			{
 				return;
 			}
-			SceneLoaderController.CallSceneLoader("main_menu", "Back Button", false);
+			BackToMainMenuButtonClick();
 		}
 	}
 
@@ -1061,6 +1061,7 @@ public partial class EquipmentController : MonoBehaviour {
 		if (invPowerCost > shipPower)
         {
             equipmentPanel.SetActive(true);
+            shipModelHolder.SetActive(true);
 
             string errorMsg = LocalizationPackage.Language.Get("INSUFFICIENT_POWER", "General") + ". ";
             errorMsg += string.Format(LocalizationPackage.Language.Get("REQUIRES_X_POWER", "General"), invPowerCost, shipPower) + ". ";
@@ -1088,9 +1089,6 @@ public partial class EquipmentController : MonoBehaviour {
 
     void SaveResult(string result)
     {
-        // The changed flag is cleared before the status check, so a failed save is not retried
-        // automatically.
-        equimentsChanged = false;
         MessageControllerNew.Hide();
 
         JSONNode ship = JSON.Parse(result);
@@ -1100,6 +1098,7 @@ public partial class EquipmentController : MonoBehaviour {
             MessageControllerNew.ShowMessage("Error: " + result, MessageControllerNew.Type.Close, null, null);
             return;
         }
+        equimentsChanged = false;
 
         //update inventory cache here
         foreach (KeyValuePair<long, EquipmentItem> entry in equipmentItems)
@@ -1895,9 +1894,8 @@ public partial class EquipmentController : MonoBehaviour {
 					shipIcon.levelText.text = ps.level.ToString();
 				}
 				
-				// Remembers the first owned ship in list order as the initial selection. Because
-				// owned ships sort first, this is usually index 0.
-				if(selectedShipCounter == 0)
+				// Remembers the first owned ship in list order as the initial selection.
+				if(selectedPlayerShipId == 0)
 				{
 					selectedShipCounter = i;
 					selectedPlayerShipId = ps.id;
@@ -2264,6 +2262,7 @@ public partial class EquipmentController : MonoBehaviour {
 		unlockShipButton.interactable = false;
 		currentSelectedShipyardShip = shipyardShips[selectedShipId];
 		if(CanUnlockShip() == false){
+			unlockShipButton.interactable = true;
 			return;
 		}
 		
@@ -2285,6 +2284,7 @@ public partial class EquipmentController : MonoBehaviour {
         }, (e) =>
         {
             BgServer.ErrorResponse(e,"Error Unlock Ship", true);
+            unlockShipButton.interactable = true;
         });
 	}
 	
@@ -2293,6 +2293,7 @@ public partial class EquipmentController : MonoBehaviour {
         if (jsonObject["error"].Value != null && jsonObject["msg"] != null)
         {
             MessageControllerNew.ShowMessage("Error unlocking ship. Error Code: " + jsonObject["msg"].Value, MessageControllerNew.Type.Close);
+            unlockShipButton.interactable = true;
             return;
         }
         else if (jsonObject["status"] != null && jsonObject["id"] != null)
@@ -2359,6 +2360,7 @@ public partial class EquipmentController : MonoBehaviour {
         else//error
         {
             MessageControllerNew.ShowMessage("Error unlocking ship. Error Code: " + result, MessageControllerNew.Type.Close);
+            unlockShipButton.interactable = true;
         }
 
     }
@@ -2370,21 +2372,18 @@ public partial class EquipmentController : MonoBehaviour {
         WWWForm wForm = new WWWForm();
         wForm.AddField("token", GameState.token);
         wForm.AddField("profile", crewId.ToString());
-		
-		// The leader is set locally before the server replies, so a failed request leaves the
-		// local value changed.
-		GameState.me.profile = crewId;
 
         BgServer.CreatePost("player/profile", wForm, null, false, null).Subscribe((result) =>
         {
-            SaveProfileResult(result);
+            SaveProfileResult(result, crewId);
         }, (e) =>
         {
             BgServer.ErrorResponse(e, "Error save profile", true);
+            if (current != null) inventoryPanelSetAsLeaderButton.gameObject.SetActive(true);
         });
     }
 
-    void SaveProfileResult(string result)
+    void SaveProfileResult(string result, int crewId)
     {
         // The reply can arrive after the scene is gone.
         if (current == null)
@@ -2393,6 +2392,7 @@ public partial class EquipmentController : MonoBehaviour {
         }
 
         JSONNode ship = JSON.Parse(result);
+        inventoryPanelSetAsLeaderButton.gameObject.SetActive(true);
 
         if (ship["Status"] == null || ship["Status"].Value != "1")
         {
@@ -2400,7 +2400,7 @@ public partial class EquipmentController : MonoBehaviour {
             return;
         }
 
-        inventoryPanelSetAsLeaderButton.gameObject.SetActive(true);
+        GameState.me.profile = crewId;
 
 		inventoryPanelSetAsLeaderButton.enabled = false;
 		inventoryPanelSetAsLeaderButton.GetComponentInChildren<Text>().text = LocalizationPackage.Language.Get("LEADER", "General", "LEADER");

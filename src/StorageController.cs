@@ -357,6 +357,7 @@ public class StorageController : MonoBehaviour
             ex =>
             {
                 BgServer.ErrorResponse(ex, "Error DoResearch", true);
+                UpdateBaseResearchDisplay();
             }
             );
     }
@@ -452,9 +453,11 @@ public class StorageController : MonoBehaviour
 			partsInventoryPanel.SetActive(true);
 		}
 
-		// Each opening starts a fresh selection. Items flagged as selected earlier keep their
-		// isSelected flag, though, because the cached EquipmentItem objects persist.
+		// Each opening starts a fresh selection. The cached EquipmentItem objects persist, so
+		// their isSelected flags are cleared too.
 		selectedSellItems = new Dictionary<long, EquipmentItem>();
+		foreach (KeyValuePair<long, EquipmentItem> entry in inventoryItems)
+			entry.Value.isSelected = false;
 		
 		// Update text count
 		sellQuantityText.text = "0 / " + MAX_SELL_ITEMS;
@@ -630,9 +633,8 @@ public class StorageController : MonoBehaviour
 			max = GetMaxStorageCount(StorageType.Parts);
 		}
         
-        // ResetSlots hides slots named EmptySlot1 through EmptySlotmax, while SetEmptySlot names
-        // them from zero. The loop bounds decide which of those names are reached.
-        for (int i = 1; i <= max; i++)
+        // Hides the slots named EmptySlot0 through EmptySlot(max - 1), the names SetEmptySlot gives.
+        for (int i = 0; i < max; i++)
 		{
             Transform slotTransform = null;
 			if (storageType == StorageType.Crew)

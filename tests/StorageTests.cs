@@ -81,6 +81,12 @@ public class StorageTests : IClassFixture<ServerFixture>
 		EquipmentNewGUIIcon armor = Object.FindObjectsOfType<EquipmentNewGUIIcon>().First(i => i.inventoryId == 9);
 		armor.OnPointerClick(null);
 		Assert.Equal("1 / 10", storage.sellQuantityText.text);
+		// Storage reopened starts a fresh selection: the first tap selects the armor again.
+		storage.CloseStoragePanelButtonClick();
+		EngineRuntime.Click(MENU + "StorageButton");
+		Assert.Equal("0 / 10", storage.sellQuantityText.text);
+		armor.OnPointerClick(null);
+		Assert.Equal("1 / 10", storage.sellQuantityText.text);
 		EngineRuntime.Click("MainMenuCanvas/StoragePanel/SellPanel/SellButton");
 		MessageControllerNew.thisInstance.ConfirmButtonClick();
 		Assert.True(Play.Until(() => !GameState.me.inventory.ContainsKey(9)));
@@ -112,6 +118,14 @@ public class StorageTests : IClassFixture<ServerFixture>
 		Assert.StartsWith("INSUFFICIENT MINERAL", MessageControllerNew.thisInstance.label.text);
 		Assert.False(MessageControllerNew.thisInstance.yesButton.gameObject.activeSelf);
 		Assert.Equal(25000, GameState.me.mineralCapacity);
+
+		// A request that doesn't reach the server gives the button back.
+		MessageControllerNew.Hide();
+		System.Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:" + ServerFixture.FreePort() + "/");
+		storage.UpgradeCreditsCapacityButtonClick();
+		MessageControllerNew.thisInstance.ConfirmButtonClick();
+		Assert.False(storage.upgradeCreditsButton.interactable);
+		Assert.True(Play.Until(() => storage.upgradeCreditsButton.interactable));
 	}
 
 	[Fact]
