@@ -23,16 +23,17 @@ public class PowerupTests : IClassFixture<ServerFixture>
 		fixture.Post("player/ship/equip_str", new Dictionary<string, string> { ["token"] = token, ["shipId"] = "2", ["shipInfo"] = "[{\"InventoryId\":8,\"ItemOrder\":1,\"shipId\":2}]" });
 		EquipmentController hangar = Play.EnterHangar(fixture.Server.Url, "test-device");
 		PowerupController panel = PowerupController.current;
-		// The armor slot's item (armor 3, rarity 1) goes to the power-up panel.
 		// A ship short of power refuses the save, and the hangar comes back with the ship's model.
+		float charge = GameState.me.ships[1].ship.baseCharge;
 		GameState.me.ships[1].ship.baseCharge = -100;
 		hangar.equimentsChanged = true;
 		Assert.True(EngineRuntime.Click("HangarCanvas/EquipmentPanel/Slot4"));
 		Assert.True(EngineRuntime.Click("HangarCanvas/InventoryPanel/PowerUpButton"));
 		Assert.True(hangar.equipmentPanel.activeSelf && hangar.shipModelHolder.activeSelf);
 		MessageControllerNew.Hide();
-		GameState.me.ships[1].ship.baseCharge = 35;
+		GameState.me.ships[1].ship.baseCharge = charge;
 		hangar.equimentsChanged = false;
+		// The armor slot's item (armor 3, rarity 1) goes to the power-up panel.
 		Assert.True(EngineRuntime.Click("HangarCanvas/EquipmentPanel/Slot4"));
 		Assert.True(EngineRuntime.Click("HangarCanvas/InventoryPanel/PowerUpButton"));
 		Assert.True(panel.powerupMainPanel.activeInHierarchy);
