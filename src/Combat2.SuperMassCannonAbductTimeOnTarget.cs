@@ -123,9 +123,6 @@ public partial class Combat2 : MonoBehaviour {
 			// example, 3400 power, 200 shield, 1000 hp and an armor multiplier of 0.5 gives 3400 -
 			// (200 + 2000), so 1200 carries on.
 			weaponDamage -= (shieldTextDmgToShow + actualDmgAfterArmor);
-			if(weaponDamage > 0) {
-				hasPowerLeftOver = true;
-			}
 
 			ParallelTaskCollection t = new ParallelTaskCollection();
 			SerialTaskCollection shipDamageAnimation = new SerialTaskCollection();
