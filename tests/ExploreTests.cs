@@ -194,13 +194,8 @@ public class ExploreTests : IClassFixture<ServerFixture>
 		map.ShowFleetManage();
 		Assert.Equal(2, CombinedExploreFleetManagement.current.enemySlots[4].ship.ship.id);
 		// A start that fails (the server can't be reached) leaves the Attack button usable.
-		string url = System.Environment.GetEnvironmentVariable("GAME_SERVER_URL");
-		System.Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:1/");
-		map.ConfirmAttack();
-		Assert.True(Play.Until(() => MessageControllerNew.thisInstance.label.text.Contains("Error Start PvP")));
+		Assert.True(Play.WithoutServer(map.ConfirmAttack, () => MessageControllerNew.thisInstance.label.text.Contains("Error Start PvP")));
 		Assert.True(CombinedExploreFleetManagement.current.btnAttack.interactable);
-		System.Environment.SetEnvironmentVariable("GAME_SERVER_URL", url);
-		MessageControllerNew.Hide();
 		map.ConfirmAttack();
 		Assert.True(Play.Until(() => Application.loadedLevelName == "combat2"));
 		Assert.Equal("pvp", CombatState.state);

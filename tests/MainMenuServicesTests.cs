@@ -159,11 +159,7 @@ public class MainMenuServicesTests : IClassFixture<ServerFixture>
 		Assert.True(Play.Until(() => screen.TwitterClaimBtn.interactable, 90));
 
 		// With the server gone the claim fails, and the button is back after two seconds too.
-		Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:1/");
-		EngineRuntime.Click(TWITTER);
-		Assert.True(Play.Until(() => screen.TwitterClaimBtn.interactable, 90));
-		Environment.SetEnvironmentVariable("GAME_SERVER_URL", fixture.Server.Url);
-		MessageControllerNew.thisInstance.HideButtonClick();
+		Assert.True(Play.WithoutServer(() => EngineRuntime.Click(TWITTER), () => screen.TwitterClaimBtn.interactable, 90));
 		EngineRuntime.Click(TWITTER);
 		Assert.True(Play.Until(() => screen.TwitterClaimBtn.interactable, 90));
 
@@ -205,11 +201,8 @@ public class MainMenuServicesTests : IClassFixture<ServerFixture>
 		int credits = GameState.me.credits;
 
 		// With the server gone, the failed claim takes the blocker away and CLAIM can be tapped again.
-		Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:1/");
-		EngineRuntime.Click("MainMenuServicesCanvas/ObjectivesPanel/ClaimButton");
-		Assert.True(Play.Until(() => ServerAnswered() && screen.claimBtn.interactable));
-		Environment.SetEnvironmentVariable("GAME_SERVER_URL", fixture.Server.Url);
-		MessageControllerNew.thisInstance.HideButtonClick();
+		Assert.True(Play.WithoutServer(() => EngineRuntime.Click("MainMenuServicesCanvas/ObjectivesPanel/ClaimButton"),
+			() => ServerAnswered() && screen.claimBtn.interactable));
 		Assert.True(EngineRuntime.Click("MainMenuServicesCanvas/ObjectivesPanel/ClaimButton"));
 		Assert.True(Play.Until(() => GameState.me.credits == credits + 1000));
 		Assert.False(screen.noObjectiveText.gameObject.activeSelf);
@@ -231,12 +224,10 @@ public class MainMenuServicesTests : IClassFixture<ServerFixture>
 		int parts = Parts();
 
 		// With the server gone, the failed request takes the chest and its backdrop away.
-		Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:1/");
-		gacha.OpenGacha(GachaController.GachaType.Item, GachaController.GachaID.Item_Standard_Crate);
-		EngineRuntime.Click("MessageCanvas/yesButton");
-		Assert.True(Play.Until(() => !gacha.gachaResultBGImageCanvas.activeSelf && !gacha.itemGachaChestModelHolder.activeSelf));
-		Environment.SetEnvironmentVariable("GAME_SERVER_URL", fixture.Server.Url);
-		MessageControllerNew.thisInstance.HideButtonClick();
+		Assert.True(Play.WithoutServer(() => {
+			gacha.OpenGacha(GachaController.GachaType.Item, GachaController.GachaID.Item_Standard_Crate);
+			EngineRuntime.Click("MessageCanvas/yesButton");
+		}, () => !gacha.gachaResultBGImageCanvas.activeSelf && !gacha.itemGachaChestModelHolder.activeSelf));
 
 		gacha.OpenGacha(GachaController.GachaType.Item, GachaController.GachaID.Item_Standard_Crate);
 		Assert.True(EngineRuntime.Click("MessageCanvas/yesButton"));

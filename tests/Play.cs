@@ -58,6 +58,21 @@ public static class Play
 	}
 
 	/// <summary>
+	/// Does the action with the game server out of reach and runs until the condition holds; then
+	/// points the game at its server again and closes the error box.
+	/// </summary>
+	public static bool WithoutServer(System.Action action, System.Func<bool> condition, int maxFrames = 600)
+	{
+		string url = System.Environment.GetEnvironmentVariable("GAME_SERVER_URL");
+		System.Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:1/");
+		action();
+		bool held = Until(condition, maxFrames);
+		System.Environment.SetEnvironmentVariable("GAME_SERVER_URL", url);
+		MessageControllerNew.Hide();
+		return held;
+	}
+
+	/// <summary>
 	/// Starts the game with its data already downloaded, against this server, as this device's
 	/// player; with a preferences file, the device's preferences are kept in it across starts.
 	/// </summary>
