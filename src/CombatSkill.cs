@@ -378,6 +378,7 @@ public class CombatSkill
             newSkillEffect.level = ce.effect.level;
             newSkillEffect.effectOrder = 0;
             newSkillEffect.actionTarget = ce.effect.actionTarget;
+            newSkillEffect.effectValueBase = ce.effect.effectValueBase;
             newSkillEffect.effectValue = ce.effect.effectValue;
             newSkillEffect.valueDisplay = ce.effect.valueDisplay;
             newSkillEffect.valueOf = ce.effect.valueOf;

@@ -169,7 +169,7 @@ public class CombatTests : IClassFixture<ServerFixture>
 	{
 		CombatSkill.resetSession();
 		SkillEffect burn = new SkillEffect { action = (int)SkillEffect.Action.Apply, target = (int)SkillEffect.Target.Default, actionTarget = "hp",
-			effectValue = 100f, duration = 2, cooldown = 3, chance = 1f };
+			effectValueBase = 50f, effectValue = 50f, duration = 2, cooldown = 3, chance = 1f };
 		CombatEffect effect = new CombatEffect();
 		effect.init(burn);
 		ShipCombat attacker = new ShipCombat { hpMax = 1000f, hp = 1000f, charType = "player" };
