@@ -672,8 +672,9 @@ public class CombatSkill
                         }
                     }
 
-                    // add end result
-                    targets.Add(lowestHPship);
+                    // add end result, if any ship was valid
+                    if (lowestHPship != null)
+                        targets.Add(lowestHPship);
                 }
                 break;
             case (int)SkillEffect.Target.AllyHpMost:
@@ -703,8 +704,9 @@ public class CombatSkill
                         }
                     }
 
-                    // add end result
-                    targets.Add(highestHpShip);
+                    // add end result, if any ship was valid
+                    if (highestHpShip != null)
+                        targets.Add(highestHpShip);
                 }
                 break;
 
@@ -788,8 +790,9 @@ public class CombatSkill
                         }
                     }
 
-                    // add end result
-                    targets.Add(lowestHPship);
+                    // add end result, if any ship was valid
+                    if (lowestHPship != null)
+                        targets.Add(lowestHPship);
                 }
                 break;
             case (int)SkillEffect.Target.EnemyHpMost:
@@ -819,8 +822,9 @@ public class CombatSkill
                         }
                     }
 
-                    // add end result
-                    targets.Add(highestHpShip);
+                    // add end result, if any ship was valid
+                    if (highestHpShip != null)
+                        targets.Add(highestHpShip);
                 }
                 break;
         }

@@ -199,6 +199,15 @@ public class CombatTests : IClassFixture<ServerFixture>
 		attacker.UpdateCooldown();
 		CombatSkill.PerformSkill(new Svelto.Tasks.SerialTaskCollection(), effects, attacker, defender, team, enemies);
 		Assert.Equal(700f, defender.hp);
+
+		// A repair of the weakest ally, with every ally destroyed, finds no one to repair.
+		SkillEffect repair = new SkillEffect { action = (int)SkillEffect.Action.Heal, target = (int)SkillEffect.Target.AllyHpLowest, actionTarget = "hp",
+			effectValue = 100f, chance = 1f };
+		CombatEffect repairEffect = new CombatEffect();
+		repairEffect.init(repair);
+		attacker.hp = 0f;
+		CombatSkill.PerformSkill(new Svelto.Tasks.SerialTaskCollection(), repairEffect, attacker, defender, team, enemies);
+		Assert.Equal(0f, attacker.hp);
 	}
 
 	[Fact]
